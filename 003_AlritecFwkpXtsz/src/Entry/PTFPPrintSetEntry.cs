@@ -1,0 +1,15 @@
+using Alritec.Framework.Plugin.Core.Command;
+using Alritec.Fwkp.Print;
+
+namespace Alritec.Fwkp.Xtsz.Entry
+{
+    public sealed class PTFPPrintSetEntry : AbstractCommand
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected override void RunCommand()
+        {
+            IPrint InvoicePrint = FPModelPrint.Create("400020051151", STRTABLE.ZH_2785, 593803, true);
+            InvoicePrint.Print(true);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Alritec.Framework.Plugin.Core.Command;
+using Alritec.Fwkp.Xtsz.Forms;
+
+namespace Alritec.Fwkp.Xtsz
+{
+    public sealed class ParaSetEntry : AbstractCommand
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected override void RunCommand()
+        {
+            Config config = new Config();
+            config.ResetAccountData();
+            ParaSetForm frm = ParaSetForm.Instance();
+            frm.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            frm.ShowInTaskbar = true;
+            frm.IsInitialFormFlag = false;
+            frm.ShowDialog();
+        }
+    }
+}

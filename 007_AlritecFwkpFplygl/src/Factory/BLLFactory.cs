@@ -1,0 +1,38 @@
+/*
+ * Creates an instance of a Service-namespace type from its short name through reflection,
+ * returning default(T) instead of throwing when anything fails.
+ */
+using System;
+
+namespace Alritec.Fwkp.Fplygl.Factory
+{
+    /// <summary>
+    /// 工厂类
+    /// </summary>
+    public class BLLFactory
+    {
+        /// <summary>
+        /// 工厂方法，根据命名空间、类名创建实例
+        /// </summary>
+        /// <typeparam name="T">类型实参</typeparam>
+        /// <param name="TypeName">命名空间及类名</param>
+        public static  T CreateInstant<T>(string TypeName)
+        {
+            T obj = default(T);
+            try
+            {
+                // Example: "Foo" becomes "Alritec.Fwkp.Fplygl.Service.Foo". The type needs a
+                // public parameterless constructor.
+                String Namespace = "Alritec.Fwkp.Fplygl.Service." + TypeName;
+                Type type = Type.GetType(Namespace);
+                object instant = Activator.CreateInstance(type);
+                obj = (T)instant;
+                return obj;
+            }
+            catch(Exception e)
+            {
+                return obj;
+            }            
+        }
+    }
+}
