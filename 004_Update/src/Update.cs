@@ -44,7 +44,6 @@ namespace Update
                 msgList.Add("正在获取版本及文件列表...\r\n");
                 string v_filepath = Application.StartupPath + "\\update_" + System.DateTime.Now.ToString("yyyy-MM-dd") + ".log";
                 //更新包地址
-                Interaction.MsgBox("FilePath=" + v_filepath, MsgBoxStyle.OkOnly, null);
                 sr = new StreamReader(v_filepath, System.Text.Encoding.GetEncoding("gb2312"));
                 tmp_filesmd5 = sr.ReadToEnd();
             }
@@ -89,6 +88,7 @@ namespace Update
                 if (files.Length < 2)
                 {
                     msgList.Add("无可更新文件！\r\n");
+                    return;
                 }
              
 
@@ -121,7 +121,6 @@ namespace Update
                                 //已经退出，不然无法替换
                                 Process.Start(System.Windows.Forms.Application.StartupPath + "\\misalia.exe");
                                 System.Windows.Forms.Application.Exit();
-                                Thread.CurrentThread.Abort();
                                 return;
                             }
                         }
@@ -129,7 +128,7 @@ namespace Update
                 }
 
                 msgList.Add("正在检测系统运行状态...\r\n");
-                Process[] procs = System.Diagnostics.Process.GetProcessesByName("电子发票开具系统");
+                Process[] procs = System.Diagnostics.Process.GetProcessesByName("misalia");
                 foreach (Process proc in procs)
                 {
                     System.Windows.Forms.Application.DoEvents();
@@ -144,8 +143,8 @@ namespace Update
                 foreach (string tmp_file in Directory.GetFiles(v_tempdir))
                 {
                     System.Windows.Forms.Application.DoEvents();
-                    File.Delete(v_workpath + tmp_file.Substring(tmp_file.LastIndexOf("\\")));
-                    File.Move(tmp_file, v_workpath + tmp_file.Substring(tmp_file.LastIndexOf("\\")));
+                    File.Delete(v_workpath + Path.GetFileName(tmp_file));
+                    File.Move(tmp_file, v_workpath + Path.GetFileName(tmp_file));
                 }
 
                 //更新本地系统配置文件版本信息
@@ -182,7 +181,6 @@ namespace Update
                 Interaction.MsgBox("更新完成，即将启动主程序...", MsgBoxStyle.OkOnly, "提示");
                 Process.Start(System.Windows.Forms.Application.StartupPath + "\\misalia.exe");
                 System.Windows.Forms.Application.Exit();
-                Thread.CurrentThread.Abort();
             }
             
         }

@@ -1,5 +1,5 @@
 /*
- * Menu command that does nothing when run; it is enabled only when the tax card is in normal mode
+ * Menu command that opens the report status window when run; it is enabled only when the tax card is in normal mode
  * and QYLX.ISTDQY is false.
  */
 using System.Runtime.CompilerServices;
@@ -14,6 +14,7 @@ public class MenuControl : AbstractCommand
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	protected override void RunCommand()
 	{
+		ShowForm<ReportStatusForm>(PzxzConst.FP_CBPZ);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -33,8 +33,8 @@ namespace Alritec.Fwkp.Yccb
             string sLastGetSuccessDate = m_Tax.TaxClock.ToString("yyyy-MM-dd");
 
             // When CheckStatus fails, nothing is reported or saved, but the exit reminder is still
-            // subscribed; each run of the command adds one more handler to the event, and every
-            // added handler runs at exit.
+            // subscribed; the handler is taken off before it is added, so it runs once at exit
+            // however often the command ran.
             if (rb.CheckStatus() == true)
             {
                 //增票抄报
@@ -91,6 +91,7 @@ namespace Alritec.Fwkp.Yccb
                 }
             }
             //退出系统前进行抄报情况提示
+            FormMain.ExecuteBeforeExitEvent -= new FormMain.ExecuteBeforeExitDelegate(YCCBByAutoInfo);
             FormMain.ExecuteBeforeExitEvent += new FormMain.ExecuteBeforeExitDelegate(YCCBByAutoInfo);
         }
 
@@ -160,34 +161,34 @@ namespace Alritec.Fwkp.Yccb
                 int ZHZPCSDate = Convert.ToInt32(dtZPLastCSDate.ToString("yyyyMMdd"));
                 int JDCINVCSDate = Convert.ToInt32(dtJDCLastCSDate.ToString("yyyyMMdd"));
                 int HYCSDate = Convert.ToInt32(dtHYLastCSDate.ToString("yyyyMMdd"));
-                // Each pair keeps the smaller value, but a side equal to 101 counts as absent:
-                // with ZHZPCSDate 101 and a larger JDCINVCSDate, MinDate becomes JDCINVCSDate;
-                // with JDCINVCSDate 101 and MinDate at or above it, MinDate stays.
+                // Each pair keeps the smaller value, but a side equal to 10101 (an unset date) counts
+                // as absent: with ZHZPCSDate 10101 and a larger JDCINVCSDate, MinDate becomes
+                // JDCINVCSDate; with JDCINVCSDate 10101 and MinDate at or above it, MinDate stays.
                 int MinDate = ZHZPCSDate;
                 if (MinDate < JDCINVCSDate)
                 {
-                    if (MinDate == 101)
+                    if (MinDate == 10101)
                     {
                         MinDate = JDCINVCSDate;
                     }
                 }
                 else
                 {
-                    if (JDCINVCSDate != 101)
+                    if (JDCINVCSDate != 10101)
                     {
                         MinDate = JDCINVCSDate;
                     }
                 }
                 if (MinDate < HYCSDate)
                 {
-                    if (MinDate == 101)
+                    if (MinDate == 10101)
                     {
                         MinDate = HYCSDate;
                     }
                 }
                 else
                 {
-                    if (HYCSDate != 101)
+                    if (HYCSDate != 10101)
                     {
                         MinDate = HYCSDate;
                     }

@@ -104,9 +104,9 @@ namespace Alritec.Fwkp.Yccb
                     return;
                 }
 
-                // The message code also starts the failure text; each section below begins with a
+                // The failure text starts empty and is the message's argument; each section below begins with a
                 // line break, so every kind's text starts on its own line.
-                string CBFai = "INP-641106";
+                string CBFai = "";
                 if (m_Tax.QYLX.ISPTFP || m_Tax.QYLX.ISZYFP)
                 {
                     // The label depends on ISPTFPDZ and InvEleKindCode: with ISPTFPDZ and code 61
@@ -217,7 +217,7 @@ namespace Alritec.Fwkp.Yccb
                     {
                         if (m_Tax.QYLX.ISPTFPJSP)
                         {
-                            CBFai += "\r\n机动车销售统一发票(卷票) " + rb.dtJSPLastCSDate.ToString("yyyy-MM-dd") + " 未抄报;";
+                            CBFai += "\r\n增值税普通发票(卷票) " + rb.dtJSPLastCSDate.ToString("yyyy-MM-dd") + " 未抄报;";
                             CBFai += rb.CBJSPMESS;
                             CBFai += "\r\n";
                         }
@@ -226,7 +226,7 @@ namespace Alritec.Fwkp.Yccb
                     {
                         if (m_Tax.QYLX.ISPTFPJSP)
                         {
-                            CBFai += "\r\n机动车销售统一发票(卷票) " + rb.dtJSPLastCSDate.ToString("yyyy-MM-dd") + " 未报送成功;";
+                            CBFai += "\r\n增值税普通发票(卷票) " + rb.dtJSPLastCSDate.ToString("yyyy-MM-dd") + " 未报送成功;";
                             CBFai += rb.CBJSPMESS;
                             CBFai += "\r\n";
                         }

@@ -58,7 +58,7 @@ namespace Alritec.Fwkp.Yccb
                     //化石片区
                     if (remoteReport.ISHY)
                     {
-                        remoteReport.ProcessMsg("HY", "化石");
+                        remoteReport.ProcessMsg("HY", "货运");
                         if (remoteReport.ISQKHY)
                         {
                             PropertyUtil.SetValue(Alritec.Framework.MainForm.UpDown.AttributeName.HYQKDateName, remoteReport.dtHYLastCSDate.ToString("yyyyMMdd"));
@@ -352,7 +352,7 @@ namespace Alritec.Fwkp.Yccb
                 //化石
                 if (remoteReport.ISHY)
                 {
-                    remoteReport.ProcessMsg("HY", "化石");
+                    remoteReport.ProcessMsg("HY", "货运");
                     if (remoteReport.ISQKHY)
                     {
                         PropertyUtil.SetValue(Alritec.Framework.MainForm.UpDown.AttributeName.HYQKDateName, remoteReport.dtHYLastCSDate.ToString("yyyyMMdd"));

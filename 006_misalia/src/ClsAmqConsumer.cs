@@ -12,8 +12,6 @@ using System.Collections.Generic;
 using Apache.NMS;
 using Apache.NMS.ActiveMQ;
 using Apache.NMS.ActiveMQ.Commands;
-using Apache.NMS.ActiveMQ.Transport.Tcp;
-using Apache.NMS.Util;
 using log4net;
 using log4net.Config;
 using System.Collections;
@@ -53,7 +51,7 @@ namespace misalia
                 this.msgQueue = msgQueue;
                 // maxInactivityDuration=0 turns off the inactivity monitor, so an idle link is not
                 // dropped, and useAsyncSend=false keeps sends synchronous.
-                url = "activemq:tcp://" + ClsAddress.Bip + "@" + ClsAddress.Bport + "?wireFormat.maxInactivityDuration=0&jms.useAsyncSend=false";
+                url = "activemq:tcp://" + ClsAddress.Bip + ":" + ClsAddress.Bport + "?wireFormat.maxInactivityDuration=0&jms.useAsyncSend=false";
                 // With Sh "A" and StrKPRDM "B" this yields "A.B", and the producer replies on
                 // "A.B.return".
                 queueName = ClsTaxpayer.Sh + "." + ClsTaxpayer.StrKPRDM;

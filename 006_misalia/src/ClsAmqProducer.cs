@@ -8,8 +8,6 @@ using System;
 using Apache.NMS;
 using Apache.NMS.ActiveMQ;
 using Apache.NMS.ActiveMQ.Commands;
-using Apache.NMS.ActiveMQ.Transport.Tcp;
-using Apache.NMS.Util;
 using System.Runtime.CompilerServices;
 
 namespace misalia

@@ -33,5 +33,14 @@ namespace misalia
             // not when JSON is read.
             InitData();
         }
+
+        /// <summary>
+        /// 初始化报文头和控制信息
+        /// </summary>
+        private void InitData()
+        {
+            envelopInfo = new EnvelopInfo();
+            contentControl = new ContentControl();
+        }
     }
 }

@@ -150,10 +150,10 @@ namespace misalia
                 if (retObject != null)
                 {
                     //保存Envelop
-                    ClsPublic.Pub_Envelop = retObject.Envelop;
-                    code = retObject.代码;
-                    data = retObject.内容;
-                    message = retObject.消息;
+                    ClsPublic.Pub_Envelop = retObject.EnvelopInfo;
+                    code = retObject.PackageInfo.Code;
+                    data = retObject.PackageInfo.Data;
+                    message = retObject.PackageInfo.Message;
                     log.Info("验证码﹣响应" + code);
 
                     CheckResult(reData);

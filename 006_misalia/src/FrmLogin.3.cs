@@ -7,13 +7,9 @@ using log4net;
 using System.Net;
 using System.IO;
 using System.Security.Cryptography;
-using Msgs;
-using Msgs.Login;
-using Msgs.Msblog;
 using DevComponents.DotNetBar;
 using Apache.NMS;
 using Apache.NMS.ActiveMQ;
-using Msgs.Common.Mes;
 using System.Diagnostics;
 
 namespace misalia
@@ -68,10 +64,10 @@ namespace misalia
                 cProgress.Visible = true;
                 cProgress.IsRunning = true;
 
-                ClsPublic.Sh = txtSh.Text.Trim();
-                ClsPublic.Mm = txtMm.Text.Trim();
-                ClsPublic.Dm = txtDm.Text.Trim();
-                String loginJson = ClsPublic.GetReqJson();
+                ClsTaxpayer.Sh = txtSh.Text.Trim();
+                ClsTaxpayer.Pass = txtMm.Text.Trim();
+                ClsTaxpayer.StrKPRDM = txtDm.Text.Trim();
+                String loginJson = ClsPackage.BuildReqPara();
 
                 strFirstUrl = GetFirstUrl();
                 log.Info("readFirstUrl:" + strFirstUrl);
@@ -142,14 +138,14 @@ namespace misalia
             try
             {
                 GC.Collect();
-                int autoUpdate = Convert.ToInt32(ClsPublic.xmlAdaptor.GetXmlDoc("SecurityLogonUrl", "ThunderPhoenix").Trim());
+                int autoUpdate = Convert.ToInt32(ClsPublic.xmlAdaptor.GetElementValue("配置Pub_Address/SecurityLogonUrl", "ThunderPhoenix").Trim());
                 if (autoUpdate == 0)
                 {
                     return;
                 }
 
                 #region 调用Web Service做版本检查
-                String reqData = ClsPublic.GetReqJson();
+                String reqData = ClsPackage.BuildReqPara();
                 string reqUpdateUrl = GetUpdateUrl();
                 log.Info("reqUrl:" + reqUpdateUrl);
                 String updateReq = "data=" + reqData;
@@ -166,7 +162,7 @@ namespace misalia
                 #endregion
 
                 #region 文件列表下载
-                String newVersion = resPara.Body.data.version;
+                String newVersion = resPara.PackageInfo.Data.Dqbbh;
                 //版本库URL
                 string reqUrl = GetUpdateFileUrl();
                 log.Info("reqUrl:" + reqUrl);
@@ -174,12 +170,12 @@ namespace misalia
                 String fileRes = PostNet(reqUrl, updateReq);
                 log.Info("fileRes:" + fileRes);
                 ClsResFilePara fileResPara = FormatFileRes(fileRes);
-                List<ClsFileData> fileList = ((ClsFileResult)fileResPara.Body).Data;
+                List<ClsFileData> fileList = ((ClsFileResult)fileResPara.PackageInfo).Data;
                 //构建文件组
                 Dictionary<String, String> updateFileList = new Dictionary<String, String>();
                 for (int i = 0; i < fileList.Count; i++)
                 {
-                    updateFileList.Add(fileList[i].fileName, newVersion);
+                    updateFileList.Add(fileList[i].Gxwjmc, newVersion);
                 }
                 //构建文件
                 if (!BuildUpdateFile(newVersion, updateFileList))
@@ -196,7 +192,7 @@ namespace misalia
                 SysCloseWithUpdate();
                 #endregion
             }
-            catch (WebException e)
+            catch (Exception e)
             {
                 log.Error("工具箱升级失败: " + e.ToString());
             }
@@ -218,15 +214,15 @@ namespace misalia
                     log.Info("工具箱升级返回结果为空");
                     return false;
                 }
-                else if (resPara.Body.result != "00")
+                else if (resPara.PackageInfo.Code != "00")
                 {
                     return false;
                 }
-                else if (version == resPara.Body.data.version)
+                else if (version == resPara.PackageInfo.Data.Dqbbh)
                 {
                     return false;
                 }
-                else if (resPara.Body.data.isForce == "1")
+                else if (resPara.PackageInfo.Data.Qzsj_bz == "1")
                 {
                     return true;
                 }

@@ -29,15 +29,6 @@ namespace misalia
 {
     public partial class FrmLogin : Form
     {
-        /// <summary>
-        /// InitializeComponent builds the designer-defined controls, so any helper that touches a
-        /// control of this form needs it to have run first.
-        /// </summary>
-        public FrmLogin()
-        {
-            InitializeComponent();
-        }
-
         internal static bool ReturnTrue()
         {
             return true;
@@ -68,7 +59,7 @@ namespace misalia
         /// </summary>
         internal static void SetCertOrg(object value)
         {
-            ClsTaxpayer.CertOrg = value;
+            ClsTaxpayer.CertOrg = (string)value;
         }
 
         internal static object GetControlText(object control)
@@ -325,12 +316,12 @@ namespace misalia
 
         internal static void SetSh(object value)
         {
-            ClsTaxpayer.Sh = value;
+            ClsTaxpayer.Sh = (string)value;
         }
 
         internal static void SetPass(object value)
         {
-            ClsTaxpayer.Pass = value;
+            ClsTaxpayer.Pass = (string)value;
         }
 
         /// <summary>
@@ -344,7 +335,7 @@ namespace misalia
 
         internal static object ReadIniValue(object ini, object section, object key)
         {
-            return ((ClsIniUtil)ini).ReadValue((string)section, (string)key);
+            return ((ClsIniUtil)ini).IniReadValue((string)section, (string)key);
         }
 
         internal static bool IsChecked(object checkBox)
@@ -359,7 +350,7 @@ namespace misalia
 
         internal static void WriteIniValue(object ini, object section, object key, object value)
         {
-            ((ClsIniUtil)ini).WriteValue((string)section, (string)key, (string)value);
+            ((ClsIniUtil)ini).writeDictStr((string)section, (string)key, (string)value);
         }
 
         /// <summary>
@@ -408,17 +399,17 @@ namespace misalia
 
         internal static void SetStrYHZH(object value)
         {
-            ClsTaxpayer.StrYHZH = value;
+            ClsTaxpayer.StrYHZH = (string)value;
         }
 
         internal static void SetStrKPRDM(object value)
         {
-            ClsTaxpayer.StrKPRDM = value;
+            ClsTaxpayer.StrKPRDM = (string)value;
         }
 
         internal static void SetCapin(object value)
         {
-            ClsTaxpayer.Capin = value;
+            ClsTaxpayer.Capin = (string)value;
         }
 
         internal static object GetCapin()

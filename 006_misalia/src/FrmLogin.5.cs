@@ -503,16 +503,6 @@ namespace misalia
         }
 
         /// <summary>
-        /// The Windows Forms timer raises Tick on the UI thread, so Tick handlers can touch
-        /// controls directly; Enabled true starts it.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetTimerEnabled(object e, bool o)
-        {
-            ((System.Windows.Forms.Timer)e).Enabled = o;
-        }
-
-        /// <summary>
         /// The interval is in whole milliseconds and must be at least one, otherwise
         /// ArgumentOutOfRangeException is thrown.
         /// </summary>

@@ -21,7 +21,6 @@ using System.Security.Cryptography;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using DevComponents.DotNetBar.Controls;
-using DevComponents.DotNetBar.Schedule;
 using DevComponents.DotNetBar;
 using System.Runtime.ExceptionServices;
 using System.Security;
@@ -144,7 +143,7 @@ namespace misalia
             {
                 // If read returns null, Trim throws; the catch below logs it and InitField,
                 // GetXmlConfig and the caret move are all skipped.
-                ClsPublic.Pub_BeginningPhrase = ClsPublic.xmlAdaptor.read("LoginPara", "BeginningPhrase").Trim();
+                ClsPublic.Pub_BeginningPhrase = ClsPublic.xmlAdaptor.GetElementValue("配置Pub_Address/LoginPara", "BeginningPhrase").Trim();
                 InitField();
                 GetXmlConfig();
                 // A saved login name puts the caret in txtMm. With no saved name it goes to txtDm,
@@ -190,7 +189,7 @@ namespace misalia
                 // why the class carries ComVisible(true).
                 this.webBrowser1.ObjectForScripting = this;
                 WebControl webControl = new WebControl();
-                webControl.SetWebBrowser(this.webBrowser1);
+                webControl.SetWebBrowserPara(this.webBrowser1);
                 this.toolTip1.SetToolTip(this.picQx, ClsPublic.CPMSG0067);
                 this.toolTip1.SetToolTip(this.picDl, ClsPublic.CPMSG0066);
                 this.toolTip1.SetToolTip(this.picGnck, ClsPublic.CPMSG0064);
@@ -245,7 +244,7 @@ namespace misalia
         private string GetFirstUrl()
         {
             string url;
-            strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsPublic.Pub_IP + ":" + ClsPublic.Pub_Port;
+            strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsAddress.Zip + ":" + ClsAddress.Zport;
             url = (string)strMainUrl.Clone();
             return url;
         }
@@ -258,7 +257,7 @@ namespace misalia
         private string GetUpdateUrl()
         {
             string url;
-            strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsPublic.Pub_IP + ":" + ClsPublic.Pub_Port;
+            strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsAddress.Zip + ":" + ClsAddress.Zport;
             url = (string)strMainUrl.Clone();
             return url;
         }
@@ -271,7 +270,7 @@ namespace misalia
         private string GetUpdateFileUrl()
         {
             string url;
-            strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsPublic.Pub_IP + ":" + ClsPublic.Pub_Port;
+            strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsAddress.Zip + ":" + ClsAddress.Zport;
             url = (string)strMainUrl.Clone();
             return url;
         }
@@ -316,6 +315,7 @@ namespace misalia
                     log4net.LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType).Info(ClsPublic.CPMSG0071);
                     // Hide runs before Close so the window disappears before the form is disposed.
                     this.Hide();
+                    IsExitFlag = false;
                     this.Close();
                     GC.Collect();
                 }
@@ -428,21 +428,24 @@ namespace misalia
             {
                 // The path is built from Application.StartupPath, so the file is always in the
                 // Config folder beside the executable.
-                ClsIniUtil iniUtil = new ClsIniUtil(Application.StartupPath + "/Config/CacheData.ini");
-                // Both branches save the login name and BeginningPhrase. The checkbox only decides
-                // what goes under AUTOLOGIN: an empty string when checked, the Base64 form of
-                // "True" when unchecked.
+                ClsIniUtil iniUtil = new ClsIniUtil(Application.StartupPath + @"\config.ini");
+                // Both branches save the code and the unit code where GetXmlConfig reads them.
+                // The checkbox decides whether the password is kept, and what goes under
+                // AUTOLOGIN: an empty string when checked, the Base64 form of "True" when
+                // unchecked.
+                iniUtil.writeDictStr("登录配置", "记住密码", this.chkJzmm.Checked ? "是" : "否");
+                iniUtil.writeDictStr("登录配置", "密码", this.chkJzmm.Checked ? CommonHelper.Base64UtfStringEncode(this.txtMm.Text) : "");
                 if (this.chkJzmm.Checked)
                 {
-                    iniUtil.writeDictStr("LoginPara", "LoginName", this.txtDm.Text);
-                    iniUtil.writeDictStr("LoginPara", "BeginningPhrase", this.txtSh.Text);
+                    iniUtil.writeDictStr("登录配置", "URL", this.txtDm.Text);
+                    iniUtil.writeDictStr("登录配置", "单位代码", this.txtSh.Text);
                     XMLHelper.AddReg("AUTOLOGIN", "");
                 }
                 else
                 {
                     XMLHelper.AddReg("AUTOLOGIN", CommonHelper.Base64UtfStringEncode("True"));
-                    iniUtil.writeDictStr("LoginPara", "LoginName", this.txtDm.Text);
-                    iniUtil.writeDictStr("LoginPara", "BeginningPhrase", this.txtSh.Text);
+                    iniUtil.writeDictStr("登录配置", "URL", this.txtDm.Text);
+                    iniUtil.writeDictStr("登录配置", "单位代码", this.txtSh.Text);
                 }
             }
             catch (Exception ex)

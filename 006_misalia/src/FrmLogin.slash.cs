@@ -15,7 +15,6 @@ using Apache.NMS.ActiveMQ;
 
 namespace misalia
 {
-    [System.Runtime.InteropServices.ComVisible(true)]
     [System.Security.Permissions.PermissionSetAttribute(System.Security.Permissions.SecurityAction.Demand, Name = "FullTrust")]
 
     public partial class FrmLogin : System.Windows.Forms.Form
@@ -42,7 +41,7 @@ namespace misalia
         }
         private static bool RemoteCertificateValidate(object sender, object cert, object chain, SslPolicyErrors error)
         {
-            if (ClsPublic.Pub_Protocol == "Https")
+            if ((string)ClsPublic.Pub_Protocol == "Https")
             {
                 if (ClsPublic.Pub_Protocol_Flag == true) return true;
                 X509Store store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);

@@ -14,9 +14,9 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Text;
 using System.Diagnostics;
-using misalia.qzdlib.net;
 using log4net;
 using misalia.Card;
+using misalia.Util;
 using DevComponents.DotNetBar;
 using DevComponents.DotNetBar.Controls;
 using System.Threading;
@@ -115,28 +115,28 @@ namespace misalia
             {
                 Application.DoEvents();
 
-                // Nothing happens unless uploadInvStartFlag is set and the card type is "1" or
-                // "2". The request XML from UploadRequestInfo, built with an empty last argument,
-                // is passed to the chosen path.
+                // Nothing happens unless uploadInvStartFlag is set and the card type is "15" or
+                // "25". The request XML from BuildUploadInvReqXml, built with an empty last
+                // argument, is passed to the chosen path.
                 if (uploadInvStartFlag)
                 {
-                    if (ClsPublic.Global_Tax_Card.CardType == "1" || ClsPublic.Global_Tax_Card.CardType == "2")
+                    if (ClsPublic.Global_Tax_Card.Sblx == "15" || ClsPublic.Global_Tax_Card.Sblx == "25")
                     {
-                        strRet = TaxInterfaceService.UploadRequestInfo(ClsPublic.Global_Tax_Card.CompanyId, ClsPublic.Global_Tax_Card.TaxCode, ClsPublic.Global_Tax_Card.Nsrmm, ClsPublic.Global_Tax_Card.WebKey, ClsPublic.Global_Tax_Card.MachineNo, ClsPublic.Global_Tax_Card.UserId, "");
+                        strRet = ClsUploadUtil.BuildUploadInvReqXml(ClsPublic.Global_Tax_Card.Nsrsbh, ClsPublic.Global_Tax_Card.Sbbh, ClsPublic.Global_Tax_Card.Sbmm, ClsPublic.Global_Tax_Card.Zsmm, ClsPublic.Global_Tax_Card.SvrIp, ClsPublic.Global_Tax_Card.SvrPort, "");
 
                         // cardService is created from the card type seen on the first run and
-                        // reused on every later run, even if Global_Tax_Card.CardType changes
+                        // reused on every later run, even if Global_Tax_Card.Sblx changes
                         // afterwards.
                         if (cardService == null)
                         {
-                            cardService = TaxCardServiceFactory.Create(ClsPublic.Global_Tax_Card.CardType);
+                            cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.Sblx);
                         }
 
-                        if (ClsPublic.Global_Tax_Card.CardType == "1")
+                        if (ClsPublic.Global_Tax_Card.Sblx == "15")
                         {
                             AutoUploadAlritecInv(strRet);
                         }
-                        else if (ClsPublic.Global_Tax_Card.CardType == "2")
+                        else if (ClsPublic.Global_Tax_Card.Sblx == "25")
                         {
                             AutoUploadNisecInv(strRet);
                         }
@@ -170,7 +170,7 @@ namespace misalia
                         autoEvent.WaitOne();           //主线程等待订阅线程挂起
                     }
 
-                    strRet = cardService.UploadInvoice(ClsPublic.Global_Tax_Card.CompanyId, ClsPublic.Global_Tax_Card.TaxCode, ClsPublic.Global_Tax_Card.Nsrmm, ClsPublic.Global_Tax_Card.WebKey, ClsPublic.Global_Tax_Card.MachineNo, ClsPublic.Global_Tax_Card.UserId, xml);
+                    strRet = cardService.Fpsc(ClsPublic.Global_Tax_Card.Nsrsbh, ClsPublic.Global_Tax_Card.Sbbh, ClsPublic.Global_Tax_Card.Sbmm, ClsPublic.Global_Tax_Card.Zsmm, ClsPublic.Global_Tax_Card.SvrIp, ClsPublic.Global_Tax_Card.SvrPort, xml);
                     misalia.Card.Bean.ClsUploadResult pClsUploadResult = new Card.Bean.ClsUploadResult();
                     iRet = ClsResultParser.ParseUploadResult(strRet, pClsUploadResult);
 
@@ -182,9 +182,9 @@ namespace misalia
                         return;
                     }
 
-                    log.Info("数据上传服务器，RetCode=" + pClsUploadResult.RetCode + "，上传状态：" + pClsUploadResult.Content);
+                    log.Info("数据上传服务器，RetCode=" + pClsUploadResult.ReturnCode + "，上传状态：" + pClsUploadResult.Content);
 
-                    if (pClsUploadResult.RetCode != "0000" || pClsUploadResult.Data == "2")
+                    if (pClsUploadResult.ReturnCode != "0000" || pClsUploadResult.Zs == "2")
                     {
                         log.Info("数据上传服务器返回");
                         return;
@@ -195,7 +195,7 @@ namespace misalia
                     {
                         // Content is Base64, and the decoded bytes become the text parsed as the
                         // upload list. Any decode failure ends the run.
-                        strRet = Encoding.GetEncoding("InterfaceLog/").GetString(Convert.FromBase64String(pClsUploadResult.Content));
+                        strRet = Encoding.GetEncoding("GBK").GetString(Convert.FromBase64String(pClsUploadResult.Content));
                     }
                     catch (Exception)
                     {
@@ -206,7 +206,7 @@ namespace misalia
                     //解析数据
                     misalia.Card.Bean.ClsAlritecUpload pClsAlritecUpload = new Card.Bean.ClsAlritecUpload();
                     iRet = ClsResultParser.ParseAlritecUpload(strRet, pClsAlritecUpload);
-                    if (iRet != 0 || pClsAlritecUpload.RetCode != "0000")
+                    if (iRet != 0 || pClsAlritecUpload.Code != "0000")
                     {
                         log.Info("解析发票数据失败, ");
                         return;
@@ -220,27 +220,27 @@ namespace misalia
                         // retry.
                         string invStr = pClsAlritecUpload.Data.Succ[index];
 
-                        splitOutputStr = TaxInterfaceService.QueryRequestInfo(ClsPublic.Global_Tax_Card.CompanyId, ClsPublic.Global_Tax_Card.TaxCode, ClsPublic.Global_Tax_Card.Nsrmm, ClsPublic.Global_Tax_Card.WebKey, ClsPublic.Global_Tax_Card.MachineNo, ClsPublic.Global_Tax_Card.UserId);
+                        splitOutputStr = ClsUploadUtil.BuildGetUploadResultReqXml(ClsPublic.Global_Tax_Card.Nsrsbh, ClsPublic.Global_Tax_Card.Sbbh, ClsPublic.Global_Tax_Card.Sbmm, ClsPublic.Global_Tax_Card.Zsmm, ClsPublic.Global_Tax_Card.SvrIp, ClsPublic.Global_Tax_Card.SvrPort);
 
                         if (IsNeedSuspend)
                         {
                             autoEvent.WaitOne();           //主线程等待订阅线程挂起
                         }
 
-                        strRet = cardService.QueryInvoice(ClsPublic.Global_Tax_Card.CompanyId, ClsPublic.Global_Tax_Card.TaxCode, ClsPublic.Global_Tax_Card.Nsrmm, ClsPublic.Global_Tax_Card.WebKey, ClsPublic.Global_Tax_Card.MachineNo, ClsPublic.Global_Tax_Card.UserId, splitOutputStr);
+                        strRet = cardService.Fpscjg(ClsPublic.Global_Tax_Card.Nsrsbh, ClsPublic.Global_Tax_Card.Sbbh, ClsPublic.Global_Tax_Card.Sbmm, ClsPublic.Global_Tax_Card.Zsmm, ClsPublic.Global_Tax_Card.SvrIp, ClsPublic.Global_Tax_Card.SvrPort, splitOutputStr);
                         pClsUploadResult = new Card.Bean.ClsUploadResult();
-                        iRet = ClsResultParser.ParseQueryResult(strRet, pClsUploadResult);
+                        iRet = ClsResultParser.ParseUploadResult(strRet, pClsUploadResult);
                         if (iRet == 0)
                         {
-                            log.Info("数据上传服务器，RetCode=" + pClsUploadResult.RetCode + "，上传状态：" + pClsUploadResult.Content);
+                            log.Info("数据上传服务器，RetCode=" + pClsUploadResult.ReturnCode + "，上传状态：" + pClsUploadResult.Content);
                         }
 
-                        if (iRet == 0 && pClsUploadResult.RetCode == "0000")
+                        if (iRet == 0 && pClsUploadResult.ReturnCode == "0000")
                         {
                             //解析数据
                             try
                             {
-                                strRet = Encoding.GetEncoding("InterfaceLog/").GetString(Convert.FromBase64String(pClsUploadResult.Content));
+                                strRet = Encoding.GetEncoding("GBK").GetString(Convert.FromBase64String(pClsUploadResult.Content));
                             }
                             catch (Exception)
                             {
@@ -323,7 +323,7 @@ namespace misalia
                                 autoEvent.WaitOne();           //主线程等待订阅线程挂起
                             }
 
-                            invStr = cardService.UploadInvoice(ClsPublic.Global_Tax_Card.CompanyId, ClsPublic.Global_Tax_Card.TaxCode, ClsPublic.Global_Tax_Card.Nsrmm, ClsPublic.Global_Tax_Card.WebKey, ClsPublic.Global_Tax_Card.MachineNo, ClsPublic.Global_Tax_Card.UserId, xml);
+                            invStr = cardService.Fpsc(ClsPublic.Global_Tax_Card.Nsrsbh, ClsPublic.Global_Tax_Card.Sbbh, ClsPublic.Global_Tax_Card.Sbmm, ClsPublic.Global_Tax_Card.Zsmm, ClsPublic.Global_Tax_Card.SvrIp, ClsPublic.Global_Tax_Card.SvrPort, xml);
                             log.Info("上传发票数据返回：" + invStr);
 
                             pClsUploadResult = new Card.Bean.ClsUploadResult();
@@ -336,7 +336,7 @@ namespace misalia
 
                             // RetCode "0000" with Data "2" ends the run without querying or
                             // submitting.
-                            if (pClsUploadResult.RetCode == "0000" && pClsUploadResult.Data == "2")
+                            if (pClsUploadResult.ReturnCode == "0000" && pClsUploadResult.Zs == "2")
                             {
                                 return;
                             }
@@ -344,7 +344,7 @@ namespace misalia
                             // A reply other than "0000" waits 15 s and uploads again without
                             // raising tryNum. This retry only ends on success, a parse failure,
                             // Data "2", or a stop request seen by Delay.
-                            if (pClsUploadResult.RetCode != "0000")
+                            if (pClsUploadResult.ReturnCode != "0000")
                             {
                                 if (-1 == Delay())
                                 {
@@ -355,22 +355,22 @@ namespace misalia
 
                             // Data from the upload is kept as the payload for SubmitData and for
                             // the length test after the pass.
-                            splitOutputStr = pClsUploadResult.Data;
-                            queryStr = TaxInterfaceService.QueryRequestInfo(ClsPublic.Global_Tax_Card.CompanyId, ClsPublic.Global_Tax_Card.TaxCode, ClsPublic.Global_Tax_Card.Nsrmm, ClsPublic.Global_Tax_Card.WebKey, ClsPublic.Global_Tax_Card.MachineNo, ClsPublic.Global_Tax_Card.UserId);
+                            splitOutputStr = pClsUploadResult.Zs;
+                            queryStr = ClsUploadUtil.BuildGetUploadResultReqXml(ClsPublic.Global_Tax_Card.Nsrsbh, ClsPublic.Global_Tax_Card.Sbbh, ClsPublic.Global_Tax_Card.Sbmm, ClsPublic.Global_Tax_Card.Zsmm, ClsPublic.Global_Tax_Card.SvrIp, ClsPublic.Global_Tax_Card.SvrPort);
 
                             if (IsNeedSuspend)
                             {
                                 autoEvent.WaitOne();           //主线程等待订阅线程挂起
                             }
 
-                            invStr = cardService.QueryInvoice(ClsPublic.Global_Tax_Card.CompanyId, ClsPublic.Global_Tax_Card.TaxCode, ClsPublic.Global_Tax_Card.Nsrmm, ClsPublic.Global_Tax_Card.WebKey, ClsPublic.Global_Tax_Card.MachineNo, ClsPublic.Global_Tax_Card.UserId, queryStr);
+                            invStr = cardService.Fpscjg(ClsPublic.Global_Tax_Card.Nsrsbh, ClsPublic.Global_Tax_Card.Sbbh, ClsPublic.Global_Tax_Card.Sbmm, ClsPublic.Global_Tax_Card.Zsmm, ClsPublic.Global_Tax_Card.SvrIp, ClsPublic.Global_Tax_Card.SvrPort, queryStr);
                             log.Info("查询发票数据返回：" + invStr);
 
                             pClsUploadResult = new Card.Bean.ClsUploadResult();
-                            ret = ClsResultParser.ParseQueryResult(invStr, pClsUploadResult);
+                            ret = ClsResultParser.ParseUploadResult(invStr, pClsUploadResult);
                             // A failed query waits 15 s, counts toward tryNum and restarts with a
                             // fresh upload, so three failed queries end the pass.
-                            if (ret != 0 || pClsUploadResult.RetCode != "0000")
+                            if (ret != 0 || pClsUploadResult.ReturnCode != "0000")
                             {
                                 if (-1 == Delay())
                                 {
@@ -381,7 +381,7 @@ namespace misalia
                             }
                         }
 
-                        if (ret == 0 && pClsUploadResult.RetCode == "0000")
+                        if (ret == 0 && pClsUploadResult.ReturnCode == "0000")
                         {
                             // tryNum is reused here for up to three submit attempts, 15 s apart.
                             // If all three fail it is left at 3, so any later outer pass skips the

@@ -19,6 +19,7 @@ namespace misalia
     using log4net;
     using misalia.Card.Bean;
     using misalia.Card;
+    using misalia.Util;
 
     public partial class FrmMain : Form
     {
@@ -35,22 +36,22 @@ namespace misalia
                 // no separators. fpzs goes into the URL but not into the signed string, so the
                 // receiver must rebuild this exact order to check the sign.
                 StringBuilder bankStr = new StringBuilder();
-                bankStr.Append(ClsPublic.Global_Tax_Card.TaxNum);
-                bankStr.Append(ClsPublic.Global_Tax_Card.CardNum);
-                bankStr.Append(ClsPublic.Global_Tax_Card.CardType);
+                bankStr.Append(ClsPublic.Global_Tax_Card.Nsrsbh);
+                bankStr.Append(ClsPublic.Global_Tax_Card.Sbbh);
+                bankStr.Append(ClsPublic.Global_Tax_Card.Sblx);
                 bankStr.Append(slxlh);
                 bankStr.Append(fpxx);
-                string sign = CreateSign("SIGN_KEY_PLACEHOLDER", "SIGN_SECRET_PLACEHOLDER", bankStr.ToString(), "SIGN_SALT_PLACEHOLDER");
+                string sign = SignUtil.Sign("SIGN_KEY_PLACEHOLDER", "SIGN_SECRET_PLACEHOLDER", bankStr.ToString(), "SIGN_SALT_PLACEHOLDER");
                 StringBuilder urlStr = new StringBuilder();
                 // Values are appended as they are, so the query carries the same fields that were
                 // signed, plus fpzsbh and the sign itself.
                 urlStr.Append(strMainUrl);
-                urlStr.Append("?orgCode=");
-                urlStr.Append(ClsPublic.Global_Tax_Card.TaxNum);
+                urlStr.Append("&orgCode=");
+                urlStr.Append(ClsPublic.Global_Tax_Card.Nsrsbh);
                 urlStr.Append("&payCode=");
-                urlStr.Append(ClsPublic.Global_Tax_Card.CardNum);
+                urlStr.Append(ClsPublic.Global_Tax_Card.Sbbh);
                 urlStr.Append("&bankCode=");
-                urlStr.Append(ClsPublic.Global_Tax_Card.CardType);
+                urlStr.Append(ClsPublic.Global_Tax_Card.Sblx);
                 urlStr.Append("&slxlh=");
                 urlStr.Append(slxlh);
                 urlStr.Append("&data=");
@@ -60,7 +61,7 @@ namespace misalia
                 urlStr.Append("&sign=");
                 urlStr.Append(sign);
 
-                string res = Request(urlStr.ToString(), "");
+                string res = HttpUtil.HttpPost(urlStr.ToString(), "");
                 // An empty reply counts as failure before any parsing is tried.
                 if (isNull(res))
                 {
@@ -71,7 +72,7 @@ namespace misalia
                 // check is skipped and the method still returns 0.
                 try
                 {
-                    result = (ClsResult)JsonToBean(res);
+                    result = ClsJsonTools.JsonToClsResult(res);
                 }
                 catch (Exception)
                 {
@@ -79,7 +80,7 @@ namespace misalia
                 }
                 if (result != null)
                 {
-                    string status = getStatusCode(result);
+                    string status = result.Code;
                     log.Info("上报状态：" + status);
                     // Only the exact status "0000" is treated as accepted; any other status
                     // returns -1.
@@ -92,7 +93,7 @@ namespace misalia
             }
             catch (Exception e)
             {
-                log.Error("上传失败：" + getStackTraceString(e));
+                log.Error("上传失败：" + ClsPublic.FormatException(e));
                 return (-1);
             }
         }
@@ -144,71 +145,71 @@ namespace misalia
                 // nsrmc, zcm, svrIp and svrPort may be empty.
                 if (isNull(nsrsbh))
                 {
-                    return ReturnResult("failure", "纳税人识别号为空");
+                    return ClsResultUtil.BuildInitTaxCardFailureXml("failure", "纳税人识别号为空");
                 }
                 else if (isNull(sbbh))
                 {
-                    return ReturnResult("failure", "设备编号为空");
+                    return ClsResultUtil.BuildInitTaxCardFailureXml("failure", "设备编号为空");
                 }
                 else if (isNull(sblx))
                 {
-                    return ReturnResult("failure", "税控盘类型为空");
+                    return ClsResultUtil.BuildInitTaxCardFailureXml("failure", "税控盘类型为空");
                 }
                 else if (isNull(sbmm))
                 {
-                    return ReturnResult("failure", "报税盘密码为空");
+                    return ClsResultUtil.BuildInitTaxCardFailureXml("failure", "报税盘密码为空");
                 }
                 else if (isNull(zsmm))
                 {
-                    return ReturnResult("failure", "UKEY口令为空");
+                    return ClsResultUtil.BuildInitTaxCardFailureXml("failure", "UKEY口令为空");
                 }
 
                 // These fields are written to the shared card before the device is touched, so
                 // they stay set even if unlocking or initialising fails later.
-                ClsPublic.Global_Tax_Card.TaxNum = nsrsbh;
-                ClsPublic.Global_Tax_Card.CompanyName = nsrmc;
-                ClsPublic.Global_Tax_Card.CardNum = sbbh;
-                ClsPublic.Global_Tax_Card.CardType = sblx;
-                ClsPublic.Global_Tax_Card.CardPwd = sbmm;
-                ClsPublic.Global_Tax_Card.SjzfPwd = zsmm;
-                ClsPublic.Global_Tax_Card.RegCode = zcm;
-                ClsPublic.Global_Tax_Card.CendIP = svrIp;
-                ClsPublic.Global_Tax_Card.CendPort = svrPort;
+                ClsPublic.Global_Tax_Card.Nsrsbh = nsrsbh;
+                ClsPublic.Global_Tax_Card.Nsrmc = nsrmc;
+                ClsPublic.Global_Tax_Card.Sbbh = sbbh;
+                ClsPublic.Global_Tax_Card.Sblx = sblx;
+                ClsPublic.Global_Tax_Card.Sbmm = sbmm;
+                ClsPublic.Global_Tax_Card.Zsmm = zsmm;
+                ClsPublic.Global_Tax_Card.Zcm = zcm;
+                ClsPublic.Global_Tax_Card.SvrIp = svrIp;
+                ClsPublic.Global_Tax_Card.SvrPort = svrPort;
 
                 // The service is built once, from the card type seen on the first call, and then
                 // kept. A later call with a different sblx reuses the existing service.
                 if (cardService == null)
                 {
-                    cardService = GetTaxCardService(ClsPublic.Global_Tax_Card.CardType);
+                    cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.Sblx);
                 }
                 suc = -1;
 
-                // Only the "UKEY" type is unlocked first, with a parameter built from zcm. The
+                // Only the UKEY type ("25") is unlocked first, with a parameter built from zcm. The
                 // unlock counts as failed unless the reply parses and its code is "0000".
-                if (ClsPublic.Global_Tax_Card.CardType.Equals("UKEY"))
+                if (ClsPublic.Global_Tax_Card.Sblx.Equals("25"))
                 {
-                    param = GetUnlockParam(ClsPublic.Global_Tax_Card.RegCode);
-                    rst = cardService.UnlockCard(param);
+                    param = ClsReqBuildUtil.BuildImportLicenceXml(ClsPublic.Global_Tax_Card.Zcm);
+                    rst = cardService.Aqmdr(param);
                     baseResult = new ClsBaseResult();
-                    suc = ParseResult(rst, baseResult);
-                    if (suc != 0 || !baseResult.Code.Equals("0000"))
+                    suc = ClsResultParser.ParseUploadResult(rst, baseResult);
+                    if (suc != 0 || !baseResult.ReturnCode.Equals("0000"))
                     {
-                        return ReturnResult("failure", "UKEY解锁失败");
+                        return ClsResultUtil.BuildInitTaxCardFailureXml("failure", "UKEY解锁失败");
                     }
                 }
 
-                rst = cardService.InitTaxCard(nsrsbh, sbbh, sbmm, zsmm, "");
+                rst = cardService.Sbztcx(nsrsbh, sbbh, sbmm, zsmm, "");
                 statusResult = new ClsStatusResult();
-                suc = ParseResult(rst, statusResult);
+                suc = ClsResultParser.ParseUploadResult(rst, statusResult);
                 if (suc != 0)
                 {
-                    return ReturnResult("failure", "初始化失败 参数Json串为空");
+                    return ClsResultUtil.BuildInitTaxCardFailureXml("failure", "初始化失败 参数Json串为空");
                 }
                 // A code that is not numeric makes Convert.ToInt32 throw. That lands in the catch
                 // block, and the method returns the empty rst.
-                if (Convert.ToInt32(statusResult.Code) != 0)
+                if (Convert.ToInt32(statusResult.ReturnCode) != 0)
                 {
-                    return ReturnResult("failure", "调用税控器接口初始化失败");
+                    return ClsResultUtil.BuildInitTaxCardFailureXml("failure", "调用税控器接口初始化失败");
                 }
 
                 // The flag keeps one upload thread across repeated initialisations. Nothing here
@@ -221,13 +222,13 @@ namespace misalia
                     uploadInvThread.Start();
                 }
                 // On success the caller gets this query result, not a success/failure pair from
-                // ReturnResult.
+                // ClsResultUtil.
                 rst = QueryIssueResult();
                 log.Info("初始化结果：" + rst);
             }
             catch (Exception e)
             {
-                log.Error("初始化失败：" + getStackTraceString(e));
+                log.Error("初始化失败：" + ClsPublic.FormatException(e));
             }
             return rst;
         }
@@ -245,21 +246,21 @@ namespace misalia
             log.Debug("【查询发票明细】发票代码:" + fpdm + "-发票号码:" + fphm);
             if (isNull(fpdm))
             {
-                return ReturnResult("failure", "发票代码为空");
+                return ClsResultUtil.BuildQueryInvDetailFailureXml("failure", "发票代码为空");
             }
             else if (isNull(fphm))
             {
-                return ReturnResult("failure", "发票号码为空");
+                return ClsResultUtil.BuildQueryInvDetailFailureXml("failure", "发票号码为空");
             }
             // This is the same lazy creation as in InitTaxCard. Without a prior InitTaxCard, the
             // card type is whatever the shared card already holds.
             if (cardService == null)
             {
-                cardService = GetTaxCardService(ClsPublic.Global_Tax_Card.CardType);
+                cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.Sblx);
             }
             // The device reply is returned unchanged. With no try block here, any exception from
             // the service reaches the caller.
-            rsp = cardService.GetInvInfo(ClsPublic.Global_Tax_Card.TaxNum, ClsPublic.Global_Tax_Card.CardNum, ClsPublic.Global_Tax_Card.CardPwd, ClsPublic.Global_Tax_Card.SjzfPwd, fpdm, fphm);
+            rsp = cardService.Fpcx(ClsPublic.Global_Tax_Card.Nsrsbh, ClsPublic.Global_Tax_Card.Sbbh, ClsPublic.Global_Tax_Card.Sbmm, ClsPublic.Global_Tax_Card.Zsmm, fpdm, fphm);
             log.Debug("【查询发票明细】依据主键查发票明细结果串==" + rsp);
             return rsp;
         }

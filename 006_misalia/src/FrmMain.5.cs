@@ -12,15 +12,12 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
 using System.Xml;
-using DevComponents.DotNetBar.Rendering;
-using DevComponents.DotNetBar.Metro;
 using DevComponents.DotNetBar;
 using System.Security.Cryptography;
 using System.Runtime.CompilerServices;
 using System.Security.Permissions;
 using misalia.Card;
 using misalia.Card.Bean;
-using misalia.Factory;
 using misalia.Util;
 using Apache.NMS;
 using Apache.NMS.ActiveMQ;
@@ -45,39 +42,39 @@ namespace misalia
                 log.Info("十五）红字信息表申请单开具 传入的参数:" + xmlIn);
 
                 ClsInvoice clsInvoice;
-                // The injection screen runs only when the configured card TYPE is HANGXIN, so
+                // The injection screen runs only when the configured card type is "15", so
                 // other card types go straight to parsing.
-                if (ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.TYPE) == ConstData.TaxCardType.HANGXIN
+                if (ClsPublic.Global_Tax_Card.Sblx == "15"
                     && !ClsReqParseUtil.AntiXpathInjection(xmlIn))
                 {
                     // Unlike BuyInvoice and UploadInvoice, which return bare returncode and
                     // returnmsg fragments, this method builds its error replies with GetReturnXml
                     // and the card's company code.
-                    return ClsPublic.GetReturnXml(ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.COMPANY_CODE), "", "-1", "请求参数有误，疑似请求注入攻击!");
+                    return ClsResultUtil.BuildMakeInvFailureXml(ClsPublic.Global_Tax_Card.Nsrsbh, "", "-1", "请求参数有误，疑似请求注入攻击!");
                 }
 
                 clsInvoice = new ClsInvoice();
                 // A nonzero result from the parser means the XML was not a usable invoice request,
-                // and the out value replaces the instance created above.
-                int nRes = ClsReqParseUtil.bParseSellInvoice(xmlIn, out clsInvoice);
+                // and the parser fills the instance created above.
+                int nRes = ClsReqParseUtil.ParseMakeInvReqXml(xmlIn, clsInvoice);
                 if (nRes != 0)
                 {
-                    return ClsPublic.GetReturnXml(ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.COMPANY_CODE), "", "-1", "请求报文有误!");
+                    return ClsResultUtil.BuildMakeInvFailureXml(ClsPublic.Global_Tax_Card.Nsrsbh, "", "-1", "请求报文有误!");
                 }
 
-                // CheckInvoiceReq signals success with kpjg_dm "0000", and any other code is
-                // passed back to the caller together with its kpjg_mc text.
-                ClsBaseResult checkResult = CheckInvoiceReq(clsInvoice, "MakeRedInv");
-                if (checkResult.kpjg_dm != "0000")
+                // CheckInvoiceReq signals success with ReturnCode "0000", and any other code is
+                // passed back to the caller together with its ReturnMsg text.
+                ClsBaseResult checkResult = CheckInvoiceReq(clsInvoice, ClsConst.TaxConstants.RED_MARK);
+                if (checkResult.ReturnCode != "0000")
                 {
-                    return ClsPublic.GetReturnXml(ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.COMPANY_CODE), "", checkResult.kpjg_dm, checkResult.kpjg_mc);
+                    return ClsResultUtil.BuildMakeInvFailureXml(ClsPublic.Global_Tax_Card.Nsrsbh, "", checkResult.ReturnCode, checkResult.ReturnMsg);
                 }
 
                 // The service is created only while the field is still null, so a later change to
                 // the card TYPE has no effect on the instance already built.
                 if (cardService == null)
                 {
-                    cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.TYPE));
+                    cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.Sblx);
                 }
 
                 // The flag is true only while the device call runs, and it is cleared before
@@ -86,12 +83,12 @@ namespace misalia
 
                 // The service receives the untouched request XML, with the request serial number
                 // from the parsed invoice as a separate argument.
-                returnXml = (string)cardService.MakeRedInv(
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SWJG_DM),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.COMPANY_CODE),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.PASSWORD),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SERVER_URL),
-                    clsInvoice.getFpqqlsh(),
+                returnXml = (string)cardService.Fphc(
+                    ClsPublic.Global_Tax_Card.Nsrsbh,
+                    ClsPublic.Global_Tax_Card.Sbbh,
+                    ClsPublic.Global_Tax_Card.Sbmm,
+                    ClsPublic.Global_Tax_Card.Zsmm,
+                    clsInvoice.Fpqqlsh,
                     xmlIn
                     );
 
@@ -103,7 +100,9 @@ namespace misalia
             }
             catch (Exception ex)
             {
-                log.Error("上传发票返回:" + ClsPublic.GetErrorMsg(ex));
+                log.Error("上传发票返回:" + ClsPublic.FormatException(ex));
+                IsNeedSuspend = false;
+                autoEvent.Set();
             }
 
             return returnXml;
@@ -119,16 +118,16 @@ namespace misalia
 
                 if (cardService == null)
                 {
-                    cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.TYPE));
+                    cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.Sblx);
                 }
 
                 // The status query takes no request input and passes an empty string as its final
                 // argument.
-                returnXml = (string)cardService.GetDevStatus(
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SWJG_DM),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.COMPANY_CODE),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.PASSWORD),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SERVER_URL),
+                returnXml = (string)cardService.Sbztcx(
+                    ClsPublic.Global_Tax_Card.Nsrsbh,
+                    ClsPublic.Global_Tax_Card.Sbbh,
+                    ClsPublic.Global_Tax_Card.Sbmm,
+                    ClsPublic.Global_Tax_Card.Zsmm,
                     ""
                     );
 
@@ -136,7 +135,7 @@ namespace misalia
             }
             catch (Exception ex)
             {
-                log.Error("上传发票返回:" + ClsPublic.GetErrorMsg(ex));
+                log.Error("上传发票返回:" + ClsPublic.FormatException(ex));
             }
 
             return returnXml;
@@ -152,15 +151,15 @@ namespace misalia
 
                 if (cardService == null)
                 {
-                    cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.TYPE));
+                    cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.Sblx);
                 }
 
                 // xmlIn is not forwarded, and the service receives an empty string in its place.
-                returnXml = (string)cardService.QueryVolume(
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SWJG_DM),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.COMPANY_CODE),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.PASSWORD),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SERVER_URL),
+                returnXml = (string)cardService.Fpkccx(
+                    ClsPublic.Global_Tax_Card.Nsrsbh,
+                    ClsPublic.Global_Tax_Card.Sbbh,
+                    ClsPublic.Global_Tax_Card.Sbmm,
+                    ClsPublic.Global_Tax_Card.Zsmm,
                     ""
                     );
 
@@ -169,7 +168,7 @@ namespace misalia
             }
             catch (Exception ex)
             {
-                log.Error("上传发票返回:" + ClsPublic.GetErrorMsg(ex));
+                log.Error("上传发票返回:" + ClsPublic.FormatException(ex));
             }
 
             return returnXml;
@@ -186,8 +185,8 @@ namespace misalia
             {
                 log.Info("四）发票购领 传入的参数:" + xmlIn);
 
-                // This screen also applies only to the HANGXIN card type.
-                if (ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.TYPE) == ConstData.TaxCardType.HANGXIN
+                // This screen also applies only to card type "15".
+                if (ClsPublic.Global_Tax_Card.Sblx == "15"
                     && !ClsReqParseUtil.AntiXpathInjection(xmlIn))
                 {
                     return "<returncode>-1</returncode><returnmsg>请求参数有误，疑似请求注入攻击!</returnmsg>";
@@ -211,7 +210,7 @@ namespace misalia
                 for (i = 0; i < lsVol.Count; i++)
                 {
                     Vol = lsVol[i];
-                    bret = ClsReqParseUtil.CheckBuyVolume(Vol.getSqfs(), Vol.getSqslwj(), Vol.getJbr_name(), Vol.getLxdh());
+                    bret = ClsReqParseUtil.CheckBuyVolume(Vol.Fpdm, Vol.Fphmq, Vol.Fphmz, Vol.Fpsl);
                     if (!bret)
                     {
                         return "<returncode>-1</returncode><returnmsg>(发票网盘的请求报文中有误，请重新核对后再发起请求)!</returnmsg>";
@@ -220,25 +219,25 @@ namespace misalia
 
                 if (cardService == null)
                 {
-                    cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.TYPE));
+                    cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.Sblx);
                 }
 
                 // The service receives the original xmlIn rather than the parsed list, along with
-                // the card's certificate path and panel-upload setting.
-                returnXml = (string)cardService.BuyInvoice(
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SWJG_DM),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.COMPANY_CODE),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.PASSWORD),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SERVER_URL),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.CODEPATHKEY),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.NEEDPLATECOM),
+                // the card's server IP and port.
+                returnXml = (string)cardService.Wlgp(
+                    ClsPublic.Global_Tax_Card.Nsrsbh,
+                    ClsPublic.Global_Tax_Card.Sbbh,
+                    ClsPublic.Global_Tax_Card.Sbmm,
+                    ClsPublic.Global_Tax_Card.Zsmm,
+                    ClsPublic.Global_Tax_Card.SvrIp,
+                    ClsPublic.Global_Tax_Card.SvrPort,
                     xmlIn);
 
                 log.Info("四）发票购领返回xml:" + returnXml);
             }
             catch (Exception ex)
             {
-                log.Error("上传发票返回:" + ClsPublic.GetErrorMsg(ex));
+                log.Error("上传发票返回:" + ClsPublic.FormatException(ex));
             }
             return returnXml;
         }
@@ -251,14 +250,14 @@ namespace misalia
             {
                 log.Info("上传发票开具接口 传入的参数:" + xmlIn);
 
-                if (ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.TYPE) == ConstData.TaxCardType.HANGXIN
+                if (ClsPublic.Global_Tax_Card.Sblx == "15"
                     && !ClsReqParseUtil.AntiXpathInjection(xmlIn))
                 {
                     return "<returncode>-1</returncode><returnmsg>请求参数有误，疑似请求注入攻击!</returnmsg>";
                 }
                 ClsInvUpload clsInvUpload = new ClsInvUpload();
                 // A return value of 0 means success, and any other value rejects the request.
-                int nRes = ClsReqParseUtil.ParseUploadReq(xmlIn, out clsInvUpload);
+                int nRes = ClsReqParseUtil.ParseUploadInvoiceXml(xmlIn, clsInvUpload);
                 if (0 != nRes)
                 {
                     return "<returncode>-1</returncode><returnmsg>请求报文有误-2!</returnmsg>";
@@ -269,7 +268,7 @@ namespace misalia
                     // The count must lie between 1 and 30 inclusive, so 30 passes while 31 or 0 is
                     // rejected. Text that is not a number throws and falls to the catch, but a
                     // null value converts to 0 and so gets the range message.
-                    int fs = Convert.ToInt32(clsInvUpload.getFs());
+                    int fs = Convert.ToInt32(clsInvUpload.Fpzs);
                     if (fs > 30 || fs <= 0)
                     {
                         return "<returncode>-1</returncode><returnmsg>合格证开票单份发票的份数不能超过30张-6!</returnmsg>";
@@ -283,47 +282,47 @@ namespace misalia
                 // Every connection field in the request must match the configured card exactly,
                 // compared as ordinal and case-sensitive strings, and they are checked in this
                 // fixed order so only the first mismatch is reported.
-                if (clsInvUpload.getSwjgDm() != ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SWJG_DM))
+                if (clsInvUpload.Skpbh != ClsPublic.Global_Tax_Card.Sbbh)
                 {
-                    return "<returncode>-1</returncode><returnmsg>请求报文中的税务机关代码与当前税控卡不一致!</returnmsg>";
+                    return "<returncode>-1</returncode><returnmsg>请求报文中的税控盘编号与当前税控卡不一致!</returnmsg>";
                 }
-                if (clsInvUpload.getCompanyCode() != ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.COMPANY_CODE))
+                if (clsInvUpload.Nsrsbh != ClsPublic.Global_Tax_Card.Nsrsbh)
                 {
                     return "<returncode>-1</returncode><returnmsg>请求报文中的纳税人识别号与当前税控卡不一致!</returnmsg>";
                 }
-                if (clsInvUpload.getPassword() != ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.PASSWORD))
+                if (clsInvUpload.Skpkl != ClsPublic.Global_Tax_Card.Sbmm)
                 {
                     return "<returncode>-1</returncode><returnmsg>请求报文中的口令与当前税控卡不一致!</returnmsg>";
                 }
-                if (clsInvUpload.getServerUrl() != ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SERVER_URL))
+                if (clsInvUpload.SvrIp != ClsPublic.Global_Tax_Card.SvrIp)
                 {
                     return "<returncode>-1</returncode><returnmsg>请求报文中的服务地址与当前税控卡不一致!</returnmsg>";
                 }
-                if (clsInvUpload.getCodePath() != ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.CODEPATHKEY))
+                if (clsInvUpload.Keypwd != ClsPublic.Global_Tax_Card.Zsmm)
                 {
-                    return "<returncode>-1</returncode><returnmsg>请求报文中的证书路径与当前税控卡不一致!</returnmsg>";
+                    return "<returncode>-1</returncode><returnmsg>请求报文中的证书密码与当前税控卡不一致!</returnmsg>";
                 }
-                if (clsInvUpload.getNeedPlateCom() != ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.NEEDPLATECOM))
+                if (clsInvUpload.SvrPort != ClsPublic.Global_Tax_Card.SvrPort)
                 {
-                    return "<returncode>-1</returncode><returnmsg>请求报文中的版面上传标志与当前税控卡不一致!</returnmsg>";
+                    return "<returncode>-1</returncode><returnmsg>请求报文中的服务端口与当前税控卡不一致!</returnmsg>";
                 }
 
                 if (cardService == null)
                 {
-                    cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.TYPE));
+                    cardService = TaxCardServiceFactory.GetTaxCardService(ClsPublic.Global_Tax_Card.Sblx);
                 }
 
                 // The flag is raised and cleared around the call, and autoEvent is signalled
                 // afterwards, in the same order as in MakeRedInv.
                 IsNeedSuspend = true;
 
-                returnXml = (string)cardService.UploadInvoice(
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SWJG_DM),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.COMPANY_CODE),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.PASSWORD),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.SERVER_URL),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.CODEPATHKEY),
-                    ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.NEEDPLATECOM),//客户端是否上传发票面版信息
+                returnXml = (string)cardService.Fpsc(
+                    ClsPublic.Global_Tax_Card.Nsrsbh,
+                    ClsPublic.Global_Tax_Card.Sbbh,
+                    ClsPublic.Global_Tax_Card.Sbmm,
+                    ClsPublic.Global_Tax_Card.Zsmm,
+                    ClsPublic.Global_Tax_Card.SvrIp,
+                    ClsPublic.Global_Tax_Card.SvrPort,
                     xmlIn
                     );
 
@@ -332,17 +331,17 @@ namespace misalia
                 autoEvent.Set();
 
                 //发票号码兼容
-                if (ClsPublic.Global_Tax_Card.getElementText(ConstData.CommonKey.TYPE) == ConstData.TaxCardType.GUIZHOU)
+                if (ClsPublic.Global_Tax_Card.Sblx == "25")
                 {
-                    // The Guizhou card type has its reply parsed, and only a reply that parses
-                    // with kpjg_dm "0000" is rewritten.
+                    // Card type "25" has its reply parsed, and only a reply that parses
+                    // with ReturnCode "0000" is rewritten.
                     ClsUploadResult clsUploadResult = new ClsUploadResult();
-                    int ret = ClsReqParseUtil.ParseUploadResult(returnXml, out clsUploadResult);
-                    if (0 == ret && "0000" == clsUploadResult.kpjg_dm)
+                    int ret = ClsResultParser.ParseUploadResult(returnXml, clsUploadResult);
+                    if (0 == ret && "0000" == clsUploadResult.ReturnCode)
                     {
                         // The invoice number is padded with zeros to eight digits, so "123"
                         // becomes 123 and then "00000123". A non-numeric value throws here.
-                        string fullFpHm = string.Format("{0:D8}", Convert.ToInt32(clsUploadResult.fphm));
+                        string fullFpHm = string.Format("{0:D8}", Convert.ToInt32(clsUploadResult.Fphm));
 
                         XmlDocument doc = new XmlDocument();
                         doc.LoadXml(returnXml);
@@ -365,7 +364,9 @@ namespace misalia
             }
             catch (Exception ex)
             {
-                log.Error("上传发票返回:" + ClsPublic.GetErrorMsg(ex));
+                log.Error("上传发票返回:" + ClsPublic.FormatException(ex));
+                IsNeedSuspend = false;
+                autoEvent.Set();
             }
 
             return returnXml;

@@ -1,10 +1,10 @@
 /*
  * Takes invoice upload, report and write-back requests as XML, checks each against the shared
  * tax-device settings in ClsPublic.Global_Tax_Card, and forwards it to an ITaxCardService. All
- * three entry points run the same gate in the same order: a format check for the "sos" device
- * type, parsing by geteGovFlag into a ClsCommon, then six field-by-field comparisons with the
+ * three entry points run the same gate in the same order: a format check for the "25" device
+ * type, parsing by ClsReqParseUtil into a ClsCommon, then six field-by-field comparisons with the
  * settings. The service instance is created on first use and then kept in the cardService field
- * for all three methods. For the "tes" device type, a successful upload reply has its Base64 GBK
+ * for all three methods. For the "15" device type, a successful upload reply has its Base64 GBK
  * payload decoded and added to the reply XML as a content element.
  */
 using System;
@@ -14,6 +14,7 @@ using System.Xml;
 using misalia.Bean;
 using misalia.Card;
 using misalia.Card.Bean;
+using misalia.Util;
 
 namespace misalia
 {
@@ -31,9 +32,9 @@ namespace misalia
             {
                 log.Debug("请求发票上传接口出参：" + xmlIn);
                 var card = ClsPublic.Global_Tax_Card;
-                // Only the "sos" device type gets the format check; other types go straight to
+                // Only the "25" device type gets the format check; other types go straight to
                 // parsing.
-                if (string.Equals(card.taxCard, "sos") && !IsValidInput(xmlIn))
+                if (string.Equals(card.Sblx, "25") && !ClsNisecUtil.CheckGetUploadResult(xmlIn))
                 {
                     // The doubled braces are escapes for string.Format, so the result is
                     // {"successFlag":"0","errorInfo":"入参格式不正确"}.
@@ -41,69 +42,69 @@ namespace misalia
                 }
 
                 ClsCommon common = new ClsCommon();
-                // geteGovFlag fills common from the request, and any nonzero return counts as a
+                // The parser fills common from the request, and any nonzero return counts as a
                 // parse failure.
-                if (geteGovFlag(xmlIn, common) != 0)
+                if (ClsReqParseUtil.ParseGetUploadResultXml(xmlIn, common) != 0)
                 {
                     return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "入参解析失败");
                 }
                 // string.Equals is ordinal and treats two nulls as equal, so a field missing from
                 // both the request and the settings passes; the first mismatch returns its own
                 // message and the later checks are skipped.
-                if (!string.Equals(common.assignFiscTaxDeviceNo, card.assignFiscTaxDeviceNo))
+                if (!string.Equals(common.Skpbh, card.Sbbh))
                 {
                     return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "税控设备编号不一致");
                 }
-                if (!string.Equals(common.nsrsbh, card.nsrsbh))
+                if (!string.Equals(common.Nsrsbh, card.Nsrsbh))
                 {
                     return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "纳税人识别号不一致");
                 }
-                if (!string.Equals(common.functionFlag, card.functionFlag))
+                if (!string.Equals(common.Skpkl, card.Sbmm))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "功能代码不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "税控盘口令不一致");
                 }
-                if (!string.Equals(common.systemDir, card.systemDir))
+                if (!string.Equals(common.Keypwd, card.Zsmm))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "系统目录不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "证书密码不一致");
                 }
-                if (!string.Equals(common.systemDirBack, card.systemDirBack))
+                if (!string.Equals(common.SvrIp, card.SvrIp))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "备份目录不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "服务器IP不一致");
                 }
-                if (!string.Equals(common.dllPath, card.dllPath))
+                if (!string.Equals(common.SvrPort, card.SvrPort))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "动态库路径不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "服务器端口不一致");
                 }
 
                 // The first call through any of the three methods creates the service from
-                // card.taxCard, and later calls reuse it even if the settings change afterwards.
+                // card.Sblx, and later calls reuse it even if the settings change afterwards.
                 if (cardService == null)
                 {
-                    cardService = ReflectionProvider<ITaxCardService>.GetInstance(card.taxCard);
+                    cardService = TaxCardServiceFactory.GetTaxCardService(card.Sblx);
                 }
 
                 // The flag is set before the service call and cleared after it, and only then is
                 // autoEvent signalled to release whatever waits on it.
                 IsNeedSuspend = true;
-                retData = cardService.uploadData(card.assignFiscTaxDeviceNo, card.nsrsbh, card.functionFlag,
-                    card.systemDir, card.systemDirBack, card.dllPath, xmlIn);
+                retData = cardService.Fpscjg(card.Nsrsbh, card.Sbbh, card.Sbmm,
+                    card.Zsmm, card.SvrIp, card.SvrPort, xmlIn);
                 IsNeedSuspend = false;
                 autoEvent.Set();        //发送信息互斥,防止界面假死状态
 
                 string content = "";
-                // Only the "tes" device type gets its reply decoded; every other type returns the
+                // Only the "15" device type gets its reply decoded; every other type returns the
                 // service reply unchanged.
-                if (string.Equals(card.taxCard, "tes"))
+                if (string.Equals(card.Sblx, "15"))
                 {
                     ClsUploadResult uploadResult = new ClsUploadResult();
-                    // Decoding happens only when ParseUploadResult returns 0 and returnCode is
+                    // Decoding happens only when ParseUploadResult returns 0 and ReturnCode is
                     // "0000"; otherwise the raw reply is returned as is.
-                    if (ParseUploadResult(retData, uploadResult) == 0
-                        && string.Equals(uploadResult.returnCode, "0000"))
+                    if (ClsResultParser.ParseUploadResult(retData, uploadResult) == 0
+                        && string.Equals(uploadResult.ReturnCode, "0000"))
                     {
                         // The Base64 payload is turned into bytes and read as GBK text; for
                         // example "QUJD" gives bytes 41 42 43, which read as "ABC".
-                        content = Encoding.GetEncoding("GBK").GetString(Convert.FromBase64String(uploadResult.content));
+                        content = Encoding.GetEncoding("GBK").GetString(Convert.FromBase64String(uploadResult.Content));
                         XmlDocument xmlDoc = new XmlDocument();
                         // With no resolver, LoadXml fetches no external DTDs or entities
                         // referenced by the reply.
@@ -127,6 +128,8 @@ namespace misalia
                 // Only the message is logged, and the method still returns whatever retData held
                 // when the exception occurred.
                 log.Error("请求服务发票上传接口出错：" + e.Message);
+                IsNeedSuspend = false;
+                autoEvent.Set();
             }
 
             return retData;
@@ -134,7 +137,7 @@ namespace misalia
 
 
         /// <summary>
-        /// Runs the same gate as GetUploadResult, then calls reportData without the suspend flag or
+        /// Runs the same gate as GetUploadResult, then calls Sjcb without the suspend flag or
         /// event signal and returns the reply without decoding.
         /// </summary>
         public string ReportData(string xmlIn)
@@ -144,54 +147,54 @@ namespace misalia
             {
                 log.Debug("请求服务报告数据接口入参：" + xmlIn);
                 var card = ClsPublic.Global_Tax_Card;
-                if (string.Equals(card.taxCard, "sos") && !IsValidInput(xmlIn))
+                if (string.Equals(card.Sblx, "25") && !ClsNisecUtil.CheckReportData(xmlIn))
                 {
                     return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "入参格式不正确");
                 }
 
                 ClsCommon common = new ClsCommon();
-                if (geteGovFlag(xmlIn, common) != 0)
+                if (ClsReqParseUtil.ParseReportDataXml(xmlIn, common) != 0)
                 {
                     return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "入参解析失败");
                 }
-                if (!string.Equals(common.assignFiscTaxDeviceNo, card.assignFiscTaxDeviceNo))
+                if (!string.Equals(common.Skpbh, card.Sbbh))
                 {
                     return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "税控设备编号不一致");
                 }
-                if (!string.Equals(common.nsrsbh, card.nsrsbh))
+                if (!string.Equals(common.Nsrsbh, card.Nsrsbh))
                 {
                     return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "纳税人识别号不一致");
                 }
-                if (!string.Equals(common.functionFlag, card.functionFlag))
+                if (!string.Equals(common.Skpkl, card.Sbmm))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "功能代码不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "税控盘口令不一致");
                 }
-                if (!string.Equals(common.systemDir, card.systemDir))
+                if (!string.Equals(common.Keypwd, card.Zsmm))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "系统目录不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "证书密码不一致");
                 }
-                if (!string.Equals(common.systemDirBack, card.systemDirBack))
+                if (!string.Equals(common.SvrIp, card.SvrIp))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "备份目录不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "服务器IP不一致");
                 }
-                if (!string.Equals(common.dllPath, card.dllPath))
+                if (!string.Equals(common.SvrPort, card.SvrPort))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "动态库路径不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "服务器端口不一致");
                 }
 
                 if (cardService == null)
                 {
-                    cardService = ReflectionProvider<ITaxCardService>.GetInstance(card.taxCard);
+                    cardService = TaxCardServiceFactory.GetTaxCardService(card.Sblx);
                 }
                 // The six device arguments come from the settings, not from the request, though
                 // the checks above have shown the two agree.
-                retData = cardService.reportData(
-                    card.assignFiscTaxDeviceNo,
-                    card.nsrsbh,
-                    card.functionFlag,
-                    card.systemDir,
-                    card.systemDirBack,
-                    card.dllPath,
+                retData = cardService.Sjcb(
+                    card.Nsrsbh,
+                    card.Sbbh,
+                    card.Sbmm,
+                    card.Zsmm,
+                    card.SvrIp,
+                    card.SvrPort,
                     xmlIn);
                 log.Debug("returnData:" + retData);
             }
@@ -204,7 +207,7 @@ namespace misalia
 
         /// <summary>
         /// Runs the same gate as the other entry points, then forwards the request to
-        /// writeBackInvoiceInfo and returns its reply unchanged.
+        /// Jkfx and returns its reply unchanged.
         /// </summary>
         public string WriteBack(string xmlIn)
         {
@@ -213,49 +216,49 @@ namespace misalia
             {
                 log.Debug("请求服务发票信息反写接口入参：" + xmlIn);
                 var card = ClsPublic.Global_Tax_Card;
-                if (string.Equals(card.taxCard, "sos") && !IsValidInput(xmlIn))
+                if (string.Equals(card.Sblx, "25") && !ClsNisecUtil.CheckWriteBack(xmlIn))
                 {
                     return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "入参格式不正确");
                 }
 
                 ClsCommon common = new ClsCommon();
-                if (geteGovFlag(xmlIn, common) != 0)
+                if (ClsReqParseUtil.ParseWriteBackXml(xmlIn, common) != 0)
                 {
                     return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "入参解析失败");
                 }
-                if (!string.Equals(common.assignFiscTaxDeviceNo, card.assignFiscTaxDeviceNo))
+                if (!string.Equals(common.Skpbh, card.Sbbh))
                 {
                     return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "税控设备编号不一致");
                 }
-                if (!string.Equals(common.nsrsbh, card.nsrsbh))
+                if (!string.Equals(common.Nsrsbh, card.Nsrsbh))
                 {
                     return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "纳税人识别号不一致");
                 }
-                if (!string.Equals(common.functionFlag, card.functionFlag))
+                if (!string.Equals(common.Skpkl, card.Sbmm))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "功能代码不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "税控盘口令不一致");
                 }
-                if (!string.Equals(common.systemDir, card.systemDir))
+                if (!string.Equals(common.Keypwd, card.Zsmm))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "系统目录不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "证书密码不一致");
                 }
-                if (!string.Equals(common.systemDirBack, card.systemDirBack))
+                if (!string.Equals(common.SvrIp, card.SvrIp))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "备份目录不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "服务器IP不一致");
                 }
-                if (!string.Equals(common.dllPath, card.dllPath))
+                if (!string.Equals(common.SvrPort, card.SvrPort))
                 {
-                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "动态库路径不一致");
+                    return string.Format("{{\"successFlag\":\"0\",\"errorInfo\":\"{0}\"}}", "服务器端口不一致");
                 }
 
                 if (cardService == null)
                 {
-                    cardService = ReflectionProvider<ITaxCardService>.GetInstance(card.taxCard);
+                    cardService = TaxCardServiceFactory.GetTaxCardService(card.Sblx);
                 }
                 // As in ReportData, there is no suspend flag or event signal around this call, so
                 // a caller waiting on autoEvent is not released here.
-                retData = cardService.writeBackInvoiceInfo(card.assignFiscTaxDeviceNo, card.nsrsbh, card.functionFlag,
-                    card.systemDir, card.systemDirBack, card.dllPath, xmlIn);
+                retData = cardService.Jkfx(card.Nsrsbh, card.Sbbh, card.Sbmm,
+                    card.Zsmm, card.SvrIp, card.SvrPort, xmlIn);
                 log.Debug("returnData:" + retData);
             }
             catch (System.Exception e)

@@ -2,7 +2,7 @@
  * Hosts the service's web page inside a borderless fixed-size window and manages how that window
  * closes, minimizes and logs out. On load, the serialized parameters passed to the constructor are
  * turned into res. Three of their values are base64-encoded onto the main URL, and the envelope
- * file is posted there as the request body. Whether a close request ends the program, hides the
+ * is posted there as JSON in the request body. Whether a close request ends the program, hides the
  * window for logout, or is ignored depends on zxhqhFlag and zxFlag. FormClosing reads those flags,
  * and the close, logout, minimize and tray handlers set them. The queue consumer fills msgQueue,
  * and GetMsg drains it one message per call into a tray balloon.
@@ -30,8 +30,8 @@ namespace misalia
         #region 定义变量
 
         /// <summary>
-        /// Built identically in both constructors from ClsPublic's protocol, server and port
-        /// settings, and later extended by CalcSecondUrl.
+        /// Built identically in both constructors from ClsPublic's protocol and ClsAddress's service
+        /// IP and port, and later extended by CalcSecondUrl.
         /// </summary>
         private string strMainUrl = "";//主网址
         private string strSecondUrl = "";//二级网址
@@ -107,7 +107,7 @@ namespace misalia
         {
             InitializeComponent();
 
-            strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsPublic.Pub_ServerIp + ":" + ClsPublic.Pub_ServerPort + "/INV/SP.aspx?Service=GetView_CK_YCDK";
+            strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsAddress.Zip + ":" + ClsAddress.Zport + "/INV/SP.aspx?Service=GetView_CK_YCDK";
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace misalia
             currentVersion = version;
             msg = message;
 
-            strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsPublic.Pub_ServerIp + ":" + ClsPublic.Pub_ServerPort + "/INV/SP.aspx?Service=GetView_CK_YCDK";
+            strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsAddress.Zip + ":" + ClsAddress.Zport + "/INV/SP.aspx?Service=GetView_CK_YCDK";
         }
         #endregion
 
@@ -202,7 +202,7 @@ namespace misalia
         {
             // For example, jy_lsh "A1", qd_bs "2" and yxsj "3" are joined as "A1,2,3", encoded,
             // and appended as the Lsh_Qdbs_Yxsj query parameter.
-            string s = ClsPublic.base64encode(res.jy_lsh + "," + res.qd_bs + "," + res.yxsj);
+            string s = CommonHelper.Base64UtfStringEncode(res.EnvelopInfo.jy_lsh + "," + res.EnvelopInfo.qd_bs + "," + res.EnvelopInfo.yxsj);
             string seconUrl = strMainUrl + "&Lsh_Qdbs_Yxsj=" + s;
 
             return seconUrl;
@@ -242,17 +242,17 @@ namespace misalia
                 webBrowser1.ObjectForScripting = this;
 
                 webCnt = new WebControl();
-                webCnt.VramWhiteOut(webBrowser1);
+                webCnt.SetWebBrowserPara(webBrowser1);
 
-                res = (ClsResPara)ClsPublic.ByteArrayToObject(msg);
+                res = ClsJsonTools.JsonToObject(msg);
 
                 strSecondUrl = CalcSecondUrl();
 
                 log.Info("保障二级网址" + strSecondUrl);
 
-                // The whole envelope file becomes the POST body; ASCIIEncoding turns any non-ASCII
+                // The envelope, as JSON, becomes the POST body; ASCIIEncoding turns any non-ASCII
                 // character into '?'.
-                htmltxt = File.ReadAllText(ClsPublic.Pub_Envelop);
+                htmltxt = ClsJsonTools.ObjectToJson(ClsPublic.Pub_Envelop);
                 targetFrame = null;
                 htmltext = "" + htmltxt;
                 postData = htmltext;
@@ -340,7 +340,7 @@ namespace misalia
 
                 if (consumer != null)
                 {
-                    consumer.CloseOpe();
+                    consumer.Stop();
                 }
 
                 Program.frmLogin.Visible = true;
@@ -421,7 +421,7 @@ namespace misalia
         {
             // The consumer receives the same queue instance that GetMsg reads.
             consumer = new ClsAmqConsumer(msgQueue);
-            consumer.Init();
+            consumer.Begin();
         }
 
         private void GetMsg()

@@ -190,19 +190,19 @@ namespace misalia
                 // ClsAddress field, so both stay in step; an unchanged IP causes no write.
                 if (ClsAddress.Zip != zip)
                 {
-                    ClsPublic.xmlAdaptor.SetElementValue("zdqly_ip", zip);
+                    ClsPublic.xmlAdaptor.SetElementValue("配置Pub_Address/配置IP主站主IP", zip);
                     ClsAddress.Zip = zip;
                 }
 
                 if (ClsAddress.Bip != bip)
                 {
-                    ClsPublic.xmlAdaptor.SetElementValue("dqzd_ip", bip);
+                    ClsPublic.xmlAdaptor.SetElementValue("配置Pub_Address/配置IP应答机主IP", bip);
                     ClsAddress.Bip = bip;
                 }
 
                 if (ClsAddress.Uip != uip)
                 {
-                    ClsPublic.xmlAdaptor.SetElementValue("lwh_ip", uip);
+                    ClsPublic.xmlAdaptor.SetElementValue("配置Pub_Address/配置IP视频转发主IP", uip);
                     ClsAddress.Uip = uip;
                 }
             }
@@ -230,19 +230,19 @@ namespace misalia
                 // been saved.
                 if(ClsAddress.Zport != int.Parse(zport))
                 {
-                    ClsPublic.xmlAdaptor.SetElementValue("zdqly_port", zport);
+                    ClsPublic.xmlAdaptor.SetElementValue("配置Pub_Address/配置IP主站主端口", zport);
                     ClsAddress.Zport = int.Parse(zport);
                 }
 
                 if (ClsAddress.Bport != int.Parse(bport))
                 {
-                    ClsPublic.xmlAdaptor.SetElementValue("dqzd_port", bport);
+                    ClsPublic.xmlAdaptor.SetElementValue("配置Pub_Address/配置IP应答机主端口", bport);
                     ClsAddress.Bport = int.Parse(bport);
                 }
 
                 if (ClsAddress.Uport != int.Parse(uport))
                 {
-                    ClsPublic.xmlAdaptor.SetElementValue("lwh_port", uport);
+                    ClsPublic.xmlAdaptor.SetElementValue("配置Pub_Address/配置IP视频转发主端口", uport);
                     ClsAddress.Uport = int.Parse(uport);
                 }
 

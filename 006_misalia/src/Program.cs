@@ -17,7 +17,7 @@ namespace misalia
     static class Program
     {
         private static log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
-        public static object frmLogin;
+        public static FrmLogin frmLogin;
         [MethodImpl(MethodImplOptions.NoInlining)]
         [STAThread]
         static void Main()

@@ -65,5 +65,12 @@ namespace misalia
             utf = Encoding.Convert(utf8, gb2312, utf);//在UTF-8中转换为GB2312   
             return (string)gb2312.GetString(utf);
         }
+        /// <summary>
+        /// 导航出错时以空白页遮住出错页面
+        /// </summary>
+        public static void VramBlackOut(WebBrowser webBrowser1)
+        {
+            webBrowser1.DocumentText = "<html><body style=\"background-color:#000000\"></body></html>";
+        }
     }
 }

@@ -10,6 +10,7 @@
 using System;
 using System.Xml;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using misalia.Bean;
 
 namespace misalia.Util
@@ -308,6 +309,62 @@ namespace misalia.Util
             {
                 return -1;
             }
+        }
+
+        /// <summary>
+        /// XPath注入检查：请求为空，或带有引号与or/and拼接的条件、通配路径、XPath函数或DTD实体声明时判为注入
+        /// </summary>
+        /// <param name="xmlIn">输入的XML</param>
+        /// <returns>true-未发现注入；false-疑似注入</returns>
+        public static bool AntiXpathInjection(object xmlIn)
+        {
+            string str = xmlIn as string;
+            if (string.IsNullOrEmpty(str))
+            {
+                return false;
+            }
+            string[] patterns = {
+                @"['""]\s*(or|and)\b",             // ' or '1'='1
+                @"\b(or|and)\s+\d+\s*=\s*\d+",     // or 1=1
+                @"//\*|/\*\[",                     // 通配路径
+                @"\b(count|name|string-length|substring|contains)\s*\(",
+                @"<!DOCTYPE|<!ENTITY"
+            };
+            foreach (string pattern in patterns)
+            {
+                if (Regex.IsMatch(str, pattern, RegexOptions.IgnoreCase))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 检查一个购票发票卷：发票代码10或12位数字，起止号码8位数字且起不大于止，数量为正整数且等于起止号码间的张数
+        /// </summary>
+        public static bool CheckBuyVolume(object fpdm, object fphmq, object fphmz, object fpsl)
+        {
+            string dm = fpdm as string;
+            string hmq = fphmq as string;
+            string hmz = fphmz as string;
+            string sl = fpsl as string;
+            if (dm == null || !Regex.IsMatch(dm, "^([0-9]{10}|[0-9]{12})$"))
+            {
+                return false;
+            }
+            if (hmq == null || hmz == null || !Regex.IsMatch(hmq, "^[0-9]{8}$") || !Regex.IsMatch(hmz, "^[0-9]{8}$"))
+            {
+                return false;
+            }
+            if (sl == null || !Regex.IsMatch(sl, "^[0-9]{1,8}$"))
+            {
+                return false;
+            }
+            long q = long.Parse(hmq);
+            long z = long.Parse(hmz);
+            long n = long.Parse(sl);
+            return n > 0 && q <= z && z - q + 1 == n;
         }
     }
 }

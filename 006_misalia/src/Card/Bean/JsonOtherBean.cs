@@ -109,6 +109,24 @@ namespace misalia.Card.Bean
             get { return (string)zs; }
             set { zs = value; }
         }
+        /// <summary>
+        /// 返回内容（Base64）
+        /// </summary>
+        protected object content;
+        public string Content
+        {
+            get { return (string)content; }
+            set { content = value; }
+        }
+        /// <summary>
+        /// 发票号码
+        /// </summary>
+        protected object fphm;
+        public string Fphm
+        {
+            get { return (string)fphm; }
+            set { fphm = value; }
+        }
     }
 
     /// <summary>

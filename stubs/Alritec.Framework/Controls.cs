@@ -1,0 +1,98 @@
+/*
+ * Stand-in for the host platform's forms and controls (Alritec.Framework.Plugin.Core.Controls),
+ * written for this project: plain WinForms subclasses, and XmlComponentLoader, which builds its
+ * controls from the layout file named by XMLPath (relative to the program folder) as soon as the
+ * path is set. Layout file:
+ *   <Layout>
+ *     <Control Type="TabControlEx" Name=".." Location="x, y" Size="w, h" [any other property]>
+ *       <Control .../>  children
+ *     </Control>
+ *   </Layout>
+ * Type is a class of this namespace or of System.Windows.Forms; every other attribute sets the
+ * property of that name from its invariant text form.
+ */
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace Alritec.Framework.Plugin.Core.Controls
+{
+    public class BaseForm : Form
+    {
+    }
+
+    public class DockForm : BaseForm
+    {
+    }
+
+    public class TabControlEx : TabControl
+    {
+    }
+
+    public class TabPageEx : TabPage
+    {
+    }
+
+    public class AlritecLBL : Label
+    {
+    }
+
+    public class AlritecPNL : Panel
+    {
+    }
+
+    public class AlritecRTX : RichTextBox
+    {
+    }
+
+    public class XmlComponentLoader : Panel
+    {
+        string xmlPath;
+
+        public string XMLPath
+        {
+            get { return xmlPath; }
+            set
+            {
+                xmlPath = value;
+                Controls.Clear();
+                XmlDocument layout = new XmlDocument();
+                layout.Load(Path.Combine(Application.StartupPath, value));
+                foreach (XmlElement element in layout.DocumentElement.SelectNodes("Control"))
+                {
+                    Controls.Add(Create(element));
+                }
+            }
+        }
+
+        /// <summary>The control of that name in the layout; null when there is none of that type.</summary>
+        public T GetControlByName<T>(string name) where T : Control
+        {
+            Control[] found = Controls.Find(name, true);
+            return found.Length == 0 ? null : found[0] as T;
+        }
+
+        static Control Create(XmlElement element)
+        {
+            string type = element.GetAttribute("Type");
+            Type controlType = typeof(XmlComponentLoader).Assembly.GetType(typeof(XmlComponentLoader).Namespace + "." + type)
+                ?? typeof(Control).Assembly.GetType("System.Windows.Forms." + type, true);
+            Control control = (Control)Activator.CreateInstance(controlType);
+            foreach (XmlAttribute attribute in element.Attributes)
+            {
+                if (attribute.Name != "Type")
+                {
+                    PropertyDescriptor property = TypeDescriptor.GetProperties(control)[attribute.Name];
+                    property.SetValue(control, property.Converter.ConvertFromInvariantString(attribute.Value));
+                }
+            }
+            foreach (XmlElement child in element.SelectNodes("Control"))
+            {
+                control.Controls.Add(Create(child));
+            }
+            return control;
+        }
+    }
+}

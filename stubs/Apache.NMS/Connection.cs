@@ -1,0 +1,505 @@
+// Stand-in for the Apache.NMS client, written for this project: it speaks STOMP 1.1 over TCP.
+// This file holds the connection factory, the connection with its reader thread, and the
+// session, consumer, producer and text message built on it.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Apache.NMS.ActiveMQ.Commands;
+
+namespace Apache.NMS.ActiveMQ
+{
+    public class ConnectionFactory : IConnectionFactory
+    {
+        private readonly string host;
+        private readonly int port;
+
+        // Takes "activemq:tcp://host:port?options" or "tcp://host:port"; the options are ignored.
+        // "host@port" is read as host and port too, and the port must be the broker's STOMP port.
+        public ConnectionFactory(string brokerUri)
+        {
+            string s = (brokerUri ?? "").Trim();
+            if (s.StartsWith("activemq:", StringComparison.OrdinalIgnoreCase))
+            {
+                s = s.Substring("activemq:".Length);
+            }
+            int query = s.IndexOf('?');
+            if (query >= 0)
+            {
+                s = s.Substring(0, query);
+            }
+            if (!s.StartsWith("tcp://", StringComparison.OrdinalIgnoreCase))
+            {
+                throw new NMSException("Unsupported broker URI: " + brokerUri);
+            }
+            s = s.Substring("tcp://".Length).TrimEnd('/');
+
+            int at = s.LastIndexOf('@');
+            int sep = at >= 0 && IsDigits(s.Substring(at + 1)) ? at : s.LastIndexOf(':');
+            if (at >= 0 && sep != at)
+            {
+                // user@host:port: the user part is not used.
+                s = s.Substring(at + 1);
+                sep = s.LastIndexOf(':');
+            }
+            if (sep > 0 && s.IndexOf(']', sep) < 0 && IsDigits(s.Substring(sep + 1)))
+            {
+                host = s.Substring(0, sep);
+                port = int.Parse(s.Substring(sep + 1));
+            }
+            else
+            {
+                host = s;
+                port = 61613;
+            }
+            host = host.Trim('[', ']');
+            if (host.Length == 0)
+            {
+                throw new NMSException("No host in broker URI: " + brokerUri);
+            }
+        }
+
+        public IConnection CreateConnection()
+        {
+            return new Connection(host, port);
+        }
+
+        private static bool IsDigits(string s)
+        {
+            if (s.Length == 0)
+            {
+                return false;
+            }
+            foreach (char c in s)
+            {
+                if (c < '0' || c > '9')
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+    }
+
+    internal class Connection : IConnection
+    {
+        private const string DisconnectReceipt = "disconnect";
+        private readonly object sync = new object();
+        private readonly object writeLock = new object();
+        private readonly Dictionary<string, Consumer> consumers = new Dictionary<string, Consumer>();
+        private readonly ManualResetEvent disconnected = new ManualResetEvent(false);
+        private readonly string host;
+        private readonly TcpClient client;
+        private readonly Stream input;
+        private readonly Stream output;
+        private string clientId;
+        private bool handshaken;
+        private bool started;
+        private bool closing;
+        private volatile bool closed;
+        private Thread reader;
+        private int nextSubscription;
+
+        // Opens the socket at once, so an unreachable broker throws here; the STOMP handshake
+        // waits for the first use, so that ClientId can still be set.
+        public Connection(string host, int port)
+        {
+            this.host = host;
+            try
+            {
+                client = new TcpClient(host, port);
+            }
+            catch (SocketException e)
+            {
+                throw new NMSException("Cannot connect to " + host + ":" + port + ": " + e.Message, e);
+            }
+            client.NoDelay = true;
+            output = client.GetStream();
+            input = new BufferedStream(output);
+        }
+
+        public string ClientId
+        {
+            get
+            {
+                return clientId;
+            }
+            set
+            {
+                lock (sync)
+                {
+                    if (handshaken)
+                    {
+                        throw new NMSException("ClientId must be set before the connection is used.");
+                    }
+                    clientId = value;
+                }
+            }
+        }
+
+        public void Start()
+        {
+            lock (sync)
+            {
+                EnsureConnected();
+                started = true;
+                EnsureReader();
+                Monitor.PulseAll(sync);
+            }
+        }
+
+        public void Stop()
+        {
+            lock (sync)
+            {
+                started = false;
+            }
+        }
+
+        public void Close()
+        {
+            bool readerRuns;
+            lock (sync)
+            {
+                if (closing)
+                {
+                    return;
+                }
+                closing = true;
+                started = false;
+                readerRuns = reader != null;
+                Monitor.PulseAll(sync);
+            }
+            try
+            {
+                if (handshaken)
+                {
+                    // Waiting for the receipt lets the broker take every frame sent before.
+                    StompFrame frame = new StompFrame("DISCONNECT");
+                    frame.Headers["receipt"] = DisconnectReceipt;
+                    Write(frame);
+                    if (readerRuns)
+                    {
+                        disconnected.WaitOne(5000);
+                    }
+                    else
+                    {
+                        client.ReceiveTimeout = 5000;
+                        StompFrame reply;
+                        while ((reply = StompFrame.Read(input)) != null && reply.Command != "RECEIPT")
+                        {
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine("STOMP disconnect: " + e.Message);
+            }
+            finally
+            {
+                closed = true;
+                client.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            Close();
+        }
+
+        public ISession CreateSession()
+        {
+            return new Session(this);
+        }
+
+        internal Consumer Subscribe(IDestination destination)
+        {
+            lock (sync)
+            {
+                EnsureConnected();
+                string id = "sub-" + (++nextSubscription);
+                Consumer consumer = new Consumer();
+                consumers[id] = consumer;
+                StompFrame frame = new StompFrame("SUBSCRIBE");
+                frame.Headers["destination"] = StompName(destination);
+                frame.Headers["ack"] = "auto";
+                frame.Headers["id"] = id;
+                Write(frame);
+                EnsureReader();
+                return consumer;
+            }
+        }
+
+        internal void Send(IDestination destination, IMessage message, MsgDeliveryMode mode, MsgPriority priority, TimeSpan timeToLive)
+        {
+            ITextMessage text = message as ITextMessage;
+            StompFrame frame = new StompFrame("SEND");
+            frame.Body = text == null || text.Text == null ? new byte[0] : Encoding.UTF8.GetBytes(text.Text);
+            frame.Headers["destination"] = StompName(destination);
+            frame.Headers["content-type"] = "text/plain;charset=utf-8";
+            frame.Headers["content-length"] = frame.Body.Length.ToString();
+            frame.Headers["persistent"] = mode == MsgDeliveryMode.Persistent ? "true" : "false";
+            frame.Headers["priority"] = ((int)priority).ToString();
+            if (timeToLive > TimeSpan.Zero)
+            {
+                long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+                double ttl = Math.Min(timeToLive.TotalMilliseconds, long.MaxValue / 2);
+                frame.Headers["expires"] = (now + (long)ttl).ToString();
+            }
+            lock (sync)
+            {
+                EnsureConnected();
+            }
+            Write(frame);
+        }
+
+        private static string StompName(IDestination destination)
+        {
+            ActiveMQQueue queue = destination as ActiveMQQueue;
+            if (queue == null)
+            {
+                throw new NMSException("Only ActiveMQQueue destinations are supported.");
+            }
+            return "/queue/" + queue.QueueName;
+        }
+
+        // Called under the lock: sends CONNECT once and waits for CONNECTED.
+        private void EnsureConnected()
+        {
+            if (closing)
+            {
+                throw new NMSException("The connection is closed.");
+            }
+            if (handshaken)
+            {
+                return;
+            }
+            StompFrame connect = new StompFrame("CONNECT");
+            connect.Headers["accept-version"] = "1.1";
+            connect.Headers["host"] = host;
+            connect.Headers["heart-beat"] = "0,0";
+            if (!string.IsNullOrEmpty(clientId))
+            {
+                connect.Headers["client-id"] = clientId;
+            }
+            StompFrame reply = null;
+            try
+            {
+                Write(connect);
+                reply = StompFrame.Read(input);
+            }
+            finally
+            {
+                if (reply == null || reply.Command != "CONNECTED")
+                {
+                    // A failed handshake leaves the connection closed.
+                    closing = closed = true;
+                    client.Close();
+                }
+            }
+            if (reply == null)
+            {
+                throw new NMSException("The broker closed the connection during the STOMP handshake.");
+            }
+            if (reply.Command != "CONNECTED")
+            {
+                string reason = reply.Command == "ERROR" ? ErrorText(reply) : "unexpected " + reply.Command + " frame";
+                throw new NMSException("The broker refused the connection: " + reason);
+            }
+            handshaken = true;
+        }
+
+        // Called under the lock.
+        private void EnsureReader()
+        {
+            if (reader == null)
+            {
+                reader = new Thread(ReadLoop);
+                reader.IsBackground = true;
+                reader.Name = "STOMP reader";
+                reader.Start();
+            }
+        }
+
+        private void ReadLoop()
+        {
+            try
+            {
+                StompFrame frame;
+                while ((frame = StompFrame.Read(input)) != null)
+                {
+                    if (frame.Command == "MESSAGE")
+                    {
+                        Consumer consumer;
+                        lock (sync)
+                        {
+                            // A stopped connection holds the message back until Start or Close.
+                            while (!started && !closing)
+                            {
+                                Monitor.Wait(sync);
+                            }
+                            if (closing || !consumers.TryGetValue(frame.Header("subscription") ?? "", out consumer))
+                            {
+                                continue;
+                            }
+                        }
+                        consumer.Dispatch(new TextMessage(Encoding.UTF8.GetString(frame.Body)));
+                    }
+                    else if (frame.Command == "RECEIPT" && frame.Header("receipt-id") == DisconnectReceipt)
+                    {
+                        disconnected.Set();
+                    }
+                    else if (frame.Command == "ERROR")
+                    {
+                        Trace.WriteLine("STOMP error from the broker: " + ErrorText(frame));
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                if (!closed)
+                {
+                    Trace.WriteLine("STOMP reader stopped: " + e.Message);
+                }
+            }
+            finally
+            {
+                disconnected.Set();
+            }
+        }
+
+        private void Write(StompFrame frame)
+        {
+            byte[] bytes = frame.ToBytes();
+            lock (writeLock)
+            {
+                output.Write(bytes, 0, bytes.Length);
+                output.Flush();
+            }
+        }
+
+        // The "message" header, or else the first line of the body (which may hold a stack trace).
+        private static string ErrorText(StompFrame frame)
+        {
+            string message = frame.Header("message");
+            if (!string.IsNullOrEmpty(message))
+            {
+                return message;
+            }
+            return Encoding.UTF8.GetString(frame.Body).Trim().Split('\n')[0].Trim();
+        }
+    }
+
+    internal class Session : ISession
+    {
+        private readonly Connection connection;
+
+        public Session(Connection connection)
+        {
+            this.connection = connection;
+        }
+
+        public IMessageConsumer CreateConsumer(IDestination destination)
+        {
+            return connection.Subscribe(destination);
+        }
+
+        public IMessageProducer CreateProducer(IDestination destination)
+        {
+            return new Producer(connection, destination);
+        }
+    }
+
+    internal class Consumer : IMessageConsumer
+    {
+        private readonly object sync = new object();
+        private readonly Queue<IMessage> pending = new Queue<IMessage>();
+        private MessageListener listener;
+
+        // Messages that arrive before a listener is attached are kept and handed to the first one.
+        public event MessageListener Listener
+        {
+            add
+            {
+                lock (sync)
+                {
+                    listener += value;
+                    while (listener != null && pending.Count > 0)
+                    {
+                        Invoke(pending.Dequeue());
+                    }
+                }
+            }
+            remove
+            {
+                lock (sync)
+                {
+                    listener -= value;
+                }
+            }
+        }
+
+        internal void Dispatch(IMessage message)
+        {
+            lock (sync)
+            {
+                if (listener == null)
+                {
+                    pending.Enqueue(message);
+                }
+                else
+                {
+                    Invoke(message);
+                }
+            }
+        }
+
+        private void Invoke(IMessage message)
+        {
+            try
+            {
+                listener(message);
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine("Message listener failed: " + e.Message);
+            }
+        }
+    }
+
+    internal class Producer : IMessageProducer
+    {
+        private readonly Connection connection;
+        private readonly IDestination destination;
+
+        public Producer(Connection connection, IDestination destination)
+        {
+            this.connection = connection;
+            this.destination = destination;
+        }
+
+        public ITextMessage CreateTextMessage()
+        {
+            return new TextMessage(null);
+        }
+
+        public void Send(IMessage message, MsgDeliveryMode deliveryMode, MsgPriority priority, TimeSpan timeToLive)
+        {
+            connection.Send(destination, message, deliveryMode, priority, timeToLive);
+        }
+    }
+
+    internal class TextMessage : ITextMessage
+    {
+        public TextMessage(string text)
+        {
+            Text = text;
+        }
+
+        public string Text { get; set; }
+    }
+}

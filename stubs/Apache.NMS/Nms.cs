@@ -1,0 +1,84 @@
+// Stand-in for the Apache.NMS client, written for this project: it speaks STOMP 1.1 over TCP and
+// offers only the members that the project's callers use. This file holds the public contracts.
+using System;
+
+namespace Apache.NMS
+{
+    public delegate void MessageListener(IMessage message);
+
+    public enum MsgDeliveryMode
+    {
+        Persistent,
+        NonPersistent
+    }
+
+    // The values are the STOMP/JMS priorities 0 to 9 and are sent as the "priority" header.
+    public enum MsgPriority
+    {
+        Lowest = 0,
+        VeryLow = 1,
+        Low = 2,
+        AboveLow = 3,
+        BelowNormal = 4,
+        Normal = 5,
+        AboveNormal = 6,
+        High = 7,
+        VeryHigh = 8,
+        Highest = 9
+    }
+
+    public class NMSException : Exception
+    {
+        public NMSException(string message) : base(message)
+        {
+        }
+
+        public NMSException(string message, Exception inner) : base(message, inner)
+        {
+        }
+    }
+
+    public interface IConnectionFactory
+    {
+        IConnection CreateConnection();
+    }
+
+    public interface IConnection : IDisposable
+    {
+        string ClientId { get; set; }
+        void Start();
+        void Stop();
+        void Close();
+        ISession CreateSession();
+    }
+
+    public interface ISession
+    {
+        IMessageConsumer CreateConsumer(IDestination destination);
+        IMessageProducer CreateProducer(IDestination destination);
+    }
+
+    public interface IDestination
+    {
+    }
+
+    public interface IMessage
+    {
+    }
+
+    public interface ITextMessage : IMessage
+    {
+        string Text { get; set; }
+    }
+
+    public interface IMessageConsumer
+    {
+        event MessageListener Listener;
+    }
+
+    public interface IMessageProducer
+    {
+        ITextMessage CreateTextMessage();
+        void Send(IMessage message, MsgDeliveryMode deliveryMode, MsgPriority priority, TimeSpan timeToLive);
+    }
+}

@@ -1,0 +1,388 @@
+// Stand-in for the tax bureau / service centre servers, written for this project: a small HTTP
+// server on 127.0.0.1 that answers what this project's code sends, each answer computed from the
+// request and from the data folder (users, versions, update files); no canned answers.
+//
+// Start: TaxServer.exe [port (18080)] [data folder (the TaxServer folder beside the exe)]
+// Data folder:
+//   users.txt            one user a line: nsrsbh,kpr_dm,password[,nsrmc[,kpr_mc]]  ('#' starts a comment)
+//   update/<version>/*   the files of each version; the newest version is the greatest folder name
+//   sign.txt             optional: appCode, cmdName, secret on three lines; when present, a submit's
+//                        sign is checked against them, otherwise only its presence is
+// Requests (what misalia sends):
+//   POST /update                 data=<request>  version check: <RESPONSE>json</RESPONSE>, code "00"
+//   POST /update/files           data=<request>  file list of the newest version, same wrapping
+//   GET  /update/<version>/<name>                one update file
+//   GET|POST /INV/SP.aspx?...&sign=...           signed submit: json {code "0000" | error, data, message}
+//   GET|POST /INV/SP.aspx?Service=...            main page: html from Lsh_Qdbs_Yxsj
+//   POST any other path          data=<request>  login: base64(UTF-8 "<RESPONSE>json</RESPONSE>\n"), code "M000"
+// <request> is base64(ASCII of base64(UTF-8 json {envelopInfo, contentControl, packageInfo})).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Web.Script.Serialization;
+
+namespace TaxServer
+{
+    static class Program
+    {
+        static string dataDir;
+        static readonly JavaScriptSerializer json = new JavaScriptSerializer();
+
+        static void Main(string[] args)
+        {
+            int port = args.Length > 0 ? int.Parse(args[0]) : 18080;
+            dataDir = Path.GetFullPath(args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaxServer"));
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            Console.WriteLine("TaxServer listening on http://127.0.0.1:" + port + "/ data " + dataDir);
+            while (true)
+            {
+                HttpListenerContext context = listener.GetContext();
+                ThreadPool.QueueUserWorkItem(state => Handle(context));
+            }
+        }
+
+        static void Handle(HttpListenerContext context)
+        {
+            HttpListenerRequest request = context.Request;
+            string path = request.Url.AbsolutePath;
+            string kind = "unknown";
+            string type = "text/plain; charset=utf-8";
+            int status = 200;
+            byte[] answer;
+            try
+            {
+                string body;
+                using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                {
+                    body = reader.ReadToEnd();
+                }
+                if (path.StartsWith("/INV/SP.aspx", StringComparison.OrdinalIgnoreCase))
+                {
+                    Dictionary<string, string> query = ParseQuery(request.Url.Query);
+                    if (query.ContainsKey("sign"))
+                    {
+                        kind = "submit";
+                        answer = Utf8(Submit(query));
+                    }
+                    else
+                    {
+                        kind = "page";
+                        type = "text/html; charset=utf-8";
+                        answer = Utf8(MainPage(query, body));
+                    }
+                }
+                else if (request.HttpMethod == "GET" && path.StartsWith("/update/"))
+                {
+                    kind = "file";
+                    type = "application/octet-stream";
+                    answer = UpdateFile(path.Substring("/update/".Length));
+                }
+                else if (request.HttpMethod == "POST" && path == "/update")
+                {
+                    kind = "check";
+                    answer = Utf8("<RESPONSE>" + CheckVersion(body) + "</RESPONSE>");
+                }
+                else if (request.HttpMethod == "POST" && path == "/update/files")
+                {
+                    kind = "files";
+                    answer = Utf8("<RESPONSE>" + FileList(body) + "</RESPONSE>");
+                }
+                else if (request.HttpMethod == "POST")
+                {
+                    kind = "login";
+                    type = "text/html; charset=utf-8";
+                    answer = Encoding.ASCII.GetBytes(Convert.ToBase64String(Utf8("<RESPONSE>" + Login(body) + "</RESPONSE>\n")));
+                }
+                else
+                {
+                    answer = null;
+                }
+                if (answer == null)
+                {
+                    status = 404;
+                    answer = Utf8("not found: " + path);
+                }
+            }
+            catch (Exception ex)
+            {
+                status = 500;
+                answer = Utf8(ex.GetType().Name + ": " + ex.Message);
+            }
+            Console.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + request.HttpMethod + " " + path + " " + kind + " " + status);
+            try
+            {
+                context.Response.StatusCode = status;
+                context.Response.ContentType = type;
+                context.Response.ContentLength64 = answer.Length;
+                context.Response.OutputStream.Write(answer, 0, answer.Length);
+                context.Response.Close();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("reply failed: " + ex.Message);
+            }
+        }
+
+        // data=<base64(ASCII base64(UTF-8 json))>, as ClsPackage.BuildReqPara builds it; the body is
+        // not form-encoded, so '+' stays '+'
+        static Dictionary<string, object> ReadRequest(string body)
+        {
+            string data = body.StartsWith("data=") ? body.Substring(5) : body;
+            if (data.Contains("%"))
+            {
+                data = Uri.UnescapeDataString(data);
+            }
+            string inner = Encoding.ASCII.GetString(Convert.FromBase64String(data.Trim()));
+            return json.Deserialize<Dictionary<string, object>>(Encoding.UTF8.GetString(Convert.FromBase64String(inner)));
+        }
+
+        static string Login(string body)
+        {
+            Dictionary<string, object> para = ReadRequest(body);
+            Dictionary<string, object> package = Part(para, "packageInfo");
+            string nsrsbh = Text(package, "nsrsbh");
+            string kprDm = Text(package, "kpr_dm");
+            string[] user = FindUser(nsrsbh, kprDm);
+            SortedDictionary<string, object> envelop = new SortedDictionary<string, object>(Part(para, "envelopInfo"), StringComparer.Ordinal);
+            string code;
+            string message;
+            string data = "";
+            if (user == null)
+            {
+                code = "M101001";
+                message = "纳税人识别号或开票人代码不存在";
+            }
+            else if (!string.Equals(Md5(user[2]), Text(package, "kpr_mm"), StringComparison.OrdinalIgnoreCase))
+            {
+                code = "M102001";
+                message = "密码错误，请重新输入";
+            }
+            else
+            {
+                code = "M000";
+                message = "登录成功";
+                envelop["nsrsbh"] = nsrsbh;
+                envelop["kpr_dm"] = kprDm;
+                envelop["nsrmc"] = user.Length > 3 ? user[3] : "";
+                envelop["kpr_mc"] = user.Length > 4 ? user[4] : "";
+                envelop["jy_lsh"] = DateTime.Now.ToString("yyyyMMddHHmmssfff") + Md5(nsrsbh + "," + kprDm).Substring(0, 8).ToUpper();
+                envelop["qd_bs"] = Text(envelop, "qd_bs");
+                envelop["yxsj"] = DateTime.Now.AddHours(8).ToString("yyyyMMddHHmmss");
+                data = json.Serialize(Obj("envelopInfo", envelop));
+            }
+            return json.Serialize(Obj("contentControl", Part(para, "contentControl"), "envelopInfo", envelop,
+                "packageInfo", Obj("code", code, "data", data, "message", message)));
+        }
+
+        static string CheckVersion(string body)
+        {
+            string version = Newest();
+            object data = null;
+            if (version != null)
+            {
+                DirectoryInfo dir = new DirectoryInfo(Path.Combine(dataDir, "update", version));
+                data = Obj("dqbbh", version, "total", dir.GetFiles().Length.ToString(),
+                    "qzsj_bz", "1", "sxsj", dir.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss"), "yxbz", "Y");
+            }
+            return Reply(body, version == null ? "01" : "00", data, version == null ? "无可用版本" : "最新版本 " + version);
+        }
+
+        static string FileList(string body)
+        {
+            string version = Newest();
+            List<object> files = new List<object>();
+            if (version != null)
+            {
+                foreach (string file in Directory.GetFiles(Path.Combine(dataDir, "update", version)).OrderBy(f => f, StringComparer.Ordinal))
+                {
+                    files.Add(Obj("dqbbh", version, "gxwjmc", Path.GetFileName(file), "xh", (files.Count + 1).ToString()));
+                }
+            }
+            return Reply(body, version == null ? "01" : "00", files, version == null ? "无可用版本" : "共 " + files.Count + " 个文件");
+        }
+
+        // members in the order the client's data contracts declare them (base class first, then by name)
+        static string Reply(string body, string code, object data, string message)
+        {
+            Dictionary<string, object> para;
+            try
+            {
+                para = ReadRequest(body);
+            }
+            catch (Exception)
+            {
+                para = new Dictionary<string, object>();
+            }
+            return json.Serialize(Obj("contentControl", Part(para, "contentControl"),
+                "envelopInfo", new SortedDictionary<string, object>(Part(para, "envelopInfo"), StringComparer.Ordinal),
+                "packageInfo", Obj("code", code, "data", data, "message", message)));
+        }
+
+        static byte[] UpdateFile(string rest)
+        {
+            string[] parts = rest.Split('/');
+            if (parts.Length != 2 || parts[0] != Path.GetFileName(parts[0]) || parts[1] != Path.GetFileName(parts[1]) || parts[0].StartsWith("."))
+            {
+                return null;
+            }
+            string file = Path.Combine(dataDir, "update", Uri.UnescapeDataString(parts[0]), Uri.UnescapeDataString(parts[1]));
+            return File.Exists(file) ? File.ReadAllBytes(file) : null;
+        }
+
+        static string MainPage(Dictionary<string, string> query, string body)
+        {
+            string service = query.ContainsKey("Service") ? query["Service"] : "";
+            string[] lsh = new string[0];
+            string state;
+            try
+            {
+                lsh = Encoding.UTF8.GetString(Convert.FromBase64String(query["Lsh_Qdbs_Yxsj"])).Split(',');
+                DateTime until;
+                if (lsh.Length != 3 || lsh[0] == "")
+                {
+                    state = "登录信息不完整";
+                }
+                else if (!DateTime.TryParseExact(lsh[2], "yyyyMMddHHmmss", null, System.Globalization.DateTimeStyles.None, out until))
+                {
+                    state = "有效时间格式错误";
+                }
+                else
+                {
+                    state = until > DateTime.Now ? "有效" : "已过期，请重新登录";
+                }
+            }
+            catch (Exception)
+            {
+                state = "缺少登录信息";
+            }
+            StringBuilder page = new StringBuilder("<html><head><meta charset=\"utf-8\"><title>开票保障服务</title></head><body>");
+            page.Append("<p>服务：" + WebUtility.HtmlEncode(service) + "</p>");
+            string[] names = { "交易流水号", "渠道标识", "有效时间" };
+            for (int i = 0; i < names.Length && i < lsh.Length; i++)
+            {
+                page.Append("<p>" + names[i] + "：" + WebUtility.HtmlEncode(lsh[i]) + "</p>");
+            }
+            page.Append("<p>状态：" + state + "</p><p>收到报文 " + body.Length + " 字符</p></body></html>");
+            return page.ToString();
+        }
+
+        // SubmitData signs orgCode+payCode+bankCode+slxlh+data as SignUtil.Sign does:
+        // SHA-256 hex of secret|appCode|cmdName + that + secret
+        static string Submit(Dictionary<string, string> query)
+        {
+            string[] names = { "orgCode", "payCode", "bankCode", "slxlh", "data", "fpzsbh" };
+            string[] missing = names.Where(n => !query.ContainsKey(n) || (n != "data" && query[n] == "")).ToArray();
+            if (missing.Length > 0)
+            {
+                return json.Serialize(Obj("code", "1001", "data", "", "message", "缺少参数：" + string.Join(",", missing)));
+            }
+            string signed = query["orgCode"] + query["payCode"] + query["bankCode"] + query["slxlh"] + query["data"];
+            string keyFile = Path.Combine(dataDir, "sign.txt");
+            if (File.Exists(keyFile))
+            {
+                string[] key = File.ReadAllLines(keyFile);
+                byte[] hash = SHA256.Create().ComputeHash(Utf8(key[2] + "|" + key[0] + "|" + key[1] + signed + key[2]));
+                if (!string.Equals(BitConverter.ToString(hash).Replace("-", ""), query["sign"], StringComparison.OrdinalIgnoreCase))
+                {
+                    return json.Serialize(Obj("code", "1002", "data", "", "message", "签名验证失败"));
+                }
+            }
+            else if (query["sign"] == "")
+            {
+                return json.Serialize(Obj("code", "1002", "data", "", "message", "签名为空"));
+            }
+            return json.Serialize(Obj("code", "0000", "data", query["slxlh"],
+                "message", "纳税人 " + query["orgCode"] + " 数据已接收，发票张数 " + query["fpzsbh"]));
+        }
+
+        // SubmitData joins its parameters to a URL that already holds "?Service=", so both '?' and
+        // '&' separate them here; values are unescaped without turning '+' into ' ' (base64 values)
+        static Dictionary<string, string> ParseQuery(string query)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            foreach (string pair in query.TrimStart('?').Split('?', '&'))
+            {
+                int eq = pair.IndexOf('=');
+                if (eq > 0)
+                {
+                    values[pair.Substring(0, eq)] = Uri.UnescapeDataString(pair.Substring(eq + 1));
+                }
+            }
+            return values;
+        }
+
+        static string Newest()
+        {
+            string dir = Path.Combine(dataDir, "update");
+            if (!Directory.Exists(dir))
+            {
+                return null;
+            }
+            return Directory.GetDirectories(dir).Select(d => Path.GetFileName(d)).Where(d => !d.StartsWith("."))
+                .OrderBy(d => d, Comparer<string>.Create(CompareVersion)).LastOrDefault();
+        }
+
+        static int CompareVersion(string a, string b)
+        {
+            Version va;
+            Version vb;
+            if (Version.TryParse(a, out va) && Version.TryParse(b, out vb))
+            {
+                return va.CompareTo(vb);
+            }
+            return string.CompareOrdinal(a, b);
+        }
+
+        static string[] FindUser(string nsrsbh, string kprDm)
+        {
+            string file = Path.Combine(dataDir, "users.txt");
+            if (!File.Exists(file) || string.IsNullOrEmpty(kprDm))
+            {
+                return null;
+            }
+            return File.ReadAllLines(file, Encoding.UTF8).Where(l => l.Trim() != "" && !l.TrimStart().StartsWith("#"))
+                .Select(l => l.Split(',').Select(f => f.Trim()).ToArray())
+                .FirstOrDefault(u => u.Length >= 3 && u[0] == nsrsbh && u[1] == kprDm);
+        }
+
+        // lower-case hex MD5 of the UTF-8 text, as ClsSecurity.GetMD5Value
+        static string Md5(string text)
+        {
+            return BitConverter.ToString(MD5.Create().ComputeHash(Utf8(text))).Replace("-", "").ToLower();
+        }
+
+        static Dictionary<string, object> Part(Dictionary<string, object> para, string name)
+        {
+            object part;
+            return para.TryGetValue(name, out part) && part is Dictionary<string, object> ? (Dictionary<string, object>)part : new Dictionary<string, object>();
+        }
+
+        static string Text(IDictionary<string, object> part, string name)
+        {
+            object value;
+            return part.TryGetValue(name, out value) && value != null ? value.ToString() : "";
+        }
+
+        static Dictionary<string, object> Obj(params object[] pairs)
+        {
+            Dictionary<string, object> obj = new Dictionary<string, object>();
+            for (int i = 0; i < pairs.Length; i += 2)
+            {
+                obj.Add((string)pairs[i], pairs[i + 1]);
+            }
+            return obj;
+        }
+
+        static byte[] Utf8(string text)
+        {
+            return Encoding.UTF8.GetBytes(text);
+        }
+    }
+}
