@@ -119,7 +119,7 @@ namespace Update
                                 msgList.Add("更新失败！\r\n");
                                 Interaction.MsgBox("更新失败，即将启动主程序。", MsgBoxStyle.OkOnly, "提示");
                                 //已经退出，不然无法替换
-                                Process.Start(System.Windows.Forms.Application.StartupPath + "\\misalia.exe");
+                                Process.Start(Path.Combine(System.Windows.Forms.Application.StartupPath, "misalia.exe"));
                                 System.Windows.Forms.Application.Exit();
                                 return;
                             }
@@ -179,7 +179,7 @@ namespace Update
             {
                 Timer1.Stop();
                 Interaction.MsgBox("更新完成，即将启动主程序...", MsgBoxStyle.OkOnly, "提示");
-                Process.Start(System.Windows.Forms.Application.StartupPath + "\\misalia.exe");
+                Process.Start(Path.Combine(System.Windows.Forms.Application.StartupPath, "misalia.exe"));
                 System.Windows.Forms.Application.Exit();
             }
             

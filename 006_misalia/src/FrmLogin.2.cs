@@ -43,7 +43,7 @@ namespace misalia
                     txtDm.Text = (string)clsIniUtil.IniReadValue("登录配置", "URL");
                 }
 
-                version = clsIniUtil.IniReadValue("登录配置", "版本").ToString();
+                version = System.Xml.Linq.XDocument.Load(Application.StartupPath + @"\AppConfig.xml").Root.Element("SysVersion").Value;
                 
             }
             catch (Exception ex)

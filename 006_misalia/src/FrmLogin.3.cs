@@ -180,15 +180,15 @@ namespace misalia
                 //构建文件
                 if (!BuildUpdateFile(newVersion, updateFileList))
                 {
+                    MessageBox.Show("工具箱自动更新文件生成错误，请以管理员身份运行重启车证宝工具箱。", "提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     return;
                 }
                 if (IsLogin)
                 {
                     return;
                 }
-                MessageBox.Show("工具箱自动更新文件生成错误，请以管理员身份运行重启车证宝工具箱。", "提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 IsExitFlag = false;
-                Process.Start(Application.StartupPath + "\\AutoUpdate.exe");
+                Process.Start(Path.Combine(Application.StartupPath, "Update.exe"));
                 SysCloseWithUpdate();
                 #endregion
             }
@@ -245,11 +245,11 @@ namespace misalia
             try
             {
                 String path = Application.StartupPath
-                    + "\\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".update";
-                String fileUpdateContent = version + "|";
+                    + "\\update_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
+                String fileUpdateContent = version + "@";
                 foreach (String key in list.Keys)
                 {
-                    fileUpdateContent += key + ":" + list[key] + "|";
+                    fileUpdateContent += list[key] + "/" + key + "#" + key + "@";
                 }
                 fileUpdateContent = fileUpdateContent.Substring(0, fileUpdateContent.Length - 1);
                 stream = new FileStream(path, FileMode.Create);

@@ -258,7 +258,7 @@ namespace misalia
         {
             string url;
             strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsAddress.Zip + ":" + ClsAddress.Zport;
-            url = (string)strMainUrl.Clone();
+            url = (string)strMainUrl.Clone() + "/update";
             return url;
         }
 
@@ -271,7 +271,7 @@ namespace misalia
         {
             string url;
             strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsAddress.Zip + ":" + ClsAddress.Zport;
-            url = (string)strMainUrl.Clone();
+            url = (string)strMainUrl.Clone() + "/update/files";
             return url;
         }
         

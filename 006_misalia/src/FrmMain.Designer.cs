@@ -22,6 +22,7 @@ namespace misalia
             this.button1 = new System.Windows.Forms.Button();
             this.button2 = new System.Windows.Forms.Button();
             this.notify = new System.Windows.Forms.NotifyIcon(this.components);
+            this.timerMsg = new System.Windows.Forms.Timer(this.components);
             ((System.ComponentModel.ISupportInitialize)(this.picTitle)).BeginInit();
             this.pnlBottom.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.picUKey)).BeginInit();
@@ -160,6 +161,12 @@ namespace misalia
             this.notify.Text = "开票保障";
             this.notify.Visible = true;
             this.notify.DoubleClick += new System.EventHandler(this.notify_DoubleClick);
+            // 
+            // timerMsg: 每秒显示一条队列消息
+            // 
+            this.timerMsg.Interval = 1000;
+            this.timerMsg.Enabled = true;
+            this.timerMsg.Tick += (s, e) => GetMsg();
             // 
             // FrmMain
             // 

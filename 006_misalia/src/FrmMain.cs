@@ -92,6 +92,7 @@ namespace misalia
         private PictureBox picTitle;
         private MyWebBrowser webBrowser1;
         private NotifyIcon notify;
+        private System.Windows.Forms.Timer timerMsg;
         private RichTextBox richInput;
         private RichTextBox richOutput;
         private Button button1;
@@ -268,6 +269,8 @@ namespace misalia
                 webBrowser1.Navigate(strSecondUrl, targetFrame, encodeBytes, headers);
 
                 lblBottom.Text = copyright + " 保障版" + currentVersion + "　" + servicePhone + "　" + serviceWeb;
+
+                StartMQ();
 
                 Application.DoEvents();
             }

@@ -13,17 +13,48 @@
  */
 using System;
 using System.ComponentModel;
+using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
+using Alritec.FTaxBase;
 
 namespace Alritec.Framework.Plugin.Core.Controls
 {
     public class BaseForm : Form
     {
+        /// <summary>The program's one card (TaxCardFactory).</summary>
+        protected TaxCard TaxCardInstance => TaxCardFactory.CreateTaxCard();
     }
 
     public class DockForm : BaseForm
+    {
+        public string TabText { get; set; }
+    }
+
+    public class TabControlPwSkin : TabControl
+    {
+        public Color TabColor { get; set; }
+    }
+
+    public class ButtonPw : Button
+    {
+    }
+
+    public class AlritecBTN : Button
+    {
+    }
+
+    public class AlritecTXT : TextBox
+    {
+    }
+
+    public class AlritecRDO : RadioButton
+    {
+    }
+
+    /// <summary>A splitter; in a layout it holds no child controls.</summary>
+    public class AlritecSPL : SplitContainer
     {
     }
 

@@ -16,6 +16,13 @@
 //   GET|POST /INV/SP.aspx?Service=...            main page: html from Lsh_Qdbs_Yxsj
 //   POST any other path          data=<request>  login: base64(UTF-8 "<RESPONSE>json</RESPONSE>\n"), code "M000"
 // <request> is base64(ASCII of base64(UTF-8 json {envelopInfo, contentControl, packageInfo})).
+// Requests (what 005's remote reporting sends through HttpsSender), body UTF-8 XML
+// <business id="YCCB"><body><nsrsbh/><fpzl/><ssq>yyyyMM</ssq><csrq>yyyy-MM-dd</csrq></body></business>:
+//   POST /yccb/report            抄报: <business id="YCCB"><body><returncode/><returnmsg/></body></business>
+//   POST /yccb/clear             清卡: the same, plus <sdrq/><qkxx/> when it succeeds
+//   returncode 1001 when nsrsbh is not 15, 17, 18 or 20 letters/digits, 1002 when ssq is not the
+//   month before csrq, else 0000; sdrq = the 15th of the month after csrq's month (yyyy-MM-dd),
+//   qkxx = upper-case hex MD5 of UTF-8 (nsrsbh + fpzl + ssq + sdrq), as the card checks it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -93,6 +100,12 @@ namespace TaxServer
                 {
                     kind = "files";
                     answer = Utf8("<RESPONSE>" + FileList(body) + "</RESPONSE>");
+                }
+                else if (request.HttpMethod == "POST" && (path == "/yccb/report" || path == "/yccb/clear"))
+                {
+                    kind = path.Substring("/yccb/".Length);
+                    type = "text/xml; charset=utf-8";
+                    answer = Utf8(Yccb(body, kind == "clear"));
                 }
                 else if (request.HttpMethod == "POST")
                 {
@@ -300,6 +313,46 @@ namespace TaxServer
             }
             return json.Serialize(Obj("code", "0000", "data", query["slxlh"],
                 "message", "纳税人 " + query["orgCode"] + " 数据已接收，发票张数 " + query["fpzsbh"]));
+        }
+
+        // 远程抄报 / 清卡 as 005's RemoteReport sends them: ssq is the month before csrq (the card's
+        // clock when reporting, the reported day when clearing); a clearing answer carries the new
+        // lock date sdrq and qkxx = MD5(nsrsbh + fpzl + ssq + sdrq), which the card checks
+        static string Yccb(string body, bool clear)
+        {
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.LoadXml(body);
+            Func<string, string> field = name =>
+            {
+                System.Xml.XmlNode node = doc.SelectSingleNode("/business/body/" + name);
+                return node == null ? "" : node.InnerText.Trim();
+            };
+            string nsrsbh = field("nsrsbh");
+            string ssq = field("ssq");
+            System.Globalization.CultureInfo invariant = System.Globalization.CultureInfo.InvariantCulture;
+            DateTime csrq;
+            string code = "0000";
+            string message = clear ? "清卡成功" : "抄报成功";
+            string extra = "";
+            if (!new[] { 15, 17, 18, 20 }.Contains(nsrsbh.Length) || !nsrsbh.All(c => c < 128 && char.IsLetterOrDigit(c)))
+            {
+                code = "1001";
+                message = "纳税人识别号不存在";
+            }
+            else if (!DateTime.TryParseExact(field("csrq"), "yyyy-MM-dd", invariant, System.Globalization.DateTimeStyles.None, out csrq)
+                || ssq != csrq.AddMonths(-1).ToString("yyyyMM", invariant))
+            {
+                code = "1002";
+                message = "所属期错误";
+            }
+            else if (clear)
+            {
+                string sdrq = new DateTime(csrq.Year, csrq.Month, 15).AddMonths(1).ToString("yyyy-MM-dd", invariant);
+                string qkxx = Md5(nsrsbh + field("fpzl") + ssq + sdrq).ToUpperInvariant();
+                extra = "<sdrq>" + sdrq + "</sdrq><qkxx>" + qkxx + "</qkxx>";
+            }
+            return "<business id=\"YCCB\"><body><returncode>" + code + "</returncode><returnmsg>" + message + "</returnmsg>"
+                + extra + "</body></business>";
         }
 
         // SubmitData joins its parameters to a URL that already holds "?Service=", so both '?' and

@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Alritec.Framework.MainForm;
@@ -22,18 +17,40 @@ namespace Tests.Yccb
 {
     /// <summary>
     /// 005's jobs as the host window joins them (its menu, its services), on a card state file
-    /// written by each test and a bureau on a free port answering as the server stand-in must.
+    /// written by each test and the server stand-in run on a free port as the bureau.
     /// </summary>
-    public class YccbTests
+    public class YccbTests : IClassFixture<YccbTests.Bureau>
     {
         const string Due = "0 2025-04-03 0,2 2025-04-03 0";
         static readonly string Dir = Application.StartupPath;
-        static readonly string Bureau = StartBureau();
         static readonly ToolStripMenuItem Plugin = StartHost();
+        readonly string bureau;
+
+        /// <summary>The server stand-in, one for all these tests.</summary>
+        public sealed class Bureau : IDisposable
+        {
+            readonly TaxServerProcess server = new TaxServerProcess();
+            public readonly string Url;
+
+            public Bureau()
+            {
+                Url = server.Start(Path.Combine(Application.StartupPath, "TaxServer"));
+            }
+
+            public void Dispose()
+            {
+                server.Dispose();
+            }
+        }
+
+        public YccbTests(Bureau server)
+        {
+            bureau = server.Url;
+            PropertyUtil.SetValue("TaxServerUrl", bureau);
+        }
 
         static ToolStripMenuItem StartHost()
         {
-            PropertyUtil.SetValue("TaxServerUrl", Bureau);
             FormMain main = new FormMain();
             main.MainMenuStrip = Host.Program.BuildMenu(Dir);
             main.Controls.Add(main.MainMenuStrip);
@@ -74,39 +91,6 @@ namespace Tests.Yccb
             XmlDocument settings = new XmlDocument();
             settings.Load(Path.Combine(Dir, "HostSettings.xml"));
             return ((XmlElement)settings.SelectSingleNode($"//Item[@Key='{key}']"))?.GetAttribute("Value");
-        }
-
-        /// <summary>The bureau: refuses a tax code not 18 long; clears with the lock date and check the card expects.</summary>
-        static string StartBureau()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string prefix = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(prefix);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                    Func<string, string> field = name => Regex.Match(body, $"<{name}>(.*?)</{name}>").Groups[1].Value;
-                    string code = field("nsrsbh").Length == 18 ? "0000" : "1001", extra = "";
-                    if (code == "0000" && context.Request.Url.AbsolutePath == "/yccb/clear")
-                    {
-                        DateTime csrq = DateTime.Parse(field("csrq"));
-                        string sdrq = new DateTime(csrq.Year, csrq.Month, 15).AddMonths(1).ToString("yyyy-MM-dd");
-                        byte[] hash = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(field("nsrsbh") + field("fpzl") + field("ssq") + sdrq));
-                        extra = $"<sdrq>{sdrq}</sdrq><qkxx>{BitConverter.ToString(hash).Replace("-", "")}</qkxx>";
-                    }
-                    byte[] reply = Encoding.UTF8.GetBytes($"<business><body><returncode>{code}</returncode><returnmsg>{(code == "0000" ? "成功" : "纳税人识别号不存在")}</returnmsg>{extra}</body></business>");
-                    context.Response.OutputStream.Write(reply, 0, reply.Length);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
-            return prefix;
         }
 
         [Fact]
@@ -153,7 +137,7 @@ namespace Tests.Yccb
             }
             finally
             {
-                PropertyUtil.SetValue("TaxServerUrl", Bureau);
+                PropertyUtil.SetValue("TaxServerUrl", bureau);
             }
             Assert.Equal("0", Kind(0, "RepInfo"));
         }
