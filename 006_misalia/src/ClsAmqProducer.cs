@@ -28,7 +28,7 @@ namespace misalia
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ClsAmqProducer()
         {
-            url = "activemq:tcp://" + ClsAddress.Bip + "@" + ClsAddress.Bport + "?wireFormat.maxInactivityDuration=0&jms.useAsyncSend=false";
+            url = "activemq:tcp://" + ClsAddress.Bip + ":" + ClsAddress.Bport + "?wireFormat.maxInactivityDuration=0&jms.useAsyncSend=false";
             // The .return suffix keeps replies apart from the queue the consumer reads, for
             // example "A.B.return" for taxpayer "A" and terminal "B".
             queueName = ClsTaxpayer.Sh + "." + ClsTaxpayer.StrKPRDM + ".return";

@@ -201,8 +201,6 @@ namespace misalia
                 // until it ends or StopThread aborts it.
                 this.thread = new Thread(new ThreadStart(CheckUpdate));
                 this.thread.Start();
-                // txtSh stays hidden, but SaveXmlConfig still writes its text as BeginningPhrase.
-                this.txtSh.Hide();
             }
             catch (Exception ex)
             {

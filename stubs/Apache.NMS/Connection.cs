@@ -18,7 +18,6 @@ namespace Apache.NMS.ActiveMQ
         private readonly int port;
 
         // Takes "activemq:tcp://host:port?options" or "tcp://host:port"; the options are ignored.
-        // "host@port" is read as host and port too, and the port must be the broker's STOMP port.
         public ConnectionFactory(string brokerUri)
         {
             string s = (brokerUri ?? "").Trim();
@@ -26,61 +25,18 @@ namespace Apache.NMS.ActiveMQ
             {
                 s = s.Substring("activemq:".Length);
             }
-            int query = s.IndexOf('?');
-            if (query >= 0)
-            {
-                s = s.Substring(0, query);
-            }
-            if (!s.StartsWith("tcp://", StringComparison.OrdinalIgnoreCase))
+            Uri uri;
+            if (!Uri.TryCreate(s, UriKind.Absolute, out uri) || uri.Scheme != "tcp" || uri.Host.Length == 0)
             {
                 throw new NMSException("Unsupported broker URI: " + brokerUri);
             }
-            s = s.Substring("tcp://".Length).TrimEnd('/');
-
-            int at = s.LastIndexOf('@');
-            int sep = at >= 0 && IsDigits(s.Substring(at + 1)) ? at : s.LastIndexOf(':');
-            if (at >= 0 && sep != at)
-            {
-                // user@host:port: the user part is not used.
-                s = s.Substring(at + 1);
-                sep = s.LastIndexOf(':');
-            }
-            if (sep > 0 && s.IndexOf(']', sep) < 0 && IsDigits(s.Substring(sep + 1)))
-            {
-                host = s.Substring(0, sep);
-                port = int.Parse(s.Substring(sep + 1));
-            }
-            else
-            {
-                host = s;
-                port = 61613;
-            }
-            host = host.Trim('[', ']');
-            if (host.Length == 0)
-            {
-                throw new NMSException("No host in broker URI: " + brokerUri);
-            }
+            host = uri.Host;
+            port = uri.Port > 0 ? uri.Port : 61613;
         }
 
         public IConnection CreateConnection()
         {
             return new Connection(host, port);
-        }
-
-        private static bool IsDigits(string s)
-        {
-            if (s.Length == 0)
-            {
-                return false;
-            }
-            foreach (char c in s)
-            {
-                if (c < '0' || c > '9')
-                {
-                    return false;
-                }
-            }
-            return true;
         }
     }
 
