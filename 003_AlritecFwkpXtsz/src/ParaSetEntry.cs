@@ -1,4 +1,5 @@
 using Alritec.Framework.Plugin.Core.Command;
+using Alritec.Fwkp.Xtsz.Common;
 using Alritec.Fwkp.Xtsz.Forms;
 
 namespace Alritec.Fwkp.Xtsz
@@ -10,7 +11,7 @@ namespace Alritec.Fwkp.Xtsz
         {
             Config config = new Config();
             config.ResetAccountData();
-            ParaSetForm frm = ParaSetForm.Instance();
+            ParaSetForm frm = ParaSetForm.GetInstance();
             frm.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             frm.ShowInTaskbar = true;
             frm.IsInitialFormFlag = false;

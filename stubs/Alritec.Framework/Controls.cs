@@ -9,7 +9,8 @@
  *     </Control>
  *   </Layout>
  * Type is a class of this namespace or of System.Windows.Forms; every other attribute sets the
- * property of that name from its invariant text form.
+ * property of that name from its invariant text form, but for Panel="1|2": the panel of the
+ * SplitContainer parent that holds the child.
  */
 using System;
 using System.ComponentModel;
@@ -35,6 +36,17 @@ namespace Alritec.Framework.Plugin.Core.Controls
     public class TabControlPwSkin : TabControl
     {
         public Color TabColor { get; set; }
+
+        /// <summary>Owner-drawn tabs (DrawMode OwnerDrawFixed): each tab's text on TabColor.</summary>
+        protected override void OnDrawItem(DrawItemEventArgs e)
+        {
+            using (Brush back = new SolidBrush(TabColor))
+            {
+                e.Graphics.FillRectangle(back, e.Bounds);
+            }
+            TextRenderer.DrawText(e.Graphics, TabPages[e.Index].Text, Font, e.Bounds, ForeColor);
+            base.OnDrawItem(e);
+        }
     }
 
     public class ButtonPw : Button
@@ -53,7 +65,6 @@ namespace Alritec.Framework.Plugin.Core.Controls
     {
     }
 
-    /// <summary>A splitter; in a layout it holds no child controls.</summary>
     public class AlritecSPL : SplitContainer
     {
     }
@@ -113,7 +124,7 @@ namespace Alritec.Framework.Plugin.Core.Controls
             Control control = (Control)Activator.CreateInstance(controlType);
             foreach (XmlAttribute attribute in element.Attributes)
             {
-                if (attribute.Name != "Type")
+                if (attribute.Name != "Type" && attribute.Name != "Panel")
                 {
                     PropertyDescriptor property = TypeDescriptor.GetProperties(control)[attribute.Name];
                     property.SetValue(control, property.Converter.ConvertFromInvariantString(attribute.Value));
@@ -121,7 +132,8 @@ namespace Alritec.Framework.Plugin.Core.Controls
             }
             foreach (XmlElement child in element.SelectNodes("Control"))
             {
-                control.Controls.Add(Create(child));
+                SplitContainer split = control as SplitContainer;
+                (split == null ? control : child.GetAttribute("Panel") == "2" ? split.Panel2 : split.Panel1).Controls.Add(Create(child));
             }
             return control;
         }

@@ -1,6 +1,7 @@
 /*
- * Stand-in for the host platform's utilities (Alritec.Framework.Plugin.Core.Util, .Https), written
- * for this project: only the members the joined plug-ins call.
+ * Stand-in for the host platform's utilities (Alritec.Framework.Plugin.Core.Util, .Https, .Crypto,
+ * Alritec.Framework.Startup.Login), written for this project: only the members the joined plug-ins
+ * call.
  * - PropertyUtil: the settings file HostSettings.xml beside the program (<Item Key= Value=/>),
  *   read once, changed in memory by SetValue, written by Save.
  * - LogUtil: log4net loggers writing to Log/Host.log beside the program.
@@ -9,12 +10,25 @@
  * - HttpsSender: posts the message (UTF-8 text/xml) to the server named by the setting TaxServerUrl
  *   (default http://127.0.0.1:18080/): a relative url is taken under it, an absolute one keeps only
  *   its path. Returns 0 and the answer's body, 250 when the server answers with an error status,
- *   777 when it cannot be reached.
+ *   777 when it cannot be reached. TestConnect posts the upload server address it is given to
+ *   "testconnect" under the same server, through the given HTTP proxy: 0 when the server reaches
+ *   it, 250 and the server's reason when it refuses, 777 when nothing answers, 1 for a SOCKS proxy
+ *   (which WebRequest cannot use) or a port that is not a number.
+ * - IniFileUtil: ini files (UTF-8); a relative path is taken under the program folder.
+ * - StringUtils.GetSubString/ToolUtil.GetBytes: GBK text, cut at a byte count without splitting a
+ *   character.
+ * - MessageBoxHelper: a message box, logged; ExceptionHandler: logs the error.
+ * - UserLoginUtil: the login window's remembered password (RemaindUser/RemaindPassword settings).
+ * - MD5_Crypt: upper-case hex MD5 of the UTF-8 text.
+ * - UserInfo: the logged-in user; the stand-in has no login window, so the user is the one last
+ *   named (setting LoginName), "admin" at first.
  */
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
@@ -133,6 +147,148 @@ namespace Alritec.Framework.Plugin.Core.Util
             return ShowMsgBox(code, all);
         }
     }
+
+    public static class IniFileUtil
+    {
+        static readonly Encoding Utf8 = new UTF8Encoding(false);
+
+        public static string ReadIniData(string section, string key, string noText, string iniFilePath)
+        {
+            string[] lines = File.Exists(Full(iniFilePath)) ? File.ReadAllLines(Full(iniFilePath), Utf8) : new string[0];
+            int at = Find(lines, section, key);
+            return at < 0 ? noText : lines[at].Substring(lines[at].IndexOf('=') + 1).Trim();
+        }
+
+        public static bool WriteIniData(string section, string key, string value, string iniFilePath)
+        {
+            List<string> lines = new List<string>(File.Exists(Full(iniFilePath)) ? File.ReadAllLines(Full(iniFilePath), Utf8) : new string[0]);
+            int at = Find(lines.ToArray(), section, key);
+            if (at >= 0)
+            {
+                lines[at] = key + "=" + value;
+            }
+            else
+            {
+                int head = lines.FindIndex(l => l.Trim() == "[" + section + "]");
+                if (head < 0)
+                {
+                    lines.Add("[" + section + "]");
+                    head = lines.Count - 1;
+                }
+                lines.Insert(head + 1, key + "=" + value);
+            }
+            File.WriteAllLines(Full(iniFilePath), lines, Utf8);
+            return true;
+        }
+
+        static string Full(string path)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path);
+        }
+
+        /// <summary>The line of the key in the section; -1 when there is none.</summary>
+        static int Find(string[] lines, string section, string key)
+        {
+            bool inSection = false;
+            for (int i = 0; i < lines.Length; i++)
+            {
+                string line = lines[i].Trim();
+                if (line.StartsWith("["))
+                {
+                    inSection = line == "[" + section + "]";
+                }
+                else if (inSection && line.Contains("=") && line.Substring(0, line.IndexOf('=')).Trim() == key)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+    }
+
+    public static class ToolUtil
+    {
+        public static byte[] GetBytes(string text)
+        {
+            return Encoding.GetEncoding("GBK").GetBytes(text ?? "");
+        }
+    }
+
+    public static class StringUtils
+    {
+        /// <summary>The longest start of the text whose GBK form holds at most length bytes.</summary>
+        public static string GetSubString(string text, int length)
+        {
+            int bytes = 0;
+            for (int i = 0; i < (text ?? "").Length; i++)
+            {
+                bytes += ToolUtil.GetBytes(text[i].ToString()).Length;
+                if (bytes > length)
+                {
+                    return text.Substring(0, i);
+                }
+            }
+            return text;
+        }
+    }
+
+    public static class MessageBoxHelper
+    {
+        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
+        {
+            LogUtil.GetLogger("MessageBoxHelper").Info("MessageBox: " + text);
+            return MessageBox.Show(text, caption, buttons, icon);
+        }
+    }
+
+    public static class ExceptionHandler
+    {
+        public static void HandleError(Exception e)
+        {
+            LogUtil.GetLogger("ExceptionHandler").Error(e.Message, e);
+        }
+    }
+
+    public static class UserLoginUtil
+    {
+        /// <summary>Forgets the password the login window remembers, when it is that user's.</summary>
+        public static void UpdateRemaindPasswrodByName(string name)
+        {
+            if (PropertyUtil.GetValue("RemaindUser") == name)
+            {
+                PropertyUtil.SetValue("RemaindPassword", "");
+            }
+        }
+    }
+}
+
+namespace Alritec.Framework.Plugin.Core.Crypto
+{
+    public static class MD5_Crypt
+    {
+        public static string GetHashStr(string text)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(text ?? ""))).Replace("-", "");
+            }
+        }
+    }
+}
+
+namespace Alritec.Framework.Startup.Login
+{
+    using Alritec.Framework.Plugin.Core.Util;
+
+    public static class UserInfo
+    {
+        /// <summary>The logged-in user's name (setting LoginName; "admin" before any is named).</summary>
+        public static string Yhmc
+        {
+            get { return PropertyUtil.GetValue("LoginName") == "" ? "admin" : PropertyUtil.GetValue("LoginName"); }
+            set { PropertyUtil.SetValue("LoginName", value); }
+        }
+    }
 }
 
 namespace Alritec.Framework.Plugin.Core.Https
@@ -143,6 +299,36 @@ namespace Alritec.Framework.Plugin.Core.Https
     {
         public static int SendMsg(string url, string msg, ref string reply)
         {
+            string answer = reply;
+            int code = Post(url, msg, null, ref answer);
+            reply = code == 0 ? answer : reply;
+            return code;
+        }
+
+        /// <summary>Whether the upload server (AcceptWebServer) is reached through the proxy the parameters name.</summary>
+        public static int TestConnect(Dictionary<string, object> param, ref string reason)
+        {
+            Func<string, string> value = key => param.ContainsKey(key) ? Convert.ToString(param[key]) : "";
+            int port = 0;
+            if (value("ProxyType") == "SOCKS" || (value("ProxyType") != "" && !int.TryParse(value("ProxyPort"), out port)))
+            {
+                reason = value("ProxyType") == "SOCKS" ? "SOCKS代理不可用" : "代理端口无效";
+                return 1;
+            }
+            WebProxy proxy = null;
+            if (value("ProxyType") != "")
+            {
+                proxy = new WebProxy(value("ProxyHost"), port);
+                if (value("ProxyAuthUser") != "")
+                {
+                    proxy.Credentials = new NetworkCredential(value("ProxyAuthUser"), value("ProxyAuthPassword"));
+                }
+            }
+            return Post("testconnect", value("AcceptWebServer"), proxy, ref reason);
+        }
+
+        static int Post(string url, string msg, IWebProxy proxy, ref string reply)
+        {
             string server = PropertyUtil.GetValue("TaxServerUrl");
             Uri absolute;
             Uri target = new Uri(new Uri(server == "" ? "http://127.0.0.1:18080/" : server),
@@ -152,7 +338,7 @@ namespace Alritec.Framework.Plugin.Core.Https
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(target);
                 request.Method = "POST";
-                request.Proxy = null;
+                request.Proxy = proxy;
                 request.Timeout = 15000;
                 request.ContentType = "text/xml; charset=utf-8";
                 byte[] body = Encoding.UTF8.GetBytes(msg ?? "");
@@ -171,11 +357,16 @@ namespace Alritec.Framework.Plugin.Core.Https
             catch (WebException e) when (e.Response is HttpWebResponse)
             {
                 log.Error("POST " + target + ": " + e.Message);
+                using (StreamReader reader = new StreamReader(e.Response.GetResponseStream(), Encoding.UTF8))
+                {
+                    reply = reader.ReadToEnd();
+                }
                 return 250;
             }
             catch (Exception e)
             {
                 log.Error("POST " + target + ": " + e.Message);
+                reply = e.Message;
                 return 777;
             }
         }

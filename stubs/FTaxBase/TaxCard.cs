@@ -5,11 +5,14 @@
  * at the next start. The reporting operations (ReadRepData, WriteRepResult, WriteClearResult) set
  * RetCode/ErrCode: 0 and "" when they succeed, the card's code and "TCD_<code>" when they fail
  * (9101 kind not on the card, 9102 nothing to report, 9103 the bureau's answer does not match the
- * card, 9104 nothing reported to clear).
+ * card, 9104 nothing reported to clear, 9105 a registration code the card cannot verify: the
+ * stand-in holds no bureau key, so it verifies none).
  *
  * TaxCard.xml:
  *   <TaxCard TaxCode=".." Corporation=".." TaxMode="tacmNormal|tacmNone" ISTDQY="0|1"
- *            Clock="yyyy-MM-dd HH:mm:ss (empty: the machine clock)">
+ *            Clock="yyyy-MM-dd HH:mm:ss (empty: the machine clock)"
+ *            RegionCode="region code" EffectDate="yyyyMMdd" ZGJGDMMC="tax office code,name"
+ *            DHYBZ="..." Address=".." Telephone=".." BankAccount="..">
  *     <InvType Code=".." CSDate="yyyy-MM-dd" LockDate="yyyy-MM-dd" RepInfo="0|1" />  one per kind
  *   </TaxCard>
  *   Code: 0 special, 2 ordinary, 11 freight, 12 motor vehicle, 41 roll, 51/61 electronic ordinary/
@@ -29,14 +32,22 @@ namespace Alritec.FTaxBase
 {
     /// <summary>
     /// The card's modes. The callers name the normal working mode three ways, each in the same
-    /// rule (that mode and not ISTDQY) for the commands of one menu, so the three names are one value.
+    /// rule (that mode and not ISTDQY) for the commands of one menu, so the three names are one value;
+    /// CTAX_CARD_FPKJ (invoicing) is that mode as well.
     /// </summary>
     public enum CTaxCardMode
     {
         tacmNone = 0,
         tacmNormal = 1,
         BankTaxCard = tacmNormal,
-        BigTax = tacmNormal
+        BigTax = tacmNormal,
+        CTAX_CARD_FPKJ = tacmNormal
+    }
+
+    /// <summary>The card's authorisation details: the tax office (code,name) and DHYBZ.</summary>
+    public class TaxSQInfo
+    {
+        public string ZGJGDMMC, DHYBZ;
     }
 
     /// <summary>The card's authorisations, one flag per invoice kind.</summary>
@@ -91,6 +102,36 @@ namespace Alritec.FTaxBase
         public DateTime TaxClock => Clock(Load());
 
         public DateTime GetCardClock() => TaxClock;
+
+        public string RegionCode => Load().GetAttribute("RegionCode");
+
+        /// <summary>The day the card took effect, yyyyMMdd.</summary>
+        public string CardEffectDate => Load().GetAttribute("EffectDate");
+
+        public TaxSQInfo SQInfo => new TaxSQInfo { ZGJGDMMC = Load().GetAttribute("ZGJGDMMC"), DHYBZ = Load().GetAttribute("DHYBZ") };
+
+        public string Address => Load().GetAttribute("Address");
+
+        public string Telephone => Load().GetAttribute("Telephone");
+
+        public string BankAccount => Load().GetAttribute("BankAccount");
+
+        /// <summary>Writes the corporation's address, telephone and bank account to the card.</summary>
+        public void WriteCorpInfo(string address, string telephone, string bankAccount)
+        {
+            XmlElement card = Load();
+            card.SetAttribute("Address", address);
+            card.SetAttribute("Telephone", telephone);
+            card.SetAttribute("BankAccount", bankAccount);
+            card.OwnerDocument.Save(StateFile);
+            Succeed("");
+        }
+
+        /// <summary>Registers the card with the bureau's registration code: the stand-in verifies none (9105).</summary>
+        public void Register(string regCode)
+        {
+            Fail(9105);
+        }
 
         public SQXXLIST QYLX
         {

@@ -3,7 +3,9 @@
  * beside it (Alritec.Fwkp.*.dll), registers each of their services (AbstractService) under its class
  * name in ServiceFactory, and shows the main window (FormMain) with one menu per plug-in listing its
  * commands (AbstractCommand) by class name: an item is enabled as the command's SetValid says,
- * checked again each time the menu opens, and runs the command when clicked.
+ * checked again each time the menu opens, and runs the command when clicked. With the settings
+ * plug-in (Alritec.Fwkp.Xtsz) beside it, the host opens its first-run wizard at the start while the
+ * system is not set up (setting QYSDZP not 1) and offers re-initialise (重新初始化) in its menu.
  */
 using System;
 using System.IO;
@@ -26,7 +28,30 @@ namespace Host
             FormMain main = new FormMain();
             main.MainMenuStrip = BuildMenu(AppDomain.CurrentDomain.BaseDirectory);
             main.Controls.Add(main.MainMenuStrip);
+            main.Shown += (sender, e) => FirstRun();
             Application.Run(main);
+        }
+
+        /// <summary>The first-run wizard, shown beside the main window while the system is not set up; null once it is.</summary>
+        public static Form FirstRun()
+        {
+            return PropertyUtil.GetValue("QYSDZP") == "1" ? null : OpenXtsz("WizardParaSetForm", false);
+        }
+
+        /// <summary>Shows the settings plug-in's form of that class name; null without the plug-in.</summary>
+        static Form OpenXtsz(string name, bool modal)
+        {
+            Type type = Type.GetType("Alritec.Fwkp.Xtsz.Forms." + name + ", Alritec.Fwkp.Xtsz");
+            Form form = type == null ? null : (Form)Activator.CreateInstance(type);
+            if (form != null && modal)
+            {
+                form.ShowDialog();
+            }
+            else
+            {
+                form?.Show();
+            }
+            return form;
         }
 
         /// <summary>Loads the plug-ins of the folder, registers their services and returns the menu of their commands.</summary>
@@ -59,6 +84,10 @@ namespace Host
                     }
                 };
                 menu.Items.Add(top);
+            }
+            if (Type.GetType("Alritec.Fwkp.Xtsz.Forms.InitialForm, Alritec.Fwkp.Xtsz") != null)
+            {
+                menu.Items.Add(new ToolStripMenuItem("重新初始化", null, (sender, e) => OpenXtsz("InitialForm", true)));
             }
             return menu;
         }

@@ -23,6 +23,8 @@
 //   returncode 1001 when nsrsbh is not 15, 17, 18 or 20 letters/digits, 1002 when ssq is not the
 //   month before csrq, else 0000; sdrq = the 15th of the month after csrq's month (yyyy-MM-dd),
 //   qkxx = upper-case hex MD5 of UTF-8 (nsrsbh + fpzl + ssq + sdrq), as the card checks it.
+// POST /testconnect  body: the upload server address 003's settings test (HttpsSender.TestConnect);
+//   200 "连接成功：<host>" for an absolute http(s) address, else 400 "地址无效：<address>".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -106,6 +108,11 @@ namespace TaxServer
                     kind = path.Substring("/yccb/".Length);
                     type = "text/xml; charset=utf-8";
                     answer = Utf8(Yccb(body, kind == "clear"));
+                }
+                else if (request.HttpMethod == "POST" && path == "/testconnect")
+                {
+                    kind = "testconnect";
+                    answer = Utf8(TestConnect(body.Trim(), ref status));
                 }
                 else if (request.HttpMethod == "POST")
                 {
@@ -287,11 +294,16 @@ namespace TaxServer
         }
 
         // SubmitData signs orgCode+payCode+bankCode+slxlh+data as SignUtil.Sign does:
-        // SHA-256 hex of secret|appCode|cmdName + that + secret
+        // SHA-256 hex of secret|appCode|cmdName + that + secret. The card-type 15 run names its
+        // upload (slxlh, data), the card-type 25 run only its invoice list (fpzsbh): one is needed
         static string Submit(Dictionary<string, string> query)
         {
             string[] names = { "orgCode", "payCode", "bankCode", "slxlh", "data", "fpzsbh" };
-            string[] missing = names.Where(n => !query.ContainsKey(n) || (n != "data" && query[n] == "")).ToArray();
+            string[] missing = names.Where(n => !query.ContainsKey(n) || (n.EndsWith("Code") && query[n] == "")).ToArray();
+            if (missing.Length == 0 && query["slxlh"] == "" && query["fpzsbh"] == "")
+            {
+                missing = new[] { "slxlh/fpzsbh" };
+            }
             if (missing.Length > 0)
             {
                 return json.Serialize(Obj("code", "1001", "data", "", "message", "缺少参数：" + string.Join(",", missing)));
@@ -353,6 +365,19 @@ namespace TaxServer
             }
             return "<business id=\"YCCB\"><body><returncode>" + code + "</returncode><returnmsg>" + message + "</returnmsg>"
                 + extra + "</body></business>";
+        }
+
+        // 003's connection test (HttpsSender.TestConnect) posts the upload server address typed in
+        // the settings: reached when it is an absolute http(s) address, else 400 with the reason
+        static string TestConnect(string address, ref int status)
+        {
+            Uri uri;
+            if (Uri.TryCreate(address, UriKind.Absolute, out uri) && (uri.Scheme == "http" || uri.Scheme == "https"))
+            {
+                return "连接成功：" + uri.Host;
+            }
+            status = 400;
+            return "地址无效：" + address;
         }
 
         // SubmitData joins its parameters to a URL that already holds "?Service=", so both '?' and

@@ -19,7 +19,6 @@ using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Fwkp.Xtsz.BLL;
 using Alritec.Fwkp.Xtsz.Common;
-using Alritec.Fwkp.Xtsz.Common.CommFun;
 using Alritec.Fwkp.Xtsz.Model;
 using log4net;
 using Alritec.Framework.Plugin.Core.Https;
@@ -339,7 +338,7 @@ namespace Alritec.Fwkp.Xtsz.Forms
             lblUploadNow.Visible = true;
 
             // Upload server address. SaveDZDZInfo requires it to be non-blank, and it is sent as
-            // RecvAddr by the connection test.
+            // AcceptWebServer by the connection test.
             txtWebAddress = xmlComponentLoader1.GetControlByName<AlritecTXT>("textBoxwebaddr");
 
             lblTime = xmlComponentLoader1.GetControlByName<AlritecLBL>("lblTime");
@@ -1071,15 +1070,15 @@ namespace Alritec.Fwkp.Xtsz.Forms
                 {
                     txtWebAddress.Text = entity.AcceptWebServer;
                     cbUseProxy.Checked = entity.IsUseProxy;
-                    // Proxy type code 1 maps to HTTP and 2 to Socket, and auth code 0 to Basic and
-                    // 1 to NTLM. Any other code leaves both radio buttons unchecked.
-                    rbHttp.Checked = entity.ProxyType == "1";
-                    rbSocket.Checked = entity.ProxyType == "2";
+                    // Proxy type HTTP maps to HTTP and SOCKS to Socket, and auth type BASIC to Basic and
+                    // NTLM to NTLM, as the wizard stores them. Any other code leaves both unchecked.
+                    rbHttp.Checked = entity.ProxyType == "HTTP";
+                    rbSocket.Checked = entity.ProxyType == "SOCKS";
                     txtProxyHost.Text = entity.ProxyHost;
                     txtProxyPort.Text = entity.ProxyPort;
                     cbNeedProxyCertify.Checked = entity.IsAuthConfirm;
-                    rbBasicCert.Checked = entity.ProxyAuthType == "0";
-                    rdNTLMCert.Checked = entity.ProxyAuthType == "1";
+                    rbBasicCert.Checked = entity.ProxyAuthType == "BASIC";
+                    rdNTLMCert.Checked = entity.ProxyAuthType == "NTLM";
                     txtLoginName.Text = entity.ProxyAuthUser;
                     txtLoginPassword.Text = entity.ProxyAuthPassword;
                     // The handlers are called directly because setting Checked to its current
@@ -1236,13 +1235,13 @@ namespace Alritec.Fwkp.Xtsz.Forms
             // typed.
             entity.AcceptWebServer = txtWebAddress.Text.Trim();
             entity.IsUseProxy = cbUseProxy.Checked;
-            // Anything other than HTTP, including no selection, is stored as 2, and anything other
-            // than Basic is stored as 1.
-            entity.ProxyType = rbHttp.Checked ? "1" : "2";
+            // Anything other than HTTP, including no selection, is stored as SOCKS, and anything
+            // other than Basic is stored as NTLM.
+            entity.ProxyType = rbHttp.Checked ? "HTTP" : "SOCKS";
             entity.ProxyHost = txtProxyHost.Text;
             entity.ProxyPort = txtProxyPort.Text;
             entity.IsAuthConfirm = cbNeedProxyCertify.Checked;
-            entity.ProxyAuthType = rbBasicCert.Checked ? "0" : "1";
+            entity.ProxyAuthType = rbBasicCert.Checked ? "BASIC" : "NTLM";
             entity.ProxyAuthUser = txtLoginName.Text;
             entity.ProxyAuthPassword = txtLoginPassword.Text;
         }
@@ -1294,10 +1293,10 @@ namespace Alritec.Fwkp.Xtsz.Forms
             // All seven keys are always present. Proxy and auth values are empty strings when
             // those options are off, so the sender always receives the full key set.
             Dictionary<string, object> sendParam = new Dictionary<string, object>();
-            sendParam.Add("RecvAddr", url);
+            sendParam.Add("AcceptWebServer", url);
             if (cbUseProxy.Checked)
             {
-                sendParam.Add("ProxyType", rbHttp.Checked ? "1" : "2");
+                sendParam.Add("ProxyType", rbHttp.Checked ? "HTTP" : "SOCKS");
                 sendParam.Add("ProxyHost", txtProxyHost.Text.Trim());
                 sendParam.Add("ProxyPort", txtProxyPort.Text.Trim());
             }
@@ -1312,7 +1311,7 @@ namespace Alritec.Fwkp.Xtsz.Forms
             // matching the rule in SaveDZDZInfo.
             if (cbNeedProxyCertify.Enabled && cbNeedProxyCertify.Checked)
             {
-                sendParam.Add("ProxyAuthType", rbBasicCert.Checked ? "0" : "1");
+                sendParam.Add("ProxyAuthType", rbBasicCert.Checked ? "BASIC" : "NTLM");
                 sendParam.Add("ProxyAuthUser", txtLoginName.Text.Trim());
                 sendParam.Add("ProxyAuthPassword", txtLoginPassword.Text.Trim());
             }

@@ -19,13 +19,10 @@ using Alritec.Fwkp.Xtsz.BLL;
 using Alritec.Fwkp.Xtsz.Model;
 using Alritec.Fwkp.Xtsz.Common;
 using Alritec.Fwkp.Xtsz.Properties;
-using Alritec.Fwkp.Xtsz.Data;
 using Microsoft.Win32;
 using log4net;
 using Alritec.Framework.Plugin.Core.Https;
 using Alritec.Framework.Plugin.Core;
-using Alritec.Fwkp.Xtsz.Common.Constant;
-using Alritec.Fwkp.Xtsz.Common.CommFun;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Framework.Plugin.Core.Controls;
 
@@ -584,8 +581,9 @@ namespace Alritec.Fwkp.Xtsz.Forms
             wizardTabCtrl.TabPages.Add(tpWelcome);
             wizardTabCtrl.TabPages.Add(tpOpPwd);
             wizardTabCtrl.TabPages.Add(tpTaxInfo);
-            // The network page is included only when ISTDQY is false, giving four pages instead of
-            // five in that case.
+            wizardTabCtrl.TabPages.Add(tpAccountDate);
+            // The network page is included only when ISTDQY is false, giving five pages instead of
+            // six in that case.
             if (!TaxCardInstance.QYLX.ISTDQY)
             {
                 wizardTabCtrl.TabPages.Add(tpSetNet);
@@ -1180,7 +1178,7 @@ namespace Alritec.Fwkp.Xtsz.Forms
 
         /// <summary>
         /// Up is hidden on the welcome page and Next on the last page, whose index is
-        /// TabPages.Count - 1: 4 with five pages, 3 when the network page is left out.
+        /// TabPages.Count - 1: 5 with six pages, 4 when the network page is left out.
         /// </summary>
         private void UpdateNavButtons()
         {
