@@ -169,13 +169,13 @@ namespace misalia.Card
 
                 if (-1 != iPos1 && -1 != iPos2)
                 {
-                    // Keeps the text before "InputInvs", appends InvsJoint, then resumes six
-                    // characters past the start of "Invs". For example, iPos1 = 20 and iPos2 = 80
-                    // keep characters 0–19 and then copy from index 86 to the end, because the
-                    // length Length − 86 reaches exactly the last character.
+                    // Keeps the text before "InputInvs", appends InvsJoint, then resumes just
+                    // past the "Invs": marker. For example, iPos1 = 20 and iPos2 = 80 keep
+                    // characters 0–19 and then copy from index 87 (80 plus the marker's 7
+                    // characters) to the end.
                     string strInput = strInv.Substring(0, iPos1);
                     strInput += InvsJoint;
-                    string strInv2 = strInv.Substring(iPos2 + 6, strInv.Length - iPos2 - 6);
+                    string strInv2 = strInv.Substring(iPos2 + "\"Invs\":".Length);
                     strInput += strInv2;
 
                     strInv = strInput;
@@ -243,7 +243,7 @@ namespace misalia.Card
                 {
                     string strInput = strInv.Substring(0, iPos1);
                     strInput += InvsJoint;
-                    string strInv2 = strInv.Substring(iPos2 + 6, strInv.Length - iPos2 - 6);
+                    string strInv2 = strInv.Substring(iPos2 + "\"Invs\":".Length);
                     strInput += strInv2;
 
                     strInv = strInput;

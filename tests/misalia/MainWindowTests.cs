@@ -1,0 +1,31 @@
+using System;
+using System.Windows.Forms;
+using misalia;
+using Xunit;
+using static Tests.WinForms;
+
+namespace Tests.misalia
+{
+    public class MainWindowTests
+    {
+        /// <summary>Logout, once confirmed, hides the main window and shows the login window again.</summary>
+        [Fact]
+        public void LogoutShowsTheLoginWindowAgain()
+        {
+            StartTests.Start();
+            // no update check: the login window it shows again would start one
+            ClsPublic.xmlAdaptor.SetElementValue("配置Pub_Address/SecurityLogonUrl/ThunderPhoenix", "0");
+            using (FrmLogin login = new FrmLogin())
+            using (FrmMain main = new FrmMain("1.0.0", ClsJsonTools.ObjectToJson(new ClsResPara())))
+            {
+                Program.frmLogin = login;
+                main.Show();
+                Assert.Contains("是否确认注销账户", Answering(() => Call(main, "btnSd_Click", null, EventArgs.Empty)));
+                Assert.True(login.Visible);
+                Assert.False(main.Visible);
+                Get<NotifyIcon>(main, "notify").Visible = false;
+                login.Hide();
+            }
+        }
+    }
+}
