@@ -12,9 +12,9 @@
  * (created with a fresh device on first use). Read before and written after every call, one
  * `key=value` a line:
  *   nsrsbh, nsrmc, skpbh (device number), skppin (device password), capin (certificate password),
- *   aqm (security code, set by setaqm), server (last svrIp:svrPort), lxxe (offline amount limit),
- *   lxsx (offline hours), scjzrq (lock date yyyy-MM-dd, empty: none), csrq (last report),
- *   hxrq (last write-back), cbzt (1: reported, waiting for write-back),
+ *   bspbh (version), sksbdqrq (expiry date yyyy-MM-dd), server (last svrIp:svrPort), lxxe (offline
+ *   amount limit), lxsx (offline hours), scjzrq (lock date yyyy-MM-dd, empty: none), csrq (last
+ *   report), hxrq (last write-back), cbzt (1: reported, waiting for write-back),
  *   volume=fpdm|start number|count|used                      one line per volume in stock
  *   invoice=fpdm|fphm|kplx|hjje|hjse|jshj|kprq|sczt|cbbz|hcbz|yfpdm|yfphm|fpqqlsh|gmf_nsrsbh|gmf_mc
  *     kplx 0 blue 1 red; sczt 0 not uploaded, 1 uploaded, 2 accepted; cbbz 1 reported; hcbz 1 reversed.
@@ -22,10 +22,11 @@
  * Replies: <returndata><returncode/><returnmsg/>...</returndata>; the issue reply is
  * <Fpxx><Zsxx>code, msg, empty Sjh</Zsxx><Fpsj>"InputInvs":echo,"Invs":<Inv>...</Inv></Fpsj></Fpxx>.
  * Codes: 1001 device password, 1002 certificate password, 1003 tax number or device number,
- * 1005 no security code, 2001 stock empty, 2002 original invoice missing or not blue, 2003 already
- * reversed, 2004 invoice not found, 2005 red amount over the original, 2006 serial number used,
- * 2007 offline limit, 2008 locked (report and write back), 2009 invoices not uploaded,
- * 2010 nothing reported to write back, 2012 volume already in stock, 3001 bad request, 9001 buffer.
+ * 1004 security code refused (setaqm verifies no code), 2001 stock empty, 2002 original invoice
+ * missing or not blue, 2003 already reversed, 2004 invoice not found, 2005 red amount over the
+ * original, 2006 serial number used, 2007 offline limit, 2008 locked (report and write back),
+ * 2009 invoices not uploaded, 2010 nothing reported to write back, 2012 volume already in stock,
+ * 3001 bad request, 9001 buffer.
  *
  * Build: gcc -shared -fPIC -O2 -o libnisec_dzfp.so nisec_dzfp.c
  */
@@ -49,7 +50,7 @@ typedef struct {
     int sczt, cbbz, hcbz;
 } Invoice;
 typedef struct {
-    char nsrsbh[32], nsrmc[S], skpbh[32], skppin[32], capin[32], aqm[S], server[S];
+    char nsrsbh[32], nsrmc[S], skpbh[32], skppin[32], capin[32], bspbh[16], sksbdqrq[16], server[S];
     char lxsx[16], scjzrq[16], csrq[24], hxrq[24];
     long lxxe;
     int cbzt, nvol, ninv;
@@ -173,9 +174,9 @@ static void save(void)
     FILE *f = fopen(p, "w");
     if (!f) return;
     money(a, dev.lxxe);
-    fprintf(f, "# NISEC device stand-in state\nnsrsbh=%s\nnsrmc=%s\nskpbh=%s\nskppin=%s\ncapin=%s\naqm=%s\n"
-            "server=%s\nlxxe=%s\nlxsx=%s\nscjzrq=%s\ncsrq=%s\nhxrq=%s\ncbzt=%d\n",
-            dev.nsrsbh, dev.nsrmc, dev.skpbh, dev.skppin, dev.capin, dev.aqm, dev.server, a, dev.lxsx,
+    fprintf(f, "# NISEC device stand-in state\nnsrsbh=%s\nnsrmc=%s\nskpbh=%s\nskppin=%s\ncapin=%s\nbspbh=%s\n"
+            "sksbdqrq=%s\nserver=%s\nlxxe=%s\nlxsx=%s\nscjzrq=%s\ncsrq=%s\nhxrq=%s\ncbzt=%d\n",
+            dev.nsrsbh, dev.nsrmc, dev.skpbh, dev.skppin, dev.capin, dev.bspbh, dev.sksbdqrq, dev.server, a, dev.lxsx,
             dev.scjzrq, dev.csrq, dev.hxrq, dev.cbzt);
     for (int i = 0; i < dev.nvol; i++)
         fprintf(f, "volume=%s|%08ld|%ld|%ld\n", dev.vol[i].fpdm, dev.vol[i].start, dev.vol[i].count, dev.vol[i].used);
@@ -206,7 +207,7 @@ static void load(void)
     if (!fp) {  /* a fresh device: identity, passwords, one volume */
         strcpy(dev.nsrsbh, "911100000000000000"); strcpy(dev.nsrmc, "示例电子发票企业");
         strcpy(dev.skpbh, "499000100001"); strcpy(dev.skppin, "88888888"); strcpy(dev.capin, "12345678");
-        strcpy(dev.lxsx, "720"); dev.lxxe = 10000000;
+        strcpy(dev.bspbh, "1.0"); strcpy(dev.sksbdqrq, "2099-12-31"); strcpy(dev.lxsx, "720"); dev.lxxe = 10000000;
         dev.vol[0] = (Volume){ "011001900111", 1, 100, 0 }; dev.nvol = 1;
         save();
         return;
@@ -221,7 +222,8 @@ static void load(void)
         else if (!strcmp(line, "skpbh")) setf(dev.skpbh, v, 32);
         else if (!strcmp(line, "skppin")) setf(dev.skppin, v, 32);
         else if (!strcmp(line, "capin")) setf(dev.capin, v, 32);
-        else if (!strcmp(line, "aqm")) setf(dev.aqm, v, S);
+        else if (!strcmp(line, "bspbh")) setf(dev.bspbh, v, 16);
+        else if (!strcmp(line, "sksbdqrq")) setf(dev.sksbdqrq, v, 16);
         else if (!strcmp(line, "server")) setf(dev.server, v, S);
         else if (!strcmp(line, "lxxe")) dev.lxxe = cents(v);
         else if (!strcmp(line, "lxsx")) setf(dev.lxsx, v, 16);
@@ -252,7 +254,7 @@ static const char *message(int code)
     case 1001: return "税控设备口令错误";
     case 1002: return "证书口令错误";
     case 1003: return "纳税人识别号或设备编号与税控设备不符";
-    case 1005: return "未导入安全码";
+    case 1004: return "安全码校验失败";
     case 2001: return "无可用发票，请先购票";
     case 2002: return "原蓝字发票不存在";
     case 2003: return "原蓝字发票已红冲";
@@ -329,40 +331,24 @@ static Invoice *find(const char *fpdm, const char *fphm)
     return NULL;
 }
 
-static void jym(const Invoice *v, char *buf)
-{
-    unsigned long h = 1469598103934665603UL;
-    for (const char *s = v->fpdm; *s; s++) h = (h ^ (unsigned char)*s) * 1099511628211UL;
-    for (const char *s = v->fphm; *s; s++) h = (h ^ (unsigned char)*s) * 1099511628211UL;
-    h = (h ^ (unsigned long)v->jshj) * 1099511628211UL;
-    sprintf(buf, "%020lu", h);
-}
-
 static void invoice_fields(const Invoice *v)
 {
-    char j[24];
     el("fpdm", v->fpdm); el("fphm", v->fphm); el("kplx", v->kplx); el("kprq", v->kprq);
     el("fpqqlsh", v->fpqqlsh); el("gmf_nsrsbh", v->gmf_nsrsbh); el("gmf_mc", v->gmf_mc);
     elm("hjje", v->hjje); elm("hjse", v->hjse); elm("jshj", v->jshj);
     el("yfp_dm", v->yfpdm); el("yfp_hm", v->yfphm);
     put("<hcbz>%d</hcbz><sczt>%d</sczt><cbbz>%d</cbbz>", v->hcbz, v->sczt, v->cbbz);
-    jym(v, j); el("jym", j);
 }
 
 /* ---- the exported functions ---- */
 
-/* Imports the security code carried in <BJDM>; an empty one is accepted when a code is held. */
+/* Imports the security code carried in <BJDM>: a licence check, so the stand-in verifies no code and
+ * refuses every one. */
 int setaqm(const char *inXml, char *out, int *size)
 {
-    char bjdm[S];
+    (void)inXml;
     begin();
-    tagval(inXml ? inXml : "", "BJDM", bjdm, sizeof bjdm);
-    if (!*bjdm && !*dev.aqm) return fail(1005, out, size);
-    if (*bjdm) setf(dev.aqm, bjdm, S);
-    head(0, *bjdm ? "安全码导入成功" : "安全码已导入");
-    el("nsrsbh", dev.nsrsbh);
-    put("</returndata>");
-    return finish(0, out, size, *bjdm != 0);
+    return fail(1004, out, size);
 }
 
 /* Device status: identity, clock, monitoring data, stock and upload counts. */
@@ -377,10 +363,10 @@ int getCardStatus(const char *nsrsbh, const char *skpbh, const char *skppin, cha
     for (int i = 0; i < dev.ninv; i++) unsent += dev.inv[i].sczt == 0;
     head(0, "查询成功");
     el("nsrsbh", dev.nsrsbh); el("nsrmc", dev.nsrmc); el("jqbh", dev.skpbh);
-    el("bspbh", "1.0"); el("sksbdqrq", "2099-12-31");
+    el("bspbh", dev.bspbh); el("sksbdqrq", dev.sksbdqrq);
     el("scjzrq", dev.scjzrq); el("lxsx", dev.lxsx); elm("lxxe", dev.lxxe); elm("dzkpxe", dev.lxxe);
     now(t, "%Y-%m-%d %H:%M:%S"); el("ssrq", t); el("csqsrq", dev.csrq);
-    put("<aqmzt>%d</aqmzt><cbzt>%d</cbzt><syfs>%ld</syfs><wscfs>%d</wscfs></returndata>", *dev.aqm != 0, dev.cbzt, left, unsent);
+    put("<cbzt>%d</cbzt><syfs>%ld</syfs><wscfs>%d</wscfs></returndata>", dev.cbzt, left, unsent);
     return finish(0, out, size, 0);
 }
 
@@ -418,7 +404,6 @@ int fpkj_dzfp(const char *nsrsbh, const char *skpbh, const char *skppin, const c
     begin();
     code = check(nsrsbh, skpbh, skppin, capin);
     memset(&n, 0, sizeof n);
-    if (!code && !*dev.aqm) code = 1005;
     if (!code && (!tagval(x, "fpqqlsh", lsh, sizeof lsh) || !*lsh || !tagval(x, "kplx", kplx, sizeof kplx)
                   || (strcmp(kplx, "0") && strcmp(kplx, "1")) || !tagval(x, "jshj", hj, sizeof hj) || !*hj))
         code = 3001;
@@ -466,7 +451,6 @@ int fpkj_dzfp(const char *nsrsbh, const char *skpbh, const char *skppin, const c
     put("\"InputInvs\":<Inv>"); el("Fpqqlsh", n.fpqqlsh); put("</Inv>,\"Invs\":<Inv>");
     el("Fpqqlsh", n.fpqqlsh); el("Kplx", n.kplx); el("Fpdm", n.fpdm); el("Fphm", n.fphm); el("Kprq", n.kprq);
     elm("Hjje", n.hjje); elm("Hjse", n.hjse); elm("Jshj", n.jshj); el("Yfpdm", n.yfpdm); el("Yfphm", n.yfphm);
-    jym(&n, t); el("Jym", t);
     put("</Inv></Fpsj></Fpxx>");
     return finish(0, out, size, 1);
 }

@@ -11,7 +11,8 @@ using static Tests.WinForms;
 namespace Tests.misalia
 {
     /// <summary>The main window's script-callable API as the page calls it, after InitTaxCard has set the card (type "25": the
-    /// device stand-in on a state file of each test's own), and the auto-upload run that the upload thread makes.</summary>
+    /// device stand-in on a state file of each test's own) and stopped at the refused registration code, and the auto-upload
+    /// run that the upload thread makes.</summary>
     public class MainApiTests : IDisposable
     {
         const string Sh = "91440300MA5DXXXX1K", Bh = "661234567890", Pw = "66668888", Ca = "11112222", Dm = "044031900111", Port = "18080";
@@ -22,7 +23,7 @@ namespace Tests.misalia
         public MainApiTests()
         {
             File.WriteAllText(state, "nsrsbh=" + Sh + "\nskpbh=" + Bh + "\nskppin=" + Pw + "\ncapin=" + Ca +
-                "\naqm=\nlxxe=100000.00\nvolume=" + Dm + "|00000001|2|0\n");
+                "\nsksbdqrq=2020-01-31\nlxxe=100000.00\nvolume=" + Dm + "|00000001|2|0\n");
             Environment.SetEnvironmentVariable("NISEC_DEVICE_FILE", state);
         }
 
@@ -58,8 +59,7 @@ namespace Tests.misalia
         static string Buy(string fphmz) => "<business><body><buyinvoice><volume>" +
             Tags("fpdm fphmq fphmz fpsl", "044031900222", "00000101", fphmz, "10") + "</volume></buyinvoice></body></business>";
 
-        string Init(string sbmm = Pw, string zcm = "AQM-0001", string nsrsbh = Sh) =>
-            Main.InitTaxCard(nsrsbh, "销方", Bh, "25", sbmm, Ca, zcm, "127.0.0.1", Port);
+        string Init(string nsrsbh = Sh) => Main.InitTaxCard(nsrsbh, "销方", Bh, "25", Pw, Ca, "AQM-0001", "127.0.0.1", Port);
 
         /// <summary>The card set as the page sets it, and a blue invoice issued if asked.</summary>
         FrmMain Ready(bool issue = false)
@@ -86,22 +86,19 @@ namespace Tests.misalia
         }
 
         [Fact]
-        public void InitTaxCardImportsTheSecurityCodeAndAnswersTheStock()
-        {
-            Assert.Equal("2", Text(Init(), "/returndata/syfs"));
-            Assert.Contains("aqm=AQM-0001", File.ReadAllText(state));
-        }
-
-        [Fact]
-        public void InitTaxCardRefusesAnEmptyTaxNumberALockedKeyAndAWrongPassword()
+        public void InitTaxCardRefusesAnEmptyTaxNumberAndAMadeUpRegistrationCode()
         {
             Assert.Contains("纳税人识别号为空", Init(nsrsbh: ""));
-            Assert.Contains("UKEY解锁失败", Init(zcm: ""));
-            Assert.Contains("调用税控器接口初始化失败", Init("00000000"));
+            Assert.Contains("UKEY解锁失败", Init());
         }
 
         [Fact]
-        public void GetDevStatusAnswersForTheCardsDevice() => Assert.Equal(Bh, Text(Ready().GetDevStatus(), "/returndata/jqbh"));
+        public void GetDevStatusAnswersForTheCardsDeviceWithItsExpiryDate()
+        {
+            string status = Ready().GetDevStatus();
+            Assert.Equal(Bh, Text(status, "/returndata/jqbh"));
+            Assert.Equal("2020-01-31", Text(status, "/returndata/sksbdqrq"));
+        }
 
         [Fact]
         public void QueryVolumeListsTheCardsStock() => Assert.Equal(Dm, Text(Ready().QueryVolume(""), "//volume/fpdm"));
@@ -192,6 +189,8 @@ namespace Tests.misalia
                 StartTests.Start();
                 ClsAddress.Zport = url.Port;
                 Ready(true);
+                // the upload thread starts behind the refused registration code: the run begins there
+                typeof(FrmMain).GetField("uploadInvStartFlag", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Main, true);
                 log4net.Appender.MemoryAppender log = new log4net.Appender.MemoryAppender();
                 log4net.Config.BasicConfigurator.Configure(log);
                 Call(Main, "AutoUploadInv");
