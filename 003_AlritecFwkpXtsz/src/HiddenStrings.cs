@@ -1,7 +1,8 @@
 /*
  * The hidden-string accessor this part reads (STRTABLE): the product hid its texts (the SQL and
- * parameter names of InitialDAL, the print-setup titles), so each member returns an opaque token
- * made from its own name, the same every time (GUIDE.md, "Hidden strings").
+ * parameter names of InitialDAL, the print-setup titles). Each member returns its own name as an
+ * opaque token, the same every time; no text stands behind it, so a step that runs such a token as
+ * SQL fails as it would without its data.
  */
 namespace Alritec.Fwkp.Xtsz
 {

@@ -1,7 +1,7 @@
 /*
  * The hidden-string accessors this part reads (StatusCodes.StatusValues, StringTable.TextTable): the
- * product hid their texts, so each returns an opaque token made from its own name, the same every
- * time (GUIDE.md, "Hidden strings").
+ * product hid their texts. Each returns its own name as an opaque token, the same every time; no
+ * text stands behind it.
  */
 namespace StatusCodes
 {

@@ -281,16 +281,6 @@ namespace misalia
             ((FrmLogin)e).Dispose(o);
         }
 
-        /// <summary>
-        /// Passes the integer token through and returns the handle it yields, which
-        /// GetTypeFromHandle turns into a Type.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static RuntimeTypeHandle ResolveTypeHandle(int token)
-        {
-            return vYQwQOBpQKxv62YWdN.rEFd09n05jxDrTNC6b.YQqfsKbpQ31t6(token);
-        }
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static Type GetTypeFromHandle(RuntimeTypeHandle e)
         {
