@@ -93,7 +93,7 @@ namespace Tests
             running.Dispose();
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

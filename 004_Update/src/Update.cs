@@ -88,6 +88,7 @@ namespace Update
                 if (files.Length < 2)
                 {
                     msgList.Add("无可更新文件！\r\n");
+                    flag = true;
                     return;
                 }
              

@@ -192,7 +192,7 @@ namespace misalia
                 SysCloseWithUpdate();
                 #endregion
             }
-            catch (Exception e)
+            catch (WebException e)
             {
                 log.Error("工具箱升级失败: " + e.ToString());
             }
@@ -253,7 +253,7 @@ namespace misalia
                 }
                 fileUpdateContent = fileUpdateContent.Substring(0, fileUpdateContent.Length - 1);
                 stream = new FileStream(path, FileMode.Create);
-                sw = new StreamWriter(stream);
+                sw = new StreamWriter(stream, Encoding.GetEncoding("gb2312"));
                 sw.Write(fileUpdateContent);
                 sw.Flush();
                 if (!File.Exists(path))

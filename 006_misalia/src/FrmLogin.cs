@@ -256,7 +256,7 @@ namespace misalia
         {
             string url;
             strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsAddress.Zip + ":" + ClsAddress.Zport;
-            url = (string)strMainUrl.Clone() + "/update";
+            url = (string)strMainUrl.Clone();
             return url;
         }
 
@@ -269,7 +269,7 @@ namespace misalia
         {
             string url;
             strMainUrl = ClsPublic.Pub_Protocol + "://" + ClsAddress.Zip + ":" + ClsAddress.Zport;
-            url = (string)strMainUrl.Clone() + "/update/files";
+            url = (string)strMainUrl.Clone();
             return url;
         }
         

@@ -10,10 +10,10 @@
  * - HttpsSender: posts the message (UTF-8 text/xml) to the server named by the setting TaxServerUrl
  *   (default http://127.0.0.1:18080/): a relative url is taken under it, an absolute one keeps only
  *   its path. Returns 0 and the answer's body, 250 when the server answers with an error status,
- *   777 when it cannot be reached. TestConnect posts the upload server address it is given to
- *   "testconnect" under the same server, through the given HTTP proxy: 0 when the server reaches
- *   it, 250 and the server's reason when it refuses, 777 when nothing answers, 1 for a SOCKS proxy
- *   (which WebRequest cannot use) or a port that is not a number.
+ *   777 when it cannot be reached. TestConnect tries the upload server address it is given: a TCP
+ *   connect (5 s at most) to its host and port, or to the HTTP proxy when one is named: 0 when it
+ *   connects, 777 and the reason when it does not, 1 for an address that is not an absolute URL, a
+ *   SOCKS proxy or a proxy port that is not a number.
  * - IniFileUtil: ini files (UTF-8); a relative path is taken under the program folder.
  * - StringUtils.GetSubString/ToolUtil.GetBytes: GBK text, cut at a byte count without splitting a
  *   character.
@@ -300,34 +300,43 @@ namespace Alritec.Framework.Plugin.Core.Https
         public static int SendMsg(string url, string msg, ref string reply)
         {
             string answer = reply;
-            int code = Post(url, msg, null, ref answer);
+            int code = Post(url, msg, ref answer);
             reply = code == 0 ? answer : reply;
             return code;
         }
 
-        /// <summary>Whether the upload server (AcceptWebServer) is reached through the proxy the parameters name.</summary>
+        /// <summary>Whether the upload server (AcceptWebServer), or the proxy the parameters name, takes a connection.</summary>
         public static int TestConnect(Dictionary<string, object> param, ref string reason)
         {
             Func<string, string> value = key => param.ContainsKey(key) ? Convert.ToString(param[key]) : "";
             int port = 0;
-            if (value("ProxyType") == "SOCKS" || (value("ProxyType") != "" && !int.TryParse(value("ProxyPort"), out port)))
+            Uri address;
+            if (!Uri.TryCreate(value("AcceptWebServer"), UriKind.Absolute, out address) || value("ProxyType") == "SOCKS"
+                || (value("ProxyType") != "" && !int.TryParse(value("ProxyPort"), out port)))
             {
-                reason = value("ProxyType") == "SOCKS" ? "SOCKS代理不可用" : "代理端口无效";
+                reason = address == null ? "地址无效：" + value("AcceptWebServer") : value("ProxyType") == "SOCKS" ? "SOCKS代理不可用" : "代理端口无效";
                 return 1;
             }
-            WebProxy proxy = null;
-            if (value("ProxyType") != "")
+            try
             {
-                proxy = new WebProxy(value("ProxyHost"), port);
-                if (value("ProxyAuthUser") != "")
+                using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient())
                 {
-                    proxy.Credentials = new NetworkCredential(value("ProxyAuthUser"), value("ProxyAuthPassword"));
+                    if (!client.ConnectAsync(port > 0 ? value("ProxyHost") : address.Host, port > 0 ? port : address.Port).Wait(5000))
+                    {
+                        throw new TimeoutException("连接超时");
+                    }
                 }
+                return 0;
             }
-            return Post("testconnect", value("AcceptWebServer"), proxy, ref reason);
+            catch (Exception e)
+            {
+                reason = (e.InnerException ?? e).Message;
+                LogUtil.GetLogger("HttpsSender").Error("TestConnect " + address + ": " + reason);
+                return 777;
+            }
         }
 
-        static int Post(string url, string msg, IWebProxy proxy, ref string reply)
+        static int Post(string url, string msg, ref string reply)
         {
             string server = PropertyUtil.GetValue("TaxServerUrl");
             Uri absolute;
@@ -338,7 +347,7 @@ namespace Alritec.Framework.Plugin.Core.Https
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(target);
                 request.Method = "POST";
-                request.Proxy = proxy;
+                request.Proxy = null;
                 request.Timeout = 15000;
                 request.ContentType = "text/xml; charset=utf-8";
                 byte[] body = Encoding.UTF8.GetBytes(msg ?? "");

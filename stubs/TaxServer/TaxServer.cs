@@ -6,15 +6,21 @@
 // Data folder:
 //   users.txt            one user a line: nsrsbh,kpr_dm,password[,nsrmc[,kpr_mc]]  ('#' starts a comment)
 //   update/<version>/*   the files of each version; the newest version is the greatest folder name
-//   sign.txt             optional: appCode, cmdName, secret on three lines; when present, a submit's
-//                        sign is checked against them, otherwise only its presence is
+//   update/forced.txt    the versions whose update is forced (qzsj_bz "1"), one a line; others are
+//                        optional (qzsj_bz "0")
+//   sign.txt             appCode, cmdName, secret on three lines: a submit's sign is checked against
+//                        them; without the file every submit is refused
 // Requests (what misalia sends):
-//   POST /update                 data=<request>  version check: <RESPONSE>json</RESPONSE>, code "00"
-//   POST /update/files           data=<request>  file list of the newest version, same wrapping
+//   POST / data=<request>: misalia's login, version check and file list all go to this one address.
+//     A request that carries a login (a non-empty <request>) is the login: base64(UTF-8
+//     "<RESPONSE>json</RESPONSE>\n"), code "M000". The version check is made when the login window
+//     opens, before any password is set, so its <request> is empty: <RESPONSE>json</RESPONSE>, code
+//     "00", the newest version. The file list repeats that same request: the same client's repeat
+//     within a minute of a check that offered a forced update, while that version is still the
+//     newest, is answered with the file list of that version, same wrapping.
 //   GET  /update/<version>/<name>                one update file
 //   GET|POST /INV/SP.aspx?...&sign=...           signed submit: json {code "0000" | error, data, message}
 //   GET|POST /INV/SP.aspx?Service=...            main page: html from Lsh_Qdbs_Yxsj
-//   POST any other path          data=<request>  login: base64(UTF-8 "<RESPONSE>json</RESPONSE>\n"), code "M000"
 // <request> is base64(ASCII of base64(UTF-8 json {envelopInfo, contentControl, packageInfo})).
 // Requests (what 005's remote reporting sends through HttpsSender), body UTF-8 XML
 // <business id="YCCB"><body><nsrsbh/><fpzl/><ssq>yyyyMM</ssq><csrq>yyyy-MM-dd</csrq></body></business>:
@@ -23,8 +29,6 @@
 //   returncode 1001 when nsrsbh is not 15, 17, 18 or 20 letters/digits, 1002 when ssq is not the
 //   month before csrq, else 0000; sdrq = the 15th of the month after csrq's month (yyyy-MM-dd),
 //   qkxx = upper-case hex MD5 of UTF-8 (nsrsbh + fpzl + ssq + sdrq), as the card checks it.
-// POST /testconnect  body: the upload server address 003's settings test (HttpsSender.TestConnect);
-//   200 "连接成功：<host>" for an absolute http(s) address, else 400 "地址无效：<address>".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,6 +45,8 @@ namespace TaxServer
     {
         static string dataDir;
         static readonly JavaScriptSerializer json = new JavaScriptSerializer();
+        // client and request of each version check that offered a forced update: the version, the time
+        static readonly Dictionary<string, Tuple<string, DateTime>> offered = new Dictionary<string, Tuple<string, DateTime>>();
 
         static void Main(string[] args)
         {
@@ -93,32 +99,23 @@ namespace TaxServer
                     type = "application/octet-stream";
                     answer = UpdateFile(path.Substring("/update/".Length));
                 }
-                else if (request.HttpMethod == "POST" && path == "/update")
-                {
-                    kind = "check";
-                    answer = Utf8("<RESPONSE>" + CheckVersion(body) + "</RESPONSE>");
-                }
-                else if (request.HttpMethod == "POST" && path == "/update/files")
-                {
-                    kind = "files";
-                    answer = Utf8("<RESPONSE>" + FileList(body) + "</RESPONSE>");
-                }
                 else if (request.HttpMethod == "POST" && (path == "/yccb/report" || path == "/yccb/clear"))
                 {
                     kind = path.Substring("/yccb/".Length);
                     type = "text/xml; charset=utf-8";
                     answer = Utf8(Yccb(body, kind == "clear"));
                 }
-                else if (request.HttpMethod == "POST" && path == "/testconnect")
-                {
-                    kind = "testconnect";
-                    answer = Utf8(TestConnect(body.Trim(), ref status));
-                }
-                else if (request.HttpMethod == "POST")
+                else if (request.HttpMethod == "POST" && path == "/" && (body.StartsWith("data=") ? body.Substring(5) : body).Trim() != "")
                 {
                     kind = "login";
                     type = "text/html; charset=utf-8";
                     answer = Encoding.ASCII.GetBytes(Convert.ToBase64String(Utf8("<RESPONSE>" + Login(body) + "</RESPONSE>\n")));
+                }
+                else if (request.HttpMethod == "POST" && path == "/")
+                {
+                    string client = request.RemoteEndPoint.Address + " " + body;
+                    kind = FileListAsked(client) ? "files" : "check";
+                    answer = Utf8("<RESPONSE>" + (kind == "files" ? FileList(body) : CheckVersion(body, client)) + "</RESPONSE>");
                 }
                 else
                 {
@@ -201,17 +198,42 @@ namespace TaxServer
                 "packageInfo", Obj("code", code, "data", data, "message", message)));
         }
 
-        static string CheckVersion(string body)
+        static string CheckVersion(string body, string client)
         {
             string version = Newest();
             object data = null;
             if (version != null)
             {
                 DirectoryInfo dir = new DirectoryInfo(Path.Combine(dataDir, "update", version));
+                string forced = Path.Combine(dataDir, "update", "forced.txt");
+                string qzsjBz = File.Exists(forced) && File.ReadAllLines(forced).Any(l => l.Trim() == version) ? "1" : "0";
                 data = Obj("dqbbh", version, "total", dir.GetFiles().Length.ToString(),
-                    "qzsj_bz", "1", "sxsj", dir.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss"), "yxbz", "Y");
+                    "qzsj_bz", qzsjBz, "sxsj", dir.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss"), "yxbz", "Y");
+                lock (offered)
+                {
+                    offered.Remove(client);
+                    if (qzsjBz == "1")
+                    {
+                        offered[client] = Tuple.Create(version, DateTime.Now);
+                    }
+                }
             }
             return Reply(body, version == null ? "01" : "00", data, version == null ? "无可用版本" : "最新版本 " + version);
+        }
+
+        // whether this client's request repeats, within a minute, a check that offered the newest version as forced
+        static bool FileListAsked(string client)
+        {
+            Tuple<string, DateTime> check;
+            lock (offered)
+            {
+                if (!offered.TryGetValue(client, out check))
+                {
+                    return false;
+                }
+                offered.Remove(client);
+            }
+            return check.Item1 == Newest() && DateTime.Now - check.Item2 < TimeSpan.FromMinutes(1);
         }
 
         static string FileList(string body)
@@ -234,7 +256,7 @@ namespace TaxServer
             Dictionary<string, object> para;
             try
             {
-                para = ReadRequest(body);
+                para = ReadRequest(body) ?? new Dictionary<string, object>();
             }
             catch (Exception)
             {
@@ -294,37 +316,55 @@ namespace TaxServer
         }
 
         // SubmitData signs orgCode+payCode+bankCode+slxlh+data as SignUtil.Sign does:
-        // SHA-256 hex of secret|appCode|cmdName + that + secret. The card-type 15 run names its
-        // upload (slxlh, data), the card-type 25 run only its invoice list (fpzsbh): one is needed
+        // SHA-256 hex of secret|appCode|cmdName + that + secret. The card-type 15 run sends its
+        // upload (slxlh) and the accepted entry (data), the card-type 25 run only the uploaded
+        // invoices (fpzsbh: code:number;code:number...), which the sign does not cover
         static string Submit(Dictionary<string, string> query)
         {
             string[] names = { "orgCode", "payCode", "bankCode", "slxlh", "data", "fpzsbh" };
-            string[] missing = names.Where(n => !query.ContainsKey(n) || (n.EndsWith("Code") && query[n] == "")).ToArray();
-            if (missing.Length == 0 && query["slxlh"] == "" && query["fpzsbh"] == "")
-            {
-                missing = new[] { "slxlh/fpzsbh" };
-            }
+            string[] missing = names.Where(n => !query.ContainsKey(n)).ToArray();
             if (missing.Length > 0)
             {
-                return json.Serialize(Obj("code", "1001", "data", "", "message", "缺少参数：" + string.Join(",", missing)));
+                return SubmitReply("1001", "缺少参数：" + string.Join(",", missing));
             }
-            string signed = query["orgCode"] + query["payCode"] + query["bankCode"] + query["slxlh"] + query["data"];
+            string[] invoices = query["fpzsbh"] == "" ? new string[0] : query["fpzsbh"].Split(';');
             string keyFile = Path.Combine(dataDir, "sign.txt");
-            if (File.Exists(keyFile))
+            if (!TaxNumber(query["orgCode"]) || query["payCode"] == "" || query["bankCode"] == "")
             {
-                string[] key = File.ReadAllLines(keyFile);
-                byte[] hash = SHA256.Create().ComputeHash(Utf8(key[2] + "|" + key[0] + "|" + key[1] + signed + key[2]));
-                if (!string.Equals(BitConverter.ToString(hash).Replace("-", ""), query["sign"], StringComparison.OrdinalIgnoreCase))
-                {
-                    return json.Serialize(Obj("code", "1002", "data", "", "message", "签名验证失败"));
-                }
+                return SubmitReply("1001", "纳税人识别号、设备编号或设备类型有误");
             }
-            else if (query["sign"] == "")
+            if ((query["slxlh"] == "" || query["data"] == "") && invoices.Length == 0)
             {
-                return json.Serialize(Obj("code", "1002", "data", "", "message", "签名为空"));
+                return SubmitReply("1001", "缺少上传数据");
+            }
+            if (invoices.Any(i => !System.Text.RegularExpressions.Regex.IsMatch(i, @"^\d{10,12}:\d{8}$")))
+            {
+                return SubmitReply("1003", "发票清单格式错误");
+            }
+            if (!File.Exists(keyFile))
+            {
+                return SubmitReply("1002", "签名密钥未配置");
+            }
+            string[] key = File.ReadAllLines(keyFile);
+            string signed = query["orgCode"] + query["payCode"] + query["bankCode"] + query["slxlh"] + query["data"];
+            byte[] hash = SHA256.Create().ComputeHash(Utf8(key[2] + "|" + key[0] + "|" + key[1] + signed + key[2]));
+            if (!string.Equals(BitConverter.ToString(hash).Replace("-", ""), query["sign"], StringComparison.OrdinalIgnoreCase))
+            {
+                return SubmitReply("1002", "签名验证失败");
             }
             return json.Serialize(Obj("code", "0000", "data", query["slxlh"],
-                "message", "纳税人 " + query["orgCode"] + " 数据已接收，发票张数 " + query["fpzsbh"]));
+                "message", "纳税人 " + query["orgCode"] + " 数据已接收，发票张数 " + invoices.Length));
+        }
+
+        static string SubmitReply(string code, string message)
+        {
+            return json.Serialize(Obj("code", code, "data", "", "message", message));
+        }
+
+        // 15, 17, 18 or 20 ASCII letters and digits
+        static bool TaxNumber(string nsrsbh)
+        {
+            return new[] { 15, 17, 18, 20 }.Contains(nsrsbh.Length) && nsrsbh.All(c => c < 128 && char.IsLetterOrDigit(c));
         }
 
         // 远程抄报 / 清卡 as 005's RemoteReport sends them: ssq is the month before csrq (the card's
@@ -346,7 +386,7 @@ namespace TaxServer
             string code = "0000";
             string message = clear ? "清卡成功" : "抄报成功";
             string extra = "";
-            if (!new[] { 15, 17, 18, 20 }.Contains(nsrsbh.Length) || !nsrsbh.All(c => c < 128 && char.IsLetterOrDigit(c)))
+            if (!TaxNumber(nsrsbh))
             {
                 code = "1001";
                 message = "纳税人识别号不存在";
@@ -367,25 +407,11 @@ namespace TaxServer
                 + extra + "</body></business>";
         }
 
-        // 003's connection test (HttpsSender.TestConnect) posts the upload server address typed in
-        // the settings: reached when it is an absolute http(s) address, else 400 with the reason
-        static string TestConnect(string address, ref int status)
-        {
-            Uri uri;
-            if (Uri.TryCreate(address, UriKind.Absolute, out uri) && (uri.Scheme == "http" || uri.Scheme == "https"))
-            {
-                return "连接成功：" + uri.Host;
-            }
-            status = 400;
-            return "地址无效：" + address;
-        }
-
-        // SubmitData joins its parameters to a URL that already holds "?Service=", so both '?' and
-        // '&' separate them here; values are unescaped without turning '+' into ' ' (base64 values)
+        // values are unescaped without turning '+' into ' ' (base64 values)
         static Dictionary<string, string> ParseQuery(string query)
         {
             Dictionary<string, string> values = new Dictionary<string, string>();
-            foreach (string pair in query.TrimStart('?').Split('?', '&'))
+            foreach (string pair in query.TrimStart('?').Split('&'))
             {
                 int eq = pair.IndexOf('=');
                 if (eq > 0)

@@ -43,9 +43,12 @@ namespace Tests.Xtsz
             }
         }
 
+        readonly string live;
+
         /// <summary>A first start: card in normal mode, no database, no saved settings of 003.</summary>
         public XtszTests(Server server)
         {
+            live = server.Url + "dzdz";
             PropertyUtil.SetValue("TaxServerUrl", server.Url);
             foreach (string key in new[] { "QYSDZP", "Logical.Combine", "AccountDate", "LoginName", "XXSZInitDate", "FPKJ_YMJZRQ" })
             {
@@ -215,19 +218,19 @@ namespace Tests.Xtsz
         }
 
         [Fact]
-        public void NetworkTestReachesTheServerStandInAndReportsItsRefusal()
+        public void NetworkTestConnectsToTheAddressAndReportsADeadOne()
         {
             string shown = Drive<ParaSetForm>(() => Item("ParaSetEntry").PerformClick(), form =>
             {
                 Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabBankAccount");
-                Get<AlritecTXT>(form, "txtWebAddress").Text = "https://upload.example/dzdz";
+                Get<AlritecTXT>(form, "txtWebAddress").Text = live;
                 Click(form, "btnTestNet");
-                Get<AlritecTXT>(form, "txtWebAddress").Text = "upload";
+                Get<AlritecTXT>(form, "txtWebAddress").Text = "http://127.0.0.1:" + TaxServerProcess.FreePort() + "/dzdz";
                 Click(form, "btnTestNet");
                 Click(form, "btnQuit");
             });
             Assert.Contains("网络连接测试成功！", shown);
-            Assert.Contains("网络连接测试失败！ret=250,reason:地址无效：upload", shown);
+            Assert.Contains("网络连接测试失败！ret=777", shown);
         }
 
         [Fact]
@@ -298,10 +301,10 @@ namespace Tests.Xtsz
         }
 
         [Fact]
-        public void WizardConnectionTestReachesTheServerStandIn()
+        public void WizardConnectionTestReachesTheUploadAddress()
         {
             WizardParaSetForm wizard = (WizardParaSetForm)Host.Program.FirstRun();
-            Get<AlritecTXT>(wizard, "D_n_txtweb").Text = "https://upload.example/dzdz";
+            Get<AlritecTXT>(wizard, "D_n_txtweb").Text = live;
             Assert.Contains("连接测试成功！", Answering(() => Click(wizard, "btnTestConnect")));
             wizard.Dispose();
         }

@@ -80,20 +80,14 @@ namespace Tests.misalia
         }
 
         [Fact]
-        public void UpdateCheckWritesTheListTheUpdaterReadsOnlyForANewerVersion()
+        public void UpdateCheckWritesNoListForAnOptionalUpdate()
         {
             string list = Path.Combine(Application.StartupPath, "update_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
             File.Delete(list);
-            Directory.CreateDirectory(Path.Combine(data, "update", "1.0.0"));
-            typeof(FrmLogin).GetField("version", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(login, "1.0.0");
-            typeof(FrmLogin).GetField("IsLogin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(login, true);
-            Call(login, "CheckUpdate");
-            Assert.False(File.Exists(list));
-
             Directory.CreateDirectory(Path.Combine(data, "update", "1.0.1"));
             File.WriteAllText(Path.Combine(data, "update", "1.0.1", "payload.txt"), "new");
-            Call(login, "CheckUpdate");
-            Assert.Equal("1.0.1@1.0.1/payload.txt#payload.txt", File.ReadAllText(list));
+            UpdaterTests.CheckUpdate(login, "1.0.0");
+            Assert.False(File.Exists(list));
         }
     }
 }

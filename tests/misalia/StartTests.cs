@@ -60,6 +60,8 @@ namespace Tests.misalia
         public void LoginWindowRestoresTheSavedUnitCodeCodeAndPassword()
         {
             Start();
+            // no update check: the window starts one on opening, and no server answers it here
+            ClsPublic.xmlAdaptor.SetElementValue("配置Pub_Address/SecurityLogonUrl/ThunderPhoenix", "0");
             using (FrmLogin first = new FrmLogin())
             {
                 Get<TextBox>(first, "txtSh").Text = "91120000MA05";

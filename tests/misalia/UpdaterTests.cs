@@ -1,19 +1,22 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
+using misalia;
 using Xunit;
 using static Tests.WinForms;
 
 namespace Tests.misalia
 {
-    /// <summary>The updater applies the list misalia writes, from the server stand-in.</summary>
+    /// <summary>misalia's update check on the server stand-in writes the list, the updater applies it.</summary>
     public class UpdaterTests : IDisposable
     {
+        const string Name = "更新说明.txt";
         readonly TaxServerProcess server = new TaxServerProcess();
         readonly string config = Path.Combine(Application.StartupPath, "AppConfig.xml");
         readonly string list = Path.Combine(Application.StartupPath, "update_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
-        readonly string target = Path.Combine(Application.StartupPath, "payload.txt");
+        readonly string target = Path.Combine(Application.StartupPath, Name);
         readonly string saved;
 
         public UpdaterTests()
@@ -21,10 +24,14 @@ namespace Tests.misalia
             saved = File.ReadAllText(config);
             string data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(Path.Combine(data, "update", "1.0.1"));
-            File.WriteAllText(Path.Combine(data, "update", "1.0.1", "payload.txt"), "new");
+            File.WriteAllText(Path.Combine(data, "update", "1.0.1", Name), "new");
+            File.WriteAllText(Path.Combine(data, "update", "forced.txt"), "1.0.1\n");
             Uri url = new Uri(server.Start(data));
+            StartTests.Start();
+            ClsAddress.Zport = url.Port;
             File.WriteAllText(config, "<Root><SysVersion>1.0.0</SysVersion><UIP>127.0.0.1</UIP><UPORT>" + url.Port + "</UPORT></Root>");
             File.WriteAllText(target, "old");
+            File.Delete(list);
         }
 
         public void Dispose()
@@ -35,13 +42,22 @@ namespace Tests.misalia
             server.Dispose();
         }
 
+        /// <summary>The check as the login window starts it on opening: no password set yet, no login under way.</summary>
+        internal static void CheckUpdate(FrmLogin login, string version)
+        {
+            ClsTaxpayer.Pass = null;
+            typeof(FrmLogin).GetField("version", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(login, version);
+            typeof(FrmLogin).GetField("IsLogin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(login, true);
+            Call(login, "CheckUpdate");
+        }
+
         string Apply()
         {
             using (global::Update.Update updater = new global::Update.Update())
             {
                 Call(updater, "ReadCfg");
                 Call(updater, "updateFiles");
-                Assert.Equal(File.Exists(list), Get<bool>(updater, "flag"));
+                Assert.True(Get<bool>(updater, "flag"));
             }
             XmlDocument doc = new XmlDocument();
             doc.Load(config);
@@ -49,17 +65,19 @@ namespace Tests.misalia
         }
 
         [Fact]
-        public void UpdaterDownloadsEachListedFileAndRecordsTheNewVersion()
+        public void ForcedUpdateIsListedByMisaliaAndAppliedByTheUpdater()
         {
-            File.WriteAllText(list, "1.0.1@1.0.1/payload.txt#payload.txt@");
+            using (FrmLogin login = new FrmLogin())
+            {
+                CheckUpdate(login, "1.0.0");
+            }
             Assert.Equal("1.0.1", Apply());
             Assert.Equal("new", File.ReadAllText(target));
         }
 
         [Fact]
-        public void WithoutAListNothingIsReplaced()
+        public void WithoutAListNothingIsReplacedAndTheUpdaterEnds()
         {
-            File.Delete(list);
             Assert.Equal("1.0.0", Apply());
             Assert.Equal("old", File.ReadAllText(target));
         }
