@@ -45,6 +45,7 @@ namespace misalia
             // 
             // btnSd
             // 
+            this.btnSd.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
             this.btnSd.Location = new System.Drawing.Point(880, 8);
             this.btnSd.Name = "btnSd";
             this.btnSd.Size = new System.Drawing.Size(60, 24);
@@ -55,6 +56,7 @@ namespace misalia
             // 
             // btnZxh
             // 
+            this.btnZxh.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
             this.btnZxh.Location = new System.Drawing.Point(946, 8);
             this.btnZxh.Name = "btnZxh";
             this.btnZxh.Size = new System.Drawing.Size(32, 24);
@@ -65,6 +67,7 @@ namespace misalia
             // 
             // btnGb
             // 
+            this.btnGb.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
             this.btnGb.Location = new System.Drawing.Point(984, 8);
             this.btnGb.Name = "btnGb";
             this.btnGb.Size = new System.Drawing.Size(32, 24);

@@ -151,6 +151,7 @@ namespace misalia
                     uploadInvRunningFlag = false;
 
                     this.Hide();
+                    this.zxhqhFlag = true;
                     this.Close();
                     Program.frmLogin.Dispose(); Program.frmLogin.Close();
 
@@ -185,8 +186,8 @@ namespace misalia
         #region 鼠标或键盘事件
         private void btnGb_Click(object sender, EventArgs e)
         {
-            // Clearing both flags lets the resulting FormClosing reach SysClose instead of
-            // returning early.
+            // Clearing both flags lets a later close request reach SysClose; SysClose itself sets
+            // zxhqhFlag before it closes the window, so that FormClosing returns early.
             this.zxhqhFlag = false;
             this.zxFlag = false;
 

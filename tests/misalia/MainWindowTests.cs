@@ -8,6 +8,24 @@ namespace Tests.misalia
 {
     public class MainWindowTests
     {
+        /// <summary>注销, minimise and × lie inside the window at the size the window forces on loading.</summary>
+        [Fact]
+        public void TitleButtonsStayInsideTheWindow()
+        {
+            StartTests.Start();
+            using (FrmMain main = new FrmMain("1.0.0", ClsJsonTools.ObjectToJson(new ClsResPara())))
+            {
+                main.Show();
+                foreach (string name in new[] { "btnSd", "btnZxh", "btnGb" })
+                {
+                    Button button = Get<Button>(main, name);
+                    Assert.True(main.ClientRectangle.Contains(main.RectangleToClient(button.RectangleToScreen(button.ClientRectangle))), name);
+                }
+                Get<NotifyIcon>(main, "notify").Visible = false;
+                main.Hide();
+            }
+        }
+
         /// <summary>Logout, once confirmed, hides the main window and shows the login window again.</summary>
         [Fact]
         public void LogoutShowsTheLoginWindowAgain()
