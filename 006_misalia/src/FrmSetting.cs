@@ -1,7 +1,8 @@
 /*
  * Lets the operator view and edit the address and port of three endpoints, each typed as one
  * "ip:port" text box. On load the boxes are filled from the shared ClsAddress values. On confirm,
- * each box is split at the colon. SetIp and SetPort then compare every part with ClsAddress and,
+ * each box is split at the colon and checked; the first bad one is reported and nothing is stored.
+ * SetIp and SetPort then compare every part with ClsAddress and,
  * only where it differs, write the XML element through ClsPublic.xmlAdaptor before updating
  * ClsAddress. The stored values are then logged, a success message is shown and the form closes.
  */
@@ -59,6 +60,20 @@ namespace misalia
                 string[] z_ip_array = txtZdz.Text.Split(':');
                 string[] b_ip_array = txtBdz.Text.Split(':');
                 string[] u_ip_array = txtUdz.Text.Split(':');
+
+                // Each box is checked before anything is stored; the first bad one is named and
+                // nothing is saved.
+                string[][] pars = { z_ip_array, b_ip_array, u_ip_array };
+                string[] infos = { "指挥模块", "布控模块", "预览模块" };
+                for (int i = 0; i < pars.Length; i++)
+                {
+                    int nRet = CheckValid(pars[i]);
+                    if (nRet != 0)
+                    {
+                        ShowMsg(nRet, infos[i]);
+                        return;
+                    }
+                }
 
                 ip_zip = z_ip_array[0];
                 port_zport = z_ip_array[1];

@@ -57,6 +57,22 @@ namespace Tests.misalia
         }
 
         [Fact]
+        public void SettingsDialogNamesABadPortAndSavesNothing()
+        {
+            Start();
+            using (FrmSetting setting = new FrmSetting())
+            {
+                setting.Show();
+                Get<TextBox>(setting, "txtZdz").Text = "127.0.0.2:19090";
+                Get<TextBox>(setting, "txtBdz").Text = "127.0.0.3:abc";
+                string shown = Answering(() => Call(setting, "btnQd_Click", null, EventArgs.Empty));
+                Assert.Contains("布控模块的端口格式错误", shown);
+                Assert.DoesNotContain("设置成功", shown);
+            }
+            Assert.Equal("127.0.0.1", ClsAddress.Zip);
+        }
+
+        [Fact]
         public void LoginWindowRestoresTheSavedUnitCodeCodeAndPassword()
         {
             Start();
