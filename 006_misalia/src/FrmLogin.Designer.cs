@@ -1,6 +1,3 @@
-using System;
-using System.Diagnostics;
-
 namespace misalia
 {
     partial class FrmLogin
@@ -99,33 +96,6 @@ namespace misalia
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FrmLogin_FormClosing);
             this.ResumeLayout(false);
             this.PerformLayout();
-        }
-
-        /// <summary>
-        /// 用默认浏览器打开链接
-        /// </summary>
-        private void OpenUrl(string strUrl)
-        {
-            if (strUrl != null && strUrl.Trim().Length != 0)
-            {
-                Process.Start(strUrl.Trim());
-            }
-        }
-
-        /// <summary>
-        /// 停止登录超时提示
-        /// </summary>
-        private void StopNotifyMessage()
-        {
-            timerLogin.Stop();
-        }
-
-        /// <summary>
-        /// 结束进程
-        /// </summary>
-        private void ControlMaxNoFocus(int exitCode)
-        {
-            Environment.Exit(exitCode);
         }
     }
 }
