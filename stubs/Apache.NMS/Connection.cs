@@ -42,11 +42,9 @@ namespace Apache.NMS.ActiveMQ
 
     internal class Connection : IConnection
     {
-        private const string DisconnectReceipt = "disconnect";
         private readonly object sync = new object();
         private readonly object writeLock = new object();
         private readonly Dictionary<string, Consumer> consumers = new Dictionary<string, Consumer>();
-        private readonly ManualResetEvent disconnected = new ManualResetEvent(false);
         private readonly string host;
         private readonly TcpClient client;
         private readonly Stream input;
@@ -117,7 +115,6 @@ namespace Apache.NMS.ActiveMQ
 
         public void Close()
         {
-            bool readerRuns;
             lock (sync)
             {
                 if (closing)
@@ -126,29 +123,13 @@ namespace Apache.NMS.ActiveMQ
                 }
                 closing = true;
                 started = false;
-                readerRuns = reader != null;
                 Monitor.PulseAll(sync);
             }
             try
             {
                 if (handshaken)
                 {
-                    // Waiting for the receipt lets the broker take every frame sent before.
-                    StompFrame frame = new StompFrame("DISCONNECT");
-                    frame.Headers["receipt"] = DisconnectReceipt;
-                    Write(frame);
-                    if (readerRuns)
-                    {
-                        disconnected.WaitOne(5000);
-                    }
-                    else
-                    {
-                        client.ReceiveTimeout = 5000;
-                        StompFrame reply;
-                        while ((reply = StompFrame.Read(input)) != null && reply.Command != "RECEIPT")
-                        {
-                        }
-                    }
+                    Write(new StompFrame("DISCONNECT"));
                 }
             }
             catch (Exception e)
@@ -160,11 +141,6 @@ namespace Apache.NMS.ActiveMQ
                 closed = true;
                 client.Close();
             }
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
 
         public ISession CreateSession()
@@ -200,12 +176,6 @@ namespace Apache.NMS.ActiveMQ
             frame.Headers["content-length"] = frame.Body.Length.ToString();
             frame.Headers["persistent"] = mode == MsgDeliveryMode.Persistent ? "true" : "false";
             frame.Headers["priority"] = ((int)priority).ToString();
-            if (timeToLive > TimeSpan.Zero)
-            {
-                long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
-                double ttl = Math.Min(timeToLive.TotalMilliseconds, long.MaxValue / 2);
-                frame.Headers["expires"] = (now + (long)ttl).ToString();
-            }
             lock (sync)
             {
                 EnsureConnected();
@@ -305,10 +275,6 @@ namespace Apache.NMS.ActiveMQ
                         }
                         consumer.Dispatch(new TextMessage(Encoding.UTF8.GetString(frame.Body)));
                     }
-                    else if (frame.Command == "RECEIPT" && frame.Header("receipt-id") == DisconnectReceipt)
-                    {
-                        disconnected.Set();
-                    }
                     else if (frame.Command == "ERROR")
                     {
                         Trace.WriteLine("STOMP error from the broker: " + ErrorText(frame));
@@ -321,10 +287,6 @@ namespace Apache.NMS.ActiveMQ
                 {
                     Trace.WriteLine("STOMP reader stopped: " + e.Message);
                 }
-            }
-            finally
-            {
-                disconnected.Set();
             }
         }
 
@@ -372,53 +334,14 @@ namespace Apache.NMS.ActiveMQ
 
     internal class Consumer : IMessageConsumer
     {
-        private readonly object sync = new object();
-        private readonly Queue<IMessage> pending = new Queue<IMessage>();
-        private MessageListener listener;
+        public event MessageListener Listener;
 
-        // Messages that arrive before a listener is attached are kept and handed to the first one.
-        public event MessageListener Listener
-        {
-            add
-            {
-                lock (sync)
-                {
-                    listener += value;
-                    while (listener != null && pending.Count > 0)
-                    {
-                        Invoke(pending.Dequeue());
-                    }
-                }
-            }
-            remove
-            {
-                lock (sync)
-                {
-                    listener -= value;
-                }
-            }
-        }
-
+        // A message that arrives before a listener is attached is dropped.
         internal void Dispatch(IMessage message)
-        {
-            lock (sync)
-            {
-                if (listener == null)
-                {
-                    pending.Enqueue(message);
-                }
-                else
-                {
-                    Invoke(message);
-                }
-            }
-        }
-
-        private void Invoke(IMessage message)
         {
             try
             {
-                listener(message);
+                Listener?.Invoke(message);
             }
             catch (Exception e)
             {

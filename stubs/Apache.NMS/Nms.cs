@@ -12,19 +12,10 @@ namespace Apache.NMS
         NonPersistent
     }
 
-    // The values are the STOMP/JMS priorities 0 to 9 and are sent as the "priority" header.
+    // The value is the STOMP/JMS priority, sent as the "priority" header.
     public enum MsgPriority
     {
-        Lowest = 0,
-        VeryLow = 1,
-        Low = 2,
-        AboveLow = 3,
-        BelowNormal = 4,
-        Normal = 5,
-        AboveNormal = 6,
-        High = 7,
-        VeryHigh = 8,
-        Highest = 9
+        Normal = 5
     }
 
     public class NMSException : Exception
@@ -43,7 +34,7 @@ namespace Apache.NMS
         IConnection CreateConnection();
     }
 
-    public interface IConnection : IDisposable
+    public interface IConnection
     {
         string ClientId { get; set; }
         void Start();

@@ -26,14 +26,12 @@ namespace Apache.NMS.ActiveMQ
 
         public byte[] ToBytes()
         {
-            // CONNECT and CONNECTED headers are never escaped in STOMP 1.1.
-            bool escape = Command != "CONNECT";
+            // The header names and values sent here hold no character that STOMP 1.1 escapes.
             StringBuilder text = new StringBuilder();
             text.Append(Command).Append('\n');
             foreach (KeyValuePair<string, string> header in Headers)
             {
-                text.Append(escape ? Escape(header.Key) : header.Key).Append(':');
-                text.Append(escape ? Escape(header.Value) : header.Value).Append('\n');
+                text.Append(header.Key).Append(':').Append(header.Value).Append('\n');
             }
             text.Append('\n');
             MemoryStream bytes = new MemoryStream();
@@ -59,8 +57,8 @@ namespace Apache.NMS.ActiveMQ
             }
             while (command.Length == 0);
 
+            // Header values stay escaped: the ones read here (subscription, message) need no unescaping.
             StompFrame frame = new StompFrame(command);
-            bool unescape = command != "CONNECTED";
             string line;
             while ((line = ReadLine(stream)) != null && line.Length > 0)
             {
@@ -71,11 +69,6 @@ namespace Apache.NMS.ActiveMQ
                 }
                 string name = line.Substring(0, colon);
                 string value = line.Substring(colon + 1);
-                if (unescape)
-                {
-                    name = Unescape(name);
-                    value = Unescape(value);
-                }
                 // When a header repeats, the first value counts.
                 if (!frame.Headers.ContainsKey(name))
                 {
@@ -138,34 +131,6 @@ namespace Apache.NMS.ActiveMQ
             }
             string text = Encoding.UTF8.GetString(line.ToArray());
             return text.EndsWith("\r") ? text.Substring(0, text.Length - 1) : text;
-        }
-
-        private static string Escape(string value)
-        {
-            return value.Replace("\\", "\\\\").Replace("\n", "\\n").Replace(":", "\\c");
-        }
-
-        private static string Unescape(string value)
-        {
-            if (value.IndexOf('\\') < 0)
-            {
-                return value;
-            }
-            StringBuilder result = new StringBuilder();
-            for (int i = 0; i < value.Length; i++)
-            {
-                char c = value[i];
-                if (c == '\\' && i + 1 < value.Length)
-                {
-                    char next = value[++i];
-                    result.Append(next == 'n' ? '\n' : next == 'c' ? ':' : next == 'r' ? '\r' : next);
-                }
-                else
-                {
-                    result.Append(c);
-                }
-            }
-            return result.ToString();
         }
     }
 }

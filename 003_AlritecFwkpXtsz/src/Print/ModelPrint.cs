@@ -90,19 +90,17 @@ namespace Alritec.Fwkp.Print
     public class FPModelPrint : ModelPrint
     {
         private readonly string templateCode;
-        private readonly int printFlag;
         private readonly bool setup;
 
-        private FPModelPrint(string templateCode, string title, int printFlag, bool setup) : base(title)
+        private FPModelPrint(string templateCode, string title, bool setup) : base(title)
         {
             this.templateCode = templateCode;
-            this.printFlag = printFlag;
             this.setup = setup;
         }
 
         public static IPrint Create(string templateCode, string title, int printFlag, bool setup)
         {
-            return new FPModelPrint(templateCode, title, printFlag, setup);
+            return new FPModelPrint(templateCode, title, setup);
         }
 
         protected override void Draw(Graphics g, Rectangle page)
