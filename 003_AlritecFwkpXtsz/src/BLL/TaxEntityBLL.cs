@@ -74,12 +74,14 @@ namespace Alritec.Fwkp.Xtsz.BLL
         }
 
         /// <summary>
-        /// 按月份修复发票信息：本机数据库不存发票，没有要修复的
+        /// 按月份修复发票信息：重新初始化清理本机表之后，把金税卡上该月（卡时钟的月份）所开发票重新写回
+        /// 本机的发票表。发票表属于开票部分，写它们的语句是隐藏的，本部分一条也没有：这一步如缺少数据一样
+        /// 失败，记下日志并返回 false（调用者不看结果，接着保存启用年月）
         /// </summary>
         public bool InvoiceRepair(int month)
         {
-            log.Info("发票信息修复：" + month + "月，本机无发票数据");
-            return true;
+            log.Error("发票信息修复：" + month + "月，写本机发票表的语句隐藏，未修复");
+            return false;
         }
 
         /// <summary>
