@@ -17,7 +17,6 @@ using Alritec.Framework.Plugin.Core;
 using Alritec.Fwkp.Fplygl;
 using Alritec.Fwkp.Fplygl.Common;
 using Alritec.Framework.Plugin.Core.Https;
-using Alritec.Framework.Plugin.Core.BaseInfo;
 using Alritec.Framework.Plugin.Core.Util;
 using InvoiceVolume.Utilities;
 

@@ -13,8 +13,7 @@ using System.Xml;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Controls;
 using System.Windows.Forms;
-using Alritec.Fwkp.Fplygl.Form.WebDownLoad;
-using Alritec.Framework.Plugin.Core.Log;
+using Alritec.Fwkp.Fplygl.Form.WebDownload;
 using log4net;
 
 namespace Alritec.Fwkp.Fplygl

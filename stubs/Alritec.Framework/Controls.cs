@@ -10,7 +10,8 @@
  *   </Layout>
  * Type is a class of this namespace or of System.Windows.Forms; every other attribute sets the
  * property of that name from its invariant text form, but for Panel="1|2": the panel of the
- * SplitContainer parent that holds the child.
+ * SplitContainer parent that holds the child. A ToolStrip's children may be its items
+ * (ToolStripButton ...), a DataGridView's its columns (DataGridViewTextBoxColumn ...).
  */
 using System;
 using System.ComponentModel;
@@ -89,7 +90,7 @@ namespace Alritec.Framework.Plugin.Core.Controls
     {
     }
 
-    public class XmlComponentLoader : Panel
+    public partial class XmlComponentLoader : Panel
     {
         string xmlPath;
 
@@ -110,10 +111,10 @@ namespace Alritec.Framework.Plugin.Core.Controls
         }
 
         /// <summary>The control of that name in the layout; null when there is none of that type.</summary>
-        public T GetControlByName<T>(string name) where T : Control
+        public T GetControlByName<T>(string name) where T : class
         {
             Control[] found = Controls.Find(name, true);
-            return found.Length == 0 ? null : found[0] as T;
+            return found.Length == 0 ? FindItem(this, name) as T : found[0] as T;
         }
 
         static Control Create(XmlElement element)
@@ -133,7 +134,10 @@ namespace Alritec.Framework.Plugin.Core.Controls
             foreach (XmlElement child in element.SelectNodes("Control"))
             {
                 SplitContainer split = control as SplitContainer;
-                (split == null ? control : child.GetAttribute("Panel") == "2" ? split.Panel2 : split.Panel1).Controls.Add(Create(child));
+                if (!AddItem(control, child))
+                {
+                    (split == null ? control : child.GetAttribute("Panel") == "2" ? split.Panel2 : split.Panel1).Controls.Add(Create(child));
+                }
             }
             return control;
         }

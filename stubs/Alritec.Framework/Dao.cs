@@ -6,6 +6,7 @@
  * prefix. The plug-ins create their own tables.
  */
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
@@ -21,8 +22,11 @@ namespace Alritec.Framework.Dao
         /// <summary>The first column of the first row; default(T) when there is none.</summary>
         T queryValueSQL<T>(string sql, Dictionary<string, object> param);
 
+        /// <summary>The rows the query returns, each a dictionary from column name to value.</summary>
+        ArrayList querySQL(string sql, Dictionary<string, object> param);
+
         /// <summary>The rows the query returns.</summary>
-        DataTable querySQL(string sql, Dictionary<string, object> param);
+        DataTable querySQLDataTable(string sql, Dictionary<string, object> param);
     }
 
     public static class BaseDAOFactory
@@ -53,7 +57,22 @@ namespace Alritec.Framework.Dao
             return value == null || value is DBNull ? default(T) : (T)Convert.ChangeType(value, typeof(T));
         }
 
-        public DataTable querySQL(string sql, Dictionary<string, object> param)
+        public ArrayList querySQL(string sql, Dictionary<string, object> param)
+        {
+            ArrayList rows = new ArrayList();
+            foreach (DataRow row in querySQLDataTable(sql, param).Rows)
+            {
+                Dictionary<string, object> item = new Dictionary<string, object>();
+                foreach (DataColumn column in row.Table.Columns)
+                {
+                    item[column.ColumnName] = row[column];
+                }
+                rows.Add(item);
+            }
+            return rows;
+        }
+
+        public DataTable querySQLDataTable(string sql, Dictionary<string, object> param)
         {
             return Run(sql, param, command =>
             {

@@ -83,7 +83,7 @@ namespace Alritec.Framework.Plugin.Core.Service
         }
     }
 
-    public static class ServiceFactory
+    public static partial class ServiceFactory
     {
         static readonly Dictionary<string, AbstractService> services = new Dictionary<string, AbstractService>();
 

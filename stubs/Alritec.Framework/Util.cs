@@ -5,8 +5,10 @@
  * - PropertyUtil: the settings file HostSettings.xml beside the program (<Item Key= Value=/>),
  *   read once, changed in memory by SetValue, written by Save.
  * - LogUtil: log4net loggers writing to Log/Host.log beside the program.
- * - MessageManager: a dialog showing the message code and its arguments, one a line (the host's
- *   message table is not rebuilt).
+ * - MessageManager: a dialog showing the message code and its arguments, one a line, with the
+ *   buttons 确定 (OK), 是 (Yes) and 否 (No): the host's message table, which gives each message
+ *   its text and the buttons it offers, is not rebuilt, so the user answers a question with 是 or
+ *   确定 as it asks. GetMessageInfo gives the code itself.
  * - HttpsSender: posts the message (UTF-8 text/xml) to the server named by the setting TaxServerUrl
  *   (default http://127.0.0.1:18080/): a relative url is taken under it, an absolute one keeps only
  *   its path. Returns 0 and the answer's body, 250 when the server answers with an error status,
@@ -17,7 +19,8 @@
  * - IniFileUtil: ini files (UTF-8); a relative path is taken under the program folder.
  * - StringUtils.GetSubString/ToolUtil.GetBytes: GBK text, cut at a byte count without splitting a
  *   character.
- * - MessageBoxHelper: a message box, logged; ExceptionHandler: logs the error.
+ * - MessageBoxHelper: a message box, logged; ExceptionHandler (namespace Plugin.Core): logs the
+ *   error.
  * - UserLoginUtil: the login window's remembered password (RemaindUser/RemaindPassword settings).
  * - MD5_Crypt: upper-case hex MD5 of the UTF-8 text.
  * - UserInfo: the logged-in user; the stand-in has no login window, so the user is the one last
@@ -39,7 +42,7 @@ using log4net.Layout;
 
 namespace Alritec.Framework.Plugin.Core.Util
 {
-    public static class PropertyUtil
+    public static partial class PropertyUtil
     {
         static readonly string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostSettings.xml");
         static XmlDocument doc;
@@ -99,7 +102,7 @@ namespace Alritec.Framework.Plugin.Core.Util
         }
     }
 
-    public static class LogUtil
+    public static partial class LogUtil
     {
         static LogUtil()
         {
@@ -123,7 +126,7 @@ namespace Alritec.Framework.Plugin.Core.Util
         }
     }
 
-    public static class MessageManager
+    public static partial class MessageManager
     {
         public static DialogResult ShowMsgBox(string code, params string[] args)
         {
@@ -134,6 +137,8 @@ namespace Alritec.Framework.Plugin.Core.Util
                 Button ok = new Button { Text = "确定", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
                 box.Controls.Add(new Label { Text = text, Dock = DockStyle.Fill, Padding = new Padding(8) });
                 box.Controls.Add(ok);
+                box.Controls.Add(new Button { Text = "否", DialogResult = DialogResult.No, Dock = DockStyle.Bottom });
+                box.Controls.Add(new Button { Text = "是", DialogResult = DialogResult.Yes, Dock = DockStyle.Bottom });
                 box.AcceptButton = ok;
                 return box.ShowDialog();
             }
@@ -206,7 +211,7 @@ namespace Alritec.Framework.Plugin.Core.Util
         }
     }
 
-    public static class ToolUtil
+    public static partial class ToolUtil
     {
         public static byte[] GetBytes(string text)
         {
@@ -241,14 +246,6 @@ namespace Alritec.Framework.Plugin.Core.Util
         }
     }
 
-    public static class ExceptionHandler
-    {
-        public static void HandleError(Exception e)
-        {
-            LogUtil.GetLogger("ExceptionHandler").Error(e.Message, e);
-        }
-    }
-
     public static class UserLoginUtil
     {
         /// <summary>Forgets the password the login window remembers, when it is that user's.</summary>
@@ -258,6 +255,19 @@ namespace Alritec.Framework.Plugin.Core.Util
             {
                 PropertyUtil.SetValue("RemaindPassword", "");
             }
+        }
+    }
+}
+
+namespace Alritec.Framework.Plugin.Core
+{
+    using Alritec.Framework.Plugin.Core.Util;
+
+    public static class ExceptionHandler
+    {
+        public static void HandleError(Exception e)
+        {
+            LogUtil.GetLogger("ExceptionHandler").Error(e.Message, e);
         }
     }
 }

@@ -33,7 +33,8 @@ namespace Alritec.FTaxBase
     /// <summary>
     /// The card's modes. The callers name the normal working mode three ways, each in the same
     /// rule (that mode and not ISTDQY) for the commands of one menu, so the three names are one value;
-    /// CTAX_CARD_FPKJ (invoicing) is that mode as well.
+    /// CTAX_CARD_FPKJ (invoicing) and CTaxCardMode_Fwkp2_0 (the invoice-volume plug-in's gate) are
+    /// that mode as well.
     /// </summary>
     public enum CTaxCardMode
     {
@@ -41,11 +42,12 @@ namespace Alritec.FTaxBase
         tacmNormal = 1,
         BankTaxCard = tacmNormal,
         BigTax = tacmNormal,
-        CTAX_CARD_FPKJ = tacmNormal
+        CTAX_CARD_FPKJ = tacmNormal,
+        CTaxCardMode_Fwkp2_0 = tacmNormal
     }
 
     /// <summary>The card's authorisation details: the tax office (code,name) and DHYBZ.</summary>
-    public class TaxSQInfo
+    public partial class TaxSQInfo
     {
         public string ZGJGDMMC, DHYBZ;
     }
@@ -69,7 +71,7 @@ namespace Alritec.FTaxBase
         public ushort JSPRepInfo;
     }
 
-    public class TaxStateInfo
+    public partial class TaxStateInfo
     {
         public List<InvTypeInfo> InvTypeInfo = new List<InvTypeInfo>();
         /// <summary>1: some kind is reported and waiting for clearing.</summary>
@@ -78,7 +80,7 @@ namespace Alritec.FTaxBase
         public int TBRepInfo;
     }
 
-    public class TaxCard
+    public partial class TaxCard
     {
         static readonly string StateFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaxCard.xml");
 

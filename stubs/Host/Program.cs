@@ -1,11 +1,14 @@
 /*
  * Stand-in for the host platform's start program, written for this project: loads the plug-ins
  * beside it (Alritec.Fwkp.*.dll), registers each of their services (AbstractService) under its class
- * name in ServiceFactory, and shows the main window (FormMain) with one menu per plug-in listing its
- * commands (AbstractCommand) by class name: an item is enabled as the command's SetValid says,
- * checked again each time the menu opens, and runs the command when clicked. With the settings
- * plug-in (Alritec.Fwkp.Xtsz) beside it, the host opens its first-run wizard at the start while the
- * system is not set up (setting QYSDZP not 1) and offers re-initialise (重新初始化) in its menu.
+ * name in ServiceFactory, and shows the main window (FormMain) with one menu per plug-in (in rows
+ * that wrap) listing its
+ * commands (AbstractCommand: the public ones, and the internal ones with their own RunCommand,
+ * which the real host's menu file names) by class name: an item is enabled as the command's
+ * SetValid says, checked again each time the menu opens, and runs the command when clicked. With
+ * the settings plug-in (Alritec.Fwkp.Xtsz) beside it, the host opens its first-run wizard at the
+ * start while the system is not set up (setting QYSDZP not 1) and offers re-initialise (重新初始化)
+ * in its menu.
  */
 using System;
 using System.IO;
@@ -57,12 +60,12 @@ namespace Host
         /// <summary>Loads the plug-ins of the folder, registers their services and returns the menu of their commands.</summary>
         public static MenuStrip BuildMenu(string folder)
         {
-            MenuStrip menu = new MenuStrip();
+            MenuStrip menu = new MenuStrip { LayoutStyle = ToolStripLayoutStyle.Flow };
             foreach (string file in Directory.GetFiles(folder, "Alritec.Fwkp.*.dll").OrderBy(f => f))
             {
                 Assembly plugin = Assembly.Load(AssemblyName.GetAssemblyName(file));
                 ToolStripMenuItem top = new ToolStripMenuItem(plugin.GetName().Name);
-                foreach (Type type in Loadable(plugin).Where(t => t.IsPublic && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
+                foreach (Type type in Loadable(plugin).Where(t => (t.IsPublic || OwnRunCommand(t)) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
                 {
                     if (typeof(AbstractService).IsAssignableFrom(type))
                     {
@@ -90,6 +93,12 @@ namespace Host
                 menu.Items.Add(new ToolStripMenuItem("重新初始化", null, (sender, e) => OpenXtsz("InitialForm", true)));
             }
             return menu;
+        }
+
+        static bool OwnRunCommand(Type type)
+        {
+            return typeof(AbstractCommand).IsAssignableFrom(type)
+                && type.GetMethod("RunCommand", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null;
         }
 
         static Type[] Loadable(Assembly plugin)

@@ -40,7 +40,7 @@ namespace Alritec.Fwkp.Xtsz.BLL
         /// </summary>
         public bool GetCorporationInfoFromDB(string qybh, ref SysTaxInfoModel model)
         {
-            DataTable rows = db.querySQL("SELECT QYBH, QYMC, YYDZ, DHHM, YHZH FROM QYXX WHERE QYBH = @QYBH",
+            DataTable rows = db.querySQLDataTable("SELECT QYBH, QYMC, YYDZ, DHHM, YHZH FROM QYXX WHERE QYBH = @QYBH",
                 new Dictionary<string, object> { { "QYBH", qybh } });
             if (rows.Rows.Count == 0)
             {

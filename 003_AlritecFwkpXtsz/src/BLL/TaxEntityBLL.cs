@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Alritec.Framework.Dao;
+using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Crypto;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Framework.Startup.Login;

@@ -17,6 +17,7 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using Alritec.Framework.Plugin.Core.Res;
 
 namespace Alritec.Fwkp.Fplygl.Command
 {

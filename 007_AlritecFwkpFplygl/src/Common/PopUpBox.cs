@@ -9,7 +9,6 @@ using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Util;
 using System;
 using System.Windows.Forms;
-using Alritec.Framework.Plugin.Core.Log;
 using log4net;
 using Alritec.FTaxBase;
 

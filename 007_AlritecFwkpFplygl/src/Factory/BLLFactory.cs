@@ -1,6 +1,7 @@
 /*
- * Creates an instance of a Service-namespace type from its short name through reflection,
- * returning default(T) instead of throwing when anything fails.
+ * Creates an instance of a Service-namespace type from its short name through reflection; when
+ * no class has that name, the plug-in's class that implements T (callers name one store by
+ * several keys). Returns default(T) instead of throwing when anything fails.
  */
 using System;
 
@@ -24,7 +25,7 @@ namespace Alritec.Fwkp.Fplygl.Factory
                 // Example: "Foo" becomes "Alritec.Fwkp.Fplygl.Service.Foo". The type needs a
                 // public parameterless constructor.
                 String Namespace = "Alritec.Fwkp.Fplygl.Service." + TypeName;
-                Type type = Type.GetType(Namespace);
+                System.Type type = System.Type.GetType(Namespace) ?? Array.Find(typeof(BLLFactory).Assembly.GetTypes(), t => t.IsClass && typeof(T).IsAssignableFrom(t));
                 object instant = Activator.CreateInstance(type);
                 obj = (T)instant;
                 return obj;

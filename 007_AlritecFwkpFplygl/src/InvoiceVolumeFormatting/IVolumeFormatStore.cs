@@ -43,7 +43,7 @@ namespace InvoiceVolumeFormatting
         /// </summary>
         /// <param name="volume">InvVolumeApp表结构</param>
         /// <returns>是否成功</returns>
-        bool RemoveVolumeFormat(InvVolumeApp volume);
+        bool DeleteVolumeFormat(InvVolumeApp volume);
         
         /// <summary>
         /// 查询

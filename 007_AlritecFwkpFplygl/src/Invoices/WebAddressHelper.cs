@@ -20,6 +20,7 @@ using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Fwkp.Fplygl.GeneralStructure;
 using Alritec.FTaxBase;
 using log4net;
+using WebApplyAddressStorage;
 
 namespace Invoices
 {

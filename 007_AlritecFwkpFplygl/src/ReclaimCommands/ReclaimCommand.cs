@@ -5,7 +5,6 @@
  * the main-machine check passes and the tax card's QYLX.ISTDQY flag is false.
  */
 using System;
-using Alritec.Framework.Plugin.Core.BasicInformationMng;
 using Alritec.Framework.Plugin.Core.Command;
 using Alritec.Fwkp.Fplygl.Common;
 using Alritec.Fwkp.Fplygl.Controller.WebExtension;

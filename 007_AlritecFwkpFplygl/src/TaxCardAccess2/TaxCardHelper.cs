@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Alritec.Framework.Plugin.Core;
-using Alritec.Framework.Plugin.Core.BaseObject;
 using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Res;
 using Alritec.FTaxBase;

@@ -52,7 +52,7 @@ namespace Alritec.Fwkp.Fplygl.Controller.Medium
             {
                 DialogResult result = MessageManager.ShowMsgBox(LanguageBase.ReclaimMsg);
                 // Declining the confirmation ends the operation before the tax card is queried.
-                if (DialogResult.OK != result)
+                if (DialogResult.Yes != result)
                 {
                     return;
                 }

@@ -32,7 +32,7 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebApply
                 // This starts false, so the dialog stays hidden unless the form's constructor sets
                 // it.
                 bool millionOnline = false;
-                Alritec.Fwkp.Fplygl.Form.WebApply.WebApplySuccessConfirm window = new Form.WebApply.WebApplySuccessConfirm(out millionOnline);
+                Alritec.Fwkp.Fplygl.Form.WebApply.WebApplySuccessRevoke window = new Form.WebApply.WebApplySuccessRevoke(out millionOnline);
                 if (millionOnline)
                 {
                     // ShowDialog blocks until the user closes the window.

@@ -512,7 +512,7 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 		{
 			bool CanWriteByCount = false;
 			nCanWriteTotal = 0L;
-			string returnStr = taxCard.CanWriteInvCount(InvoiceType.Electronic, 1, ref CanWriteByCount, ref nCanWriteTotal);
+			string returnStr = taxCard.CanWriteInvCount(InvoiceType.Electronic, 1, out CanWriteByCount, out nCanWriteTotal);
 			if (ToolUtil.GetReturnErrCode(returnStr) != 0)
 			{
 				MessageManager.ShowMsgBox(returnStr);

@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Framework.Plugin.Core.Https;
-using Alritec.Framework.Plugin.Core.Attribute;
 using Alritec.Fwkp.Fplygl.Form.WebExtension;
 using Alritec.Fwkp.Fplygl.Common;
 using Alritec.Fwkp.Util;

@@ -1,11 +1,10 @@
 /*
  * Menu command for returning invoice media. It returns at once, opening nothing, when
- * CheckInvStockAvailable reports true. Otherwise it asks ShowForm for a MediumReturn form twice:
- * the first result goes to MediumReturnController.Execute, and the second is retitled and told to
- * run FormAction. SetValid only checks special tax mode.
+ * CheckInvStockAvailable reports true. Otherwise it asks ShowForm for one MediumReturn form: it
+ * goes to MediumReturnController.Execute, and is then retitled and told to run FormAction.
+ * SetValid only checks special tax mode.
  */
 using System;
-using Alritec.Framework.Plugin.Core.BasicInformationMng;
 using Alritec.Framework.Plugin.Core.Command;
 using Alritec.Fwkp.Fplygl.Common;
 using Alritec.Fwkp.Fplygl.Controller.Medium;
@@ -38,14 +37,14 @@ namespace Alritec.Fwkp.Fplygl.Entry.Medium
                 {
                     return;
                 }
-                // A null form skips the controller but not the second ShowForm call below.
+                // A null form skips the controller and the retitling below.
                 DockForm form = ShowForm<MediumReturn>();
                 if (form != null)
                 {
                     MediumReturnController contoller = new MediumReturnController();
                     contoller.Execute(form);
                 }
-                DockForm formAME = ShowForm<MediumReturn>();
+                DockForm formAME = form;
                 if (null != formAME)
                 {
                     MediumReturn ME = formAME as MediumReturn;

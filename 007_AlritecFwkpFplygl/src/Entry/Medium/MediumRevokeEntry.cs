@@ -10,7 +10,6 @@ using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Fwkp.Fplygl.Controller;
 using Alritec.FTaxBase;
 using Alritec.Framework.Plugin.Core;
-using Alritec.Framework.Plugin.Core.Log;
 using Alritec.Fwkp.Fplygl.Controller.Medium;
 using log4net;
 using Alritec.Framework.Plugin.Core.Util;

@@ -9,9 +9,8 @@
 using System;
 using Alritec.Framework.Plugin.Core.Command;
 using Alritec.Framework.Plugin.Core.Controls;
-using Alritec.Framework.Plugin.Core.Log;
 using Alritec.Fwkp.Fplygl.Controller.WebDownload;
-using Alritec.Fwkp.Fplygl.Form.WebDownLoad;
+using Alritec.Fwkp.Fplygl.Form.WebDownload;
 using Alritec.Framework.Plugin.Core;
 using log4net;
 using Alritec.Framework.Plugin.Core.Util;

@@ -10,7 +10,6 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using Alritec.Framework.Plugin.Core;
-using Alritec.Framework.Plugin.Core.BaseObject;
 using Alritec.Framework.Plugin.Core.Command;
 using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Res;

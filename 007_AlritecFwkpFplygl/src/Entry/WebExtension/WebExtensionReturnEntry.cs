@@ -1,5 +1,5 @@
 /*
- * Menu command for the supplementary return flow. RunCommand passes a clock check, prepares a
+ * Menu command for the supplementary return flow. RunCommand passes a clock check, runs a
  * ReturnSession, and stops if the stock check for FormPlatForm.gSBBH reports a block. It then
  * shows the WebExtensionReturn form and hands it to its controller. SetValid enables the entry in
  * the special tax mode on devices that are not main machines, unless OnlyElectric_KaiPiaoJi holds.
@@ -10,10 +10,9 @@ using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Fwkp.Fplygl.Controller.WebExtension;
 using Alritec.Fwkp.Fplygl.Form.WebExtension;
 using Alritec.Framework.Plugin.Core;
-using Alritec.Framework.Plugin.Core.Log;
 using Alritec.Fwkp.Fplygl.Controller.WebDownload;
 using System.Windows.Forms;
-using Alritec.Fwkp.Fplygl.Form.WebDownLoad;
+using Alritec.Fwkp.Fplygl.Form.WebDownload;
 using log4net;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Fwkp.Fplygl.Common;
@@ -21,6 +20,7 @@ using Alritec.FTaxBase;
 using InvoiceVolume.Utilities;
 using TaxCardAccess;
 using TaxCardAccess2;
+using Alritec.Fwkp.Fplygl.Command;
 
 namespace Alritec.Fwkp.Fplygl.Entry.WebExtension
 {
@@ -45,10 +45,10 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebExtension
                     return;
                 }
 
-                // Prepare runs before the stock check, so the session is set up even when that
+                // The positive-invoice return runs before the stock check, so it is offered even when that
                 // check then ends the command.
                 ReturnSession returnSession = new ReturnSession();
-                returnSession.Prepare();
+                returnSession.ReturnPositiveInvoice();
                 if (TaxCardHelper.GetInstance().CheckStockBlockedByType11Or51(FormPlatForm.gSBBH))
                 {
                     return;

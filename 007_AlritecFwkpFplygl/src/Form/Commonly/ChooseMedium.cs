@@ -182,6 +182,8 @@ namespace Alritec.Fwkp.Fplygl.Form.Commonly
             rbt_BSP = xmlComponentLoader1.GetControlByName<AlritecRDO>(StringTable.hNs1b1ABIH(6614));
             btn_Confirm = xmlComponentLoader1.GetControlByName<AlritecBTN>(StringTable.hNs1b1ABIH(5546));
             btn_Cancel = xmlComponentLoader1.GetControlByName<AlritecBTN>(StringTable.hNs1b1ABIH(1376));
+            btn_Confirm.DialogResult = DialogResult.OK;
+            btn_Cancel.DialogResult = DialogResult.Cancel;
             // The initial state is set before the handlers are attached, so these assignments
             // raise no handler calls and the flags are set by hand to match.
             rbt_JSP.Checked = true;

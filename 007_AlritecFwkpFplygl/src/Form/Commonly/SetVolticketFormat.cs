@@ -71,10 +71,10 @@ namespace Alritec.Fwkp.Fplygl.Form.Commonly
             {
                 DataRow dr = items.NewRow();
                 dr["发票种类"] = invvol.TypeCode;
-                // The column named 起始代码 holds GetRemainingCount, zero-padded to 8 digits, e.g. 123
+                // The column named 起始代码 holds HeadCode, zero-padded to 8 digits, e.g. 123
                 // becomes "00000123"; the save path parses it back with Convert.ToUInt32 into
                 // HeadCode.
-                dr["起始代码"] = Convert.ToString(InvoiceHelper.GetRemainingCount(invvol)).PadLeft(8, '0');
+                dr["起始代码"] = Convert.ToString(invvol.HeadCode).PadLeft(8, '0');
                 dr["起始号码"] = Convert.ToString(InvoiceHelper.GetLastNumber(invvol)).PadLeft(8, '0');
                 dr["应开份数"] = invvol.BuyNumber.ToString();
                 dr["领取日期"] = invvol.BuyDate.ToString("yyyyMMdd");
@@ -86,6 +86,7 @@ namespace Alritec.Fwkp.Fplygl.Form.Commonly
             // Binding fills the grid columns by name, including the combo column whose
             // DataPropertyName is 票样名称.
             dataGridView1.DataSource = items;
+            this.CreateTempVolDgv();
         }
 
         /// <summary>
@@ -103,6 +104,7 @@ namespace Alritec.Fwkp.Fplygl.Form.Commonly
             List<string> seletedFormat = GetstrLstFormat(invVols, formats);
             DataTable VolTemp = WriteToDataTable(invVols, seletedFormat);
             this.dataGridView1.DataSource = VolTemp;
+            this.CreateTempVolDgv();
         }
         #region 根据传入参数获得发票发票信息
         /// <summary>
@@ -201,7 +203,7 @@ namespace Alritec.Fwkp.Fplygl.Form.Commonly
             {
                 DataRow dr = dt.NewRow();
                 dr["发票种类"] = invVols[i].TypeCode;
-                dr["起始代码"] = Convert.ToString(InvoiceHelper.GetRemainingCount(invVols[i])).PadLeft(8, '0');
+                dr["起始代码"] = Convert.ToString(invVols[i].HeadCode).PadLeft(8, '0');
                 dr["起始号码"] = Convert.ToString(InvoiceHelper.GetLastNumber(invVols[i])).PadLeft(8, '0');
                 dr["应开份数"] = invVols[i].BuyNumber.ToString();
                 dr["领取日期"] = invVols[i].BuyDate.ToString("yyyyMMdd");
@@ -502,8 +504,6 @@ namespace Alritec.Fwkp.Fplygl.Form.Commonly
             this.ok.Click += new System.EventHandler(this.save_Click);
             this.reflush.Click += new System.EventHandler(this.reflush_Click);
             this.cancel.Click += new System.EventHandler(this.mantain_Click);
-            // Column setup runs after the grid has been fetched from the loader.
-            this.CreateTempVolDgv();
         }
         #endregion
     }

@@ -140,8 +140,8 @@ namespace Alritec.Fwkp.Fplygl.Form.Medium
                             // false before the tax card is contacted.
                             InvVolumeApp invVolume = new InvVolumeApp
                             {
-                                InvType = InvoiceHelper.ParseInvTypeCode(currentRow.Cells["InvCode"].Value.ToString()),
-                                TypeCode = currentRow.Cells["InvType"].Value.ToString(),
+                                InvType = InvoiceHelper.ParseInvTypeCode(currentRow.Cells["InvType"].Value.ToString()),
+                                TypeCode = currentRow.Cells["InvCode"].Value.ToString(),
                                 HeadCode = Convert.ToUInt32(currentRow.Cells["StartNo"].Value.ToString()),
                                 Number = Convert.ToUInt16(currentRow.Cells["Counts"].Value.ToString())
                             };
@@ -216,7 +216,7 @@ namespace Alritec.Fwkp.Fplygl.Form.Medium
                     // Only invoice type 41 has its local records removed; other types keep theirs.
                     if (41 == invVolume.InvType)
                     {
-                        invInfoService.DeleteInfoByInvKindAndNumber(invVolume);
+                        invInfoService.DeleteVolumeFormat(invVolume);
                     }
                     // The confirmation text depends on Machine: 0 gets one message, and any other
                     // value gets the other.

@@ -23,6 +23,7 @@ using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Util;
 using log4net;
+using WebApplyAddressStorage;
 
 namespace Alritec.Fwkp.Fplygl.Form.WebApply
 {

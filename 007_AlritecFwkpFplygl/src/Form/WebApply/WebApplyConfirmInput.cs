@@ -13,7 +13,6 @@ using System.Windows.Forms;
 using Alritec.Framework.Plugin.Core.Controls;
 using System.IO;
 using System.Xml;
-using Alritec.Framework.Plugin.Core.VerInfo;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Framework.Plugin.Core.Https;
 using Invoices;

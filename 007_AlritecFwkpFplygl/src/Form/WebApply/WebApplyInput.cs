@@ -19,6 +19,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Util;
+using WebApplyAddressStorage;
 
 namespace Alritec.Fwkp.Fplygl.Form.WebApply {
     /// <summary>

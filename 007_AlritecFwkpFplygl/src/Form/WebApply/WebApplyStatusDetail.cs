@@ -14,7 +14,6 @@ using System.Windows.Forms;
 using log4net;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Fwkp.Fplygl.GeneralStructure;
-using Alritec.Fwkp.Fplygl.GeneralMethod;
 using Alritec.Framework.Plugin.Core.Service;
 using Alritec.Framework.Plugin.Core;
 

@@ -15,7 +15,6 @@ using Alritec.Fwkp.Fplygl.Common;
 using Alritec.Fwkp.Fplygl.Controller.WebApply;
 using Alritec.Fwkp.Fplygl.Form.Abstract;
 using Alritec.Fwkp.Fplygl.GeneralStructure;
-using Alritec.Fwkp.Fplygl.Service;
 using Invoices;
 using InvoiceVolume.Utilities;
 using System;

@@ -11,7 +11,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Alritec.Fwkp.Fplygl.Form.Abstract;
-using Alritec.Fwkp.Fplygl.Form.Component;
 using Alritec.Fwkp.Fplygl.GeneralStructure;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Util;

@@ -4,7 +4,6 @@
  */
 using System;
 using System.Windows.Forms;
-using Alritec.Framework.Plugin.Core.BaseObject;
 using Alritec.Framework.Plugin.Core.Controls;
 using log4net;
 using Alritec.Framework.Plugin.Core.Util;

@@ -459,7 +459,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
                         uint ineed = Convert.ToUInt32(selectedItems[3]);
                         // Last number transferred: start 1001 with 20 entered gives 1020.
                         uint itatal = Convert.ToUInt32(selectedItems[3]) + Convert.ToUInt32(this.txtFPHM_Z.Text) - 1;
-                        blp_XML.InsertInvINvVolumeData(allotBack);
+                        blp_XML.DeleteVolumeFormat(allotBack);
                         // A remainder exists only if fewer than the whole volume were transferred:
                         // with 1050 and 1020 the remainder starts at 1021 and holds 30 invoices;
                         // transferring all 50 gives equal values and nothing is saved.

@@ -274,7 +274,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
             // Builds the list area from grpDataShow's location and size and tests it against the
             // cursor converted to this form's client coordinates.
             Rectangle rect = new Rectangle(grpDataShow.Location,grpDataShow.Size);
-            if (rect.Contains(PointToClient(Control.MousePosition)))
+            if (rect.Contains(PointToClient(MousePosition)))
             {
                 // Returning true stops the message from being dispatched to any control, so all
                 // three right-button messages are dropped inside the area; everything else passes
@@ -363,7 +363,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
                 }
                 // An empty or blank Buffer leaves main null, and then normal-type volumes are kept
                 // without the repeat check.
-                if (!String.IsNullOrWhiteSpace(mainInvoice.Buffer))
+                if (!InvoiceHelper.IsEmptyBuffer(mainInvoice.Buffer))
                 {
                     main = new ExtendedInvVolumeApp();
                     main.InvType = Convert.ToByte(mainInvoice.Kind);
@@ -379,7 +379,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
                     MessageManager.ShowMsgBox(TaxCardInstance.ErrCode);
                     return qtyList;
                 }
-                if (!String.IsNullOrWhiteSpace(mainInvoice.Buffer))
+                if (!InvoiceHelper.IsEmptyBuffer(mainInvoice.Buffer))
                 {
                     second = new ExtendedInvVolumeApp();
                     second.InvType = Convert.ToByte(mainInvoice.Kind);

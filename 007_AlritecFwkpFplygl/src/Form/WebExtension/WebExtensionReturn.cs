@@ -23,7 +23,6 @@ using Alritec.Fwkp.Fplygl.Factory;
 
 using Alritec.Fwkp.Fplygl.Common;
 
-using Alritec.Fwkp.Fplygl.BLL;
 
 using Alritec.FTaxBase;
 using InvoiceVolume.Utilities;
@@ -484,7 +483,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
                     // This chain update runs whenever isWarn is false, whatever value failed has.
                     if (!isWarn && InvoiceType.Vehicle == dstInvoiceType)
                     {
-                        _bllInvoiceHolderChain.ReturnVechileInvVolToTaxOrg(invVolIndex);
+                        _bllInvoiceHolderChain.DeleteVolumeFormat(invVolIndex);
                     }
 
                     // Same outcome handling as the first step; a true result adds this volume to

@@ -148,7 +148,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
         public bool PreFilterMessage(ref Message m)
         {
             Rectangle rect = new Rectangle(this.controlFpfl.Location, this.controlFpfl.Size);
-            Point refdpt = base.PointToClient(Control.MousePosition);
+            Point refdpt = base.PointToClient(MousePosition);
             if (rect.Contains(refdpt))
             {
                 // 0x204, 0x205 and 0x206 are the Win32 right-button down, up and double-click

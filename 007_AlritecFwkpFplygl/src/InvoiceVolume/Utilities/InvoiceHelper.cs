@@ -31,7 +31,7 @@ namespace InvoiceVolume.Utilities
     /// All members are static, so every caller shares the one logger, certificate path and selected
     /// server type.
     /// </summary>
-    internal class InvoiceHelper
+    internal partial class InvoiceHelper
     {
         /// <summary>
         /// 获取日志组建

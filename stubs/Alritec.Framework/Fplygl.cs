@@ -1,0 +1,283 @@
+/*
+ * Stand-in for the host platform members the invoice-volume plug-in (007) calls, written for this
+ * project: only those members.
+ * - BaseException (a message and its detail) and the controls the plug-in's layouts and forms use:
+ *   plain WinForms subclasses; TextBoxRegex keeps only text its RegexText matches; a
+ *   CustomStyleDataGrid adds columns with ColumnAdd and carries a GridStyle. XmlComponentLoader
+ *   also builds a layout's tool strip items and grid columns and finds an item by its name.
+ * - PropertyUtil.GetValue with a default, LogUtil.Ex2Str, MessageManager.GetMessageInfo (the code
+ *   itself: the message table is not rebuilt), ToolUtil.GetJsPrintTemplate (the script print
+ *   templates: the files of the folder JsPrint beside the program, each by name with its index),
+ *   ToolUtil.GetReturnErrCode (the number a card answer starts with, 0 for "0000", -1 for none).
+ * - The host's e-mail export settings (EmailExportCommand.IMPORT): a service the host registers
+ *   itself, showing the export's mail server, sender and recipient, saved to the settings
+ *   EmailSmtpServer, EmailSender, EmailRecipient.
+ * - Strings (the driver versions the volume plug-in's commands ask for), FormPlatForm.gSBBH (the
+ *   card's device number), LanguageBase/PlatformStringBase (texts of the platform's language
+ *   files), Kernel.CommonInfo.Global.SupportMillionBatch (the setting of that name).
+ */
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using System.Xml;
+using Alritec.Framework.Plugin.Core.Command;
+using Alritec.Framework.Plugin.Core.Service;
+using Alritec.Framework.Plugin.Core.Util;
+
+namespace Alritec.Framework.Plugin.Core
+{
+    public class BaseException : Exception
+    {
+        public string Detail { get; }
+
+        public BaseException(string message, string detail) : base(message)
+        {
+            Detail = detail;
+        }
+    }
+
+    public static class FormPlatForm
+    {
+        /// <summary>The device number of the program's card.</summary>
+        public static string gSBBH => TaxCardFactory.CreateTaxCard().GetInvControlNum();
+    }
+}
+
+namespace Alritec.Framework.Plugin.Core.Controls
+{
+    public class AlritecCMB : ComboBox
+    {
+    }
+
+    public class AlritecCHK : CheckBox
+    {
+    }
+
+    public class AlritecGRP : GroupBox
+    {
+    }
+
+    public enum CustomStyle
+    {
+        Default
+    }
+
+    public class CustomStyleDataGrid : DataGridView
+    {
+        public CustomStyle GridStyle { get; set; }
+
+        public void ColumnAdd(DataGridViewColumn column)
+        {
+            Columns.Add(column);
+        }
+    }
+
+    /// <summary>A text box that keeps only text its RegexText matches (any text while it is empty).</summary>
+    public class TextBoxRegex : TextBox
+    {
+        string accepted = "";
+
+        public string RegexText { get; set; }
+
+        protected override void OnTextChanged(EventArgs e)
+        {
+            if (!string.IsNullOrEmpty(RegexText) && Text != "" && !Regex.IsMatch(Text, RegexText))
+            {
+                Text = accepted;
+                SelectionStart = Text.Length;
+                return;
+            }
+            accepted = Text;
+            base.OnTextChanged(e);
+        }
+    }
+
+    public partial class XmlComponentLoader
+    {
+        /// <summary>Adds the child to the parent's items (ToolStrip) or columns (DataGridView); false for a child control.</summary>
+        static bool AddItem(Control parent, XmlElement element)
+        {
+            Type type = typeof(Control).Assembly.GetType("System.Windows.Forms." + element.GetAttribute("Type"));
+            if (type == null || typeof(Control).IsAssignableFrom(type))
+            {
+                return false;
+            }
+            object item = Activator.CreateInstance(type);
+            foreach (XmlAttribute attribute in element.Attributes)
+            {
+                if (attribute.Name != "Type")
+                {
+                    PropertyDescriptor property = TypeDescriptor.GetProperties(item)[attribute.Name];
+                    property.SetValue(item, property.Converter.ConvertFromInvariantString(attribute.Value));
+                }
+            }
+            if (parent is ToolStrip strip)
+            {
+                strip.Items.Add((ToolStripItem)item);
+            }
+            else
+            {
+                ((DataGridView)parent).Columns.Add((DataGridViewColumn)item);
+            }
+            return true;
+        }
+
+        /// <summary>The tool strip item of that name in the layout; null when there is none.</summary>
+        static ToolStripItem FindItem(Control parent, string name)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                ToolStripItem item = (child as ToolStrip)?.Items[name] ?? FindItem(child, name);
+                if (item != null)
+                {
+                    return item;
+                }
+            }
+            return null;
+        }
+    }
+
+    public static class ControlStyleUtil
+    {
+        public static void SetToolStripStyle(ToolStrip toolStrip)
+        {
+            toolStrip.RenderMode = ToolStripRenderMode.System;
+            toolStrip.GripStyle = ToolStripGripStyle.Hidden;
+        }
+    }
+}
+
+namespace Alritec.Framework.Plugin.Core.Util
+{
+    public static partial class PropertyUtil
+    {
+        public static string GetValue(string key, string unset)
+        {
+            string value = GetValue(key);
+            return value == "" ? unset : value;
+        }
+    }
+
+    public static partial class LogUtil
+    {
+        public static string Ex2Str(Exception e)
+        {
+            return e.ToString();
+        }
+    }
+
+    public static partial class MessageManager
+    {
+        public static string GetMessageInfo(string code)
+        {
+            return code;
+        }
+    }
+
+    public static partial class ToolUtil
+    {
+        public static Dictionary<string, int> GetJsPrintTemplate()
+        {
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JsPrint");
+            string[] files = Directory.Exists(folder) ? Directory.GetFiles(folder).OrderBy(f => f).ToArray() : new string[0];
+            return files.Select((f, i) => new { Name = Path.GetFileNameWithoutExtension(f), Index = i }).ToDictionary(t => t.Name, t => t.Index);
+        }
+
+        public static int GetReturnErrCode(string answer)
+        {
+            Match number = Regex.Match(answer ?? "", "^[0-9]+");
+            return number.Success ? int.Parse(number.Value) : -1;
+        }
+    }
+
+    public static class Strings
+    {
+        public const string JSP_PASSWD = "JSP_PASSWD";
+        public const string UKEY_PASSWD = "UKEY_PASSWD";
+        public const string ERROR_KEYENCRYPT = "ERROR_KEYENCRYPT";
+    }
+}
+
+namespace Alritec.Framework.Plugin.Core.Res
+{
+    public static class PlatformStringBase
+    {
+        public const string Yes = "是";
+    }
+}
+
+namespace Alritec.Framework.Plugin.Core.Data
+{
+    public static class LanguageBase
+    {
+        public const string ReclaimMsg = "确定要回收介质上的发票吗？";
+        public const string ReclaimErr = "介质上没有可回收的发票！";
+    }
+}
+
+namespace Kernel.CommonInfo
+{
+    public static class Global
+    {
+        public static string SupportMillionBatch => PropertyUtil.GetValue("SupportMillionBatch");
+    }
+}
+
+namespace Alritec.Framework.Plugin.Core.Command
+{
+    /// <summary>The ids of the host's e-mail export services.</summary>
+    public static class EmailExportCommand
+    {
+        public const string IMPORT = "EmailExportSettingService";
+    }
+}
+
+namespace Alritec.Framework.Plugin.Core.Service
+{
+    public static partial class ServiceFactory
+    {
+        static ServiceFactory()
+        {
+            services[EmailExportCommand.IMPORT] = new EmailExportSettingService();
+        }
+    }
+
+    /// <summary>The e-mail export settings: a dialog; answers "1" when they were saved, "0" when not.</summary>
+    public sealed class EmailExportSettingService : AbstractService
+    {
+        static readonly string[] Keys = { "EmailSmtpServer", "EmailSender", "EmailRecipient" };
+
+        protected override object[] doService(object[] param)
+        {
+            using (Form form = new Form { Text = "邮件导出设置", ClientSize = new Size(360, 150), FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterScreen })
+            {
+                string[] labels = { "发件服务器", "发件邮箱", "收件邮箱" };
+                TextBox[] boxes = new TextBox[Keys.Length];
+                for (int i = 0; i < Keys.Length; i++)
+                {
+                    form.Controls.Add(new Label { Text = labels[i], Location = new Point(12, 15 + 30 * i), AutoSize = true });
+                    boxes[i] = new TextBox { Name = Keys[i], Text = PropertyUtil.GetValue(Keys[i]), Location = new Point(100, 12 + 30 * i), Width = 245 };
+                    form.Controls.Add(boxes[i]);
+                }
+                Button ok = new Button { Text = "确定", DialogResult = DialogResult.OK, Location = new Point(270, 110) };
+                form.Controls.Add(ok);
+                form.AcceptButton = ok;
+                if (form.ShowDialog() != DialogResult.OK)
+                {
+                    return new object[] { "0" };
+                }
+                for (int i = 0; i < Keys.Length; i++)
+                {
+                    PropertyUtil.SetValue(Keys[i], boxes[i].Text.Trim());
+                }
+                PropertyUtil.Save();
+                return new object[] { "1" };
+            }
+        }
+    }
+}
