@@ -113,7 +113,7 @@ namespace Alritec.Framework.Plugin.Core.Controls
                 if (attribute.Name != "Type")
                 {
                     PropertyDescriptor property = TypeDescriptor.GetProperties(item)[attribute.Name];
-                    property.SetValue(item, property.Converter.ConvertFromInvariantString(attribute.Value));
+                    property.SetValue(item, property.PropertyType == typeof(string) ? attribute.Value : property.Converter.ConvertFromInvariantString(attribute.Value));
                 }
             }
             if (parent is ToolStrip strip)
