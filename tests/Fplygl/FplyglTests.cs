@@ -317,6 +317,14 @@ namespace Tests.Fplygl
         }
 
         [Fact]
+        public void CommandsBehindTheDriverVersionCheckShowItsRefusal()
+        {
+            Card(Stock + "<Machine No=\"1\" />");
+            Assert.Contains("INF000015\nS23912", Run("WebExtensionAllocateEntry", Click("确定")));
+            Assert.Contains("无网上发票回收权限！", Run("ReclaimCommand", Click("确定")));
+        }
+
+        [Fact]
         public void StockAndAllocationServicesAnswerFromTheCard()
         {
             Card(Stock + "<Machine No=\"1\">" + Volume(2, "1100251140", 2101, 40, "") + "</Machine>");
