@@ -10,6 +10,9 @@ using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Fwkp.Fplygl.Form.Abstract;
 using Alritec.Fwkp.Fplygl.Form.Commonly;
 using Alritec.Fwkp.Fplygl.Form.Medium;
+using log4net;
+using log4net.Appender;
+using log4net.Repository.Hierarchy;
 using Xunit;
 
 namespace Tests.Fplygl
@@ -225,12 +228,18 @@ namespace Tests.Fplygl
         public void RollFormatDialogRunsUpToItsHiddenQuery()
         {
             Card(Stock);
-            using (FileStream log = new FileStream(Path.Combine(Dir, "Log", "Host.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            MemoryAppender log = new MemoryAppender();
+            Logger root = ((Hierarchy)LogManager.GetRepository()).Root;
+            root.AddAppender(log);
+            try
             {
-                log.Seek(0, SeekOrigin.End);
                 Run("SetVolticketFormatEntry");
-                Assert.Contains("near \"S14092\": syntax error", new StreamReader(log).ReadToEnd());
             }
+            finally
+            {
+                root.RemoveAppender(log);
+            }
+            Assert.Contains(log.GetEvents(), e => e.RenderedMessage.Contains("near \"S14092\": syntax error"));
         }
 
         [Fact]
