@@ -28,11 +28,11 @@ namespace Alritec.Fwkp.Fplygl
 
         /// <summary>
         /// Built once when the service is created, by joining the configured Element.Port value
-        /// with Element.Invoice_Revovery_Path through Path.Combine.
+        /// with Element.Invoice_Revovery_Path as a URL path.
         /// </summary>
         private string host
-            = Path.Combine(PropertyUtil.GetValue(Element.Port),
-                           Element.Invoice_Revovery_Path);
+            = PropertyUtil.GetValue(Element.Port).TrimEnd('/') + "/" +
+                           Element.Invoice_Revovery_Path;
 
         /// <summary>
         /// 连接网络,查询数据

@@ -19,8 +19,9 @@
  *   Allotted and Returned ones back into the card.
  *   Unlock Area: Download (read from downloaded data, waiting for the server's confirmation),
  *   FromMain (allotted to this card by its main machine), Allot (allotted by this card to an
- *   extension machine), SubReturn (an extension machine's volume being returned to this card),
- *   MainReturn (a volume of this card being returned to the tax office).
+ *   extension machine), SubReturn (an extension machine's volume being returned to its main
+ *   machine: on the main machine from its Machine element, on an extension machine from its own
+ *   stock), MainReturn (a volume of this card being returned to the tax office).
  *
  * A volume's buffer (UnlockInvoice.Buffer, downloaded data) is the UTF-8 text
  * "kind,typecode,headcode,count[,machine]"; an empty buffer means nothing is waiting. A
@@ -129,7 +130,7 @@ namespace Alritec.FTaxBase
     public partial class TaxStateInfo
     {
         /// <summary>1 on the main machine (Machine 0).</summary>
-        public int IsMainMachine => TaxCard.State().GetAttribute("Machine") is string m && m != "" && m != "0" ? 0 : 1;
+        public int IsMainMachine => TaxCard.IsMain(TaxCard.State()) ? 1 : 0;
 
         /// <summary>1 when extension machines are set up.</summary>
         public int IsWithChild => MachineNumber > 0 ? 1 : 0;
@@ -327,13 +328,23 @@ namespace Alritec.FTaxBase
 
         /// <summary>
         /// Allots the numbers start to end of the kind, from the first number of a card volume, to
-        /// extension machine machineNo; the allotment waits for its confirmation.
+        /// extension machine machineNo; the allotment waits for its confirmation. The allocation
+        /// window calls it (type code, first number, count, kind, extension machine): when only the
+        /// last argument names an extension machine, the arguments are read that way.
         /// </summary>
         public UnlockInvoice NInvAllotToSubMachine(string machineNo, long start, long end, InvoiceType type, int machineType)
         {
             XmlElement card = Load();
-            XmlElement machine = card.SelectNodes("Machine").Cast<XmlElement>().FirstOrDefault(m => m.GetAttribute("No") == machineNo.Trim());
-            XmlElement volume = Volumes(card, "Stock").FirstOrDefault(v => v.GetAttribute("InvType") == ((int)type).ToString() && ToApp(v).HeadCode == start);
+            XmlElement machine = SubMachine(card, machineNo.Trim());
+            string typeCode = null;
+            if (machine == null && SubMachine(card, machineType.ToString()) != null)
+            {
+                machine = SubMachine(card, machineType.ToString());
+                typeCode = machineNo.Trim();
+                end = start + end - 1;
+            }
+            XmlElement volume = Volumes(card, "Stock").FirstOrDefault(v => v.GetAttribute("InvType") == ((int)type).ToString() && ToApp(v).HeadCode == start
+                && (typeCode == null || v.GetAttribute("TypeCode") == typeCode));
             if (machine == null || volume == null || end < start || end - start + 1 > ToApp(volume).Number)
             {
                 Fail(machine == null ? 9311 : 9312);
@@ -343,7 +354,7 @@ namespace Alritec.FTaxBase
             XmlElement allotted = (XmlElement)machine.AppendChild(volume.CloneNode(false));
             allotted.SetAttribute("Number", count.ToString());
             allotted.SetAttribute("BuyNumber", count.ToString());
-            Unlock(card, "Allot", (int)type, volume.GetAttribute("TypeCode"), start.ToString(), count.ToString(), machineNo.Trim());
+            Unlock(card, "Allot", (int)type, volume.GetAttribute("TypeCode"), start.ToString(), count.ToString(), machine.GetAttribute("No"));
             Take(volume, count);
             card.OwnerDocument.Save(StateFile);
             return Waiting(card, "Allot", (int)type);
@@ -352,25 +363,31 @@ namespace Alritec.FTaxBase
         /// <summary>The extension machine's volume being returned to this card.</summary>
         public UnlockInvoice NRetInvGetSubUnlocks() => Waiting(Load(), "SubReturn", null);
 
-        /// <summary>Starts returning the volume of extension machine machineNo to this card.</summary>
-        public UnlockInvoice NRetInvSubMachineReturnInvVol(int machineNo)
+        /// <summary>
+        /// Starts returning a volume of an extension machine to its main machine: on the main
+        /// machine the volume of extension machine n, on an extension machine its own card volume
+        /// at index n.
+        /// </summary>
+        public UnlockInvoice NRetInvSubMachineReturnInvVol(int n)
         {
             XmlElement card = Load();
-            XmlElement machine = card.SelectNodes("Machine").Cast<XmlElement>().FirstOrDefault(m => m.GetAttribute("No") == machineNo.ToString());
-            XmlElement volume = machine == null ? null : (XmlElement)machine.SelectSingleNode("Volume");
+            bool main = IsMain(card);
+            XmlElement machine = main ? SubMachine(card, n.ToString()) : card;
+            XmlElement volume = machine == null ? null : main ? (XmlElement)machine.SelectSingleNode("Volume") : Volumes(card, "Stock").ElementAtOrDefault(n);
             if (volume == null)
             {
                 Fail(machine == null ? 9311 : 9301);
                 return new UnlockInvoice();
             }
-            machine.RemoveChild(volume);
-            Unlock(card, "SubReturn", int.Parse(volume.GetAttribute("InvType")), volume.GetAttribute("TypeCode"), volume.GetAttribute("HeadCode"), volume.GetAttribute("Number"), machineNo.ToString());
+            volume.ParentNode.RemoveChild(volume);
+            Unlock(card, "SubReturn", int.Parse(volume.GetAttribute("InvType")), volume.GetAttribute("TypeCode"), volume.GetAttribute("HeadCode"), volume.GetAttribute("Number"),
+                main ? n.ToString() : card.GetAttribute("Machine"));
             card.OwnerDocument.Save(StateFile);
             return Waiting(card, "SubReturn", null);
         }
 
-        /// <summary>Confirms the return of the extension machine's volume: it joins this card's stock.</summary>
-        public void NRetInvWriteSubResult(byte[] confirm) => Confirm("SubReturn", confirm, true);
+        /// <summary>Confirms the return of the extension machine's volume: it joins the main machine's stock, or leaves the extension machine.</summary>
+        public void NRetInvWriteSubResult(byte[] confirm) => Confirm("SubReturn", confirm, IsMain(Load()));
 
         /// <summary>The card's volume being returned to the tax office.</summary>
         public UnlockInvoice NRetInvGetMainUnlocks() => Waiting(Load(), "MainReturn", null);
@@ -487,6 +504,10 @@ namespace Alritec.FTaxBase
 
         static byte[] Buffer(XmlElement unlock) => Encoding.UTF8.GetBytes(string.Join(",", unlock.GetAttribute("Kind"), unlock.GetAttribute("TypeCode"),
             unlock.GetAttribute("HeadCode"), unlock.GetAttribute("Count"), unlock.GetAttribute("Machine")));
+
+        internal static bool IsMain(XmlElement card) => card.GetAttribute("Machine") is string m && (m == "" || m == "0");
+
+        static XmlElement SubMachine(XmlElement card, string no) => card.SelectNodes("Machine").Cast<XmlElement>().FirstOrDefault(m => m.GetAttribute("No") == no);
 
         static XmlElement UnlockOf(XmlElement card, string area, int? kind) => card.SelectNodes("Unlock").Cast<XmlElement>()
             .FirstOrDefault(u => u.GetAttribute("Area") == area && (kind == null || u.GetAttribute("Kind") == kind.ToString()));

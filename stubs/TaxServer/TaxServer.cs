@@ -29,6 +29,7 @@
 //   returncode 1001 when nsrsbh is not 15, 17, 18 or 20 letters/digits, 1002 when ssq is not the
 //   month before csrq, else 0000; sdrq = the 15th of the month after csrq's month (yyyy-MM-dd),
 //   qkxx = upper-case hex MD5 of UTF-8 (nsrsbh + fpzl + ssq + sdrq), as the card checks it.
+// Requests of the invoice-volume plug-in (007), each POSTed to /<its name>: Fplygl.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,7 +42,7 @@ using System.Web.Script.Serialization;
 
 namespace TaxServer
 {
-    static class Program
+    static partial class Program
     {
         static string dataDir;
         static readonly JavaScriptSerializer json = new JavaScriptSerializer();
@@ -116,6 +117,11 @@ namespace TaxServer
                     string client = request.RemoteEndPoint.Address + " " + body;
                     kind = FileListAsked(client) ? "files" : "check";
                     answer = Utf8("<RESPONSE>" + (kind == "files" ? FileList(body) : CheckVersion(body, client)) + "</RESPONSE>");
+                }
+                else if (request.HttpMethod == "POST" && (answer = Fplygl(path.TrimStart('/'), body)) != null)
+                {
+                    kind = "fplygl";
+                    type = "text/xml; charset=utf-8";
                 }
                 else
                 {

@@ -21,7 +21,7 @@ namespace Tests.Fplygl
     /// 007's local jobs as the host window joins them (its menu, its services), on a card state
     /// file written by each test: volumes in the card, on the medium and on extension machine 1.
     /// </summary>
-    public class FplyglTests : IClassFixture<FplyglTests.Centre>
+    public partial class FplyglTests : IClassFixture<FplyglTests.Centre>
     {
         static readonly string Dir = Application.StartupPath;
         static readonly ToolStripMenuItem Plugin = StartHost();
@@ -38,6 +38,7 @@ namespace Tests.Fplygl
             public Centre()
             {
                 PropertyUtil.SetValue("TaxServerUrl", server.Start(Path.Combine(Application.StartupPath, "TaxServer")));
+                PropertyUtil.SetValue("FwkpDir", Application.StartupPath);
             }
 
             public void Dispose()
@@ -62,10 +63,10 @@ namespace Tests.Fplygl
             return Plugin.DropDownItems.Cast<ToolStripItem>();
         }
 
-        static void Card(string content, string attributes = "", string mode = "tacmNormal")
+        static void Card(string content, string attributes = "", string mode = "tacmNormal", string dhybz = "")
         {
             File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), $"<TaxCard TaxCode=\"110101201707010057\" Corporation=\"测试\" TaxMode=\"{mode}\" ISTDQY=\"0\" "
-                + $"Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,东城区税务局\" DHYBZ=\"\" {attributes}>{Kinds}{content}</TaxCard>");
+                + $"Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,东城区税务局\" DHYBZ=\"{dhybz}\" {attributes}>{Kinds}{content}</TaxCard>");
         }
 
         static string Volume(int kind, string code, int head, int number, string state) =>

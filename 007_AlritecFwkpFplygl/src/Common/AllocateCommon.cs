@@ -59,10 +59,14 @@ namespace Alritec.Fwkp.Fplygl.Common
             return WebInterface.ParseReturnOutput(reply, out isCardError, out msg);
         }
 
-        /// <summary>The download list between the handling machine and the using machine.</summary>
+        /// <summary>
+        /// The download list: the two values the caller names (the handling and the using machine
+        /// of the download query, the first and last day of an extension machine's list) and the
+        /// asking card's machine.
+        /// </summary>
         public static string RequestListInput(string handleMachine, string userMachine)
         {
-            return Request("KPJH", handleMachine, "SYJH", userMachine).InnerXml;
+            return Request("KPJH", handleMachine, "SYJH", userMachine, "JQBH", TaxCardFactory.CreateTaxCard().Machine.ToString()).InnerXml;
         }
 
         /// <summary>Allocation records: machine, interface state, query state, first and last day.</summary>

@@ -32,7 +32,7 @@ namespace Alritec.Fwkp.Fplygl.Common
     {
         private static ILog log = LogUtil.GetLogger<QueryConfirmCommon>();
         /// <summary>
-        /// Base path for the code-to-name mapping that TypeCodeNameDictionary reads, computed once
+        /// The code-to-name mapping file that TypeCodeNameDictionary reads, computed once
         /// from the CONFIGPATH setting when the class is first used.
         /// </summary>
         private static string configPath = System.IO.Path.Combine(PropertyUtil.GetValue("CONFIGPATH"), "UnitCodeToVolume.xml");
@@ -727,7 +727,7 @@ namespace Alritec.Fwkp.Fplygl.Common
                 Dictionary<string, string> typeNameDic = new Dictionary<string, string>();
                 // An absent file is not an error: the empty dictionary only means that long-list
                 // entries get no typeName.
-                if (!System.IO.File.Exists(configPath + "UnitCodeToVolume.xml"))
+                if (!System.IO.File.Exists(configPath))
                 {
                     return typeNameDic;
                 }
@@ -736,7 +736,7 @@ namespace Alritec.Fwkp.Fplygl.Common
                 // As with the responses, external DTDs and entities are not resolved while the
                 // file is loaded.
                 xmlDoc.XmlResolver = null;
-                xmlDoc.Load(configPath + "UnitCodeToVolume.xml");
+                xmlDoc.Load(configPath);
 
                 XmlNode returnCode = xmlDoc.SelectSingleNode("returnStateInfo/returnCode");
                 XmlNode returnMsg = xmlDoc.SelectSingleNode("returnStateInfo/returnMessage");

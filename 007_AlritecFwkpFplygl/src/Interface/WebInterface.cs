@@ -79,9 +79,9 @@ namespace Alritec.Fwkp.Fplygl.Interface
                 // and saves nothing.
                 if (adminType.Equals(StringTable.GetString(20330)) || adminType.Equals("2"))
                 {
-                    // Overwrites quyin.data under ShareVariables.cofPath with the whole reply
+                    // Overwrites quyin.data beside ShareVariables.cofPath with the whole reply
                     // document.
-                    doc.Save(ShareVariables.cofPath + "\\quyin.data");//保存验证码XML文件
+                    doc.Save(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ShareVariables.cofPath), "quyin.data"));//保存验证码XML文件
                     return true;
                 }
             }

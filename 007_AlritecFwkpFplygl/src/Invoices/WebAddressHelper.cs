@@ -227,8 +227,8 @@ namespace Invoices
                 // networkInfoList[0] exists. The card clock is stored in yyyy-MM-dd form.
                 PropertyUtil.SetValue("sysclock", taxcard.GetCardClock().ToString("yyyy-MM-dd"));
                 PropertyUtil.SetValue("frmwk_receiver_name", networkInfoList[0].receiverName);
-                PropertyUtil.SetValue("frmwk_receiver_cellphone", m_strReceiver_Name);
-                PropertyUtil.SetValue("frmwk_receiver_landline", m_strReceiver_Cellphone);
+                PropertyUtil.SetValue("frmwk_receiver_cellphone", networkInfoList[0].cellphone);
+                PropertyUtil.SetValue("frmwk_receiver_landline", networkInfoList[0].landline);
                 msg = string.Empty;
                 return true;
             }

@@ -632,7 +632,8 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 			{
 				if (CheckAndInitAuthCode())
 				{
-					// Passes repeat until the applied count is reached or a flag stops them;
+					// Passes repeat until the applied count is reached, a pass confirms nothing
+					// more (a "04" reply that leaves the count as it was) or a flag stops them;
 					// errZpKpj is not checked here. The first pass uses the dialog's list and
 					// later passes ask only for the remainder: for example, 500 applied and 200
 					// downloaded gives a request for 300, split by GetElectricDownloadVolumes.
@@ -643,7 +644,12 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 							int num = electricApplyNum - electricDownloadNum;
 							list = DownloadCommon.GetElectricDownloadVolumes(51, num, 65535);
 						}
+						int passStart = electricDownloadNum;
 						ElectricDownloadAllVolumes(list);
+						if (electricDownloadNum == passStart)
+						{
+							break;
+						}
 					}
 				}
 			}

@@ -1,7 +1,7 @@
 /*
  * Menu command that opens the list of successfully applied online invoices, gated by the
  * fpcx_kjqsh10010/kjqshconfirm permission. Without that permission the user sees a message and
- * nothing opens; with it, control passes to WebApplySuccessConfirmController. SetValid applies the
+ * nothing opens; with it, control passes to WebApplySuccessRevokeController. SetValid applies the
  * same three device checks as the reclaim command: special tax mode, the main-machine check and a
  * false QYLX.ISTDQY flag.
  */
@@ -39,7 +39,7 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebApply
                     MessageManager.ShowMsgBox("无网上发票申领冲红权限！"); 
                     return;
                 }
-                WebApplySuccessConfirmController controller = new WebApplySuccessConfirmController();
+                WebApplySuccessRevokeController controller = new WebApplySuccessRevokeController();
                 //执行
                 controller.Execute();                
             }

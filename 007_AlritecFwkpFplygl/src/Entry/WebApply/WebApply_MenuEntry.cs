@@ -1,6 +1,7 @@
 /*
  * Decides whether the online invoice application menu entry is enabled: only in special tax mode,
- * on a card that passes the main-machine check, and when QYLX.ISTDQY is false.
+ * on a card that passes the main-machine check, and when QYLX.ISTDQY is false. Running it opens
+ * the online application, for the tax office's administrator when link.xml names its office.
  */
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Command;
@@ -47,6 +48,19 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebApply
                 ExceptionHandler.HandleError(ex2);
                 return false;
             }
+		}
+
+		protected override void RunCommand()
+		{
+			try
+			{
+				ShowForm<Form.WebApply.WebApplyInput>(Invoices.WebAddressHelper.ReadConfigValue().Equals(Control.CommonControl.Instance().GetSpecailTax()));
+			}
+			catch (System.Exception ex)
+			{
+				logger.Error(ex.Message);
+				ExceptionHandler.HandleError(ex);
+			}
 		}
 
 		public WebApply_MenuEntry()

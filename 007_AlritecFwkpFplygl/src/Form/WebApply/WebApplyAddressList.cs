@@ -177,14 +177,14 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
             //地址表列表
             this.dgv_addressInfo = this.xmlComponentLoader1.GetControlByName<CustomStyleDataGrid>("dgv_addressInfo");
             //添加事件
-            this.tsbAdd.Click += new EventHandler(this.tsbAdd_Click);
+            this.tsbAdd.Click += new EventHandler(this.tsbQuery_Click);
             // Handlers are paired with buttons by what each handler does, which does not follow
-            // the button names; the comment above each handler states its action.
-            this.tsbDelete.Click += new EventHandler(this.tsbDelete_Click);
-            this.tsbModify.Click += new EventHandler(this.tsbModify_Click);
-            this.tsbQuery.Click += new EventHandler(this.tsbQuery_Click);
-            this.tsbApply.Click += new EventHandler(this.tsbApply_Click);
-            this.tsbExit.Click += new EventHandler(this.tsbExit_Click);
+            // the handler names; the comment above each handler states its action.
+            this.tsbDelete.Click += new EventHandler(this.tsbExit_Click);
+            this.tsbModify.Click += new EventHandler(this.tsbApply_Click);
+            this.tsbQuery.Click += new EventHandler(this.tsbDelete_Click);
+            this.tsbApply.Click += new EventHandler(this.tsbModify_Click);
+            this.tsbExit.Click += new EventHandler(this.tsbAdd_Click);
             // btn_state saves the panel in the current mode, btn_clear resets it, and btn_insert
             // only toggles its visibility.
             this.btn_state.Click += new EventHandler(this.btn_state_Click);
@@ -670,9 +670,9 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
 
             //删除选中列记录
             WebApplyAddressInfo tempAddress = getAddressFromDgv();
-            // A copy of the selected row is passed to the store's Add, and the grid is then
+            // A copy of the selected row is passed to the store's Remove, and the grid is then
             // rebuilt from the store.
-            bool flag = this.bllWebApplyAddressList.Add(tempAddress);
+            bool flag = this.bllWebApplyAddressList.Remove(tempAddress);
             //刷新DataGridView
             this.reloadDGVbyWebApplyAddressList();
         }
@@ -732,9 +732,9 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
             if (this.btn_state.Text.Equals("新增"))
             {
                 insertAddress = this.getInsertInfo();
-                // If the store's Remove returns true for the entered address, a message asks for
-                // complete details and the method returns with the fields left as typed.
-                if (this.bllWebApplyAddressList.Remove(insertAddress))
+                // If the store cannot add the entered address, a message asks for complete details
+                // and the method returns with the fields left as typed.
+                if (!this.bllWebApplyAddressList.Add(insertAddress))
                 {
                     MessageManager.ShowMsgBox("请完整填写单位信息！");
                     return;
@@ -747,13 +747,13 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
                 if (this.btn_state.Text.Equals("更新"))
                 {
                     insertAddress = this.getInsertInfo();
-                    if (this.bllWebApplyAddressList.Remove(insertAddress))
+                    if (!this.bllWebApplyAddressList.Remove(this.addresser))
                     {
                         MessageManager.ShowMsgBox("请完整填写单位信息！");
                         return;
                     }
                     //验证通过，进行更新操作
-                    this.bllWebApplyAddressList.Add(this.addresser);
+                    this.bllWebApplyAddressList.Add(insertAddress);
                     this.bllWebApplyAddressList.SetConfirmed(insertAddress, false);
                 }
             }

@@ -79,10 +79,10 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
             this.btnBack = xmlComponentLoader1.GetControlByName<AlritecBTN>("btnBack");
             this.dataGridView = xmlComponentLoader1.GetControlByName<CustomStyleDataGrid>("dataGridView");
 
-            btnNewLine.Click += toolBack_Click;
-            btnDeleteLine.Click += toolSave_Click;
-            btnClear.Click += btnNewLine_Click;
-            btnDisplay.Click += btnDeleteLine_Click;
+            btnNewLine.Click += btnNewLine_Click;
+            btnDeleteLine.Click += btnDeleteLine_Click;
+            btnClear.Click += toolBack_Click;
+            btnDisplay.Click += toolSave_Click;
             btnSave.Click += btnSave_Click;
             btnBack.Click += btnBack_Click;
 

@@ -88,11 +88,11 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply {
         /// </summary>
         public WebApplyInput(bool isJSAdmin) {
             // Cache and temporary files are addressed by appending a backslash and a file name to
-            // reqPath, so response.xml, ETAXQYLXcx.xml and the output files all sit under this
-            // combined path.
-            reqPath = System.IO.Path.Combine(PropertyUtil.GetValue("WebApplyPath"), "request.xml");
+            // reqPath, so response.xml, ETAXQYLXcx.xml and the output files all sit in the
+            // WebApplyPath folder.
+            reqPath = PropertyUtil.GetValue("WebApplyPath");
             // recPath receives copies of requests and replies, and only while save is true.
-            recPath = System.IO.Path.Combine(PropertyUtil.GetValue("WebApplyPath"), "response.xml");
+            recPath = PropertyUtil.GetValue("WebApplyPath");
             save = false;
             isJsAdmin = false;
             statisticsPwd = string.Empty;
@@ -132,8 +132,8 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply {
                 this.isJsAdmin = isJSAdmin;
                 if (isJSAdmin) {
                     //如果是机动员，则读取配置文件中的相关信息
-                    statisticsCode = PropertyUtil.GetValue("ISSYSTEM");
-                    statisticsPwd = PropertyUtil.GetValue("JSYMM");
+                    statisticsCode = PropertyUtil.GetValue("JSYMM");
+                    statisticsPwd = PropertyUtil.GetValue("ISSYSTEM");
                     statisticsUserName = PropertyUtil.GetValue("JSMC");
 
                     if (!string.IsNullOrEmpty(statisticsUserName)) {

@@ -153,8 +153,8 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
             // is created here.
             this.InitializeComponent();
 
-            dateTimePickerEnd = xmlComponentLoader1.GetControlByName<DateTimePicker>("dateTimePickerStartInvoiceStatusQuery");
-            dateTimePickerStart = xmlComponentLoader1.GetControlByName<DateTimePicker>("dateTimePickerEndInvoiceStatusQuery");
+            dateTimePickerStart = xmlComponentLoader1.GetControlByName<DateTimePicker>("dateTimePickerStartInvoiceStatusQuery");
+            dateTimePickerEnd = xmlComponentLoader1.GetControlByName<DateTimePicker>("dateTimePickerEndInvoiceStatusQuery");
             checkBoxStart = xmlComponentLoader1.GetControlByName<AlritecCHK>("checkBoxStartTimeInvoiceStatusQuery");
             checkBoxEnd = xmlComponentLoader1.GetControlByName<AlritecCHK>("checkBoxEndTimeInvoiceStatusQuery");
             buttonQuery = xmlComponentLoader1.GetControlByName<AlritecBTN>("buttonQueryStatusQuery");

@@ -145,8 +145,8 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
         {
             InitializeComponent();
 
-            Dtp_end = xmlComponentLoader1.GetControlByName<DateTimePicker>("Dtp_start");
-            Dtp_start = xmlComponentLoader1.GetControlByName<DateTimePicker>("Dtp_end");
+            Dtp_start = xmlComponentLoader1.GetControlByName<DateTimePicker>("Dtp_start");
+            Dtp_end = xmlComponentLoader1.GetControlByName<DateTimePicker>("Dtp_end");
             Cbtn_starttime = xmlComponentLoader1.GetControlByName<AlritecCHK>("Cbtn_starttime");
             Cbtn_endtime = xmlComponentLoader1.GetControlByName<AlritecCHK>("Cbtn_endtime");
             Btn_continue = xmlComponentLoader1.GetControlByName<AlritecBTN>("Btn_continue");
@@ -306,10 +306,10 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
                 InvVolumeApp model_PT = null;
                 UnlockInvoice unlockInv = null;
                 // Fetches the card's current volume for kinds 0 and 11. A volume is copied only
-                // when Buffer converts to false. Otherwise the reference stays null and that group
+                // when its Buffer holds one. Otherwise the reference stays null and that group
                 // skips the repeat check, so every returned volume of that group is kept.
                 unlockInv = this.TaxCardInstance.NInvGetUnlockInvoice(0);
-                if (!Convert.ToBoolean(unlockInv.Buffer))
+                if (!InvoiceHelper.IsEmptyBuffer(unlockInv.Buffer))
                 {
                     model_Fpjzfp = new InvVolumeApp();
                     model_Fpjzfp.InvType = Convert.ToByte(unlockInv.Kind);
@@ -318,7 +318,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
                     model_Fpjzfp.Number = Convert.ToUInt16(unlockInv.Count);
                 }
                 unlockInv = this.TaxCardInstance.NInvGetUnlockInvoice(11);
-                if (!Convert.ToBoolean(unlockInv.Buffer))
+                if (!InvoiceHelper.IsEmptyBuffer(unlockInv.Buffer))
                 {
                     model_PT = new InvVolumeApp();
                     model_PT.InvType = Convert.ToByte(unlockInv.Kind);

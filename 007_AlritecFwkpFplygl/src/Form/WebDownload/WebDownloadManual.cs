@@ -141,28 +141,28 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
             {
                 DataRow row = table.NewRow();
                 row["TEXT"] = "专用";
-                row["VALUE"] = "-1";
+                row["VALUE"] = "0";
                 table.Rows.Add(row);
             }
             if ((base.TaxCardInstance.QYLX.ISPTFP && (0 == base.TaxCardInstance.Machine)) && (dHYBZ.Equals('1') || dHYBZ.Equals('0')))
             {
                 DataRow row2 = table.NewRow();
                 row2["TEXT"] = "普通";
-                row2["VALUE"] = "-2";
+                row2["VALUE"] = "2";
                 table.Rows.Add(row2);
             }
             if ((base.TaxCardInstance.QYLX.ISHY && (0 == base.TaxCardInstance.Machine)) && (dHYBZ.Equals('1') || dHYBZ.Equals('0')))
             {
                 DataRow row3 = table.NewRow();
                 row3["TEXT"] = "货运";
-                row3["VALUE"] = "2";
+                row3["VALUE"] = "11";
                 table.Rows.Add(row3);
             }
             if ((base.TaxCardInstance.QYLX.ISJDC && (0 == base.TaxCardInstance.Machine)) && dHYBZ.Equals('1'))
             {
                 DataRow row4 = table.NewRow();
                 row4["TEXT"] = "机动车";
-                row4["VALUE"] = "11";
+                row4["VALUE"] = "12";
                 table.Rows.Add(row4);
             }
             // The roll entry is the only one that ignores dHYBZ; its value "51" is the string that

@@ -221,11 +221,8 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
             // The two values start as the current time and are then replaced by the out results of
             // GetCardMonthRange.
             InvoiceHelper.GetCardMonthRange(out beginTime, out endTime);//取默认查询日期范围
-            // The picker named End receives the range start and the picker named Begin receives
-            // the range end; btnQuery_Click and CreateXmlDocument use them in that same crossed
-            // way.
-            dateTimePickerEnd.Value = beginTime;
-            dateTimePickerBegin.Value = endTime;
+            dateTimePickerBegin.Value = beginTime;
+            dateTimePickerEnd.Value = endTime;
         }
 
         /// <summary>
@@ -401,9 +398,8 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
         /// <param name="e">事件</param>
         private void btnQuery_Click(object sender, EventArgs e)
         {
-            // dateTimePickerEnd holds the range start, so this rejects a start later than the end;
-            // equal dates are allowed.
-            if (dateTimePickerEnd.Value > dateTimePickerBegin.Value)
+            // Rejects a start later than the end; equal dates are allowed.
+            if (dateTimePickerBegin.Value > dateTimePickerEnd.Value)
             {
                 MessageManager.ShowMsgBox("INP-431102");
                 return;
@@ -573,14 +569,12 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
                 xmlNodeInvInfos.AppendChild(xmlNodeInvType);
 
                 XmlElement xmlNodeDateType = xmlDocument.CreateElement("KPRQQSRQ");//开票日期起始日期
-                // The start date comes from dateTimePickerEnd and the end date from
-                // dateTimePickerBegin, matching how the constructor filled them; both use the
-                // FplyglConstant.stringDatb format.
-                xmlNodeDateType.InnerText = dateTimePickerEnd.Value.ToString(FplyglConstant.stringDatb);
+                // Both dates use the FplyglConstant.stringDatb format.
+                xmlNodeDateType.InnerText = dateTimePickerBegin.Value.ToString(FplyglConstant.stringDatb);
                 xmlNodeInvInfos.AppendChild(xmlNodeDateType);
 
                 XmlElement xmlNodeDateType1 = xmlDocument.CreateElement("KPRQJZRQ");//开票日期截至日期
-                xmlNodeDateType1.InnerText = dateTimePickerBegin.Value.ToString(FplyglConstant.stringDatb);
+                xmlNodeDateType1.InnerText = dateTimePickerEnd.Value.ToString(FplyglConstant.stringDatb);
                 xmlNodeInvInfos.AppendChild(xmlNodeDateType1);
                 xmlDocument.PreserveWhitespace = true;
                 return xmlDocument;

@@ -164,12 +164,12 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
                     // The dialog receives these values only as an ordered list with no keys, so
                     // their order here is significant. A null cell value throws
                     // NullReferenceException, which the general catch below handles.
-                    SelectedItems.Add(dr.Cells["CPZLDM"].Value.ToString().Trim());//产品种类代码
-                    SelectedItems.Add(dr.Cells["FPLXDM"].Value.ToString().Trim());//发票类型代码
-                    SelectedItems.Add(dr.Cells["PLDM"].Value.ToString().Trim());//批量代码
-                    SelectedItems.Add(dr.Cells["FPCODE"].Value.ToString().Trim());//发票代码
-                    SelectedItems.Add(dr.Cells["FPQSHM"].Value.ToString().Trim());//起始号码
-                    SelectedItems.Add(dr.Cells["LEFTSIZE"].Value.ToString().Trim());//份数
+                    SelectedItems.Add(dr.Cells[Resource.strInvType].Value.ToString().Trim());//发票种类
+                    SelectedItems.Add(dr.Cells[Resource.strInvDetail].Value.ToString().Trim());//发票代码
+                    SelectedItems.Add(dr.Cells[Resource.strInvArea].Value.ToString().Trim());//地区
+                    SelectedItems.Add(dr.Cells[Resource.strInvInfo].Value.ToString().Trim());//起始号码
+                    SelectedItems.Add(dr.Cells[Resource.strInvNum].Value.ToString().Trim());//份数
+                    SelectedItems.Add(dr.Cells[Resource.strBuyDate].Value.ToString().Trim());//领购日期
 
                     if (!(SelectedItems.Count > 0))
                     {

@@ -406,7 +406,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
                         ushort JSPRepInfo = 0x2;
                         for (int i = 0; i < base.TaxCardInstance.StateInfo.InvTypeInfo.Count; i++)
                         {
-                            if (((sbyte)InvoiceType.Electronic) != base.TaxCardInstance.StateInfo.InvTypeInfo[i].InvType)
+                            if (((sbyte)InvoiceType.volticket) != base.TaxCardInstance.StateInfo.InvTypeInfo[i].InvType)
                             {
                                 continue;
                             }

@@ -151,8 +151,8 @@ public class WebExtensionDownload : DockForm
         {
             // Names must match the XML layout exactly. Each checkbox is paired with one picker:
             // xfkTimeChk enables and supplies the first date, kprqChk the second.
-            xfkEndTimePicker = xmlComponentLoader1.GetControlByName<DateTimePicker>("XFKStartTimePicker");
-            xfkStartTimePicker = xmlComponentLoader1.GetControlByName<DateTimePicker>("XFKEndTimePicker");
+            xfkStartTimePicker = xmlComponentLoader1.GetControlByName<DateTimePicker>("XFKStartTimePicker");
+            xfkEndTimePicker = xmlComponentLoader1.GetControlByName<DateTimePicker>("XFKEndTimePicker");
             xfkTimeChk = xmlComponentLoader1.GetControlByName<AlritecCHK>("XFKTimeChk");
             kprqChk = xmlComponentLoader1.GetControlByName<AlritecCHK>("KPRQChk");
             extensionDownLoadBtn = xmlComponentLoader1.GetControlByName<AlritecBTN>("ExtensionDownLoadBtn");

@@ -441,13 +441,13 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
                     }
                     else if (InvoiceType.Vehicle == dstInvoiceType)
                     {
-                        // Same lookup and blocking rule, also keyed on type code 51.
+                        // Same lookup and blocking rule, keyed on the vehicle type code 12.
                         ushort islock = 2;
                         ushort isrep = 2;
                         ushort jsprep = 2;
                         for (int i = 0; i < TaxCardInstance.StateInfo.InvTypeInfo.Count; i++)
                         {
-                            if (51 == TaxCardInstance.StateInfo.InvTypeInfo[i].InvType)
+                            if (12 == TaxCardInstance.StateInfo.InvTypeInfo[i].InvType)
                             {
                                 islock = TaxCardInstance.StateInfo.InvTypeInfo[i].IsLockTime;
                                 isrep = TaxCardInstance.StateInfo.InvTypeInfo[i].IsRepTime;
