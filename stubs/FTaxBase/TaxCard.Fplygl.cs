@@ -18,8 +18,7 @@
  *   Reclaim (put back by an extension machine, taken in by InvReclaim). InvRevoke takes the
  *   Allotted and Returned ones back into the card.
  *   Unlock Area: Download (read from downloaded data, waiting for the server's confirmation),
- *   FromMain (allotted to this card by its main machine), Allot (allotted by this card to an
- *   extension machine), SubReturn (an extension machine's volume being returned to its main
+ *   Allot (allotted by this card, the main machine, to an extension machine), SubReturn (an extension machine's volume being returned to its main
  *   machine: on the main machine from its Machine element, on an extension machine from its own
  *   stock), MainReturn (a volume of this card being returned to the tax office).
  *
@@ -307,14 +306,14 @@ namespace Alritec.FTaxBase
         /// <summary>The downloaded volume of the kind waiting for its confirmation.</summary>
         public UnlockInvoice NInvGetUnlockInvoice(int invType) => Waiting(Load(), "Download", invType);
 
-        /// <summary>The volume the main machine allotted to this card, waiting.</summary>
-        public UnlockInvoice NInvSearchUnlockFromMain() => Waiting(Load(), "FromMain", null);
+        /// <summary>The allotment this main machine made to an extension machine, waiting for its confirmation.</summary>
+        public UnlockInvoice NInvSearchUnlockFromMain() => Waiting(Load(), "Allot", null);
 
-        /// <summary>Confirms the waiting volume of the kind (downloaded, allotted by or to this card).</summary>
+        /// <summary>Confirms the waiting volume of the kind (downloaded, or allotted by this card).</summary>
         public void NInvWirteConfirmResult(int invType, byte[] confirm, int length)
         {
             XmlElement card = Load();
-            foreach (string area in new[] { "Download", "FromMain", "Allot" })
+            foreach (string area in new[] { "Download", "Allot" })
             {
                 XmlElement unlock = UnlockOf(card, area, invType);
                 if (unlock != null && Confirms(card, unlock, confirm))

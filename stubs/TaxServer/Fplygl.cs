@@ -237,7 +237,7 @@ namespace TaxServer
             XElement held = key.Element("volumeReqInfo");
             XElement wanted = key.Element("invInfo");
             XElement heldOffer = held == null || taxpayer == null ? null : Find(taxpayer.Elements("Offer"), Key(held, "InvType", "TypeCode", "HeadCode", "Number"), "Sent");
-            XElement wantedOffer = wanted == null || taxpayer == null ? null : Part(taxpayer.Elements("Offer"), Key(wanted, "InvType", "TypeCode", "HeadCode", "Number"), "Offered");
+            XElement wantedOffer = wanted == null || taxpayer == null ? null : Part(taxpayer.Elements("Offer"), ByCount(taxpayer, Key(wanted, "InvType", "TypeCode", "HeadCode", "Number")), "Offered");
             string error = taxpayer == null ? "纳税人 " + nsrsbh + " 没有可下载的发票"
                 : Field(key, "infoTaxpayerIDCheck") != HashCheck(nsrsbh) ? "纳税人识别号校验码不符"
                 : held != null && heldOffer == null ? "待确认的发票段不是本纳税人下载的发票"
@@ -260,6 +260,18 @@ namespace TaxServer
             string result = error != null ? (held != null && heldOffer == null ? "03" : "01")
                 : taxpayer.Elements("Offer").Any(o => Attr(o, "State") == "Offered") ? "04" : "00000000";
             return new XElement("downloadRspMsg", new XElement("resultMsg", new XElement("downloadResult", result), new XElement("errMsg", error ?? "")), data);
+        }
+
+        /// <summary>
+        /// An electronic request names only the kind and a count (no type code): the first offered
+        /// volume of the kind gives that many invoices, or all it holds.
+        /// </summary>
+        static string[] ByCount(XElement taxpayer, string[] key)
+        {
+            XElement offer = key[1] != "" ? null : taxpayer.Elements("Offer").FirstOrDefault(o => Attr(o, "State") == "Offered" && Attr(o, "InvType") == key[0]);
+            int count;
+            return offer == null || !int.TryParse(key[3], out count) ? key
+                : new[] { key[0], Attr(offer, "TypeCode"), Attr(offer, "HeadCode"), Math.Min(count, Number(offer, "Number")).ToString() };
         }
 
         static XElement Downloads(XElement body)

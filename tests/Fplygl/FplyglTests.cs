@@ -63,10 +63,10 @@ namespace Tests.Fplygl
             return Plugin.DropDownItems.Cast<ToolStripItem>();
         }
 
-        static void Card(string content, string attributes = "", string mode = "tacmNormal", string dhybz = "")
+        static void Card(string content, string attributes = "", string mode = "tacmNormal", string dhybz = "", string kinds = Kinds)
         {
             File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), $"<TaxCard TaxCode=\"110101201707010057\" Corporation=\"测试\" TaxMode=\"{mode}\" ISTDQY=\"0\" "
-                + $"Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,东城区税务局\" DHYBZ=\"{dhybz}\" {attributes}>{Kinds}{content}</TaxCard>");
+                + $"Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,东城区税务局\" DHYBZ=\"{dhybz}\" {attributes}>{kinds}{content}</TaxCard>");
         }
 
         static string Volume(int kind, string code, int head, int number, string state) =>
