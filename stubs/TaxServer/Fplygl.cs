@@ -29,7 +29,9 @@
 //   inv_web_ycapply_request               an application (DATA/COMMON or Service/PublicPart form)
 //   tsp.ws.applyInvQuery(2)               the applications, by kind, status and day
 //   INVQUERY                              the volumes offered, by day
-//   downloadRequest(dzfp)                 hands out a requested (part of an) offered volume and
+//   downloadRequest(dzfp)                 hands out a requested (part of an) offered volume (for a
+//                                         request of a kind and a count only: that many invoices of
+//                                         the kind's first offered volume, or all it holds) and
 //                                         confirms the one the card holds; downloadResult 04 while
 //                                         volumes are offered, 00000000 when none is left
 //   SEARCH_INV_WEB_DOWNLOAD               downloaded volumes and allotments, by machine, kind, day
@@ -211,7 +213,7 @@ namespace TaxServer
                 new XElement("RESPONSE", found.Select(a => new XElement("WEBAPPLYINFOS", new XElement("FPZL", Attr(a, "Kind")), new XElement("FPZLDM", Attr(a, "TypeCode")),
                     new XElement("FPZLMC", taxpayer.Elements("Apply").Where(k => Attr(k, "Kind") == Attr(a, "Kind")).Select(k => Attr(k, "Name")).FirstOrDefault()),
                     new XElement("FPFPSL", Attr(a, "Count")), new XElement("SQSJ", Attr(a, "Time")), new XElement("SQLSH", Attr(a, "Id")),
-                    new XElement("SQZT", Attr(a, "Status")), new XElement("SQZTXX", Attr(a, "Status") == "1" ? "网络发票申请" : "网络发票领购"),
+                    new XElement("SQZT", Attr(a, "Status")), new XElement("SQZTXX", Attr(a, "Status") == "1" ? "网络发票申请" : Attr(a, "Status") == "2" ? "网络发票领购" : "领购成功"),
                     new XElement("CONFIRMED", Attr(a, "Confirmed"))))));
         }
 
@@ -295,9 +297,9 @@ namespace TaxServer
         // ---- extension machines ----
 
         /// <summary>
-        /// An allotment the main machine made (or an extension machine confirms it took), or a
-        /// volume an extension machine returns: body nsrsbh, hardid_no (the sender's machine) and
-        /// slxx (kind, type code, first number, count, Base64 data, in that order).
+        /// An allotment the main machine made, or a volume an extension machine returns: body
+        /// nsrsbh, hardid_no (the sender's machine) and slxx (kind, type code, first number, count,
+        /// Base64 data with the extension machine last, in that order).
         /// </summary>
         static XElement AllotOrReturn(XElement body, bool giveBack)
         {
@@ -309,24 +311,22 @@ namespace TaxServer
             string sender = Field(content, "hardid_no");
             XElement volume = new XElement("Allotment", new XAttribute("Machine", data.Length > 4 ? data[4] : ""), new XAttribute("InvType", slxx[0]),
                 new XAttribute("TypeCode", slxx[1]), new XAttribute("HeadCode", slxx[2].TrimStart('0')), new XAttribute("Number", slxx[3]), new XAttribute("Date", DateTime.Now.ToString("yyyyMMdd")));
-            XElement allotment = taxpayer == null ? null : giveBack ? Part(taxpayer.Elements("Allotment").Where(a => Attr(a, "Machine") == Attr(volume, "Machine")), Key(volume),
-                    "Downloaded", "Allotted")
-                : sender != "0" ? Find(taxpayer.Elements("Allotment").Where(a => Attr(a, "Machine") == sender), Key(volume), "Allotted", "Sent")
-                : null;
+            XElement allotment = taxpayer == null || !giveBack ? null
+                : Part(taxpayer.Elements("Allotment").Where(a => Attr(a, "Machine") == Attr(volume, "Machine")), Key(volume), "Downloaded", "Allotted");
             string error = taxpayer == null ? "纳税人 " + nsrsbh + " 未登记"
                 : data.Length < 5 || data[0] != slxx[0] || data[1] != slxx[1] || data[2] != Attr(volume, "HeadCode") || data[3] != slxx[3] ? "发票卷信息与数据不符"
-                : (giveBack || sender != "0") && allotment == null ? "分机 " + Attr(volume, "Machine") + " 没有这段发票"
-                : !giveBack && sender == "0" && Number(volume, "Machine") <= 0 ? "分配的分机号无效" : null;
+                : giveBack && allotment == null ? "分机 " + Attr(volume, "Machine") + " 没有这段发票"
+                : !giveBack && (sender != "0" || Number(volume, "Machine") <= 0) ? "只有主机可以向分机分配发票" : null;
             if (error == null)
             {
-                if (allotment == null)
+                if (giveBack)
                 {
-                    volume.Add(new XAttribute("State", "Allotted"));
-                    taxpayer.Add(volume);
+                    allotment.SetAttributeValue("State", "Returned");
                 }
                 else
                 {
-                    allotment.SetAttributeValue("State", giveBack ? "Returned" : "Downloaded");
+                    volume.Add(new XAttribute("State", "Allotted"));
+                    taxpayer.Add(volume);
                 }
                 Save(nsrsbh, taxpayer);
             }
