@@ -129,6 +129,7 @@ namespace Tests.Fplygl
             Card("");
             Taxpayer(Applications);
             Assert.Contains("无网上发票申领冲红权限！", Run("WebApplySuccessConfirmEntry", Click("确定")));
+            Assert.Contains("H7450", Drive(() => new Alritec.Fwkp.Fplygl.Controller.WebApply.WebApplySuccessRevokeController().Execute(), Click("确定"), Click("确定")));
             bool dataExist = true;
             Assert.Contains("无成功发票可以冲红！", Drive(() => new WebApplySuccessRevoke(out dataExist), Click("确定")));
             Assert.False(dataExist);
