@@ -10,9 +10,12 @@
  *   </Layout>
  * Type is a class of this namespace or of System.Windows.Forms; every other attribute sets the
  * property of that name from its invariant text form, but for Panel="1|2": the panel of the
- * SplitContainer parent that holds the child.
+ * SplitContainer parent that holds the child. A tool-strip item (ToolStripButton ...) is added to
+ * the items of its ToolStrip, or to the drop-down of its drop-down parent item; GetControlByName
+ * finds controls and tool-strip items alike.
  */
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
@@ -22,13 +25,13 @@ using Alritec.FTaxBase;
 
 namespace Alritec.Framework.Plugin.Core.Controls
 {
-    public class BaseForm : Form
+    public partial class BaseForm : Form
     {
         /// <summary>The program's one card (TaxCardFactory).</summary>
         protected TaxCard TaxCardInstance => TaxCardFactory.CreateTaxCard();
     }
 
-    public class DockForm : BaseForm
+    public partial class DockForm : BaseForm
     {
         public string TabText { get; set; }
     }
@@ -109,33 +112,82 @@ namespace Alritec.Framework.Plugin.Core.Controls
             }
         }
 
-        /// <summary>The control of that name in the layout; null when there is none of that type.</summary>
-        public T GetControlByName<T>(string name) where T : Control
+        /// <summary>The control or tool-strip item of that name in the layout; null when there is none of that type.</summary>
+        public T GetControlByName<T>(string name) where T : class
         {
             Control[] found = Controls.Find(name, true);
-            return found.Length == 0 ? null : found[0] as T;
+            if (found.Length > 0)
+            {
+                return found[0] as T;
+            }
+            foreach (ToolStrip strip in Strips(this))
+            {
+                ToolStripItem[] items = strip.Items.Find(name, true);
+                if (items.Length > 0)
+                {
+                    return items[0] as T;
+                }
+            }
+            return null;
+        }
+
+        static IEnumerable<ToolStrip> Strips(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is ToolStrip)
+                {
+                    yield return (ToolStrip)child;
+                }
+                foreach (ToolStrip strip in Strips(child))
+                {
+                    yield return strip;
+                }
+            }
         }
 
         static Control Create(XmlElement element)
         {
-            string type = element.GetAttribute("Type");
-            Type controlType = typeof(XmlComponentLoader).Assembly.GetType(typeof(XmlComponentLoader).Namespace + "." + type)
-                ?? typeof(Control).Assembly.GetType("System.Windows.Forms." + type, true);
-            Control control = (Control)Activator.CreateInstance(controlType);
-            foreach (XmlAttribute attribute in element.Attributes)
-            {
-                if (attribute.Name != "Type" && attribute.Name != "Panel")
-                {
-                    PropertyDescriptor property = TypeDescriptor.GetProperties(control)[attribute.Name];
-                    property.SetValue(control, property.Converter.ConvertFromInvariantString(attribute.Value));
-                }
-            }
+            Control control = (Control)Make(element);
             foreach (XmlElement child in element.SelectNodes("Control"))
             {
+                object made = Make(child);
+                if (made is ToolStripItem)
+                {
+                    ((ToolStrip)control).Items.Add(Item((ToolStripItem)made, child));
+                    continue;
+                }
                 SplitContainer split = control as SplitContainer;
                 (split == null ? control : child.GetAttribute("Panel") == "2" ? split.Panel2 : split.Panel1).Controls.Add(Create(child));
             }
             return control;
+        }
+
+        /// <summary>The tool-strip item with its drop-down items.</summary>
+        static ToolStripItem Item(ToolStripItem item, XmlElement element)
+        {
+            foreach (XmlElement child in element.SelectNodes("Control"))
+            {
+                ((ToolStripDropDownItem)item).DropDownItems.Add(Item((ToolStripItem)Make(child), child));
+            }
+            return item;
+        }
+
+        static object Make(XmlElement element)
+        {
+            string type = element.GetAttribute("Type");
+            Type controlType = typeof(XmlComponentLoader).Assembly.GetType(typeof(XmlComponentLoader).Namespace + "." + type)
+                ?? typeof(Control).Assembly.GetType("System.Windows.Forms." + type, true);
+            object made = Activator.CreateInstance(controlType);
+            foreach (XmlAttribute attribute in element.Attributes)
+            {
+                if (attribute.Name != "Type" && attribute.Name != "Panel")
+                {
+                    PropertyDescriptor property = TypeDescriptor.GetProperties(made)[attribute.Name];
+                    property.SetValue(made, property.Converter.ConvertFromInvariantString(attribute.Value));
+                }
+            }
+            return made;
         }
     }
 }

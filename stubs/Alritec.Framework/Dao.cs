@@ -3,9 +3,12 @@
  * only the members the joined plug-ins call. GetBaseDAOSQLite opens the local SQLite database
  * Host.db beside the program (created when missing) through System.Data.SQLite; each call runs one
  * command on its own connection. A parameter's name is its key, "@" put before it when it has no
- * prefix. The plug-ins create their own tables.
+ * prefix. querySQL gives the rows as an ArrayList of Dictionary<string, object> (column name to
+ * value). updateSQLTransaction runs several statements, each with its own parameters, in one
+ * transaction. The plug-ins create their own tables.
  */
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
@@ -21,8 +24,11 @@ namespace Alritec.Framework.Dao
         /// <summary>The first column of the first row; default(T) when there is none.</summary>
         T queryValueSQL<T>(string sql, Dictionary<string, object> param);
 
-        /// <summary>The rows the query returns.</summary>
-        DataTable querySQL(string sql, Dictionary<string, object> param);
+        /// <summary>The rows the query returns, each a Dictionary&lt;string, object&gt; from column name to value.</summary>
+        ArrayList querySQL(string sql, Dictionary<string, object> param);
+
+        /// <summary>Runs the statements in one transaction, each with the parameters of the same index; the rows they changed.</summary>
+        int updateSQLTransaction(string[] sqls, List<Dictionary<string, object>> param);
     }
 
     public static class BaseDAOFactory
@@ -53,17 +59,46 @@ namespace Alritec.Framework.Dao
             return value == null || value is DBNull ? default(T) : (T)Convert.ChangeType(value, typeof(T));
         }
 
-        public DataTable querySQL(string sql, Dictionary<string, object> param)
+        public ArrayList querySQL(string sql, Dictionary<string, object> param)
         {
             return Run(sql, param, command =>
             {
-                DataTable table = new DataTable();
+                ArrayList rows = new ArrayList();
                 using (IDataReader reader = command.ExecuteReader())
                 {
-                    table.Load(reader);
+                    while (reader.Read())
+                    {
+                        Dictionary<string, object> row = new Dictionary<string, object>();
+                        for (int i = 0; i < reader.FieldCount; i++)
+                        {
+                            row[reader.GetName(i)] = reader.GetValue(i);
+                        }
+                        rows.Add(row);
+                    }
                 }
-                return table;
+                return rows;
             });
+        }
+
+        public int updateSQLTransaction(string[] sqls, List<Dictionary<string, object>> param)
+        {
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + file))
+            {
+                connection.Open();
+                using (SQLiteTransaction transaction = connection.BeginTransaction())
+                {
+                    int changed = 0;
+                    for (int i = 0; i < sqls.Length; i++)
+                    {
+                        using (SQLiteCommand command = Command(connection, sqls[i], param != null && i < param.Count ? param[i] : null))
+                        {
+                            changed += command.ExecuteNonQuery();
+                        }
+                    }
+                    transaction.Commit();
+                    return changed;
+                }
+            }
         }
 
         T Run<T>(string sql, Dictionary<string, object> param, Func<SQLiteCommand, T> run)
@@ -71,16 +106,22 @@ namespace Alritec.Framework.Dao
             using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + file))
             {
                 connection.Open();
-                using (SQLiteCommand command = connection.CreateCommand())
+                using (SQLiteCommand command = Command(connection, sql, param))
                 {
-                    command.CommandText = sql;
-                    foreach (KeyValuePair<string, object> item in param ?? new Dictionary<string, object>())
-                    {
-                        command.Parameters.AddWithValue("@:$".IndexOf(item.Key[0]) < 0 ? "@" + item.Key : item.Key, item.Value ?? DBNull.Value);
-                    }
                     return run(command);
                 }
             }
+        }
+
+        static SQLiteCommand Command(SQLiteConnection connection, string sql, Dictionary<string, object> param)
+        {
+            SQLiteCommand command = connection.CreateCommand();
+            command.CommandText = sql;
+            foreach (KeyValuePair<string, object> item in param ?? new Dictionary<string, object>())
+            {
+                command.Parameters.AddWithValue("@:$".IndexOf(item.Key[0]) < 0 ? "@" + item.Key : item.Key, item.Value ?? DBNull.Value);
+            }
+            return command;
         }
     }
 }

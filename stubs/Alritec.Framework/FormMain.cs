@@ -18,7 +18,7 @@ using Alritec.FTaxBase;
 
 namespace Alritec.Framework.MainForm
 {
-    public class FormMain : Form
+    public partial class FormMain : Form
     {
         public delegate void ExecuteBeforeExitDelegate();
 

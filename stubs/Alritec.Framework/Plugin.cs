@@ -62,7 +62,7 @@ namespace Alritec.Framework.Plugin.Core.Command
         }
 
         /// <summary>Makes the form with these constructor arguments and shows it beside the main window.</summary>
-        protected T ShowForm<T>(params object[] args) where T : DockForm
+        protected T ShowForm<T>(params object[] args) where T : BaseForm
         {
             T form = (T)Activator.CreateInstance(typeof(T), args);
             form.Show();

@@ -66,8 +66,14 @@ namespace Alritec.Framework.Plugin.Core.Util
 
         public static string GetValue(string key)
         {
+            return GetValue(key, "");
+        }
+
+        /// <summary>The setting's value; defaultValue when it is not set.</summary>
+        public static string GetValue(string key, string defaultValue)
+        {
             XmlElement item = Item(key, false);
-            return item == null ? "" : item.GetAttribute("Value");
+            return item == null ? defaultValue : item.GetAttribute("Value");
         }
 
         public static void SetValue(string key, string value)
@@ -123,7 +129,7 @@ namespace Alritec.Framework.Plugin.Core.Util
         }
     }
 
-    public static class MessageManager
+    public static partial class MessageManager
     {
         public static DialogResult ShowMsgBox(string code, params string[] args)
         {
@@ -206,7 +212,7 @@ namespace Alritec.Framework.Plugin.Core.Util
         }
     }
 
-    public static class ToolUtil
+    public static partial class ToolUtil
     {
         public static byte[] GetBytes(string text)
         {
@@ -232,7 +238,7 @@ namespace Alritec.Framework.Plugin.Core.Util
         }
     }
 
-    public static class MessageBoxHelper
+    public static partial class MessageBoxHelper
     {
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
         {

@@ -41,17 +41,26 @@ namespace Alritec.FTaxBase
         tacmNormal = 1,
         BankTaxCard = tacmNormal,
         BigTax = tacmNormal,
-        CTAX_CARD_FPKJ = tacmNormal
+        CTAX_CARD_FPKJ = tacmNormal,
+        // The invoicing plug-in (Fptk) names the same working mode seven more ways, one rule per
+        // menu command.
+        CTM_DZFP = tacmNormal,
+        TAX_CARD_MODE_HDISK = tacmNormal,
+        TaxCardMode_Tax = tacmNormal,
+        Mode_Self = tacmNormal,
+        COMMON_INVOICE_MODE = tacmNormal,
+        MODE_TAXCARD = tacmNormal,
+        Formal = tacmNormal
     }
 
     /// <summary>The card's authorisation details: the tax office (code,name) and DHYBZ.</summary>
-    public class TaxSQInfo
+    public partial class TaxSQInfo
     {
         public string ZGJGDMMC, DHYBZ;
     }
 
     /// <summary>The card's authorisations, one flag per invoice kind.</summary>
-    public class SQXXLIST
+    public partial class SQXXLIST
     {
         public bool ISZYFP, ISPTFP, ISHY, ISJDC, ISPTFPJSP, ISPTFPDZ, ISTDQY;
     }
@@ -69,7 +78,7 @@ namespace Alritec.FTaxBase
         public ushort JSPRepInfo;
     }
 
-    public class TaxStateInfo
+    public partial class TaxStateInfo
     {
         public List<InvTypeInfo> InvTypeInfo = new List<InvTypeInfo>();
         /// <summary>1: some kind is reported and waiting for clearing.</summary>
@@ -78,7 +87,7 @@ namespace Alritec.FTaxBase
         public int TBRepInfo;
     }
 
-    public class TaxCard
+    public partial class TaxCard
     {
         static readonly string StateFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TaxCard.xml");
 

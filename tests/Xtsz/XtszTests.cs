@@ -62,7 +62,7 @@ namespace Tests.Xtsz
 
         static MenuStrip StartHost()
         {
-            Form main = new Form();
+            Form main = new Form { Width = 720 };
             main.MainMenuStrip = Host.Program.BuildMenu(Dir);
             main.Controls.Add(main.MainMenuStrip);
             main.Show();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using Alritec.Framework.Dao;
@@ -40,13 +41,13 @@ namespace Alritec.Fwkp.Xtsz.BLL
         /// </summary>
         public bool GetCorporationInfoFromDB(string qybh, ref SysTaxInfoModel model)
         {
-            DataTable rows = db.querySQL("SELECT QYBH, QYMC, YYDZ, DHHM, YHZH FROM QYXX WHERE QYBH = @QYBH",
+            ArrayList rows = db.querySQL("SELECT QYBH, QYMC, YYDZ, DHHM, YHZH FROM QYXX WHERE QYBH = @QYBH",
                 new Dictionary<string, object> { { "QYBH", qybh } });
-            if (rows.Rows.Count == 0)
+            if (rows.Count == 0)
             {
                 return false;
             }
-            DataRow row = rows.Rows[0];
+            Dictionary<string, object> row = (Dictionary<string, object>)rows[0];
             model = new SysTaxInfoModel
             {
                 QYBH = row["QYBH"] as string ?? "",

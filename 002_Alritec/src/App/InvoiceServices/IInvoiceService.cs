@@ -43,17 +43,17 @@ namespace App.InvoiceServices
 
 		InvoiceInfo FindInvoice(string fplx);
 
-		bool ConvertInvoice(InvoiceInfo fpxx, Invoice invoice);
+		bool IfLegalInvoice(InvoiceInfo fpxx, Alritec.Fwkp.BusinessObject.Invoice invoice);
 
 		string FormatNumber(string fplxdm);
 
-		string GetCurrentInvoiceNumber();
+		string GetErrorCode();
 
 		string[] GetInvoiceNumbers();
 
 		bool IsNumberUsed(string fplx);
 
-		bool CopyInvoiceData(InvoiceInfo fpxx, Invoice invoice);
+		bool CopyInvoiceData(InvoiceInfo fpxx, Alritec.Fwkp.BusinessObject.Invoice invoice);
 
 		string PadNumber(string p, int i);
 
@@ -63,7 +63,7 @@ namespace App.InvoiceServices
 
 		InvoiceInfo LoadRedInvoice(string fplx);
 
-		bool SaveInvoice(InvoiceInfo fpxx, Invoice invoice);
+		bool YN_TCFP_RedInvoice(InvoiceInfo fpxx, Alritec.Fwkp.BusinessObject.Invoice invoice);
 
 		decimal CalculateTax(string InvoiceNo, string InvoiceCode);
 
@@ -71,7 +71,7 @@ namespace App.InvoiceServices
 		/// Optional defaults declared here are compiled into callers that use this interface, so an
 		/// implementation's own defaults never apply through it.
 		/// </summary>
-		bool CheckInvoice(InvoiceInfo fpxx, Invoice invoice, bool isBlank = false);
+		bool CheckInvoice(InvoiceInfo fpxx, Alritec.Fwkp.BusinessObject.Invoice invoice, bool isBlank = false);
 
 		bool IsOnline();
 
@@ -93,7 +93,7 @@ namespace App.InvoiceServices
 		/// </summary>
 		void MarkInvoice(InvoiceInfo fpxxFfje, bool realClose, bool updateFPCXFlag = true);
 
-		bool CheckBillingDate(DateTime p);
+		bool IsUploadDue(DateTime p);
 
 		void SetBillingDate(DateTime p);
 	}

@@ -46,7 +46,7 @@ namespace App.Invoicing
             else
             {
                 // The query binds the invoice type as the string form of a, not as the enum value.
-                string invoiceTypeStr = Invoice.FPLX2Str(a);
+                string invoiceTypeStr = Alritec.Fwkp.BusinessObject.Invoice.FPLX2Str(a);
 
                 // The number is stored on the new object as text, formatted from e with a format
                 // taken from the string table.
@@ -205,7 +205,7 @@ namespace App.Invoicing
             }
             else
             {
-                string invoiceTypeStr = Invoice.FPLX2Str(a);
+                string invoiceTypeStr = Alritec.Fwkp.BusinessObject.Invoice.FPLX2Str(a);
 
                 // The number text uses the same string-table format as the vehicle loader, so both
                 // produce fphm in one shape.

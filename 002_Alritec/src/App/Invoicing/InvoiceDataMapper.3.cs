@@ -34,7 +34,7 @@ namespace App.Invoicing
             {
                 return cachedInvoice;
             }
-            string strFplx = Invoice.FPLX2Str(fplx);
+            string strFplx = Alritec.Fwkp.BusinessObject.Invoice.FPLX2Str(fplx);
             // fphm is turned back into text with a format string from the table, so the stored
             // number text follows that format and not the caller's spelling.
             InvoiceInfo fxx = new InvoiceInfo(fplx, fpdm, fphm.ToString(StringTable.KKhhxK0eFw(30636)));

@@ -292,7 +292,7 @@ namespace App.Invoicing
         /// <param name="fpxx"></param>
         /// <param name="inv"></param>
         /// <returns></returns>
-        public bool YN_TCFP_RedInvoice(InvoiceInfo fpxx, Invoice inv)
+        public bool YN_TCFP_RedInvoice(InvoiceInfo fpxx, Alritec.Fwkp.BusinessObject.Invoice inv)
         {
             // Applies a parsed red-letter request to an invoice. It returns false with lastError
             // 2001 on a seller tax number mismatch, with the invoice's own code when an item is

@@ -164,7 +164,7 @@ namespace App.Invoicing
 		private Dictionary<string, object> ToInvoiceDictionary(InvoiceInfo fpxx)
 		{
 			Dictionary<string, object> dictionary = new Dictionary<string, object>();
-			dictionary.Add(StringTable.GetString(23468), Invoice.FPLX2Str(fpxx.fplx));
+			dictionary.Add(StringTable.GetString(23468), Alritec.Fwkp.BusinessObject.Invoice.FPLX2Str(fpxx.fplx));
 			dictionary.Add(StringTable.GetString(24006), fpxx.fpdm);
 			dictionary.Add(StringTable.GetString(23994), fpxx.fphm);
 			dictionary.Add(StringTable.GetString(23496), ToolUtil.FormatDateTimeEx(fpxx.kprq));

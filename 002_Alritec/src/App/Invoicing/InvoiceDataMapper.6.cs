@@ -27,7 +27,7 @@ namespace App.Invoicing
             // string-table number used below must resolve to a distinct name, or the build fails
             // part way.
             Dictionary<string, object> parameters = new Dictionary<string, object>();
-            parameters.Add(ResourceStrings.StringTable.GetString(23468), Invoice.FPLX2Str(invoice.fplx));
+            parameters.Add(ResourceStrings.StringTable.GetString(23468), Alritec.Fwkp.BusinessObject.Invoice.FPLX2Str(invoice.fplx));
             parameters.Add(ResourceStrings.StringTable.GetString(24006), invoice.fpdm);
             parameters.Add(ResourceStrings.StringTable.GetString(23994), invoice.fphm);
             // This slot is always blank here, while BuildInvoiceSummaryParams fills the same name
@@ -143,7 +143,7 @@ namespace App.Invoicing
         private Dictionary<string, object> BuildInvoiceSummaryParams(InvoiceInfo invoice)
         {
             Dictionary<string, object> parameters = new Dictionary<string, object>();
-            parameters.Add(ResourceStrings.StringTable.GetString(23468), Invoice.FPLX2Str(invoice.fplx));
+            parameters.Add(ResourceStrings.StringTable.GetString(23468), Alritec.Fwkp.BusinessObject.Invoice.FPLX2Str(invoice.fplx));
             parameters.Add(ResourceStrings.StringTable.GetString(24006), invoice.fpdm);
             parameters.Add(ResourceStrings.StringTable.GetString(23994), invoice.fphm);
             parameters.Add(ResourceStrings.StringTable.GetString(30702), invoice.kpjh);
@@ -250,7 +250,7 @@ namespace App.Invoicing
                 // Every item map repeats the invoice's type, fpdm, fphm and xsdjbh, so each row
                 // can be matched to its invoice.
                 Dictionary<string, object> dictionary = new Dictionary<string, object>();
-                dictionary.Add(ResourceStrings.StringTable.GetString(23468), Invoice.FPLX2Str(invoice.fplx));
+                dictionary.Add(ResourceStrings.StringTable.GetString(23468), Alritec.Fwkp.BusinessObject.Invoice.FPLX2Str(invoice.fplx));
                 dictionary.Add(ResourceStrings.StringTable.GetString(24006), invoice.fpdm);
                 dictionary.Add(ResourceStrings.StringTable.GetString(23994), invoice.fphm);
                 dictionary.Add(ResourceStrings.StringTable.GetString(32778), num);

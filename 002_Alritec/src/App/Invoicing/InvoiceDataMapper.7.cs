@@ -31,7 +31,7 @@ namespace App.Invoicing
         /// "xfsh" on a mismatch, with the Invoice's code and params when AddSpxx rejects the line,
         /// or with "customError" when any step throws, such as a null xfsh or an unparsable amount.
         /// </summary>
-        public bool CopyInvoiceData(InvoiceInfo fpxx, Invoice fpEdit)
+        public bool CopyInvoiceData(InvoiceInfo fpxx, Alritec.Fwkp.BusinessObject.Invoice fpEdit)
         {
             //字段校验
             try
@@ -139,7 +139,7 @@ namespace App.Invoicing
         /// from the Invoice, or from its own codes, and returns false. The Hsjbz flag saved at the
         /// start is written back before a successful return.
         /// </summary>
-        public bool CheckInvoice(InvoiceInfo fpxx, Invoice fpEdit, bool isLimitNegativeItem = false)
+        public bool CheckInvoice(InvoiceInfo fpxx, Alritec.Fwkp.BusinessObject.Invoice fpEdit, bool isLimitNegativeItem = false)
         {
             try
             {

@@ -307,7 +307,7 @@ namespace App.Invoicing
         /// rejected by inv, or on any exception.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool IfLegalInvoice(InvoiceInfo xx, Invoice inv)
+        public bool IfLegalInvoice(InvoiceInfo xx, Alritec.Fwkp.BusinessObject.Invoice inv)
         {
             bool result;
             try

@@ -21,6 +21,7 @@ using Alritec.Framework.Plugin.Core.Util;
 using System.Net;
 using System.Net.NetworkInformation;
 using Alritec.FTaxBase;
+using SPXX = Alritec.Fwkp.BusinessObject.InvoiceItemField;
 
 namespace App.Invoicing
 {
@@ -30,7 +31,7 @@ namespace App.Invoicing
         /// <summary>
         /// 校验发票明细数据的合法性
         /// </summary>
-        public bool ProcessInvoice(Fpxx Invoice, bool isCommon, bool isdyqd = false, bool isdzfpqd = false)
+        public bool ProcessInvoice(InvoiceInfo Invoice, bool isCommon, bool isdyqd = false, bool isdzfpqd = false)
         {
             // Every false return below sets errorMessage, so resetting it here keeps a message
             // from an earlier call from being reported.
@@ -378,7 +379,7 @@ namespace App.Invoicing
                 string data = taxCode + "|" + machineCode + "|" + regionCode + "|" + time + "|" + mac;
                 // Invoice.TypeByte must supply at least 32 bytes, or Array.Copy throws and the
                 // catch below returns.
-                byte[] bKey = Invoice.TypeByte;
+                byte[] bKey = Alritec.Fwkp.BusinessObject.Invoice.TypeByte;
                 byte[] key = new byte[32];
                 Array.Copy(bKey, 0, key, 0, 32);
                 byte[] IV = new byte[16];
@@ -428,7 +429,7 @@ namespace App.Invoicing
         /// <summary>
         /// Remarks without the marker return true with the invoice unchanged.
         /// </summary>
-        public bool CanCancel(Fpxx fpxx)
+        public bool CanCancel(InvoiceInfo fpxx)
         {
             string str = fpxx.bz;
             if (str.Contains("创新专票"))
@@ -460,7 +461,7 @@ namespace App.Invoicing
                     Mxxx = (fpxx.Mxxx.Count == 0 ? fpxx.Qdxx : fpxx.Mxxx);
                     // The deduction goes into the first row's KCE, negated for red invoices, e.g.
                     // "-50".
-                    Mxxx[0][Alritec.Fwkp.BusinessObject.SPXX.KCE] = fpxx.isRed ? '-' + jsHint : jsHint;
+                    Mxxx[0][SPXX.KCE] = fpxx.isRed ? '-' + jsHint : jsHint;
                 }
             }
             return true;

@@ -18,7 +18,6 @@ using Alritec.Framework.Dao;
 using Alritec.Fwkp.BusinessObject;
 using Alritec.Fwkp.CommonLibrary;
 using Alritec.Framework.Plugin.Core.Service;
-using Alritec.Fwkp.Print.IMPL;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Fwkp.Fptk.Form;
 using Alritec.Framework.Plugin.Core.Util;

@@ -24,10 +24,10 @@ namespace Alritec.Fwkp.Fptk
         /// may be partial rather than empty.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public List<Djfp> ParseDjFileManual_DK(InvoiceType2 fplx, string djFileName, out string errorTip, string sqslv, ZYFP_LX zyfplx)
+		public List<DeclarationRecord> ParseDjFileManual_DK(InvoiceType2 fplx, string djFileName, out string errorTip, string sqslv, ZYFP_LX zyfplx)
 		{
             errorTip = "";
-			List<Djfp> list = new List<Djfp>();
+			List<DeclarationRecord> list = new List<DeclarationRecord>();
 			InvoiceDataMapper keys_ = new InvoiceDataMapper();
 			// list2 is the set of rates allowed for sqslv. Every line's parsed rate must be in it,
 			// and the entry-level flag check uses it too.
@@ -123,7 +123,7 @@ namespace Alritec.Fwkp.Fptk
 					xmlNode2 = xmlNode.SelectSingleNode(StringTable.KKhhxK0eFw(49548));
 					// A non-empty result from qFautL6WRt is used as the error message. An empty
 					// one lets the code go on to read the node's text.
-					errorTip = qFautL6WRt("", xmlNode2, StringTable.KKhhxK0eFw(49548));
+					errorTip = CheckNodeNoDot("", xmlNode2, StringTable.KKhhxK0eFw(49548));
 					if(errorTip != "")
 					{
 						break;
@@ -137,13 +137,13 @@ namespace Alritec.Fwkp.Fptk
 					}
 					fpxx_XML.je = xmlNode2.InnerXml;
 					xmlNode2 = xmlNode.SelectSingleNode(StringTable.KKhhxK0eFw(49616));
-					errorTip = qFautL6WRt("", xmlNode2, StringTable.KKhhxK0eFw(49616));
+					errorTip = CheckNodeNoDot("", xmlNode2, StringTable.KKhhxK0eFw(49616));
 					if(errorTip != "")
 					{
 						break;
 					}
 					xmlNode2 = xmlNode.SelectSingleNode(StringTable.KKhhxK0eFw(49630));
-					errorTip = qFautL6WRt("", xmlNode2, StringTable.KKhhxK0eFw(49630));
+					errorTip = CheckNodeNoDot("", xmlNode2, StringTable.KKhhxK0eFw(49630));
 					if(errorTip != "")
 					{
 						break;
@@ -265,7 +265,7 @@ namespace Alritec.Fwkp.Fptk
 						dictionary.Add(InvoiceItemField.SPSL_2, "");
 						dictionary.Add(InvoiceItemField.SPBH, "");
 						xmlNode4 = xmlNode3.SelectSingleNode(StringTable.KKhhxK0eFw(44618));
-						errorTip = qFautL6WRt("", xmlNode4, StringTable.KKhhxK0eFw(44618));
+						errorTip = CheckNodeNoDot("", xmlNode4, StringTable.KKhhxK0eFw(44618));
 						if(errorTip != "")
 						{
 							break;
@@ -285,7 +285,7 @@ namespace Alritec.Fwkp.Fptk
 							break;
 						}
 						xmlNode4 = xmlNode3.SelectSingleNode(StringTable.KKhhxK0eFw(44650));
-						errorTip = qFautL6WRt("", xmlNode4, StringTable.KKhhxK0eFw(44650));
+						errorTip = CheckNodeNoDot("", xmlNode4, StringTable.KKhhxK0eFw(44650));
 						if(errorTip != "")
 						{
 							break;
@@ -294,14 +294,14 @@ namespace Alritec.Fwkp.Fptk
 						// never reaches SPMC.
 						dictionary.Add(InvoiceItemField.SPMC, xmlNode3.SelectSingleNode(StringTable.KKhhxK0eFw(44650)).InnerXml.Trim() == StringTable.KKhhxK0eFw(2720) ? "" : xmlNode3.SelectSingleNode(StringTable.KKhhxK0eFw(44650)).InnerXml.Trim());
 						xmlNode4 = xmlNode3.SelectSingleNode(StringTable.KKhhxK0eFw(44658));
-						errorTip = qFautL6WRt("", xmlNode4, StringTable.KKhhxK0eFw(44658));
+						errorTip = CheckNodeNoDot("", xmlNode4, StringTable.KKhhxK0eFw(44658));
 						if(errorTip != "")
 						{
 							break;
 						}
 						dictionary.Add(InvoiceItemField.SPJE, xmlNode3.SelectSingleNode(StringTable.KKhhxK0eFw(44658)).InnerXml.Trim() == StringTable.KKhhxK0eFw(2720) ? "" : xmlNode3.SelectSingleNode(StringTable.KKhhxK0eFw(44658)).InnerXml.Trim());
 						xmlNode4 = xmlNode3.SelectSingleNode(StringTable.KKhhxK0eFw(44666));
-						errorTip = qFautL6WRt("", xmlNode4, StringTable.KKhhxK0eFw(44666));
+						errorTip = CheckNodeNoDot("", xmlNode4, StringTable.KKhhxK0eFw(44666));
 						if(errorTip != "")
 						{
 							break;
@@ -314,7 +314,7 @@ namespace Alritec.Fwkp.Fptk
 						// text3 must be non-blank. It is stored as SL, and it also chooses SLV.
 						string text3 = xmlNode3.SelectSingleNode(StringTable.KKhhxK0eFw(44666)).InnerXml.Trim();
 						xmlNode4 = xmlNode3.SelectSingleNode(StringTable.KKhhxK0eFw(44608));
-						errorTip = qFautL6WRt("", xmlNode4, StringTable.KKhhxK0eFw(44608));
+						errorTip = CheckNodeNoDot("", xmlNode4, StringTable.KKhhxK0eFw(44608));
 						if(errorTip != "")
 						{
 							break;
@@ -391,7 +391,7 @@ namespace Alritec.Fwkp.Fptk
 							break;
 						}
 						xmlNode4 = xmlNode3.SelectSingleNode(StringTable.KKhhxK0eFw(50086));
-						errorTip = qFautL6WRt("", xmlNode4, StringTable.KKhhxK0eFw(50086));
+						errorTip = CheckNodeNoDot("", xmlNode4, StringTable.KKhhxK0eFw(50086));
 						if(errorTip != "")
 						{
 							break;
@@ -434,7 +434,7 @@ namespace Alritec.Fwkp.Fptk
 					}
 					// The record is added only after all of the entry's lines have passed. A
 					// failed entry never appears in the list.
-					Djfp item = new Djfp("")
+					DeclarationRecord item = new DeclarationRecord("")
 					{
 						File = fileName,
 						Fpxx = fpxx_XML

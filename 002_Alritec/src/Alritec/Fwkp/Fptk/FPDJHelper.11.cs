@@ -29,13 +29,13 @@ namespace Alritec.Fwkp.Fptk
         /// <param name="djFileName">电子底单文件名称</param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public List<Djfp> ParseDZDjFileManual(InvoiceType2 fplx, string djFileName, out string errorTip, string sqslv, ZYFP_LX zyfplx)
+        public List<DeclarationRecord> ParseDZDjFileManual(InvoiceType2 fplx, string djFileName, out string errorTip, string sqslv, ZYFP_LX zyfplx)
         {
             // Callers must check errorTip as well as the list, because a failure still returns the
             // orders accepted before it. An empty errorTip with a non-empty list means every order
             // passed.
             errorTip = "";
-            List<Djfp> djfps = new List<Djfp>();
+            List<DeclarationRecord> djfps = new List<DeclarationRecord>();
 
             // 获取综合税率
             InvoiceDataMapper sqslv_c = new InvoiceDataMapper();
@@ -686,7 +686,7 @@ namespace Alritec.Fwkp.Fptk
                     }
                     // Only an order that reaches this point is wrapped and added, keyed by its
                     // order number and tagged with the bare file name.
-                    Djfp fp = new Djfp(djlsh);
+                    DeclarationRecord fp = new DeclarationRecord(djlsh);
 
                     fpxx.xsdjbh = djlsh;
                     fp.File = fileNameStr;

@@ -33,13 +33,13 @@ namespace Alritec.Fwkp.Fptk
         /// errorTip参数传出错误原因
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public List<Djfp> ParseHYDjFile(string djFileName, out string errorTip, string sqslv)
+        public List<DeclarationRecord> ParseHYDjFile(string djFileName, out string errorTip, string sqslv)
         {
             // An out parameter must be assigned on every path; it starts empty and, after the
             // loop, holds only the error of the last document that was processed, because it is
             // reset for each document.
             errorTip = "";
-            List<Djfp> returnList = new List<Djfp>();
+            List<DeclarationRecord> returnList = new List<DeclarationRecord>();
             InvoiceDataMapper dataMapper = new InvoiceDataMapper();
             // Allowed tax rates for this run, taken from GetTaxRates with sqslv; every document's
             // SLV is later checked against this list before it is accepted.
@@ -523,7 +523,7 @@ namespace Alritec.Fwkp.Fptk
                     }
                     // A bill is created only after every header and line check has passed for this
                     // document.
-                    Djfp djfp = new Djfp(djh);
+                    DeclarationRecord djfp = new DeclarationRecord(djh);
                     // The sales document number on the header is replaced with the document number
                     // read from DJH.
                     fpxx.xsdjbh = djh;

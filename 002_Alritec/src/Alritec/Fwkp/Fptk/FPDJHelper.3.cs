@@ -30,7 +30,7 @@ namespace Alritec.Fwkp.Fptk
 		/// GetTaxRates to build the set of allowed rates.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public List<Djfp> ParseJDCDjFile(string djFileName, out string errorTip, string sqslv)
+		public List<DeclarationRecord> ParseJDCDjFile(string djFileName, out string errorTip, string sqslv)
 		{
 			// An out parameter must be assigned on every path, including the early return and the
 			// catch, so it starts empty.
@@ -38,7 +38,7 @@ namespace Alritec.Fwkp.Fptk
 
 			// This list is created before the try, so the catch can still return the entries
 			// gathered before an exception.
-			List<Djfp> djfp = new List<Djfp>();
+			List<DeclarationRecord> djfp = new List<DeclarationRecord>();
 			InvoiceDataMapper invoiceDataMapper = new InvoiceDataMapper();
 			// The rate list is built once per file, not once per entry. The rate check near the
 			// end of the chain accepts an entry only if its parsed rate is an element of this
@@ -582,7 +582,7 @@ namespace Alritec.Fwkp.Fptk
 																															// The entry number is used both as Djfp's
 																															// constructor argument and as fpxx.xsdjbh. File
 																															// records which export the entry came from.
-																															Djfp djf = new Djfp(hex_djh_hx);
+																															DeclarationRecord djf = new DeclarationRecord(hex_djh_hx);
 																															fpxx.xsdjbh = hex_djh_hx;
 																															djf.File = fileName;
 																															djf.Fpxx = fpxx;

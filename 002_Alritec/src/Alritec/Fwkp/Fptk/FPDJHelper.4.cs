@@ -34,14 +34,14 @@ namespace Alritec.Fwkp.Fptk
         /// kind that the ddztxm and rate rules test against.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public List<Alritec.Fwkp.Fptk.Form.Djfp> ParseDjFile(Alritec.Fwkp.BusinessObject.InvoiceType2 fplx, string djFileName,
+        public List<Alritec.Fwkp.Fptk.Form.DeclarationRecord> ParseDjFile(Alritec.Fwkp.BusinessObject.InvoiceType2 fplx, string djFileName,
             out string errorTip,string sqslv,ZYFP_LX zyfplx)
         {
             // An out parameter must be assigned on every path, including the early returns below.
             errorTip = "";
             // Returned on every path, including early returns and the catch, so callers always get
             // a list and never null.
-            List<Alritec.Fwkp.Fptk.Form.Djfp> djfps = new List<Alritec.Fwkp.Fptk.Form.Djfp>();
+            List<Alritec.Fwkp.Fptk.Form.DeclarationRecord> djfps = new List<Alritec.Fwkp.Fptk.Form.DeclarationRecord>();
 
             InvoiceDataMapper fplxBLL = new InvoiceDataMapper();
             // Allowed rates for this run. Each line's jshj must appear here (see flag below), and
@@ -462,7 +462,7 @@ namespace Alritec.Fwkp.Fptk
                             string jshjValue = spNode.SelectSingleNode("jshj").InnerXml;
                             // CheckElement returns "" when jshj is acceptable and a message
                             // otherwise; that message becomes the bill's errorTip.
-                            errorTip = CheckElement(djh, cNode, "jshj");
+                            errorTip = CheckNodeNoDot(djh, cNode, "jshj");
                             if (errorTip != "")
                             {
                                 Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
@@ -518,7 +518,7 @@ namespace Alritec.Fwkp.Fptk
                         cNode = spNode.SelectSingleNode("slv");
                         // slv must pass CheckElement. A blank value becomes resource 2720, and a
                         // value containing "%" rejects the bill.
-                        errorTip = CheckElement(djh, cNode, "slv");
+                        errorTip = CheckNodeNoDot(djh, cNode, "slv");
                         if (errorTip != "")
                         {
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
@@ -537,7 +537,7 @@ namespace Alritec.Fwkp.Fptk
                         }
 
                         cNode = spNode.SelectSingleNode("je");
-                        errorTip = CheckElement(djh, cNode, "je");
+                        errorTip = CheckNodeNoDot(djh, cNode, "je");
                         if (errorTip != "")
                         {
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
@@ -549,7 +549,7 @@ namespace Alritec.Fwkp.Fptk
                         sp.Add(InvoiceItemField.xmje, spNode.SelectSingleNode("je").InnerXml.Trim() == StringTable.GetString(2720) ? "" : spNode.SelectSingleNode("je").InnerXml.Trim());
 
                         cNode = spNode.SelectSingleNode("se");
-                        errorTip = CheckElement(djh, cNode, "se");
+                        errorTip = CheckNodeNoDot(djh, cNode, "se");
                         if (errorTip != "")
                         {
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
@@ -560,7 +560,7 @@ namespace Alritec.Fwkp.Fptk
                         cNode = spNode.SelectSingleNode("dj");
                         // dj must pass CheckElement and also be non-blank, because it is later
                         // parsed as a number for spsmz and the size comparison.
-                        errorTip = CheckElement(djh, cNode, "dj");
+                        errorTip = CheckNodeNoDot(djh, cNode, "dj");
                         if (errorTip != "")
                         {
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
@@ -575,7 +575,7 @@ namespace Alritec.Fwkp.Fptk
 
                         string dj = spNode.SelectSingleNode("dj").InnerXml.Trim();
                         cNode = spNode.SelectSingleNode("jshj");
-                        errorTip = CheckElement(djh, cNode, "jshj");
+                        errorTip = CheckNodeNoDot(djh, cNode, "jshj");
                         if (errorTip != "")
                         {
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
@@ -715,7 +715,7 @@ namespace Alritec.Fwkp.Fptk
                         }
                         // The bill number is used both as the Djfp key and as xsdjbh, and the Djfp
                         // remembers which file it came from.
-                        Alritec.Fwkp.Fptk.Form.Djfp djfp = new Djfp(djh);
+                        Alritec.Fwkp.Fptk.Form.DeclarationRecord djfp = new DeclarationRecord(djh);
                         djfp.File = djFName;
                         fpxx.xsdjbh = djh;
                         djfp.Fpxx = fpxx;

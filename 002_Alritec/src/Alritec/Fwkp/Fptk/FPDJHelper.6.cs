@@ -34,13 +34,13 @@ namespace Alritec.Fwkp.Fptk
         /// only matters for the TDYS zero-rate rule.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public List<Djfp> ParseDZDjFile(InvoiceType2 fplx, string djFileName, out string errorTip, String sqslv, ZYFP_LX zyfplx)
+        public List<DeclarationRecord> ParseDZDjFile(InvoiceType2 fplx, string djFileName, out string errorTip, String sqslv, ZYFP_LX zyfplx)
         {
             // The out parameter must be assigned before any return, including the early return for
             // a file that has no documents.
             errorTip = "";
 
-            List<Djfp> djfpList = new List<Djfp>();
+            List<DeclarationRecord> djfpList = new List<DeclarationRecord>();
             InvoiceDataMapper iu = new InvoiceDataMapper();
             // The authorised rates are parsed once from sqslv and act as the whitelist that each
             // goods line's rate must appear in, further down.
@@ -805,7 +805,7 @@ namespace Alritec.Fwkp.Fptk
                     // A document becomes a Djfp only after every check above has passed. It
                     // carries the number, the file name without its path, and the filled
                     // InvoiceInfo.
-                    Djfp djfp = new Djfp(djh);
+                    DeclarationRecord djfp = new DeclarationRecord(djh);
 
                     fpxx.xsdjbh = djh;
                     djfp.File = fileName;

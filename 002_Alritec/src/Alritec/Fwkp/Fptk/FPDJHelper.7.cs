@@ -65,10 +65,10 @@ namespace Alritec.Fwkp.Fptk
         /// Returns at most one Djfp per call. On any failure the list comes back empty and errorTip
         /// holds the reason, so callers must check errorTip and not rely on the list count alone.
         /// </summary>
-        public List<Alritec.Fwkp.Fptk.Form.Djfp> ParseHYDjFileManual(string djFileName, out string errorTip, string sqslv)
+        public List<Alritec.Fwkp.Fptk.Form.DeclarationRecord> ParseHYDjFileManual(string djFileName, out string errorTip, string sqslv)
         {
             errorTip = "";
-            List<Alritec.Fwkp.Fptk.Form.Djfp> djlist = new List<Alritec.Fwkp.Fptk.Form.Djfp>();
+            List<Alritec.Fwkp.Fptk.Form.DeclarationRecord> djlist = new List<Alritec.Fwkp.Fptk.Form.DeclarationRecord>();
 
             InvoiceDataMapper code = new InvoiceDataMapper();
             // The permitted rates for sqslv, computed once before the file is read; the header SL
@@ -477,7 +477,7 @@ namespace Alritec.Fwkp.Fptk
                     // stops the voucher from being added after a bad item line.
                     if (errorTip != "") break;
                     // 创建单据(还未做数据和有效性校验)
-                    Djfp djTemp = new Djfp(xsdjbh);
+                    DeclarationRecord djTemp = new DeclarationRecord(xsdjbh);
 
                     fpxx.xsdjbh = xsdjbh;
                     // The Djfp records only the file name, not its directory.

@@ -21,12 +21,12 @@ namespace Alritec.Fwkp.Fptk
         /// <summary>
         /// 解析机动车登记数据文件
         /// </summary>
-        public List<Djfp> ParseJDCDjFileManual(string djFileName, out string errorTip, string sqslv)
+        public List<DeclarationRecord> ParseJDCDjFileManual(string djFileName, out string errorTip, string sqslv)
         {
             // errorTip starts empty so that the caller, and the checks near the end of the loop,
             // can treat any non-empty text as a failure.
             errorTip = "";
-            List<Djfp> list = new List<Djfp>();
+            List<DeclarationRecord> list = new List<DeclarationRecord>();
             InvoiceDataMapper jdcdata = new InvoiceDataMapper();
             // Gets the allowed rates once for the whole file from the sqslv setting; the per-item
             // rate check below tests membership in this list.
@@ -467,7 +467,7 @@ namespace Alritec.Fwkp.Fptk
                     // A record is added only after every check above has passed. It is keyed by
                     // the serial, which is also copied into xsdjbh, and carries the bare file
                     // name.
-                    Djfp djfp = new Djfp(sXh);
+                    DeclarationRecord djfp = new DeclarationRecord(sXh);
                     fpxx.xsdjbh = sXh;
                     djfp.File = sFile;
                     djfp.Fpxx = fpxx;

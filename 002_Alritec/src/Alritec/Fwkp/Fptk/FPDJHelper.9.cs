@@ -31,14 +31,14 @@ namespace Alritec.Fwkp.Fptk
         /// <param name="errorTip">解析过程中的错误提示</param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public List<Djfp> ParseDjFileManual(InvoiceType2 fplx, string djFileName, out string errorTip, string sqslv,ZYFP_LX zyfplx)
+        public List<DeclarationRecord> ParseDjFileManual(InvoiceType2 fplx, string djFileName, out string errorTip, string sqslv,ZYFP_LX zyfplx)
         {
             // An empty errorTip means success; every failure path below sets it to a non-empty
             // message before leaving a loop or returning.
             errorTip = "";
             // Documents are appended as they pass, so on an error the caller gets the documents
             // parsed before the failing one along with errorTip.
-            List<Djfp> list = new List<Djfp>();
+            List<DeclarationRecord> list = new List<DeclarationRecord>();
             InvoiceDataMapper helper= new InvoiceDataMapper();
             // The authorized rate list built from sqslv; every parsed item rate must appear in it,
             // and the goods-type check below also consults it.
@@ -359,7 +359,7 @@ namespace Alritec.Fwkp.Fptk
                             string hylx= nodei.SelectSingleNode("HYLX").InnerXml;
                             // Check_CDATA's return value replaces errorTip; an empty result is
                             // treated as success, and only then does parsing continue.
-                            errorTip = Check_CDATA(billid, node, "HYLX");
+                            errorTip = CheckNodeNoDot(billid, node, "HYLX");
                             if (errorTip != "")
                             {
                                 break;
@@ -414,7 +414,7 @@ namespace Alritec.Fwkp.Fptk
 
 
                         node = nodei.SelectSingleNode("HSJBZ");
-                        errorTip = Check_CDATA(billid, node, "HSJBZ");
+                        errorTip = CheckNodeNoDot(billid, node, "HSJBZ");
                         if (errorTip != "")
                         {
                             break;
@@ -439,7 +439,7 @@ namespace Alritec.Fwkp.Fptk
 
 
                         node = nodei.SelectSingleNode("DW");
-                        errorTip = Check_CDATA(billid, node, "DW");
+                        errorTip = CheckNodeNoDot(billid, node, "DW");
                         if (errorTip != "")
                         {
                             break;
@@ -449,7 +449,7 @@ namespace Alritec.Fwkp.Fptk
                         dic.Add(InvoiceItemField.DW, node.InnerXml.Trim() == "0" ? "" : nodei.SelectSingleNode("DW").InnerXml.Trim());
 
                         node = nodei.SelectSingleNode("JLDW");
-                        errorTip = Check_CDATA(billid, node, "JLDW");
+                        errorTip = CheckNodeNoDot(billid, node, "JLDW");
                         if (errorTip != "")
                         { 
                             break;
@@ -457,7 +457,7 @@ namespace Alritec.Fwkp.Fptk
                         dic.Add(InvoiceItemField.JLDW, node.InnerXml.Trim() == "0" ? "" : nodei.SelectSingleNode("JLDW").InnerXml.Trim());
 
                         node = nodei.SelectSingleNode("SL");
-                        errorTip = Check_CDATA(billid, node, "SL");
+                        errorTip = CheckNodeNoDot(billid, node, "SL");
                         if (errorTip != "")
                         {
                             break;
@@ -475,7 +475,7 @@ namespace Alritec.Fwkp.Fptk
                         // This repeats the HYLX check so that it also runs when goods codes are
                         // disabled and the earlier check was skipped.
                         node = nodei.SelectSingleNode("HYLX");
-                        errorTip = Check_CDATA(billid, node, "HYLX");
+                        errorTip = CheckNodeNoDot(billid, node, "HYLX");
                         if (errorTip != "")
                         {
                             break;
@@ -604,7 +604,7 @@ namespace Alritec.Fwkp.Fptk
 
                     // The result wraps the invoice with its bill number and the source file name,
                     // and the bill number is also written into the invoice.
-                    Djfp djfp = new Djfp(billid);
+                    DeclarationRecord djfp = new DeclarationRecord(billid);
 
                     djfp.File = Filename;
                     fp.xsdjbh = billid;

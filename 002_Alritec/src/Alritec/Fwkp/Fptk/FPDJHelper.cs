@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using System.Windows.Forms;
-using Alritec.Fwkp.BusinessObject.Invoice;
 using Alritec.Framework.Dao;
 using Alritec.Fwkp.Fptk.CommonEle;
 using Alritec.Fwkp.Print;

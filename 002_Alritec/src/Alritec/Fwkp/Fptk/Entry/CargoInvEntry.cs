@@ -52,17 +52,17 @@ namespace Alritec.Fwkp.Fptk.Entry
                     return;
                 }
                 IInvoiceService userHelper = new InvoiceDataMapper();
-                if (userHelper.CanIssue(InvoiceType2.XXFP))
+                if (userHelper.CanIssue(InvoiceType2.HYFP))
                 {
                     // Elements 0 and 1 of this array become the form's two codes.
-                    string[] kpyh = userHelper.GetInvoiceCodes(InvoiceType2.XXFP);
+                    string[] kpyh = userHelper.GetInvoiceCodes(InvoiceType2.HYFP);
                     if (kpyh != null)
                     {
-                        StartConfirmForm s = new StartConfirmForm(InvoiceType2.XXFP, kpyh);
+                        StartConfirmForm s = new StartConfirmForm(InvoiceType2.HYFP, kpyh);
 
                         if (s.ShowDialog() == DialogResult.OK)
                         {
-                            ActiveInvoiceForm = new HYInvoiceForm(InvoiceType2.XXFP, kpyh[0], kpyh[1]);
+                            ActiveInvoiceForm = new HYInvoiceForm(InvoiceType2.HYFP, kpyh[0], kpyh[1]);
                             // The form stays in ActiveInvoiceForm even when InitSuccess is false,
                             // but it is not shown.
                             if (ActiveInvoiceForm.InitSuccess)
@@ -73,12 +73,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(userHelper.Anaf8NlWiP());
+                        MessageManager.ShowMsgBox(userHelper.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(userHelper.Anaf8NlWiP());
+                    MessageManager.ShowMsgBox(userHelper.GetErrorCode());
                 }
             }
             catch (Exception ex)

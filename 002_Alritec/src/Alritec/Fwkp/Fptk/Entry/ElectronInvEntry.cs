@@ -53,7 +53,7 @@ namespace Alritec.Fwkp.Fptk.Entry
                     return;
                 }
 
-                if (NCPXSInvEntry.C9IctbIfgm != null && NCPXSInvEntry.C9IctbIfgm.HasShow())
+                if (NCPXSInvEntry.activeForm != null && NCPXSInvEntry.activeForm.HasShow())
                 {
                     MessageManager.ShowMsgBox("INP-242430", new string[] { "“农产品销售发票”", "“农产品登记”" });
                     return;
@@ -66,15 +66,15 @@ namespace Alritec.Fwkp.Fptk.Entry
 
                 IInvoiceService oHelper = new InvoiceDataMapper();
 
-                if (oHelper.CanIssue(InvoiceType2.ZYFP_DZ))
+                if (oHelper.CanIssue(InvoiceType2.DZFP))
                 {
-                    string[] strFPHM = oHelper.GetInvoiceCodes(InvoiceType2.ZYFP_DZ);
+                    string[] strFPHM = oHelper.GetInvoiceCodes(InvoiceType2.DZFP);
                     if (strFPHM != null)
                     {
-                        StartConfirmForm oForm = new StartConfirmForm(InvoiceType2.ZYFP_DZ,strFPHM);
+                        StartConfirmForm oForm = new StartConfirmForm(InvoiceType2.DZFP,strFPHM);
                         if (oForm.ShowDialog() == DialogResult.OK)
                         {
-                            ActiveInvoiceForm = new InvoiceForm_DZ(InvoiceType2.ZYFP_DZ, ZYFP_LX.ZZS, strFPHM[0], strFPHM[1]);
+                            ActiveInvoiceForm = new InvoiceForm_DZ(InvoiceType2.DZFP, ZYFP_LX.ZZS, strFPHM[0], strFPHM[1]);
                             if (ActiveInvoiceForm.InitSuccess)
                             {
                                 ActiveInvoiceForm.ShowDialog();
@@ -83,12 +83,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(oHelper.GetLastErrMsg());
+                        MessageManager.ShowMsgBox(oHelper.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(oHelper.GetLastErrMsg());
+                    MessageManager.ShowMsgBox(oHelper.GetErrorCode());
                 }
             }
             catch (Exception ex)

@@ -66,7 +66,7 @@ namespace Alritec.Fwkp.Fptk.Entry
                 }
 
                 // Forms held by the other entry commands block this one while they are shown.
-                if (NCPXSInvEntry.C9IctbIfgm != null && NCPXSInvEntry.C9IctbIfgm.HasShow())
+                if (NCPXSInvEntry.activeForm != null && NCPXSInvEntry.activeForm.HasShow())
                 {
                     MessageManager.ShowMsgBox("数据校验失败", new string[] { "请先关闭普通发票打开窗口", "" });
                     return;
@@ -79,14 +79,14 @@ namespace Alritec.Fwkp.Fptk.Entry
                 IInvoiceService checkAndGetStartList = new InvoiceDataMapper();
                 var taxCard = TaxCardFactory.CreateTaxCard();
                 // If CanIssue returns false, or no codes come back, ErrorInfo explains why.
-                if (checkAndGetStartList.CanIssue(InvoiceType2.ZYFP_JDC))
+                if (checkAndGetStartList.CanIssue(InvoiceType2.PTFP))
                 {
-                    string[] inputList = checkAndGetStartList.GetInvoiceCodes(InvoiceType2.ZYFP_JDC);
+                    string[] inputList = checkAndGetStartList.GetInvoiceCodes(InvoiceType2.PTFP);
                     if (inputList != null)
                     {
                         DialogResult checkStart = DialogResult.OK;
                         // 判断打开什么发票种类
-                        JSFPJSelect jsfpjSelect = new JSFPJSelect(InvoiceType2.ZYFP_JDC);
+                        JSFPJSelect jsfpjSelect = new JSFPJSelect(InvoiceType2.PTFP);
 
                         // Only OK continues; cancelling returns without any message.
                         checkStart = jsfpjSelect.ShowDialog();
@@ -94,16 +94,16 @@ namespace Alritec.Fwkp.Fptk.Entry
                         {
                             // Codes are read again after the selection dialog. The first two
                             // elements of this second array are passed to the form.
-                            string[] inputList1 = checkAndGetStartList.GetInvoiceCodes(InvoiceType2.ZYFP_JDC);
+                            string[] inputList1 = checkAndGetStartList.GetInvoiceCodes(InvoiceType2.PTFP);
                             if (inputList1 != null)
                             {
-                                StartConfirmForm startConfirmForm = new StartConfirmForm(InvoiceType2.ZYFP_JDC, inputList1);
+                                StartConfirmForm startConfirmForm = new StartConfirmForm(InvoiceType2.PTFP, inputList1);
                                 if (startConfirmForm.ShowDialog() == DialogResult.OK)
                                 {
                                     // The form is stored before InitSuccess is checked. A form
                                     // that failed to initialise still occupies the field, and
                                     // HasShow decides the next run.
-                                    activeZzsForm = new InvoiceForm_ZZS(InvoiceType2.ZYFP_JDC, ZYFP_LX.JDCFP_NCPJSFP, inputList1[0], inputList1[1]);
+                                    activeZzsForm = new InvoiceForm_ZZS(InvoiceType2.PTFP, ZYFP_LX.JDCFP_NCPJSFP, inputList1[0], inputList1[1]);
                                     if (activeZzsForm.InitSuccess)
                                     {
                                         activeZzsForm.ShowDialog();
@@ -112,18 +112,18 @@ namespace Alritec.Fwkp.Fptk.Entry
                             }
                             else
                             {
-                                MessageManager.ShowMsgBox(checkAndGetStartList.ErrorInfo());
+                                MessageManager.ShowMsgBox(checkAndGetStartList.GetErrorCode());
                             }
                         }
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(checkAndGetStartList.ErrorInfo());
+                        MessageManager.ShowMsgBox(checkAndGetStartList.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(checkAndGetStartList.ErrorInfo());
+                    MessageManager.ShowMsgBox(checkAndGetStartList.GetErrorCode());
                 }
             }
             catch (Exception e)

@@ -12,7 +12,6 @@ using Alritec.Fwkp.Fptk.Form;
 using Alritec.Framework.Plugin.Core;
 using Alritec.FTaxBase;
 using Alritec.Fwkp.BusinessObject;
-using Alritec.Framework.Plugin.Core.TaxCardMessage;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Framework.MainForm.UpDown;
 using log4net;
@@ -53,7 +52,7 @@ namespace Alritec.Fwkp.Fptk.Entry
 
                 // The window is blocked while another command's form is showing, so the guarded
                 // windows never run at the same time.
-                if (NCPXSInvEntry.itemForm != null && NCPXSInvEntry.itemForm.HasShow())
+                if (NCPXSInvEntry.activeForm != null && NCPXSInvEntry.activeForm.HasShow())
                 {
                     MessageManager.ShowMsgBox("已有销售单窗体打开，不能再打开收购单窗口", "发票开票");
                     return;
@@ -91,12 +90,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(fpcxxfForm_Check.GetMsg());
+                        MessageManager.ShowMsgBox(fpcxxfForm_Check.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(fpcxxfForm_Check.GetMsg());
+                    MessageManager.ShowMsgBox(fpcxxfForm_Check.GetErrorCode());
                 }
             }
             catch (Exception arg)

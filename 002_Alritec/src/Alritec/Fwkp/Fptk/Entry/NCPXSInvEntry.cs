@@ -83,12 +83,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     {
                         // Both failure paths show the text that the service returns from
                         // Anaf8NlWiP.
-                        MessageManager.ShowMsgBox(invoiceService.Anaf8NlWiP());
+                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(invoiceService.Anaf8NlWiP());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                 }
             }
             catch (Exception exception)

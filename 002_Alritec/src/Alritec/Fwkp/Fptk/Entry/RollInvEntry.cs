@@ -8,10 +8,8 @@
 using System;
 using System.Runtime.CompilerServices;
 using Alritec.Framework.Plugin.Core;
-using Alritec.Framework.Plugin.Core.Attribute;
 using Alritec.Framework.Plugin.Core.Command;
 using Alritec.Framework.Plugin.Core.Util;
-using Alritec.Framework.Plugin.Core.Factory;
 using System.Windows.Forms;
 using Alritec.Fwkp.Fptk.Form;
 using App.Invoicing;

@@ -68,19 +68,19 @@ namespace Alritec.Fwkp.Fptk.Entry
                 IInvoiceService bill = new InvoiceDataMapper();
                 // Issuance is checked under the common special-invoice type; the farm-produce
                 // variant differs only in the ZYFP_LX value given to the form.
-                if (bill.CanIssue(InvoiceType2.ZYFP_COMMON))
+                if (bill.CanIssue(InvoiceType2.ZYFP))
                 {
-                    string[] inputData = bill.GetInvoiceCodes(InvoiceType2.ZYFP_COMMON);
+                    string[] inputData = bill.GetInvoiceCodes(InvoiceType2.ZYFP);
                     if (inputData != null)
                     {
                         //流程中直接提供不需要提供开始号码和结束号码
                         
-                        StartConfirmForm confirmForm = new StartConfirmForm(InvoiceType2.ZYFP_COMMON, inputData);
+                        StartConfirmForm confirmForm = new StartConfirmForm(InvoiceType2.ZYFP, inputData);
                         if (confirmForm.ShowDialog() == DialogResult.OK)
                         {
                             // inputData[0] and inputData[1] become the form's code arguments, and
                             // the form is shown only when InitSuccess is true.
-                            activeSnyForm = new InvoiceForm_ZZS(InvoiceType2.ZYFP_COMMON, ZYFP_LX.NY, inputData[0], inputData[1]);
+                            activeSnyForm = new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.NY, inputData[0], inputData[1]);
 
                             if (activeSnyForm.InitSuccess)
                             {
@@ -91,12 +91,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(bill.GetPromptMessage());
+                        MessageManager.ShowMsgBox(bill.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(bill.GetPromptMessage());
+                    MessageManager.ShowMsgBox(bill.GetErrorCode());
                 }
 
             }

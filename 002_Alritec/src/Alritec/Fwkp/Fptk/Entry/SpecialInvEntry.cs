@@ -69,13 +69,13 @@ namespace Alritec.Fwkp.Fptk.Entry
                 IInvoiceService bill = new InvoiceDataMapper();
                 // When issuing is not allowed or no codes are returned, the service's own prompt
                 // text is shown instead.
-                if (bill.CanIssue(InvoiceType2.ZYFP_COMMON))
+                if (bill.CanIssue(InvoiceType2.ZYFP))
                 {//一般专用发票
-                    string[] inputData = bill.GetInvoiceCodes(InvoiceType2.ZYFP_COMMON);
+                    string[] inputData = bill.GetInvoiceCodes(InvoiceType2.ZYFP);
                     if (inputData != null)
                     {
                         //流程中直接提供不需要提供开始号码和结束号码
-                        StartConfirmForm confirmForm = new StartConfirmForm(InvoiceType2.ZYFP_COMMON, inputData);
+                        StartConfirmForm confirmForm = new StartConfirmForm(InvoiceType2.ZYFP, inputData);
                         logger.Info("打开发票代码确认窗口StartConfirmForm");
                         if (confirmForm.ShowDialog() == DialogResult.OK)
                         {
@@ -84,7 +84,7 @@ namespace Alritec.Fwkp.Fptk.Entry
                             // The first two entries of inputData are passed as the form's code
                             // arguments, and the form is shown only if its constructor reports
                             // InitSuccess.
-                            ActiveSpecialForm = new InvoiceForm_ZZS(InvoiceType2.ZYFP_COMMON, ZYFP_LX.SPECIAL, inputData[0], inputData[1]);
+                            ActiveSpecialForm = new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.SPECIAL, inputData[0], inputData[1]);
                             logger.Info("一般专用发票InvoiceForm_ZZS初始化完毕");
                             if (ActiveSpecialForm.InitSuccess)
                             {
@@ -96,12 +96,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(bill.GetPromptMessage());
+                        MessageManager.ShowMsgBox(bill.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(bill.GetPromptMessage());
+                    MessageManager.ShowMsgBox(bill.GetErrorCode());
                 }
             }
             catch (Exception ex)

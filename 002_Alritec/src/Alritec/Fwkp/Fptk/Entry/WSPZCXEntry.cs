@@ -3,9 +3,9 @@
  * tax card from TaxCardFactory reports hard-disk mode.
  */
 using Alritec.Fwkp.Fptk.Form;
+using Alritec.Fwkp.BusinessObject;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Command;
-using Alritec.Framework.Plugin.Core.TaxCardMessage;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.FTaxBase;
 using log4net;
@@ -21,7 +21,7 @@ namespace Alritec.Fwkp.Fptk.Entry
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void RunCommand()
         {
-            base.ShowForm<WSPZCXForm>();
+            base.ShowForm<WSPZCXForm>(InvoiceType2.ZYFP);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

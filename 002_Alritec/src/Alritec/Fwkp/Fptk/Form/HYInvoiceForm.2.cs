@@ -12,8 +12,6 @@ using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Service;
 using Alritec.Framework.Startup;
 using Alritec.Fwkp.BusinessObject;
-using Alritec.Fwkp.Common;
-using Alritec.Fwkp.FPTK.BLL;
 using Alritec.Framework.Plugin.Core.Util;
 using App.Invoicing;
 using System;
@@ -23,7 +21,6 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Alritec.Fwkp.Fptk.Common;
-using Alritec.Fwkp.Fptk.Common.Dialog;
 using log4net;
 using System.Text;
 
@@ -60,7 +57,7 @@ namespace Alritec.Fwkp.Fptk.Form
             this.invoice.Xfsh = this.errorHelper.GetSellerName();
             this.invoice.Xfmc = this.errorHelper.GetTaxNumber();
             this.invoice.Kprq = this.errorHelper.GetDeviceNumber();
-            this.invoice.Kpr = Login.UserInfo.Yhmc;
+            this.invoice.Kpr = Alritec.Framework.Startup.Login.UserInfo.Yhmc;
             // Payee and reviewer are copied from the pickers' current text at this moment; later
             // picks raise the OnSelectValue handlers wired in InitInvoiceHelper instead.
             this.invoice.Skr = this.categoryCombo.Text;
@@ -82,7 +79,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // added, so RefreshForm and ApplyInvoiceCode never run.
             if (this.InvoiceTypeCombo.Items.Count == 0)
 			{
-				this.hasRights = false;
+				this.isInit = false;
 				MessageManager.ShowMsgBox(ResourceStrings.StringTable.GetString(3458), new string[] { ResourceStrings.StringTable.GetString(15644) });
 				return;
 			}
@@ -95,7 +92,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			int ret = this.invoice.AddSpxx(sp);
 			if (ret < 0)
 			{
-				this.hasRights = false;
+				this.isInit = false;
 				MessageManager.ShowMsgBox(this.invoice.GetCode());
 				return;
 			}
@@ -253,11 +250,11 @@ namespace Alritec.Fwkp.Fptk.Form
 			this.enabledToolButton.MouseDown += new MouseEventHandler(this.OnPanelMouseDown);
 			this.btnInvalidate.Click += new EventHandler(this.OnCheckInvalidated);
 			this.btnImport.Click += new EventHandler(this.OnLoadFromServiceClick);
-			this.RedInvoiceButton.Click += new EventHandler(this.OnRedInvoiceClick);
+			this.RedInvoiceButton.Click += new EventHandler(this.cmbRdoFpkj_MouseDown);
 			this.AddItemMenu.Click += new EventHandler(this.OnRedButtonClick);
 			this.CopyItemMenu.Click += new EventHandler(this.OnLoadFromFileClick);
 			this.DeleteItemMenu.Click += new EventHandler(this.OnLoadFromPubService);
-			this.moreMenuItemOne.Click += new EventHandler(this.OnImportSetClick);
+			this.清单发票切换.Click += new EventHandler(this.OnImportSetClick);
 			this.moreMenuItemTwo.Click += new EventHandler(this.OnImportFileClick);
 			this.moreMenuItemThree.Click += new EventHandler(this.OnAutoImportClick);
 			this.ModeToggleButton.Click += new EventHandler(this.OnModeToggleClick);
@@ -307,7 +304,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				this.SubscribeTextEvents();
 				this.InvoiceTypeCombo.SelectedIndexChanged += new EventHandler(this.OnTaxRateChanged);
 				this.LoadDrawerOptions();
-				this.categoryCombo.OnSelectValue += new EventHandler(this.SaveCategoryComboValue);
+				this.categoryCombo.OnSelectValue += new EventHandler(this.cmbBuyer_TextChanged);
 				this.cmbReviewer.OnSelectValue += new EventHandler(this.SaveFirstComboValue);
 				this.FormClosing += new FormClosingEventHandler(this.OnFormClosing);
 				// A static event on the main form delivers user-name changes to OnUserNameUpdated.
@@ -317,8 +314,8 @@ namespace Alritec.Fwkp.Fptk.Form
             // closeConfirmed is.
             base.KeyPreview = true;
 
-            this.KeyDown += new KeyEventHandler(this.isHotKey);
-            this.Resize += new EventHandler(this.HYInvoiceForm_Resize);
+            this.KeyDown += new KeyEventHandler(this.OnFormKeyDown);
+            this.Resize += new EventHandler(this.OnFormSizeChanged);
 		}
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -344,8 +341,8 @@ namespace Alritec.Fwkp.Fptk.Form
 			// With StandardTab off, Tab moves between cells instead of leaving the grid;
 			// OnGridPreviewKeyDown sees keys before that handling.
 			this.itemGrid.StandardTab = false;
-			this.itemGrid.PreviewKeyDown += new PreviewKeyDownEventHandler(this.OnGridPreviewKeyDown);
-			this.itemGrid.CellEndEdit += new DataGridViewCellEventHandler(this.OnGridCellEndEdit);
+			this.itemGrid.PreviewKeyDown += new PreviewKeyDownEventHandler(this.dgridViewLCNew_PreviewKeyDown);
+			this.itemGrid.CellEndEdit += new DataGridViewCellEventHandler(this.dgridViewLCNew_CellEndEdit);
 			this.itemGrid.CellMouseDown += new DataGridViewCellMouseEventHandler(this.OnGoodsCellMouseDown);
 			this.itemGrid.CurrentCellChanged += new EventHandler(this.OnGoodsCurrentCellChanged);
 			this.itemGrid.RowsAdded += new DataGridViewRowsAddedEventHandler(this.OnGoodsRowsAdded);
@@ -463,7 +460,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             {
                                 this.goodsNameCombo.Text = "";
                             }
-                            this.FillGoodsRow(array);
+                            this.ShowSpmcSlv(array);
                         }
                     }
                 }
@@ -486,7 +483,7 @@ namespace Alritec.Fwkp.Fptk.Form
 							dataTable.Rows[i][ResourceStrings.StringTable.GetString(4008)],
 							dataTable.Rows[i][ResourceStrings.StringTable.GetString(4028)]
 						};
-                            this.FillGoodsRow(args);
+                            this.ShowSpmcSlv(args);
                             return;
                         }
                     }
@@ -509,7 +506,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         {
                             this.goodsNameCombo.Text = "";
                         }
-                        this.FillGoodsRow(args5);
+                        this.ShowSpmcSlv(args5);
                     }
                     else
                     {
@@ -525,7 +522,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         {
                             this.goodsNameCombo.Text = "";
                         }
-                        this.FillGoodsRow(args5);
+                        this.ShowSpmcSlv(args5);
                     }
                 }
 			}
@@ -563,7 +560,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     {
                         this.goodsNameCombo.Text = "";
                     }
-                    this.FillGoodsRow(array);
+                    this.ShowSpmcSlv(array);
 				}
 				else
 				{
@@ -599,7 +596,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				value[ResourceStrings.StringTable.GetString(4008)],
 				value[ResourceStrings.StringTable.GetString(4028)]
 			};
-            this.FillGoodsRow(dat);
+            this.ShowSpmcSlv(dat);
 
 		}
         #endregion

@@ -367,7 +367,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private void ShowSellerFields()
         {
-            invoiceCodeText.Text = invoice.Fpdm;
+            invoiceCodeLabel.Text = invoice.Fpdm;
             InvoiceNumberLabel.Text = invoice.Fphm;
             IssueDateLabel.Text = invoice.Kprq;
             remarkLabel.Text = invoice.Jqbh;
@@ -412,7 +412,7 @@ namespace Alritec.Fwkp.Fptk.Form
         private void LoadInvoice(InvoiceInfo fpxx, string text)
         {
             string value = PropertyUtil.GetValue("VATTaxpayer", "一般纳税人");
-            byte[] typeByte = Invoice.TypeByte;
+            byte[] typeByte = BusinessObject.Invoice.TypeByte;
             byte[] array = new byte[32];
             // Bytes 0 to 31 and 32 to 47 of Invoice.TypeByte go into separate buffers, which are
             // passed as the second and third arguments of AES_Crypt.Encrypt. TypeByte must hold at
@@ -425,8 +425,8 @@ namespace Alritec.Fwkp.Fptk.Form
             byte[] key = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("InvoiceMainForm.SelectInvoice" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss")), array, array2);
             // This is a static member, so resetting it applies to the Invoice type as a whole, not
             // only to the instance built next.
-            Invoice.IsGfSqdFp_Static = false;
-            invoice = new Invoice(value == "小规模纳税人", fpxx, key, null);
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
+            invoice = new BusinessObject.Invoice(value == "小规模纳税人", fpxx, key, null);
             ApplyInvoiceCode(fpxx.fplx, fpxx.fpdm);
             Text = "查看发票";
             ShowSellerFields();
@@ -435,7 +435,7 @@ namespace Alritec.Fwkp.Fptk.Form
             cmbReviewer.Text = fpxx.fhr;
             categoryCombo.Text = fpxx.skr;
             InvoiceTypeCombo.DropDownStyle = ComboBoxStyle.DropDown;
-            InvoiceTypeCombo.Text = Convert.ToString(FormatTaxRate(invoice.SLv, 0));
+            InvoiceTypeCombo.Text = Convert.ToString(SlListGetTag(invoice.SLv, 0));
             // string.Equals here is an ordinal, case-sensitive comparison, and a null mode text
             // throws.
             bool flag = text.Equals("查看");
@@ -522,7 +522,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 if (flag)
                 {
                     string[] array = DataRecords[SelectedIndex];
-                    InvoiceType2 fPLX = Invoice.ParseFPLX(array[0]);
+                    InvoiceType2 fPLX = BusinessObject.Invoice.ParseFPLX(array[0]);
                     if (fPLX == InvoiceType2.XHHZD)
                     {
                         invoiceDetail = errorHelper.QueryInvoice(fPLX, array[1], int.Parse(array[2]));

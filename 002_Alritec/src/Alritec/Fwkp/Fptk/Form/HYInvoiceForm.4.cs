@@ -25,16 +25,12 @@ using Alritec.Fwkp.Fptk.CommonEle;
 using Alritec.FTaxBase;
 
 
-using Alritec.Framework.Plugin.Core.Const;
 using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Crypto;
-using Alritec.Framework.Plugin.Core.DataStruct;
-using Alritec.Framework.Plugin.Core.TBB;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Framework.Plugin.Core.Service;
 using Alritec.Framework.Startup.Login;
 
-using Alritec.Framework.Dao.Lib;
 using Alritec.Framework.MainForm;
 using App.InvoiceServices;
 
@@ -257,7 +253,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // The invoice number is parsed as an int, so a non-numeric fphm throws and ends in
                 // the print error message.
-                IPrint fpp = new FPPrint(Invoice.FPLX2Str(invoice.Fplx), fpxx.fpdm, int.Parse(fpxx.fphm));
+                IPrint fpp = new FPPrint(BusinessObject.Invoice.FPLX2Str(invoice.Fplx), fpxx.fpdm, int.Parse(fpxx.fphm));
                 fpp.Print(true);
                 string s = fpp.IsPrint;
                 // Only "0000" and "-1" count as a finished print; any other status shows the
@@ -420,7 +416,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
 
             //重置界面控件
-            ResetUI(true);
+            SetPageStatic(true);
         }
 
         // * 初始化发票数据.
@@ -430,7 +426,7 @@ namespace Alritec.Fwkp.Fptk.Form
         private void CreateInvoice(bool isRedInvoice, string type, InvoiceType2 fplxtype)
         {
             //生成加密key和IV
-            byte[] keyAndIv = Invoice.TypeByte;
+            byte[] keyAndIv = BusinessObject.Invoice.TypeByte;
             // Invoice.TypeByte must hold at least 48 bytes: the first 32 form the AES key and the
             // next 16 the IV.
             byte[] keyTemp = new byte[32];
@@ -439,8 +435,8 @@ namespace Alritec.Fwkp.Fptk.Form
             Array.Copy(keyAndIv, 32, ivTemp, 0, 16);
             byte[] authorizationIssueTime = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("InitData" + DateTime.Now.ToString(ResourceStrings.StringTable.GetString(1040))), keyTemp, ivTemp); 
             // The static flag is cleared before the new Invoice is built.
-            Invoice.IsGfSqdFp_Static = false;
-            invoice = new Invoice(
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
+            invoice = new BusinessObject.Invoice(
                 isRedInvoice, 
                 false, 
                 type.Equals("3"), 
@@ -500,7 +496,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 #region 根据监听重选表格的主体代码块
                 object[] returnVaule = ServiceFactory.InvokePubService(
                     ResourceStrings.StringTable.GetString(6014),
-                    new object[] { Invoice.FPLX2Str(invoice.Fplx), ZYFP_LX.XXZYFP }
+                    new object[] { BusinessObject.Invoice.FPLX2Str(invoice.Fplx), ZYFP_LX.XXZYFP }
                 );
 
                 // The service must return three items: a non-empty first value and an integer
@@ -577,7 +573,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (InvoiceTypeCombo.Items.Count > 0)
             {
                 //税率是不是属于商品中一个
-                if (InvoiceTypeCombo.Items.Contains(FormatTaxRate(item.sLv, 0)) == false)
+                if (InvoiceTypeCombo.Items.Contains(SlListGetTag(item.sLv, 0)) == false)
                 {
                     MessageManager.ShowMsgBox("INP-2422119", new String[] { "恢复后的票种" });
 
@@ -688,7 +684,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // read as a boolean.
             object[] result = ServiceFactory.InvokePubService(
                 ResourceStrings.StringTable.GetString(16414),
-                new object[] { Invoice.FPLX2Str(invoiceDetail.fplx), invoiceDetail.fpdm, invoiceDetail.fphm, 0 }
+                new object[] { BusinessObject.Invoice.FPLX2Str(invoiceDetail.fplx), invoiceDetail.fpdm, invoiceDetail.fphm, 0 }
             );
             if (result != null && result.Length > 0 && result[0] != null)
             {
@@ -848,12 +844,12 @@ namespace Alritec.Fwkp.Fptk.Form
                 PrepareNewInvoice(true);
                 invoice.Hsjbz = false;
                 SetModeHsjbz(false);
-                if (errorHelper.FillRedInvoice(fpxx, invoice))
+                if (errorHelper.IfLegalInvoice(fpxx, invoice))
                 {
                     reset_fpxx();
                     RefreshSellerInfo();
                     RefreshForm();
-                    ResetUI(false);
+                    SetPageStatic(false);
                     // After a successful fill the grid, row buttons, goods combo and rate combo
                     // are locked so the imported lines cannot be changed.
                     itemGrid.ReadOnly = true;

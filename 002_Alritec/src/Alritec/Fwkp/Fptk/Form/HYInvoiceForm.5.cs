@@ -19,14 +19,11 @@ using Alritec.Framework.Plugin.Core.Util;
 
 using Alritec.Fwkp.BusinessObject;
 using Alritec.Framework.Plugin.Core;
-using Alritec.Framework.Plugin.Core.View;
-using Alritec.FTaxBase.Interface;
 using Alritec.Fwkp.CommonLibrary;
 using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Service;
 using Alritec.Fwkp.Fptk.CommonEle;
 using Alritec.Framework.Dao;
-using Alritec.Framework.Dao.Sqlite;
 
 using log4net;
 
@@ -228,8 +225,8 @@ namespace Alritec.Fwkp.Fptk.Form
         /// <param name="info"></param>
         private bool ApplyRedInvoice(InvoiceInfo info)
         {
-            Invoice.IsGfSqdFp_Static = false;
-            byte[] keybyte = Invoice.TypeByte;
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
+            byte[] keybyte = BusinessObject.Invoice.TypeByte;
             byte[] key = new byte[32];
             // Invoice.TypeByte must hold at least 48 bytes. Bytes 0–31 become the 32-byte AES key
             // and bytes 32–47 the 16-byte IV; a shorter array makes Array.Copy throw.
@@ -240,8 +237,8 @@ namespace Alritec.Fwkp.Fptk.Form
             // encoded as UTF-16 (two bytes per character). The encrypted bytes are passed to the
             // Invoice constructor.
             byte[] enkpr = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("HKOPERATOR:" + System.DateTime.Now.ToString("yyyyMMdd HH:mm:ss")), key, iv);
-            Invoice oInv = new Invoice(invoice.Hsjbz, info, enkpr, null);
-            Invoice oInvR = oInv.GetRedInvoice(invoice.Hsjbz);
+            BusinessObject.Invoice oInv = new BusinessObject.Invoice(invoice.Hsjbz, info, enkpr, null);
+            BusinessObject.Invoice oInvR = oInv.GetRedInvoice(invoice.Hsjbz);
             // Success needs both a non-null reversing invoice and a result code equal to the fixed
             // string "99999999". Any other code is shown with its Params, and the caller then
             // resets the form.
@@ -259,7 +256,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 invoice = oInvR;
                 invoice.Bmbbbh = oInv.Bmbbbh;
 
-                invoice.Fpdm = rytOZoCfey.Text;
+                invoice.Fpdm = invoiceCodeLabel.Text;
                 invoice.Fphm = InvoiceNumberLabel.Text;
                 invoice.Kprq = IssueDateLabel.Text;
                 invoice.Kpr = Alritec.Framework.Startup.Login.UserInfo.Yhmc;
@@ -284,7 +281,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 // Hides the floating name combo, calls SetWPLXStatus(false) and locks the invoice
                 // type, so the type cannot change once a red invoice is loaded.
                 goodsNameCombo.Visible = false;
-                SetWPLXStatus(false);
+                SetPageStatic(false);
                 InvoiceTypeCombo.Enabled = false;
                 
                 return true;

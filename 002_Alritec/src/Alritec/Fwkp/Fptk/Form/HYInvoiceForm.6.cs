@@ -11,16 +11,11 @@ using Alritec.Framework.Plugin.Core.Crypto;
 using Alritec.Framework.Plugin.Core.Service;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Fwkp.Fptk.Properties;
-using Alritec.Fwkp.Fptk.UserPlugin;
 using Alritec.Fwkp.BusinessObject;
-using Alritec.Framework.Res;
 using System.Threading;
 using Alritec.Framework.Dao;
-using Alritec.Fwkp.Fptk.UserLibrary.Cache;
-using Alritec.Fwkp.Fptk.UserLibrary.FPLibrary;
 using Alritec.Fwkp.Print.Model;
 using Alritec.Fwkp.Print;
-using ENTERPRISECertPara;
 using App.Invoicing;
 
 namespace Alritec.Fwkp.Fptk.Form
@@ -316,7 +311,7 @@ namespace Alritec.Fwkp.Fptk.Form
         #region 导入配置
         private void OnImportSetClick(object sender, EventArgs e)
         {
-            ImportSet form = new ImportSet(InvoiceType2.HY);
+            ImportSet form = new ImportSet(InvoiceType2.HYFP);
             form.ShowDialog();
         }
         #endregion
@@ -347,7 +342,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                     if (djfp.Count > 0)
                     {
-                        ManualImport manualImbill = new ManualImport(InvoiceType2.HY, 0);
+                        ManualImport manualImbill = new ManualImport(InvoiceType2.HYFP, 0);
                         manualImbill.DjfpList.AddRange(djfp);
                         manualImbill.AllDjfpList.AddRange(djfp);
                         DialogResult DR = manualImbill.ShowDialog();
@@ -479,7 +474,7 @@ namespace Alritec.Fwkp.Fptk.Form
             goodsNameCombo.Leave -= new EventHandler(this._SpmcBt_leave);
             try
             {
-                AutoImport impForm = new AutoImport(InvoiceType2.HY
+                AutoImport impForm = new AutoImport(InvoiceType2.HYFP
                     , invoice.GetSqSLv(), invoice.ZyfpLx
                     );
                 if (!AutoImport.hasConfigError)

@@ -87,7 +87,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private IInvoiceService errorHelper;
         private InvoiceHelper invoiceHelper;
-        private Invoice invoice;
+        private BusinessObject.Invoice invoice;
         /// <summary>
         /// Holds the stored invoice the read-only constructor queries, which it then passes to
         /// LoadInvoice.
@@ -317,7 +317,7 @@ else
 // The read-only setup below assumes the control fields are already bound; each of them is
 // dereferenced directly.
 this.closeConfirmed = true;
-this.InitCtrlStyle();
+this.ChooseDisplayFont();
 this.moreDropDown.Visible = false;
 this.RedInvoiceButton.Visible = false;
 this.btnImport.Visible = false;
@@ -344,7 +344,7 @@ this.SelectedIndex = index;
 string[] strArray = data[index];
 // Field 0 is parsed as the invoice type and field 1 is passed as the code. Field 2 must be an
 // integer string: "00012" parses to 12, while "12a" throws FormatException before any query runs.
-this.invoiceDetail = this.errorHelper.QueryInvoice(Invoice.ParseFPLX(strArray[0]), strArray[1], int.Parse(strArray[2]));
+this.invoiceDetail = this.errorHelper.QueryInvoice(BusinessObject.Invoice.ParseFPLX(strArray[0]), strArray[1], int.Parse(strArray[2]));
 // The invoice is loaded only after all controls are locked, so the form shows the record without
 // any editable input.
 this.LoadInvoice(this.invoiceDetail, strArray[3]);

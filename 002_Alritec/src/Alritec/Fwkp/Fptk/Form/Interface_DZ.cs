@@ -24,7 +24,7 @@ namespace Alritec.Fwkp.Fptk.Form
         private bool HxSuccess = false;
         private string cljg = null;
         private InvoiceType2 _fplx;
-        private Invoice invoice = null;
+        private BusinessObject.Invoice invoice = null;
         private string result_fplsh = "";
         //XML报文
         private XmlDocument xmldoc = null;
@@ -150,12 +150,12 @@ namespace Alritec.Fwkp.Fptk.Form
             IInvoiceService qyxx = new InvoiceDataMapper();
             if (!qyxx.CanIssue(InvoiceType2.DZFP))
             {
-                return qyxx.GetErrCode();
+                return qyxx.GetErrorCode();
             }
             string[] taxCodes = qyxx.GetInvoiceCodes(InvoiceType2.DZFP);
             if (taxCodes == null)
             {
-                return qyxx.GetErrCode();
+                return qyxx.GetErrorCode();
             }
             a = taxCodes;
             return null;
@@ -172,14 +172,14 @@ namespace Alritec.Fwkp.Fptk.Form
             string prefix = PropertyUtil.GetValue("server_interface_url", "N");
             _fplx = fplx;
             invoiceService = new InvoiceDataMapper();
-            byte[] type_byte = Invoice.TypeByte;
+            byte[] type_byte = BusinessObject.Invoice.TypeByte;
             byte[] key = new byte[32];
             Array.Copy(type_byte, 0, key, 0, 32);
             byte[] ivkey = new byte[16];
             Array.Copy(type_byte, 32, ivkey, 0, 16);
             byte[] returnKPLX = AES_Crypt.Encrypt(System.Text.Encoding.Unicode.GetBytes(String.Empty + DateTime.Now.ToString()), key, ivkey);
-            Invoice.IsGfSqdFp_Static = false;
-            invoice = new Invoice(false, false, prefix.Equals("Y"), fplx, returnKPLX, null);
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
+            invoice = new BusinessObject.Invoice(false, false, prefix.Equals("Y"), fplx, returnKPLX, null);
             string sqslv = invoice.GetSqSLv();
             if (string.IsNullOrEmpty(sqslv))
             {
@@ -932,26 +932,26 @@ namespace Alritec.Fwkp.Fptk.Form
             fpxx.kpr = Alritec.Framework.Startup.Login.UserInfo.Yhmc;
             string hzbz = fpxx.bz;
             fpxx.bz = Convert.ToBase64String(ToolUtil.GetBytes(fpxx.bz));
-            byte[] type_byte = Invoice.TypeByte;
+            byte[] type_byte = BusinessObject.Invoice.TypeByte;
             byte[] key = new byte[32];
             Array.Copy(type_byte, 0, key, 0, 32);
             byte[] ivkey = new byte[16];
             Array.Copy(type_byte, 32, ivkey, 0, 16);
             byte[] returnKPLX = AES_Crypt.Encrypt(System.Text.Encoding.Unicode.GetBytes(String.Empty + DateTime.Now.ToString()), key, ivkey);
-            Invoice.IsGfSqdFp_Static = false;
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
             if (!invoiceService.ProcessInvoice(fpxx, IsFlbmDisabled(), true, false))
             {
                 djfp.Fpxx = null;
                 return invoiceService.GetLastError();
             }
-            invoice = new Invoice(false, fpxx, returnKPLX, null);
+            invoice = new BusinessObject.Invoice(false, fpxx, returnKPLX, null);
             invoice.Jqbh = invoiceService.GetMachineCode();
             invoice.Xsdjbh = fpxx.xsdjbh;
             bool codeOk = invoice.GetCode() == "0000";
             if (!codeOk)
             {
                 djfp.Fpxx = null;
-                string msg = FPDJHelper.GetErrorMessage(invoiceService.GetErrCode(), invoiceService.GetInvoiceNumbers());
+                string msg = FPDJHelper.GetErrorMessage(invoiceService.GetErrorCode(), invoiceService.GetInvoiceNumbers());
                 return msg;
             }
             if (invoice.IsRed)
@@ -1032,7 +1032,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    string msg = FPDJHelper.GetErrorMessage(invoiceService.GetErrCode(), invoice.Params);
+                    string msg = FPDJHelper.GetErrorMessage(invoiceService.GetErrorCode(), invoice.Params);
                     return msg;
                 }
             }

@@ -8,11 +8,7 @@ using System;
 using System.Windows.Forms;
 using log4net;
 using System.Diagnostics;
-using Alritec.Framework.CommonLibrary.Common;
-using Alritec.Fwkp.Fptk.Common.HZXXBMB;
-using Alritec.Framework.CommonLibrary.Common.SM4;
 using Alritec.Framework.Plugin.Core;
-using Alritec.Fwkp.Fptk.Ele;
 using DigitalEnvelopeInterop;
 namespace Alritec.Fwkp.Fptk.Form
 {

@@ -696,7 +696,7 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             List<string[]> lastYjzd = new List<string[]>();
 
-            string[] all = { Invoice.FPLX2Str(this.alritecFplx), InvoiceCode, InvoiceNumber, "\u9886\u53d6" };
+            string[] all = { BusinessObject.Invoice.FPLX2Str(this.alritecFplx), InvoiceCode, InvoiceNumber, "\u9886\u53d6" };
             lastYjzd.Add(all);
             BaseForm bf = null;
             if (this.alritecFplx == InvoiceType2.PTFP)

@@ -152,7 +152,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     }
                                     else
                                     {
-                                        MessageManager.ShowMsgBox(invoiceService.GetNodeName(), invoiceService.GetInvoiceNumbers());
+                                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetInvoiceNumbers());
                                     }
                                 }
                             }
@@ -320,7 +320,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                     if (invSeed != null && invSeed.fpxx != null)
                     {
-                        if (invoiceType == InvoiceType2.JDC)
+                        if (invoiceType == InvoiceType2.JDCFP)
                         {
                             _SetHsjxx(_DataGridView, true);
                         }
@@ -361,7 +361,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     {
                                         fpxx.redNum = declareNumber;
                                     }
-                                    else if (_fpxx.Fplx == InvoiceType2.JDC)
+                                    else if (_fpxx.Fplx == InvoiceType2.JDCFP)
                                     {
                                         if (declareNumber.Length == 20)
                                         {
@@ -388,7 +388,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                         MessageManager.ShowMsgBox(StringTable.GetString(7672));
                                         return;
                                     }
-                                    else  if (_fpxx.Fplx == InvoiceType2.JDC)
+                                    else  if (_fpxx.Fplx == InvoiceType2.JDCFP)
                                     {
                                         MessageManager.ShowMsgBox(StringTable.GetString(7650));
                                         return;
@@ -398,7 +398,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                 // party fields it leaves on fpxx are copied into _fpxx, and its
                                 // remark is appended on a new line.
                                 fpxx.xfsh = _fpxx.Xfsh;
-                                resultDK = invoiceService.OpenInvoice(fpxx, _fpxx);
+                                resultDK = invoiceService.CheckInvoice(fpxx, _fpxx);
                                 _fpxx.Gfdzdh = fpxx.gfdzdh;
                                 _fpxx.Gfyhzh = fpxx.gfyhzh;
                                 _fpxx.Dk_qysh = fpxx.dkqysh;
@@ -508,7 +508,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             {
                                 // On failure, invoiceService's node name and invoice numbers are
                                 // shown and the form is reset.
-                                MessageManager.ShowMsgBox(invoiceService.GetNodeName(), invoiceService.GetInvoiceNumbers());
+                                MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetInvoiceNumbers());
                                 RefreshData(false);
                             }
                         }

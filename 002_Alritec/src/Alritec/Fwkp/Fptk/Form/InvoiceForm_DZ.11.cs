@@ -40,7 +40,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			TaxCard taxCard = TaxCardFactory.CreateTaxCard();
 			DateTime taxClock = taxCard.TaxClock;
 
-			if (!Can_print && invoiceService.rKZaOaigAP(taxClock))
+			if (!Can_print && invoiceService.IsUploadDue(taxClock))
 			{
 				invoiceService.SetBillingDate(taxClock);
 			}
@@ -55,9 +55,9 @@ namespace Alritec.Fwkp.Fptk.Form
 
 			if (_onlyShow == false)
 			{
-				// In detail mode a selection in lj8apiG0pL is required; SelectedIndex -1 means
+				// In detail mode a selection in chaeTypeCombo is required; SelectedIndex -1 means
 				// nothing is chosen.
-				if (isDetailMode == true && lj8apiG0pL.SelectedIndex == -1)
+				if (isDetailMode == true && chaeTypeCombo.SelectedIndex == -1)
 				{
 					MessageManager.ShowMsgBox(ResourceStrings.StringTable.KKhhxK0eFw(6876));
 					return;
@@ -209,7 +209,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				// is not recorded as issued.
 				if (_onlyShow == false && _fpxx.IsRed && fp.fplx == InvoiceType2.ZYFP && invoiceService.IsInvoiceIssued(fp.redNum, fp.fplx) == false)
 				{
-					MessageManager.ShowMsgBox(invoiceService.Anaf8NlWiP(), new string[] { fp.redNum });
+					MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), new string[] { fp.redNum });
 				}
 				else
 				{
@@ -327,7 +327,7 @@ namespace Alritec.Fwkp.Fptk.Form
 								}
 								else
 								{
-									string message = invoiceService.Anaf8NlWiP();
+									string message = invoiceService.GetErrorCode();
 									MessageManager.ShowMsgBox(message);
 									// The form stays open only when the service message equals
 									// this one value; any other message closes it.
@@ -340,7 +340,7 @@ namespace Alritec.Fwkp.Fptk.Form
 							}
 							else
 							{
-								MessageManager.ShowMsgBox(invoiceService.Anaf8NlWiP());
+								MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
 								FormClosing -= _InvoiceForm_FormClosing;
 								Close();
 							}
@@ -568,7 +568,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			{
 				// int.Parse throws on a non-numeric invoice number. The catch logs this and shows
 				// the same print-failure message.
-				FPPrint print = new FPPrint(Invoice.FPLX2Str(_fpxx.Fplx), invoice.fpdm, int.Parse(invoice.fphm));
+				FPPrint print = new FPPrint(BusinessObject.Invoice.FPLX2Str(_fpxx.Fplx), invoice.fpdm, int.Parse(invoice.fphm));
 				((IPrint)print).Print(true);
 				string printResult = ((IPrint)print).IsPrint;
 				// Only these two IsPrint values count as printed; any other value shows the

@@ -78,8 +78,8 @@ namespace Alritec.Fwkp.Fptk.Form
             buyerBankCombo.OnTextChanged += OnBuyerBankChanged;
             sellerNameCombo.OnTextChanged += OnSellerNameChanged;
             sellerTaxIdCombo.OnTextChanged += OnSellerTaxIdChanged;
-            // KFhayraFop is the control whose text is kept in step with _fpxx.Xfdzdh.
-            KFhayraFop.OnTextChanged += OnSellerAddressChanged;
+            // cmbGFYHZH is the control whose text is kept in step with _fpxx.Xfdzdh.
+            cmbGFYHZH.OnTextChanged += OnSellerAddressChanged;
             sellerBankCombo.OnTextChanged += OnSellerBankChanged;
             payeeCombo.OnTextChanged += OnPayeeChanged;
             reviewerCombo.OnTextChanged += OnReviewerChanged;
@@ -100,7 +100,7 @@ namespace Alritec.Fwkp.Fptk.Form
             buyerBankCombo.OnTextChanged -= OnBuyerBankChanged;
             sellerNameCombo.OnTextChanged -= OnSellerNameChanged;
             sellerTaxIdCombo.OnTextChanged -= OnSellerTaxIdChanged;
-            KFhayraFop.OnTextChanged -= OnSellerAddressChanged;
+            cmbGFYHZH.OnTextChanged -= OnSellerAddressChanged;
             sellerBankCombo.OnTextChanged -= OnSellerBankChanged;
             payeeCombo.OnTextChanged -= OnPayeeChanged;
             reviewerCombo.OnTextChanged -= OnReviewerChanged;
@@ -205,18 +205,18 @@ namespace Alritec.Fwkp.Fptk.Form
         }
 
 		/// <summary>
-		/// Same cycle for KFhayraFop and Xfdzdh. This handler updates Xfdzdh even while offline,
+		/// Same cycle for cmbGFYHZH and Xfdzdh. This handler updates Xfdzdh even while offline,
 		/// unlike SetSellerAddress and ClearSellerAddress.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
         private void OnSellerAddressChanged(object sender, EventArgs e)
         {
-            string text = KFhayraFop.Text.Trim();
+            string text = cmbGFYHZH.Text.Trim();
             _fpxx.Xfdzdh = text;
             if (_fpxx.Xfdzdh != text)
             {
-                KFhayraFop.Text = _fpxx.Xfdzdh;
-                KFhayraFop.SelectionStart = KFhayraFop.Text.Length;
+                cmbGFYHZH.Text = _fpxx.Xfdzdh;
+                cmbGFYHZH.SelectionStart = cmbGFYHZH.Text.Length;
             }
         }
 
@@ -296,7 +296,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (_fpxx.GetCode() != ResourceStrings.StringTable.GetString(4794))
             {
                 MessageManager.ShowMsgBox(_fpxx.GetCode(), _fpxx.Params);
-                base.RefreshData(false);
+                this.RefreshData(false);
                 return;
             }
 
@@ -464,7 +464,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 sellerNameCombo.Text = _fpxx.Xfmc;
                 sellerTaxIdCombo.Text = _fpxx.Xfsh;
                 sellerBankCombo.Text = _fpxx.Xfyhzh;
-                KFhayraFop.Text = _fpxx.Xfdzdh;
+                cmbGFYHZH.Text = _fpxx.Xfdzdh;
                 buyerBankCombo.Text = _fpxx.Gfyhzh;
             }
             else
@@ -476,7 +476,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 sellerBankCombo.Text = _fpxx.Xfyhzh;
                 if (this.invoiceService.IsOnline())
                 {
-                    KFhayraFop.Text = _fpxx.Xfdzdh;
+                    cmbGFYHZH.Text = _fpxx.Xfdzdh;
                 }
             }
             payeeCombo.Text = _fpxx.Skr;
@@ -501,7 +501,7 @@ namespace Alritec.Fwkp.Fptk.Form
             buyerBankCombo.Text = _fpxx.Gfyhzh;
             sellerNameCombo.Text = _fpxx.Xfmc;
             sellerTaxIdCombo.Text = _fpxx.Xfsh;
-            KFhayraFop.Text = _fpxx.Xfdzdh;
+            cmbGFYHZH.Text = _fpxx.Xfdzdh;
             sellerBankCombo.Text = _fpxx.Xfyhzh;
             reviewerCombo.Text = _fpxx.Fhr;
             payeeCombo.Text = _fpxx.Skr;
@@ -642,7 +642,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// <summary>
         /// Uses the same preselect logic as LoadSellerBankOptions, but reads a different saved key.
         /// No method here writes that key, and checkBuyerTaxId again decides whether
-        /// buyerAddressCombo or KFhayraFop is filled.
+        /// buyerAddressCombo or cmbGFYHZH is filled.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadSellerAddressOptions(string value)
@@ -684,16 +684,16 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    KFhayraFop.DataSource = dataTable;
+                    cmbGFYHZH.DataSource = dataTable;
                     if (num >= 0)
                     {
-                        KFhayraFop.SelectedIndex = num;
+                        cmbGFYHZH.SelectedIndex = num;
                     }
                     else if (dataTable.Rows.Count > 0)
                     {
-                        KFhayraFop.SelectedIndex = 0;
+                        cmbGFYHZH.SelectedIndex = 0;
                     }
-                    _fpxx.Xfdzdh = KFhayraFop.Text;
+                    _fpxx.Xfdzdh = cmbGFYHZH.Text;
                 }
             }
         }

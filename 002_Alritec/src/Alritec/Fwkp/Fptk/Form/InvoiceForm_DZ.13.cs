@@ -17,19 +17,13 @@ using Alritec.Fwkp.BusinessObject;
 using Alritec.Fwkp.CommonLibrary;
 using Alritec.Fwkp.Fptk.Common;
 using Alritec.Fwkp.Fptk.Common.Forms;
-using Alritec.Fwkp.Fptk.Model;
 using Alritec.Fwkp.Print;
-using Alritec.Framework.FormStyle;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Controls;
-using Alritec.Framework.Plugin.Core.LogonReg;
 using Alritec.Framework.Plugin.Core.Service;
-using Alritec.Framework.Plugin.Core.StartInfo;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Framework.Startup;
 using Alritec.Fwkp.Fptk;
-using Alritec.Framework.Plugin.Core.Log;
-using Alritec.Fwkp.Fptk.Form.InvoicePrint;
 using Alritec.Framework.Plugin.Core.Crypto;
 
 namespace Alritec.Fwkp.Fptk.Form
@@ -74,7 +68,7 @@ namespace Alritec.Fwkp.Fptk.Form
             BusinessObject.Invoice.IsGfSqdFp_Static = false;
             // The invoice type is taken from the old object, so a refresh keeps the current
             // invoice type.
-            _fpxx = new Invoice(isRed, false, hsjbz.Equals("true"), _fpxx.Fplx, info_with_time_crypt, null);
+            _fpxx = new BusinessObject.Invoice(isRed, false, hsjbz.Equals("true"), _fpxx.Fplx, info_with_time_crypt, null);
             _fpxx.Bmbbbh = this.getbmbbbh();
             _fpxx.SetZyfpLx(zyfpType);
 
@@ -90,7 +84,7 @@ namespace Alritec.Fwkp.Fptk.Form
             _fpxx.Kprq = kprq;
             // The issuer is always the logged-in user's name, while the payee and reviewer come
             // from whatever the combos show at this moment.
-            _fpxx.Kpr = Login.UserInfo.Yhmc;
+            _fpxx.Kpr = Alritec.Framework.Startup.Login.UserInfo.Yhmc;
             //收款人复核人
             _fpxx.Skr = payeeCombo.Text;
             _fpxx.Fhr = reviewerCombo.Text;
@@ -120,7 +114,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 this.ddbMore.ToolTipText = "选项“销货单位”";
                 _fpxx.Xfmc = sellerNameCombo.Text;
                 _fpxx.Xfsh = sellerTaxIdCombo.Text;
-                _fpxx.Xfdzdh = KFhayraFop.Text;
+                _fpxx.Xfdzdh = cmbGFYHZH.Text;
                 _fpxx.Xfyhzh = sellerBankCombo.Text;
             }
 
@@ -182,7 +176,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 sellerNameCombo.Edit = EditStyle.UnEdit;
                 sellerTaxIdCombo.Edit = EditStyle.UnEdit;
-                KFhayraFop.Edit = EditStyle.UnEdit;
+                cmbGFYHZH.Edit = EditStyle.UnEdit;
                 sellerBankCombo.Edit = EditStyle.UnEdit;
             }
             else

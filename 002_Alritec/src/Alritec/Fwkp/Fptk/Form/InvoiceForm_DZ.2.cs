@@ -61,7 +61,7 @@ namespace Alritec.Fwkp.Fptk.Form
             base.Initialize(array3);
             this.pnlTop = this._xmlComponentLoader.GetControlByName<AlritecPNL>(ResourceStrings.StringTable.GetString(1092));
             this.statusPanel = this._xmlComponentLoader.GetControlByName<AlritecPNL>(ResourceStrings.StringTable.GetString(1108));
-            if (this.invoiceType == InvoiceType2.DZZP)
+            if (this.invoiceType == InvoiceType2.DZZZS_ZYFP)
             {
                 this.pnlTop.BackgroundImage = Resources.ImageResource07();
             }
@@ -206,7 +206,7 @@ namespace Alritec.Fwkp.Fptk.Form
             this.btnSave.MouseMove += new MouseEventHandler(this.TrackMouseLocation);
             this.btnSave.MouseLeave += new EventHandler(this.OnPrintAreaLeave);
             this.btnPrint.Click += new EventHandler(this.ImportFromService);
-            this.menuItemCopy.Click += new EventHandler(this.OnCopyMenuClick);
+            this.menuItemCopy.Click += new EventHandler(this.HandleRedRequestClick);
             this.menuItemPaste.Click += new EventHandler(this.HandleOpenRedFileClick);
             this.menuItemDelete.Click += new EventHandler(this.HandleLoadFromServiceClick);
             this.btnRefresh.Click += new EventHandler(this.HandleRedInvoiceMenuClick);
@@ -222,7 +222,7 @@ namespace Alritec.Fwkp.Fptk.Form
             this.btnUpload.Click += new EventHandler(this.OnAutoImportClick);
             this.btnReset.Click += new EventHandler(this.OpenInvoiceSelection);
             this.btnExport.Click += new EventHandler(this.ImportFromFile);
-            this.btnImport.Click += new EventHandler(this.OnRegisterCheck);
+            this.btnImport.Click += (sender, e) => this.ImportInvoiceFile();
             // Hidden right after its click handler is attached; 223 hides it again at the end of
             // the method.
             this.btnImport.Visible = false;

@@ -45,12 +45,12 @@ namespace Alritec.Fwkp.Fptk.Form
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ApplyBusinessTypeSelection()
 		{
-			if (businessTypeCombo.SelectedItem != null)
+			if (cmbQDBZ.SelectedItem != null)
 			{
 				// Starts as YYDJ, so combo text that matches none of the four entries still asks
 				// the invoice for YYDJ.
 				ZYFP_LX selectedType = ZYFP_LX.YYDJ;
-				string selectedText = businessTypeCombo.SelectedItem.ToString();
+				string selectedText = cmbQDBZ.SelectedItem.ToString();
 				if (selectedText == ResourceStrings.StringTable.GetString(1810))
 				{
 					selectedType = ZYFP_LX.YYDJ;
@@ -237,7 +237,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			// Invoice.TypeByte supplies the AES key (bytes 0–31) and IV (bytes 32–47), so it needs
 			// at least 48 bytes. The encrypted prefix plus the current formatted time is passed to
 			// the new Invoice.
-			byte[] typeByte = Invoice.TypeByte;
+			byte[] typeByte = BusinessObject.Invoice.TypeByte;
 			byte[] key = new byte[32];
 			Array.Copy(typeByte, 0, key, 0, 32);
 			byte[] iv = new byte[16];
@@ -245,8 +245,8 @@ namespace Alritec.Fwkp.Fptk.Form
 			byte[] initVector = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(ResourceStrings.StringTable.GetString(3408) + DateTime.Now.ToString(ResourceStrings.StringTable.GetString(1040))), key, iv);
 			// This is a static property, so it is shared by every Invoice and is reset before each
 			// construction.
-			Invoice.IsGfSqdFp_Static = false;
-			_fpxx = new Invoice(false, false, value.Equals(ResourceStrings.StringTable.GetString(3416)), fplx, initVector, null);
+			BusinessObject.Invoice.IsGfSqdFp_Static = false;
+			_fpxx = new BusinessObject.Invoice(false, false, value.Equals(ResourceStrings.StringTable.GetString(3416)), fplx, initVector, null);
 			_fpxx.Bmbbbh = getbmbbbh();
 			// The TXESG and TXEWS kinds are applied to the new invoice before the tax-rate lookup
 			// and before the first goods line is added.
@@ -317,7 +317,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				btnPrint.Visible = false;
 				base._QingdanButton.Visible = false;
 				lblAmount.Visible = true;
-				businessTypeCombo.Visible = true;
+				cmbQDBZ.Visible = true;
 			}
 			else
 			{
@@ -333,7 +333,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				}
 				base._QingdanButton.Visible = false;
 				lblAmount.Visible = false;
-				businessTypeCombo.Visible = false;
+				cmbQDBZ.Visible = false;
 			}
 			if (TaxCardInstance.QYLX.ISTDQY)
 			{
@@ -345,7 +345,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			}
 			// When seller details can't be edited, the reset button is hidden; when they can, the
 			// help dropdown is hidden instead.
-			if (!invoiceService.IsSellerEditable())
+			if (!invoiceService.IsOnline())
 			{
 				btnReset.Visible = false;
 			}
@@ -374,18 +374,18 @@ namespace Alritec.Fwkp.Fptk.Form
 			// The company identity goes to the buyer fields when checkBuyerTaxId is set and to the
 			// seller fields otherwise. The bank-account value is used only for the seller bank
 			// options further down.
-			string id = invoiceService.GetTaxCode();
-			string companyName = invoiceService.GetCompanyName();
+			string id = invoiceService.GetSellerName();
+			string companyName = invoiceService.GetTaxNumber();
 			string address = invoiceService.GetBankAccount();
-			string telePhone = invoiceService.GetAddressPhone();
-			string str = invoiceService.GetInvoiceDate();
+			string telePhone = invoiceService.GetPhone();
+			string str = invoiceService.GetDeviceNumber();
 			_fpxx.Fpdm = fpdm;
 			_fpxx.Fphm = fphm;
 			_fpxx.Kprq = str;
 			_fpxx.Kpr = UserInfo.Yhmc;
 			_fpxx.Skr = payeeCombo.Text;
 			_fpxx.Fhr = reviewerCombo.Text;
-			_fpxx.Jqbh = invoiceService.GetMachineNumber();
+			_fpxx.Jqbh = invoiceService.GetMachineCode();
 			if (checkBuyerTaxId)
 			{
 				_fpxx.Gfsh = id;
@@ -401,9 +401,9 @@ namespace Alritec.Fwkp.Fptk.Form
 			LoadAllControls();
 			// Editable seller details start blank; otherwise the bank and address combos get their
 			// options from the company values.
-			if (invoiceService.IsSellerEditable())
+			if (invoiceService.IsOnline())
 			{
-				sellerAddressCombo.Text = "";
+				cmbGFYHZH.Text = "";
 				sellerBankCombo.Text = "";
 			}
 			else
@@ -451,7 +451,7 @@ namespace Alritec.Fwkp.Fptk.Form
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateTitleAndCodeLabel(string fpdm, InvoiceType2 fplx)
 		{
-			string text = invoiceService.GetRegionName(fpdm);
+			string text = invoiceService.FormatNumber(fpdm);
 			string arg = GetInvoiceTypeLabel(fplx);
 			// Detail-mode ZYFP uses a different title format; both formats take the type label as
 			// argument 0.
@@ -513,7 +513,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				base._HsjbzButton.Image = Resources.ImageResource12();
 				if (base._DataGridView_qd != null)
 				{
-					listFillForm.HsjbzButton.Image = Resources.ImageResource12();
+					listFillForm.checkButton.Image = Resources.ImageResource12();
 				}
 			}
 			else
@@ -521,7 +521,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				base._HsjbzButton.Image = Resources.ImageResource18();
 				if (base._DataGridView_qd != null)
 				{
-					listFillForm.HsjbzButton.Image = Resources.ImageResource18();
+					listFillForm.checkButton.Image = Resources.ImageResource18();
 				}
 			}
 		}
@@ -561,9 +561,9 @@ namespace Alritec.Fwkp.Fptk.Form
 					_GfxxSelect(buyerNameCombo.Text, 1);
 				}
 			}
-			else if (invoiceService.IsSellerEditable() && sellerAddressCombo.Focused && sellerAddressCombo.Text == "")
+			else if (invoiceService.IsOnline() && cmbGFYHZH.Focused && cmbGFYHZH.Text == "")
 			{
-				_XfxxSelect(sellerAddressCombo.Text, 1);
+				_XfxxSelect(cmbGFYHZH.Text, 1);
 			}
 		}
 

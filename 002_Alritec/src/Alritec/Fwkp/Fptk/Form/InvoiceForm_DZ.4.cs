@@ -16,13 +16,10 @@ using System.Data;
 using Alritec.Framework.Plugin.Core.Controls;
 using System.Windows.Forms;
 using Alritec.Framework.Plugin.Core.Util;
-using Alritec.Fwkp.Fptk.Common.Interface;
-using Alritec.Fwkp.Fptk.Common.Rule;
 using BusinessObject = Alritec.Fwkp.BusinessObject;
 using Alritec.Framework.Plugin.Core.Service;
 using Alritec.Fwkp.Fptk.Common.Forms;
 using Alritec.Fwkp.BusinessObject;
-using Alritec.Fwkp.Fptk.Common.Util;
 
 namespace Alritec.Fwkp.Fptk.Form
 {
@@ -166,11 +163,11 @@ namespace Alritec.Fwkp.Fptk.Form
                 string qymc = ret[0].ToString();
                 string qysh = ret[1].ToString();
                 string dzdh = RemoveEmptyLines(ret[2].ToString());
-                KFhayraFop.Text = dzdh;
+                cmbGFYHZH.Text = dzdh;
                 buyerTextBox.Text = MergeDkNotes(qymc, qysh);
                 // Read back from the text box right after it is set, so the model field matches
                 // the displayed value.
-                _fpxx.Xfdzdh = KFhayraFop.Text;
+                _fpxx.Xfdzdh = cmbGFYHZH.Text;
                 _fpxx.Dk_qymc = qymc;
                 _fpxx.Dk_qysh = qysh;
                 // The note field takes the merged name and tax-number text that was just put into
@@ -269,7 +266,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // A red special invoice that has a red invoice code may not switch between mixed-rate
             // and non-mixed-rate items. The comparison is always against the last accepted item,
             // not the model.
-            if (_fpxx.IsRed && this._fpxx.Fplx == InvoiceType2.ZP && RedInvoiceCode.Trim() != "")
+            if (_fpxx.IsRed && this._fpxx.Fplx == InvoiceType2.ZYFP && RedInvoiceCode.Trim() != "")
             {
                 bool bIsOldHhfp = false;
                 if (currentSlv != null && ((Common.Forms.SLV)currentSlv).Zyfplx == ZYFP_LX.HH)
@@ -289,7 +286,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // Switching to mixed-rate on a special invoice, or from a mixed-rate invoice back to
             // normal, has to be accepted by the model. On refusal, the model's own code and
             // parameters are shown.
-            if ((slv.Fplx == InvoiceType2.ZP && slv.Zyfplx == ZYFP_LX.HH)
+            if ((slv.Fplx == InvoiceType2.ZYFP && slv.Zyfplx == ZYFP_LX.HH)
                 || (_fpxx.ZyfpLx == ZYFP_LX.HH && slv.Zyfplx == ZYFP_LX.PT)
                 )
             {
@@ -311,7 +308,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 return;
             }
 
-            if (_fpxx.Fplx == InvoiceType2.ZP)
+            if (_fpxx.Fplx == InvoiceType2.ZYFP)
             {
                 // The combo box is expected to be hosted inside the grid, so its parent is cast
                 // straight to the grid type.
@@ -319,7 +316,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
                 // Tax-inclusive mode is switched on only for a special invoice with a mixed-rate
                 // item, and off for every other item.
-                if (slv != null && slv.Fplx == InvoiceType2.ZP && slv.Zyfplx == ZYFP_LX.HH)
+                if (slv != null && slv.Fplx == InvoiceType2.ZYFP && slv.Zyfplx == ZYFP_LX.HH)
                 {
                     ApplyTaxInclusiveMode(dgv, true);
                 }
@@ -409,7 +406,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // already up to date.
             base._dataGridView_RowsRemoved(sender, e);
             bool bIsHit = false;
-            if (this._fpxx.IsRed && this._fpxx.Fplx == InvoiceType2.ZP && RedInvoiceCode.Trim() != "")
+            if (this._fpxx.IsRed && this._fpxx.Fplx == InvoiceType2.ZYFP && RedInvoiceCode.Trim() != "")
             {
                 if (currentSlv != null && ((Common.Forms.SLV)currentSlv).Zyfplx == ZYFP_LX.HH)
                 {

@@ -556,10 +556,10 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             // Centers the panel horizontally and keeps its vertical position; a form width of 1000
             // and a panel width of 800 put the panel at x = 100.
-            if (pnlMain != null)
+            if (pnlTop != null)
             {
-                pnlMain.Location = new Point(
-                    (((base.Width - pnlMain.Width) / 2)), pnlMain.Location.Y);
+                pnlTop.Location = new Point(
+                    (((base.Width - pnlTop.Width) / 2)), pnlTop.Location.Y);
             }
         }
         private void OnConfirmClick(object sender, EventArgs e)
@@ -613,7 +613,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(invoiceService.GetErrorString());
+                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     }
                 }
             }

@@ -60,7 +60,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     // The key and IV are cut from Invoice.TypeByte: bytes 0 to 31 form the 32 byte
                     // key and bytes 32 to 47 the 16 byte IV, so TypeByte must hold at least 48
                     // bytes or Array.Copy throws.
-                    byte[] key = Invoice.TypeByte;
+                    byte[] key = BusinessObject.Invoice.TypeByte;
                     byte[] bKey = new byte[32];
                     Array.Copy(key, 0, bKey, 0, 32);
                     byte[] iv = new byte[16];
@@ -69,10 +69,10 @@ namespace Alritec.Fwkp.Fptk.Form
                     // yyyyddMM order, encoded as UTF-16 and then AES encrypted.
                     byte[] header = Alritec.Framework.Plugin.Core.Crypto.AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("GF" + DateTime.Now.ToString("yyyyddMM")), bKey, iv);
                     // 红字发票，生成红字发票信息
-                    Invoice.IsGfSqdFp_Static = false;
+                    BusinessObject.Invoice.IsGfSqdFp_Static = false;
                     // The blue invoice details (mzpt) and the current tax inclusive flag feed the
                     // Invoice object that produces the red copy.
-                    Invoice invoice = new Invoice(_fpxx.Hsjbz, mzpt, header);
+                    BusinessObject.Invoice invoice = new BusinessObject.Invoice(_fpxx.Hsjbz, mzpt, header);
                     // Code, number and issue date are saved here because _fpxx is about to be
                     // replaced by redInv, and the form's own values must carry over to it.
                     string fpdm = _fpxx.Fpdm;
@@ -80,7 +80,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     string kprq = _fpxx.Kprq;
                     // GetRedInvoice builds the reversing invoice, using the same tax inclusive
                     // flag as the current form.
-                    Invoice redInv = invoice.GetRedInvoice(_fpxx.Hsjbz);
+                    BusinessObject.Invoice redInv = invoice.GetRedInvoice(_fpxx.Hsjbz);
                     // A null result or any code other than "0" shows the code and its parameters
                     // to the user.
                     if ((redInv == null) || (invoice.GetCode() != "0"))
@@ -242,7 +242,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // own message.
             if (redInvoice == null)
             {
-                Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(this.invoiceService.GetLastErrorCode(), this.invoiceService.GetInvoiceNumbers());
+                Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(this.invoiceService.GetErrorCode(), this.invoiceService.GetInvoiceNumbers());
                 ok = false;
             }
             else if (!this.VerifyRedNumber(redInvoice.redNum, redInvoice.fplx, false))
@@ -276,7 +276,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 // FillRedInvoice writes the source into _fpxx. If it returns false, the service
                 // error is shown and the form is restored.
-                if (this.invoiceService.FillRedInvoice(redInvoice, _fpxx))
+                if (this.invoiceService.IfLegalInvoice(redInvoice, _fpxx))
                 {
                     this.FillPartyInfo();
                     this.ClearSellerAddress();
@@ -311,7 +311,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(this.invoiceService.GetLastErrorCode(), this.invoiceService.GetInvoiceNumbers());
+                    Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(this.invoiceService.GetErrorCode(), this.invoiceService.GetInvoiceNumbers());
                     this.RefreshData(false);
                 }
 
@@ -425,7 +425,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 if (!invoiceService.IsInvoiceIssued(redNum, invoiceType))
                 {
-                    Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(invoiceService.GetLastErrorCode(), redNum);
+                    Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), redNum);
                     return false;
                 }
             }
@@ -491,19 +491,19 @@ namespace Alritec.Fwkp.Fptk.Form
                             }
                             RedInvoiceCode = mzpt.je;   //获取红字申请单金额
                             #region 设置当前发票为红票
-                            byte[] key = Invoice.TypeByte;
+                            byte[] key = BusinessObject.Invoice.TypeByte;
                             byte[] bKey = new byte[32];
                             Array.Copy(key, 0, bKey, 0, 32);
                             byte[] iv = new byte[16];
                             Array.Copy(key, 32, iv, 0, 16);
                             byte[] header = Alritec.Framework.Plugin.Core.Crypto.AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("GF" + DateTime.Now.ToString("yyyyddMM")), bKey, iv);
                             // 红字发票，生成红字发票信息
-                            Invoice.IsGfSqdFp_Static = false;
-                            Invoice invoice = new Invoice(_fpxx.Hsjbz, mzpt, header);
+                            BusinessObject.Invoice.IsGfSqdFp_Static = false;
+                            BusinessObject.Invoice invoice = new BusinessObject.Invoice(_fpxx.Hsjbz, mzpt, header);
                             string fpdm = _fpxx.Fpdm;
                             string fphm = _fpxx.Fphm;
                             string kprq = _fpxx.Kprq;
-                            Invoice redInv = invoice.GetRedInvoice(_fpxx.Hsjbz);
+                            BusinessObject.Invoice redInv = invoice.GetRedInvoice(_fpxx.Hsjbz);
                             if ((redInv == null) || (invoice.GetCode() != "0"))
                             {
                                 Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(invoice.GetCode(), invoice.Params);
@@ -558,7 +558,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             {
                                 this.sellerNameCombo.Edit = EditStyle.AE;
                                 this.sellerTaxIdCombo.Edit = EditStyle.AE;
-                                this.sellerAddressCombo.Edit = EditStyle.AE;
+                                this.cmbGFYHZH.Edit = EditStyle.AE;
                                 this.sellerBankCombo.Edit = EditStyle.AE;
                             }
                             else
@@ -655,7 +655,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 data[0] = this.sellerNameCombo.Text;
                 data[1] = this.sellerTaxIdCombo.Text;
-                data[2] = this.sellerAddressCombo.Text;
+                data[2] = this.cmbGFYHZH.Text;
                 data[3] = this.sellerBankCombo.Text;
             }
             else

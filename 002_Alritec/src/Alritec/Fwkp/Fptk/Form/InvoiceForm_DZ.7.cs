@@ -40,7 +40,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 string serviceId = ResourceStrings.StringTable.KKhhxK0eFw(6014);
                 // The request carries the invoice type as a string from Invoice.FPLX2Str and the
                 // special-invoice kind, sent to the service id read from the resource table.
-                object[] result = Alritec.Framework.Plugin.Core.Service.ServiceFactory.InvokePubService(serviceId, new object[] { Invoice.FPLX2Str(this._fpxx.Fplx), this._fpxx.ZyfpLx });
+                object[] result = Alritec.Framework.Plugin.Core.Service.ServiceFactory.InvokePubService(serviceId, new object[] { BusinessObject.Invoice.FPLX2Str(this._fpxx.Fplx), this._fpxx.ZyfpLx });
                 // isImporting is raised before the reply is examined; the end of the try block and
                 // the catch lower it again.
                 isImporting = true;
@@ -280,7 +280,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                         }
                                         else
                                         {
-                                            MessageManager.ShowMsgBox(invoiceService.Anaf8NlWiP(), invoiceService.GetInvoiceNumbers());
+                                            MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetInvoiceNumbers());
                                         }
                                         
                                     }
@@ -452,14 +452,14 @@ namespace Alritec.Fwkp.Fptk.Form
             // Invoice.TypeByte must hold at least 48 bytes: bytes 0–31 are the AES key and 32–47
             // the IV. They encrypt the UTF-16 bytes of "GPrint01" followed by today as yyyyMMdd,
             // and the result goes to the new Invoice.
-            byte[] FPZLM = Invoice.TypeByte;
+            byte[] FPZLM = BusinessObject.Invoice.TypeByte;
             byte[] PZJM_LEY = new byte[32];
             Array.Copy(FPZLM, 0, PZJM_LEY, 0, 32);
             byte[] PZJM_OFFSET = new byte[16];
             Array.Copy(FPZLM, 32, PZJM_OFFSET, 0, 16);
             byte[] PZJM_Other = Alritec.Framework.Plugin.Core.Crypto.AES_Crypt.Encrypt(System.Text.Encoding.Unicode.GetBytes("GPrint01" + System.DateTime.Now.ToString("yyyyMMdd")), PZJM_LEY, PZJM_OFFSET);
 
-            Invoice.IsGfSqdFp_Static = false;
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
             // When ProcessInvoice returns false, the result fields record the tax clock as
             // yyyyMMdd HH:mm, the record's Djh, status 0 and the last error.
             if (!invoiceService.ProcessInvoice(autoFpxx, isWM(), true, true))
@@ -475,7 +475,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // _fpxx is replaced by a new Invoice, so any reference to the old object stops
                 // reflecting the form; the machine code and Xsdjbh are copied onto the new one.
-                this._fpxx = new Invoice(false, autoFpxx, PZJM_Other, null);
+                this._fpxx = new BusinessObject.Invoice(false, autoFpxx, PZJM_Other, null);
                 this._fpxx.Jqbh = invoiceService.GetMachineCode();
                 this._fpxx.Xsdjbh = autoFpxx.xsdjbh;
                 // Success needs GetCode to return exactly "防伪税控系统成功"; any other text makes ret
@@ -501,7 +501,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     manDjfp.Fpxx = null;
                     // A failed code request builds its error text with GetErrorMessage and fills
                     // the same static result fields as a processing failure.
-                    string resultString = FPDJHelper.GetErrorMessage(invoiceService.Anaf8NlWiP(), invoiceService.GetInvoiceNumbers());
+                    string resultString = FPDJHelper.GetErrorMessage(invoiceService.GetErrorCode(), invoiceService.GetInvoiceNumbers());
                     AutoImport.resultMessage = string.Format("金税卡时间:{0},单据号{1}申请防伪码状态:{2},返回错误:{3}", TaxCardInstance.TaxClock.ToString("yyyyMMdd HH:mm"), manDjfp.Djh, 0, resultString); ;
                     AutoImport.resultStatus = "INP-442243[45347]";
                     AutoImport.resultDetail = resultString;
@@ -565,9 +565,9 @@ namespace Alritec.Fwkp.Fptk.Form
             this._spmcBt.Leave -= new System.EventHandler(this._spmcBt_leave);
             try
             {
-                // In detail mode, having no lj8apiG0pL selection stops the import with a message
+                // In detail mode, having no chaeTypeCombo selection stops the import with a message
                 // that the bound invoice stock is used up.
-                if (isDetailMode && this.lj8apiG0pL.SelectedIndex == -1)
+                if (isDetailMode && this.chaeTypeCombo.SelectedIndex == -1)
                 {
                     Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox("绑定的票库已经全部使用，请重新选择票库");
                     return;
@@ -594,7 +594,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         else if (frmFPDRAutoEx.CurFpdm == "" || frmFPDRAutoEx.CurFphm == "")
                         {
                             //未设置之前发票代码或者号码
-                            string sLastErrorInfo = invoiceService.Anaf8NlWiP();
+                            string sLastErrorInfo = invoiceService.GetErrorCode();
                             Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(sLastErrorInfo);
                             // The last error is shown and the form closes in every case. For any
                             // error other than the uninitialised-or-wrong-password text, the

@@ -371,7 +371,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             else
             {
-                bool flag2 = !this.HasValidCertificate(this.configPath);
+                bool flag2 = !this.IsCertificateFileValid(this.configPath);
                 if (flag2)
                 {
                     MessageManager.ShowMsgBox("INP-331121");
@@ -392,7 +392,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             // The chosen file name is checked before anything is copied. A failed
                             // check shows INP-331123 while the working directory is still
                             // unchanged.
-                            bool flag4 = !this.ValidateInvoiceFileName(currentDirectory);
+                            bool flag4 = !this.IsTaxCodeFileValid(currentDirectory);
                             if (flag4)
                             {
                                 MessageManager.ShowMsgBox("INP-331123");
@@ -406,7 +406,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                 Directory.SetCurrentDirectory(PropertyUtil.GetValue("ALRITEC_FPT_TEMP") + "\\KPLSDR");
                                 // On failure, CopyVerifiedFile's out text is passed as the
                                 // argument of message INP-331214.
-                                bool flag5 = !this.CopyVerifiedFile(currentDirectory, path, out text);
+                                bool flag5 = !this.SignAndExportFile(currentDirectory, path, out text);
                                 if (flag5)
                                 {
                                     MessageManager.ShowMsgBox("INP-331214", new string[]
@@ -445,7 +445,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                         }
                                         else
                                         {
-                                            bool flag8 = !this.CheckInvoiceNotNull(fpxx);
+                                            bool flag8 = !this.ValidateInvoiceNotNull(fpxx);
                                             if (flag8)
                                             {
                                                 MessageManager.ShowMsgBox("INP-331216");
@@ -500,7 +500,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                                     // since FillInvoiceFromData does not copy the file's
                                                     // xfsh.
                                                     fpxx.xfsh = this._fpxx.Xfsh;
-                                                    flag9 = this.invoiceService.xAmfiv33RV(fpxx, this._fpxx);
+                                                    flag9 = this.invoiceService.CheckInvoice(fpxx, this._fpxx);
                                                     // The agent, seller bank and notes fields are copied
                                                     // into _fpxx here only when the service reports
                                                     // being online.
@@ -570,7 +570,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                                             // The service check runs again with the completed
                                                             // original-invoice data, and its result replaces the
                                                             // first one in flag9.
-                                                            flag9 = this.invoiceService.xAmfiv33RV(fpxx, this._fpxx);
+                                                            flag9 = this.invoiceService.CheckInvoice(fpxx, this._fpxx);
                                                             // Buyer, agent and seller bank fields are copied
                                                             // into _fpxx and the controls are reloaded whether
                                                             // or not this second check passed.
@@ -654,7 +654,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                                     // On a failed service check, the service's message
                                                     // and invoice numbers are shown and the form is
                                                     // reset with RefreshData(false).
-                                                    MessageManager.ShowMsgBox(this.invoiceService.Anaf8NlWiP(), this.invoiceService.GetInvoiceNumbers());
+                                                    MessageManager.ShowMsgBox(this.invoiceService.GetErrorCode(), this.invoiceService.GetInvoiceNumbers());
                                                     this.RefreshData(false);
                                                 }
                                             }

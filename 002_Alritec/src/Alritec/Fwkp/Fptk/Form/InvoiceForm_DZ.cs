@@ -12,8 +12,6 @@ using System.Windows.Forms;
 using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Fwkp.BusinessObject;
 using Alritec.Fwkp.Fptk.Common.Forms;
-using Alritec.FWGL.QingDan.Forms;
-using Alritec.FWGL.QingDan;
 using App.InvoiceServices;
 namespace Alritec.Fwkp.Fptk.Form
 {

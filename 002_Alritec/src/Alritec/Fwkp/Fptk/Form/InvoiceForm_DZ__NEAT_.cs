@@ -247,9 +247,9 @@ namespace Alritec.Fwkp.Fptk.Form
 
                     // Text is cleared before rebinding and then set to the first line, so an empty
                     // list leaves the combo blank instead of showing stale text.
-                    this.KFhayraFop.Text = "";
-                    this.KFhayraFop.DataSource = FlightDataTable;
-                    this.KFhayraFop.Text = FlightsArr.Length > 0 ? FlightsArr[0] : "";
+                    this.cmbGFYHZH.Text = "";
+                    this.cmbGFYHZH.DataSource = FlightDataTable;
+                    this.cmbGFYHZH.Text = FlightsArr.Length > 0 ? FlightsArr[0] : "";
 
                     this.sellerBankCombo.Text = "";
                     this.sellerBankCombo.DataSource = WayBillsDataTable;

@@ -495,22 +495,22 @@ namespace Alritec.Fwkp.Fptk.Form
                             // The first 32 bytes of Invoice.TypeByte form the AES key and the next
                             // 16 the IV. They encrypt a fixed prefix joined with the current time,
                             // as UTF-16 bytes, into the token the Invoice constructor receives.
-                            byte[] typeBytes = Invoice.TypeByte;
+                            byte[] typeBytes = BusinessObject.Invoice.TypeByte;
                             byte[] key = new byte[32];
                             Array.Copy(typeBytes, 0, key, 0, 32);
                             byte[] iv = new byte[16];
                             Array.Copy(typeBytes, 32, iv, 0, 16);
                             byte[] token = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(string.Concat("<TOKEN_PREFIX>", DateTime.Now.ToString("<DATE_FORMAT>"))), key, iv);
 
-                            Invoice.IsGfSqdFp_Static = false;
-                            Invoice sourceInvoice = new Invoice(true, blueInvoice, token, PrintTemplate);
+                            BusinessObject.Invoice.IsGfSqdFp_Static = false;
+                            BusinessObject.Invoice sourceInvoice = new BusinessObject.Invoice(true, blueInvoice, token, PrintTemplate);
                             // The current code, number and date are saved before _fpxx is
                             // replaced, then written onto the red invoice so it keeps this
                             // screen's numbering.
                             string fpdm = _fpxx.Fpdm;
                             string fphm = _fpxx.Fphm;
                             string kprq = _fpxx.Kprq;
-                            Invoice redInvoice = sourceInvoice.GetRedInvoice(true);
+                            BusinessObject.Invoice redInvoice = sourceInvoice.GetRedInvoice(true);
                             // Both a null result and any code other than "0000" count as failure:
                             // the message is shown and the screen goes back to a normal invoice.
                             if (redInvoice == null || sourceInvoice.GetCode() != "0000")
@@ -558,8 +558,8 @@ namespace Alritec.Fwkp.Fptk.Form
                         }
                         // The note and the BlueFpdm/BlueFphm link are set from the verify form
                         // after any confirmed dialog, including when no invoice was selected.
-                        _fpxx.Bz = NotesUtil.GetRedInvNotes(verifyForm.h9Yled29FA, verifyForm.invoiceNumber);
-                        _fpxx.BlueFpdm = verifyForm.h9Yled29FA;
+                        _fpxx.Bz = NotesUtil.GetRedInvNotes(verifyForm.invoiceCode, verifyForm.invoiceNumber);
+                        _fpxx.BlueFpdm = verifyForm.invoiceCode;
                         _fpxx.BlueFphm = verifyForm.invoiceNumber;
                         LoadAllFields();
                     }

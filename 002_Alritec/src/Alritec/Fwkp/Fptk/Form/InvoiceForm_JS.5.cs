@@ -295,7 +295,7 @@ namespace Alritec.Fwkp.Fptk.Form
             DateTime taxtime = card.TaxClock;
             // The tax card's clock is read first. It becomes the billing date only when Can_print
             // is false and rKZaOaigAP accepts it.
-            if (Can_print == false && this.BuyerInfo.rKZaOaigAP(taxtime))
+            if (Can_print == false && this.BuyerInfo.IsUploadDue(taxtime))
             {
                 this.BuyerInfo.SetBillingDate(taxtime);
             }
@@ -539,7 +539,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             {
                                 // With no next number, the form stays open only when the message
                                 // equals this value.
-                                string result = this.BuyerInfo.Anaf8NlWiP();
+                                string result = this.BuyerInfo.GetErrorCode();
                                 MessageManager.ShowMsgBox(result);
                                 if (result != ResourceStrings.StringTable.KKhhxK0eFw(5570))
                                 {
@@ -553,7 +553,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         {
                             // CanIssue refused further issuing, so the message is shown and the
                             // form always closes.
-                            MessageManager.ShowMsgBox(this.BuyerInfo.Anaf8NlWiP());
+                            MessageManager.ShowMsgBox(this.BuyerInfo.GetErrorCode());
                             this.FormClosing -= new FormClosingEventHandler(this._InvoiceForm_FormClosing);
                             this.Close();
                         }

@@ -60,7 +60,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             // The local balance is not available on this path, and in these two cases the amount
             // is accepted without asking the server.
-            if (Alritec.Fwkp.Fptk.TaxCardInstance.QYLX.ISTDQY || this.IsHeaderChanged)
+            if (TaxCardInstance.QYLX.ISTDQY || this.IsHeaderChanged)
             {
                 return true;
             }
@@ -72,7 +72,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // The request joins fixed string-table pieces with the seller tax ID, the tax card
             // Machine value, the machine code, the original invoice code and number, and one piece
             // chosen by whether Fplx is ZYFP_hw.
-            string request = new StringBuilder().Append(StringTable.GetString(9992)).Append(StringTable.GetString(10068)).Append(StringTable.GetString(10098)).Append(this._fpxx.Xfsh).Append(StringTable.GetString(10118)).Append(StringTable.GetString(10140)).Append(Alritec.Fwkp.Fptk.TaxCardInstance.Machine).Append(StringTable.GetString(10156)).Append(StringTable.GetString(10174)).Append(this.BuyerInfo.GetMachineCode()).Append(StringTable.GetString(10190)).Append(StringTable.GetString(10208)).Append(this._fpxx.BlueFpdm).Append(StringTable.GetString(10228)).Append(StringTable.GetString(10250)).Append(string.Format(StringTable.GetString(10270), blueNumber)).Append(StringTable.GetString(10298)).Append(StringTable.GetString(10320)).Append((this._fpxx.Fplx == InvoiceType2.ZYFP_hw) ? StringTable.GetString(10342) : StringTable.GetString(35962)).Append(StringTable.GetString(10348)).Append(StringTable.GetString(10366)).ToString();
+            string request = new StringBuilder().Append(StringTable.GetString(9992)).Append(StringTable.GetString(10068)).Append(StringTable.GetString(10098)).Append(this._fpxx.Xfsh).Append(StringTable.GetString(10118)).Append(StringTable.GetString(10140)).Append(TaxCardInstance.Machine).Append(StringTable.GetString(10156)).Append(StringTable.GetString(10174)).Append(this.BuyerInfo.GetMachineCode()).Append(StringTable.GetString(10190)).Append(StringTable.GetString(10208)).Append(this._fpxx.BlueFpdm).Append(StringTable.GetString(10228)).Append(StringTable.GetString(10250)).Append(string.Format(StringTable.GetString(10270), blueNumber)).Append(StringTable.GetString(10298)).Append(StringTable.GetString(10320)).Append((this._fpxx.Fplx == InvoiceType2.ZYFP_hw) ? StringTable.GetString(10342) : StringTable.GetString(35962)).Append(StringTable.GetString(10348)).Append(StringTable.GetString(10366)).ToString();
             // Any non-zero return from SendMsg counts as a failed query and shows a message. The
             // reply is parsed only when SendMsg returns zero.
             if (HttpsSender.SendMsg(StringTable.GetString(10400), request, ref response) != 0)

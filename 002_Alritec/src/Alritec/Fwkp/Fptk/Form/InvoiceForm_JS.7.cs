@@ -40,7 +40,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			string BYr2 = _fpxx.Fpdm;
 			string BYr3 = _fpxx.Fphm;
 			string BYr4 = _fpxx.Jqbh;
-			byte[] array = Invoice.TypeByte;
+			byte[] array = BusinessObject.Invoice.TypeByte;
 			// The AES key is bytes 0–31 of Invoice.TypeByte and the IV is bytes 32–47, so TypeByte
 			// must hold at least 48 bytes or Array.Copy throws.
 			byte[] array2 = new byte[32];
@@ -52,8 +52,8 @@ namespace Alritec.Fwkp.Fptk.Form
 			byte[] sXCPYlw527 = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(ResourceStrings.StringTable.KKhhxK0eFw(3408) + DateTime.Now.ToString(ResourceStrings.StringTable.KKhhxK0eFw(1040))), array2, array3);
 			// This flag is static and shared by all Invoice instances, so it is reset before the
 			// constructor runs.
-			Invoice.IsGfSqdFp_Static = false;
-			_fpxx = new Invoice(isRed, false, true, _fpxx.Fplx, sXCPYlw527, PrintTemplate);
+			BusinessObject.Invoice.IsGfSqdFp_Static = false;
+			_fpxx = new BusinessObject.Invoice(isRed, false, true, _fpxx.Fplx, sXCPYlw527, PrintTemplate);
 			_fpxx.Bmbbbh = getbmbbbh();
 			_fpxx.SetZyfpLx(SpecialInvoiceKind);
 			// The new invoice gets one goods row from the default Spsm and rate; the grid is

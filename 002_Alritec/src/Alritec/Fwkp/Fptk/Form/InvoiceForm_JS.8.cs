@@ -19,14 +19,11 @@ using Alritec.Fwkp.BusinessObject;
 using System.Data;
 using System.IO;
 using Microsoft.Win32;
-using Alritec.Fwkp.Fptk.CommonEle.test.Controller;
 using Alritec.Fwkp.CommonLibrary;
 using Alritec.Framework.Plugin.Core.Service;
 using Alritec.Framework.MainForm;
 using log4net;
 using System.Diagnostics;
-using Alritec.FWKP.Print.Business;
-using Alritec.FWKP.Print;
 
 namespace Alritec.Fwkp.Fptk.Form
 {

@@ -150,7 +150,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     fpxx.xfsh = this._fpxx.Xfsh;
                                     // The buyer check's result becomes flag, which decides between
                                     // the success block and the hint message further down.
-                                    flag = this.buyerInfoProvider.CheckInputInvoice(fpxx, this._fpxx);
+                                    flag = this.buyerInfoProvider.CheckInvoice(fpxx, this._fpxx);
                                     // Agent, bank and notes fields are copied onto the form only
                                     // when the provider reports that it is online.
                                     if (this.buyerInfoProvider.IsOnline())
@@ -202,7 +202,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                             // The buyer check runs again with the original
                                             // reference now filled in, and its result replaces the
                                             // earlier flag.
-                                            flag = this.buyerInfoProvider.CheckInputInvoice(fpxx, this._fpxx);
+                                            flag = this.buyerInfoProvider.CheckInvoice(fpxx, this._fpxx);
                                             _fpxx.Gfdzdh = fpxx.gfdzdh;
                                             _fpxx.Gfyhzh = fpxx.gfyhzh;
                                             this._fpxx.Dk_qysh = fpxx.dkqysh;
@@ -226,20 +226,20 @@ namespace Alritec.Fwkp.Fptk.Form
                                     // encrypted is the Unicode bytes of a fixed sentence plus
                                     // today's date, and the result becomes the new Invoice's
                                     // additional info.
-                                    byte[] typeByte = Invoice.TypeByte;
+                                    byte[] typeByte = BusinessObject.Invoice.TypeByte;
                                     byte[] array = new byte[32];
                                     Array.Copy(typeByte, 0, array, 0, 32);
                                     byte[] array2 = new byte[16];
                                     Array.Copy(typeByte, 32, array2, 0, 16);
                                     byte[] additionalInfo = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("投标人不得更改发票票面信息" + DateTime.Now.ToString("yyyy年MM月dd日")), array, array2);
-                                    Invoice.IsGfSqdFp_Static = false;
+                                    BusinessObject.Invoice.IsGfSqdFp_Static = false;
                                     // Code, number and issue date are copied from the current
                                     // invoice before _fpxx is replaced. The new object is built
                                     // only from fpxx, so without this copy it would lose them.
                                     fpxx.fpdm = _fpxx.Fpdm;
                                     fpxx.fphm = _fpxx.Fphm;
                                     fpxx.kprq = _fpxx.Kprq;
-                                    _fpxx = new Invoice(false, fpxx, additionalInfo, null);
+                                    _fpxx = new BusinessObject.Invoice(false, fpxx, additionalInfo, null);
                                     // These agent and bank fields are set again on the new object
                                     // after construction.
                                     _fpxx.Dk_qysh = fpxx.dkqysh;
@@ -312,7 +312,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     // A rejected invoice shows the provider's hint message with
                                     // its invoice numbers, and the form is reset as a blue
                                     // invoice.
-                                    MessageManager.ShowMsgBox(buyerInfoProvider.GetHintMessage(), buyerInfoProvider.GetInvoiceNumbers());
+                                    MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
                                     ResetInvoiceForm(false);
                                 }
                             }
@@ -497,7 +497,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             // The buyer check's result decides success. Unlike the import path,
                             // buyer, agent and bank fields are copied here whatever the provider's
                             // online state.
-                            flag = this.buyerInfoProvider.CheckInputInvoice(fpxx, this._fpxx);
+                            flag = this.buyerInfoProvider.CheckInvoice(fpxx, this._fpxx);
                             this._fpxx.Gfdzdh = fpxx.gfdzdh;
                             this._fpxx.Gfyhzh = fpxx.gfyhzh;
                             this._fpxx.Dk_qysh = fpxx.dkqysh;
@@ -514,17 +514,17 @@ namespace Alritec.Fwkp.Fptk.Form
                             // additional info, and code, number and date carried over from the old
                             // _fpxx.
                             fpxx.bz = Convert.ToBase64String(ToolUtil.GetBytes(fpxx.bz));
-                            byte[] typeByte = Invoice.TypeByte;
+                            byte[] typeByte = BusinessObject.Invoice.TypeByte;
                             byte[] array = new byte[32];
                             Array.Copy(typeByte, 0, array, 0, 32);
                             byte[] array2 = new byte[16];
                             Array.Copy(typeByte, 32, array2, 0, 16);
                             byte[] additionalInfo = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("投标人不得更改发票票面信息" + DateTime.Now.ToString("yyyy年MM月dd日")), array, array2);
-                            Invoice.IsGfSqdFp_Static = false;
+                            BusinessObject.Invoice.IsGfSqdFp_Static = false;
                             fpxx.fpdm = _fpxx.Fpdm;
                             fpxx.fphm = _fpxx.Fphm;
                             fpxx.kprq = _fpxx.Kprq;
-                            _fpxx = new Invoice(false, fpxx, additionalInfo, null);
+                            _fpxx = new BusinessObject.Invoice(false, fpxx, additionalInfo, null);
                             _fpxx.Dk_qysh = fpxx.dkqysh;
                             _fpxx.Dk_qymc = fpxx.dkqymc;
                             _fpxx.Xfyhzh = fpxx.xfyhzh;
@@ -588,7 +588,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         }
                         else
                         {
-                            MessageManager.ShowMsgBox(buyerInfoProvider.GetHintMessage(), buyerInfoProvider.GetInvoiceNumbers());
+                            MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
                             ResetInvoiceForm(false);
                         }
                     }
@@ -604,53 +604,6 @@ namespace Alritec.Fwkp.Fptk.Form
             }
         }
 
-        /// <summary>
-        /// Forces a code to exactly 15 characters. Shorter input is padded on the right with zeros:
-        /// "1234" becomes "1234" followed by eleven zeros, and empty input becomes fifteen zeros.
-        /// Input of exactly 15 is kept as is. Longer input keeps its first 6 and last 9 characters.
-        /// If the result then starts with "09", those two characters become "00". The code is both
-        /// returned and passed out.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private string NormalizeInvoiceCode(out string code, string swjgzzjgmchexml, int type)
-        {
-            code = "";
-            if (swjgzzjgmchexml.Length < 15)
-            {
-                int length = 15 - swjgzzjgmchexml.Length;
-                string text2 = new string('0', length);
-                code = swjgzzjgmchexml + text2;
-            }
-            else if (swjgzzjgmchexml.Length == 15)
-            {
-                code = swjgzzjgmchexml;
-            }
-            else if (swjgzzjgmchexml.Length > 15)
-            {
-                code = swjgzzjgmchexml.Substring(0, 6) + swjgzzjgmchexml.Substring(swjgzzjgmchexml.Length - 9, 9);
-            }
-            if (code.Substring(0, 2) == "09")
-            {
-                code = "00" + code.Substring(2, code.Length - 2);
-            }
-            return code;
-        }
 
-        /// <summary>
-        /// Returns false when the PDFFilePath setting is blank after trimming. It also returns
-        /// false when no file exists at fullPath appended directly to the COMP folder path under
-        /// UserPath. Otherwise it returns true.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool IsCertificateFileValid(string fullPath)
-        {
-            bool result = true;
-            string path = PropertyUtil.GetValue("UserPath") + "\\COMP" + fullPath;
-            if (PropertyUtil.GetValue("PDFFilePath", "").Trim().Length == 0 || !File.Exists(path))
-            {
-                result = false;
-            }
-            return result;
-        }
     }
 }

@@ -11,8 +11,6 @@
 using System;
 using System.Collections.Generic;
 using Alritec.Fwkp.Fptk.Common.Forms;
-using Alritec.Fwkp.Invoice;
-using Alritec.Fwkp.Invoice.Common;
 using Alritec.Fwkp.BusinessObject;
 using Alritec.FTaxBase;
 

@@ -10,8 +10,6 @@ using Alritec.Fwkp.BusinessObject;
 using Alritec.Fwkp.CommonLibrary;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.FTaxBase;
-using Utils;
-using Alritec.Framework.Plugin.Core.BusinessLogic;
 using System.IO;
 using log4net;
 using Alritec.Framework.Plugin.Core.Crypto;
@@ -201,7 +199,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			DateTime taxTime = taxCard.TaxClock;
 			if (!Can_print)
 			{
-				if (buyerInfoProvider.rKZaOaigAP(taxTime))
+				if (buyerInfoProvider.IsUploadDue(taxTime))
 				{
 					buyerInfoProvider.SetBillingDate(taxTime);
 				}
@@ -215,7 +213,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
 			if (!_onlyShow)
 			{
-				if (clearUnitOnNameChange && KWasvAdvaU.SelectedIndex == -1)
+				if (clearUnitOnNameChange && zyfpTypeCombo.SelectedIndex == -1)
                 {
 					MessageManager.ShowMsgBox("INP-210002");
 					return;
@@ -223,7 +221,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
 				if (_fpxx.IsRed)
 				{
-					if (_fpxx.Fplx == InvoiceType2.PLAIN && !ValidateRedAmount())
+					if (_fpxx.Fplx == InvoiceType2.PTFP && !ValidateRedAmount())
 					{
 						return;
 					}
@@ -337,7 +335,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				}
 				else
 				{
-					if (!(_fpxx.Fplx == InvoiceType2.PLAIN && _fpxx.Gfsh.Length == 0))
+					if (!(_fpxx.Fplx == InvoiceType2.PTFP && _fpxx.Gfsh.Length == 0))
 					{
 						if (_fpxx.Gfsh.Length != 15
 							&& _fpxx.Gfsh.Length != 17
@@ -355,7 +353,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
 				if (!_onlyShow && _fpxx.IsRed && invoiceread.fplx == InvoiceType2.ZYFP && !buyerInfoProvider.IsInvoiceIssued(invoiceread.redNum, invoiceread.fplx))
                 {
-					string err = buyerInfoProvider.Anaf8NlWiP();
+					string err = buyerInfoProvider.GetErrorCode();
 					MessageManager.ShowMsgBox(err, new string[] { invoiceread.redNum });
 					return;
                 }
@@ -450,7 +448,7 @@ namespace Alritec.Fwkp.Fptk.Form
 							}
 							else
 							{
-								string code = buyerInfoProvider.Anaf8NlWiP();
+								string code = buyerInfoProvider.GetErrorCode();
 								MessageManager.ShowMsgBox(code);
 								if (code != "0")
 								{
@@ -461,7 +459,7 @@ namespace Alritec.Fwkp.Fptk.Form
 						}
 						else
 						{
-							MessageManager.ShowMsgBox(buyerInfoProvider.Anaf8NlWiP());
+							MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode());
 							this.FormClosing -= new FormClosingEventHandler(base._InvoiceForm_FormClosing);
 							this.Close();
 						}

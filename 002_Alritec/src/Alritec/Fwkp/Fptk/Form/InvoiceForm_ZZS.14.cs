@@ -12,18 +12,14 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
-using Alritec.Fwkp.Fptk.UniForm;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Fwkp.BusinessObject;
-using Alritec.Fwkp.Fptk.Factory;
-using Alritec.Framework.Plugin.Core.Control;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Https;
 using System.Xml;
 using Alritec.Fwkp.CommonLibrary;
 using Alritec.Fwkp.Fptk.Common.Forms;
-using Alritec.Fwkp.Fptk.YunEleInvoice;
 using System.Data;
 using Alritec.Fwkp.Print;
 using Alritec.Fwkp.Fptk.CommonEle;
@@ -31,7 +27,6 @@ using Alritec.FTaxBase;
 
 
 using log4net;
-using Alritec.Fwkp.Fptk.QueryMe;
 
 
 namespace Alritec.Fwkp.Fptk.Form
@@ -124,7 +119,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 // The invoice type comes from the field _fpxx, while code and number come from the
                 // parameter; Int32.Parse throws on a non-numeric fphm, and the catch turns that
                 // into the same message.
-                IPrint fppr = new FPPrint(Invoice.FPLX2Str(_fpxx.Fplx), fpxx.fpdm, Int32.Parse(fpxx.fphm));
+                IPrint fppr = new FPPrint(BusinessObject.Invoice.FPLX2Str(_fpxx.Fplx), fpxx.fpdm, Int32.Parse(fpxx.fphm));
                 fppr.Print(true);
                 string str = fppr.IsPrint;
                 // IsPrint is read after Print(true), and only "0" and "8" are taken as no error.
@@ -330,7 +325,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private void SubscribeTextChanged()
         {
-            F5KNIbismm.OnTextChanged += new System.EventHandler(OnBuyerNameChanged);
+            ProductNameCombo.OnTextChanged += new System.EventHandler(OnBuyerNameChanged);
             ProductCategoryCombo.OnTextChanged += new System.EventHandler(OnBuyerTaxIdChanged);
             ProductUnitCombo.OnTextChanged += new System.EventHandler(OnBuyerAddressChanged);
             ProductQuantityCombo.OnTextChanged += new System.EventHandler(OnBuyerBankChanged);
@@ -347,7 +342,7 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             // Removing a freshly created delegate works because delegates compare equal by target
             // and method, and each call removes one subscription.
-            F5KNIbismm.OnTextChanged -= new System.EventHandler(OnBuyerNameChanged);
+            ProductNameCombo.OnTextChanged -= new System.EventHandler(OnBuyerNameChanged);
             ProductCategoryCombo.OnTextChanged -= new System.EventHandler(OnBuyerTaxIdChanged);
             ProductUnitCombo.OnTextChanged -= new System.EventHandler(OnBuyerAddressChanged);
             ProductQuantityCombo.OnTextChanged -= new System.EventHandler(OnBuyerBankChanged);
@@ -369,14 +364,14 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private void OnBuyerNameChanged(object sender, EventArgs e)
         {
-            string v = F5KNIbismm.Text.Trim();
+            string v = ProductNameCombo.Text.Trim();
 
             _fpxx.Gfmc = v;
 
             if (_fpxx.Gfmc != v)
             {
-                F5KNIbismm.Text = _fpxx.Gfmc;
-                F5KNIbismm.SelectionStart = F5KNIbismm.Text.Length;
+                ProductNameCombo.Text = _fpxx.Gfmc;
+                ProductNameCombo.SelectionStart = ProductNameCombo.Text.Length;
             }
         }
 

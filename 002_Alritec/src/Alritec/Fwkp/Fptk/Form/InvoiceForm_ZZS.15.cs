@@ -28,7 +28,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			}
 			else
 			{
-				atmcXfMc.Text = _fpxx.Gfmc;
+				ProductNameCombo.Text = _fpxx.Gfmc;
 				ProductCategoryCombo.Text = _fpxx.Gfsh;
 				ProductQuantityCombo.Text = _fpxx.Gfyhzh;
 				ProductUnitCombo.Text = _fpxx.Gfdzdh;
@@ -57,7 +57,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			invoiceNumberLabel.Text = _fpxx.Fphm;
 			lbl_kprq.Text = _fpxx.Kprq;
 			ProductCategoryCombo.Text = _fpxx.Gfsh;
-			atmcXfMc.Text = _fpxx.Gfmc;
+			ProductNameCombo.Text = _fpxx.Gfmc;
 			ProductUnitCombo.Text = _fpxx.Gfdzdh;
 			ProductQuantityCombo.Text = _fpxx.Gfyhzh;
 			ProductNameAltCombo.Text = _fpxx.Xfmc;
@@ -247,7 +247,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			// passed to the Invoice constructor and used for the _HsjbzButton check state, so the
 			// two always agree.
 			string value = PropertyUtil.GetValue(ResourceStrings.StringTable.GetString(3386), ResourceStrings.StringTable.GetString(2720));
-			byte[] typeByte = Invoice.TypeByte;
+			byte[] typeByte = BusinessObject.Invoice.TypeByte;
 			// Bytes 0–31 of Invoice.TypeByte form the AES key and bytes 32–47 the second AES
 			// argument. TypeByte must hold at least 48 bytes, or Array.Copy throws.
 			byte[] array = new byte[32];
@@ -255,10 +255,10 @@ namespace Alritec.Fwkp.Fptk.Form
 			byte[] array2 = new byte[16];
 			Array.Copy(typeByte, 32, array2, 0, 16);
 			byte[] iv = Alritec.Framework.Plugin.Core.Crypto.AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(ResourceStrings.StringTable.GetString(3408) + DateTime.Now.ToString(ResourceStrings.StringTable.GetString(1040))), array, array2);
-			Invoice.IsGfSqdFp_Static = false;
+			BusinessObject.Invoice.IsGfSqdFp_Static = false;
 			// The old _fpxx is read for Fplx inside the constructor call, so the invoice type
 			// carries over.
-			_fpxx = new Invoice(isSpecial, false, value.Equals(ResourceStrings.StringTable.GetString(3416)), _fpxx.Fplx, iv, null);
+			_fpxx = new BusinessObject.Invoice(isSpecial, false, value.Equals(ResourceStrings.StringTable.GetString(3416)), _fpxx.Fplx, iv, null);
 			_fpxx.Bmbbbh = getbmbbbh();
 			InvoiceForm.qingdanflag = _fpxx.Qdbz;
 			// SetZyfpLx runs before AddSpxx, which also receives currentZyfpLx. The single default
@@ -286,7 +286,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			// Control contents overwrite the Gf* values set so far, and in isAllZeroRate mode the
 			// Xf* values too. This keeps _fpxx in step with what is already on screen before
 			// BindInvoiceToControls.
-			_fpxx.Gfmc = atmcXfMc.Text;
+			_fpxx.Gfmc = ProductNameCombo.Text;
 			_fpxx.Gfsh = ProductCategoryCombo.Text;
 			_fpxx.Gfdzdh = ProductUnitCombo.Text;
 			_fpxx.Gfyhzh = ProductQuantityCombo.Text;
@@ -357,7 +357,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			}
 			else
 			{
-				atmcXfMc.Edit = EditStyle.SYSBTN;
+				ProductNameCombo.Edit = EditStyle.SYSBTN;
 				ProductCategoryCombo.Edit = EditStyle.SYSBTN;
 				ProductUnitCombo.Edit = EditStyle.SYSBTN;
 				ProductQuantityCombo.Edit = EditStyle.SYSBTN;

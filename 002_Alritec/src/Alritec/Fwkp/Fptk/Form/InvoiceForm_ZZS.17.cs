@@ -47,15 +47,15 @@ namespace Alritec.Fwkp.Fptk.Form
                 // that.
                 commodityInfo = this._fpxx.GetSpxx(rowIndex);
                 string yhzcmc = "";
-                // yhzcmc is the line's YHZCMC with the selected KWasvAdvaU text removed. For
+                // yhzcmc is the line's YHZCMC with the selected zyfpTypeCombo text removed. For
                 // example, if both are "X", yhzcmc becomes "", which later sends the line to the
                 // reset branch.
                 if (commodityInfo != null && commodityInfo[InvoiceItemField.YHZCMC] != null)
                 {
                     yhzcmc = commodityInfo[InvoiceItemField.YHZCMC];
-                    if (this.KWasvAdvaU.SelectedItem != null)
+                    if (this.zyfpTypeCombo.SelectedItem != null)
                     {
-                        string fenge = this.KWasvAdvaU.SelectedItem.ToString();
+                        string fenge = this.zyfpTypeCombo.SelectedItem.ToString();
                         yhzcmc = yhzcmc.Replace(fenge, "");
                     }
                 }
@@ -226,7 +226,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    this.F5KNIbismm.Text = valueArr[0].ToString();
+                    this.ProductNameCombo.Text = valueArr[0].ToString();
                     this.ProductCategoryCombo.Text = valueArr[1].ToString();
                     this.ProductUnitCombo.Text = "";
                     this.ProductUnitCombo.DataSource = tablejsfs;

@@ -34,27 +34,27 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 
 		}
 		private bool ValidateAndApplyZyfpType() {
-			if (this.comboBox_ZYFP_LX.SelectedItem != null) {
+			if (this.zyfpTypeCombo.SelectedItem != null) {
 				ZYFP_LX zyfpLx = ZYFP_LX.SNY;
-				string text = this.comboBox_ZYFP_LX.SelectedItem.ToString();
+				string text = this.zyfpTypeCombo.SelectedItem.ToString();
 				List<Dictionary<InvoiceItemField, string>> list = this._fpxx.GetSpxxs();
 				for (int i = 0; i < list.Count; i++) {
 					if (list[i][InvoiceItemField.SLV] == ResourceStrings.StringTable.GetString(0xAA6) && this._fpxx.ZyfpLx == ZYFP_LX.HYSY) {
-						this.comboBox_ZYFP_LX.SelectedIndexChanged -= this.OnZyfpTypeChanged;
-						this.comboBox_ZYFP_LX.SelectedItem = null;
+						this.zyfpTypeCombo.SelectedIndexChanged -= this.OnZyfpTypeChanged;
+						this.zyfpTypeCombo.SelectedItem = null;
 						MessageManager.ShowMsgBox(ResourceStrings.StringTable.GetString(0xAB2));
-						this.comboBox_ZYFP_LX.SelectedIndexChanged += this.OnZyfpTypeChanged;
+						this.zyfpTypeCombo.SelectedIndexChanged += this.OnZyfpTypeChanged;
 						return false;
 					}
 
 					if (list[i][InvoiceItemField.SLV] == ResourceStrings.StringTable.GetString(0xACA)) {
-						this.comboBox_ZYFP_LX.SelectedIndexChanged -= this.OnZyfpTypeChanged;
-						this.comboBox_ZYFP_LX.SelectedItem = null;
+						this.zyfpTypeCombo.SelectedIndexChanged -= this.OnZyfpTypeChanged;
+						this.zyfpTypeCombo.SelectedItem = null;
 						MessageManager.ShowMsgBox(ResourceStrings.StringTable.GetString(0xAD8), new string[] {
 							ResourceStrings.StringTable.GetString(0xAF0)
 
 						});
-						this.comboBox_ZYFP_LX.SelectedIndexChanged += this.OnZyfpTypeChanged;
+						this.zyfpTypeCombo.SelectedIndexChanged += this.OnZyfpTypeChanged;
 						return false;
 					}
 
@@ -87,34 +87,34 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 
 				else {
 					MessageManager.ShowMsgBox(this._fpxx.GetCode(), this._fpxx.Params);
-					this.comboBox_ZYFP_LX.Items.Clear();
-					this.comboBox_ZYFP_LX.Items.AddRange(new object[] {
+					this.zyfpTypeCombo.Items.Clear();
+					this.zyfpTypeCombo.Items.AddRange(new object[] {
 						ResourceStrings.StringTable.GetString(0x712),
 						ResourceStrings.StringTable.GetString(0x720),
 						ResourceStrings.StringTable.GetString(0x736),
 						ResourceStrings.StringTable.GetString(0x744)
 					});
-					this.comboBox_ZYFP_LX.SelectedIndexChanged -= this.OnZyfpTypeChanged;
+					this.zyfpTypeCombo.SelectedIndexChanged -= this.OnZyfpTypeChanged;
 					if (this._fpxx.ZyfpLx == ZYFP_LX.SNY) {
-						this.comboBox_ZYFP_LX.SelectedIndex = 0;
+						this.zyfpTypeCombo.SelectedIndex = 0;
 					}
 
 					else
 						if (this._fpxx.ZyfpLx == ZYFP_LX.SNY_DDZG) {
-						this.comboBox_ZYFP_LX.SelectedIndex = 1;
+						this.zyfpTypeCombo.SelectedIndex = 1;
 					}
 
 					else
 						if (this._fpxx.ZyfpLx == ZYFP_LX.RLY) {
-						this.comboBox_ZYFP_LX.SelectedIndex = 2;
+						this.zyfpTypeCombo.SelectedIndex = 2;
 					}
 
 					else
 						if (this._fpxx.ZyfpLx == ZYFP_LX.RLY_DDZG) {
-						this.comboBox_ZYFP_LX.SelectedIndex = 3;
+						this.zyfpTypeCombo.SelectedIndex = 3;
 					}
 
-					this.comboBox_ZYFP_LX.SelectedIndexChanged += this.OnZyfpTypeChanged;
+					this.zyfpTypeCombo.SelectedIndexChanged += this.OnZyfpTypeChanged;
 					return false;
 				}
 
@@ -278,14 +278,14 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 		{
 			string text = PropertyUtil.GetValue(ResourceStrings.StringTable.GetString(0xD3A), ResourceStrings.StringTable.GetString(0xAA0));
 			this.invoiceType = fplx;
-			byte[] typeByte = Invoice.TypeByte;
+			byte[] typeByte = BusinessObject.Invoice.TypeByte;
 			byte[] array = new byte[0x20];
 			Array.Copy(typeByte, 0, array, 0, 0x20);
 			byte[] array2 = new byte[0x10];
 			Array.Copy(typeByte, 0x20, array2, 0, 0x10);
 			byte[] bytes = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(ResourceStrings.StringTable.GetString(0xD50) + DateTime.Now.ToString(ResourceStrings.StringTable.GetString(0x410))), array, array2);
-			Invoice.IsGfSqdFp_Static = false;
-			this._fpxx = new Invoice(false, false, text.Equals(ResourceStrings.StringTable.GetString(0xD58)), fplx, bytes, null);
+			BusinessObject.Invoice.IsGfSqdFp_Static = false;
+			this._fpxx = new BusinessObject.Invoice(false, false, text.Equals(ResourceStrings.StringTable.GetString(0xD58)), fplx, bytes, null);
 			this._fpxx.Bmbbbh = this.getbmbbbh();
 			if (fplx == InvoiceType2.PTFP && (this.currentZyfpLx == ZYFP_LX.NCP_SG || this.currentZyfpLx == ZYFP_LX.NCP_XS)) {
 				this._fpxx.SetZyfpLx(this.currentZyfpLx);
@@ -346,7 +346,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 						this.comboBox_ZyfpSpLx.Visible = false;
 						base._QingdanButton.Visible = false;
 						this.dateLabel.Visible = true;
-						this.comboBox_ZYFP_LX.Visible = true;
+						this.zyfpTypeCombo.Visible = true;
 					}
 
 					else {
@@ -361,7 +361,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 						}
 
 						this.dateLabel.Visible = false;
-						this.comboBox_ZYFP_LX.Visible = false;
+						this.zyfpTypeCombo.Visible = false;
 					}
 
 					if (TaxCardInstance.QYLX.ISTDQY) {
@@ -372,7 +372,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 						this.button5.Visible = true;
 					}
 
-					if (buyerInfoProvider.IsDefaultMode()) {
+					if (buyerInfoProvider.IsOnline()) {
 						this.optionsDropDown.Visible = false;
 					}
 
@@ -398,10 +398,10 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 					this.LoadPayeeAndReviewerOptions();
 					this.SubscribeTextChanged();
 					string gfnsrsbh = buyerInfoProvider.GetTaxNumber();
-					string gfmc = buyerInfoProvider.GetName();
+					string gfmc = buyerInfoProvider.GetTaxNumber();
 					string gfdz = buyerInfoProvider.GetBankAccount();
-					string gfdzdh = buyerInfoProvider.GetAddressPhone();
-					string kprq = buyerInfoProvider.GetInvoiceDate();
+					string gfdzdh = buyerInfoProvider.GetPhone();
+					string kprq = buyerInfoProvider.GetDeviceNumber();
 					this._fpxx.Fpdm = fpdm;
 					this._fpxx.Fphm = fphm;
 					this._fpxx.Kprq = kprq;
@@ -423,7 +423,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 					this.logger.Info(ResourceStrings.StringTable.GetString(0xE58));
 					this.BindInvoiceToControls();
 					this.logger.Info(ResourceStrings.StringTable.GetString(0xE58));
-					if (buyerInfoProvider.IsDefaultMode()) {
+					if (buyerInfoProvider.IsOnline()) {
 						this.ProductUnitAltCombo.Text = "";
 						this.ProductQuantityAltCombo.Text = "";
 					}
@@ -474,7 +474,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 		/// <param name="fpdm">发票代码</param>
 		/// <param name="fplx">发票类型</param>
 		private void UpdateFormHeader(string fpdm, InvoiceType2 fplx) {
-			string text = buyerInfoProvider.ParseInvoiceCode(fpdm);
+			string text = buyerInfoProvider.FormatNumber(fpdm);
 			string text2 = this.GetInvoiceTypeText(fplx);
 			if (fplx == InvoiceType2.ZYFP && this.clearUnitOnNameChange) {
 				this.Text = string.Format(ResourceStrings.StringTable.GetString(0xED2), text2);

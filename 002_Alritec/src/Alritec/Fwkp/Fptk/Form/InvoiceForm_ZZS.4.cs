@@ -77,17 +77,17 @@ namespace Alritec.Fwkp.Fptk.Form
                 case Keys.Return:
                     // On Return in either buyer combo, the buyer lookup runs only when that
                     // combo's text is empty, passing the empty text with type 1.
-                    if (ProductCategoryCombo.Focused || alritecComboBoxGFSBH.Focused)
+                    if (ProductCategoryCombo.Focused || ProductNameCombo.Focused)
                     {
                         if (ProductCategoryCombo.Focused)
                         {
                             if (ProductCategoryCombo.Text == "")
                                 _GfxxSelect(ProductCategoryCombo.Text, 1);
                         }
-                        else if (alritecComboBoxGFSBH.Focused)
+                        else if (ProductNameCombo.Focused)
                         {
-                            if (alritecComboBoxGFSBH.Text == "")
-                                _GfxxSelect(alritecComboBoxGFSBH.Text, 1);
+                            if (ProductNameCombo.Text == "")
+                                _GfxxSelect(ProductNameCombo.Text, 1);
                         }
                     }
                     // The seller lookup on Return also requires buyerInfoProvider.IsOnline() to be

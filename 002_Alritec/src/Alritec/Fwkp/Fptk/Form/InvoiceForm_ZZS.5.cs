@@ -302,7 +302,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 if (isAllZeroRate)
                 {
-                    if (this.FLBM_lock.isFlbm())
+                    if (FLBM_lock.isFlbm())
                     {
                         if (!FLBM.StartsWith("30401010303"))
                         {

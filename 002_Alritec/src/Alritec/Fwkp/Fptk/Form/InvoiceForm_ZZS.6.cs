@@ -95,8 +95,8 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                 }
 
-                List<SLV> dy = dics[InvoiceType2.COMMON];
-                List<SLV> zy = dics[InvoiceType2.SPECIAL];
+                List<SLV> dy = dics[InvoiceType2.PTFP];
+                List<SLV> zy = dics[InvoiceType2.ZYFP];
                 dy.Clear();
                 zy.Clear();
                 // Drops duplicate rates by exact double equality and keeps the first of each
@@ -108,7 +108,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 doubleSlvs.Reverse();
                 if (!string.IsNullOrEmpty(sqslv))
                 {
-                    if (_fpxx.Fplx == InvoiceType2.COMMON)
+                    if (_fpxx.Fplx == InvoiceType2.PTFP)
                     {
                         foreach (double d_slv in doubleSlvs)
                         {
@@ -123,16 +123,16 @@ namespace Alritec.Fwkp.Fptk.Form
                                 // suppressed whenever clearUnitOnNameChange mode is on.
                                 if (!clearUnitOnNameChange && bHas17dyl)
                                 {
-                                    dy.Add(new SLV(InvoiceType2.COMMON, ZYFP_LX.SPECIAL_FP, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4586), ""));
+                                    dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.SPECIAL_FP, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4586), ""));
                                 }
                                 if (bHas0)
                                 {
-                                    dy.Add(new SLV(InvoiceType2.COMMON, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4994), ResourceStrings.StringTable.KKhhxK0eFw(4994)));
+                                    dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4994), ResourceStrings.StringTable.KKhhxK0eFw(4994)));
                                 }
                             }
                             else if (slvCha == 0.00)
                             {
-                                dy.Add(new SLV(InvoiceType2.COMMON, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(5008), ResourceStrings.StringTable.KKhhxK0eFw(4926), ResourceStrings.StringTable.KKhhxK0eFw(4926)));
+                                dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(5008), ResourceStrings.StringTable.KKhhxK0eFw(4926), ResourceStrings.StringTable.KKhhxK0eFw(4926)));
                             }
                             else
                             {
@@ -141,17 +141,17 @@ namespace Alritec.Fwkp.Fptk.Form
                                 // 0.13*100 shows as "13" rather than 13.000000000000002, while the
                                 // stored value stays "0.13".
                                 string text = (slvCha*100).ToString() + ResourceStrings.StringTable.KKhhxK0eFw(5002);
-                                dy.Add(new SLV(InvoiceType2.COMMON, ZYFP_LX.NORMAL, slvCha.ToString(), text, text));
+                                dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.NORMAL, slvCha.ToString(), text, text));
                             }
                         }
                     }
-                    else if (_fpxx.Fplx == InvoiceType2.SPECIAL)
+                    else if (_fpxx.Fplx == InvoiceType2.ZYFP)
                     {
                         // When every rate is zero, the special list holds only this single
                         // SPECIAL_GTJS zero-rate entry, and the authorised rates are ignored.
                         if (isAllZeroRate)
                         {
-                            zy.Add(new SLV(InvoiceType2.SPECIAL, ZYFP_LX.SPECIAL_GTJS, ResourceStrings.StringTable.KKhhxK0eFw(5008), ResourceStrings.StringTable.KKhhxK0eFw(4926), ResourceStrings.StringTable.KKhhxK0eFw(4926)));
+                            zy.Add(new SLV(InvoiceType2.ZYFP, ZYFP_LX.SPECIAL_GTJS, ResourceStrings.StringTable.KKhhxK0eFw(5008), ResourceStrings.StringTable.KKhhxK0eFw(4926), ResourceStrings.StringTable.KKhhxK0eFw(4926)));
                         }               
                         else
                         {
@@ -163,16 +163,16 @@ namespace Alritec.Fwkp.Fptk.Form
                                 // gets an ordinary percentage entry in zy.
                                 if (slvCha == 0.05 && bHas0)
                                 {
-                                    dy.Add(new SLV(InvoiceType2.COMMON, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4994), ResourceStrings.StringTable.KKhhxK0eFw(4994)));
+                                    dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4994), ResourceStrings.StringTable.KKhhxK0eFw(4994)));
                                 }
                                 else if (slvCha == 0.00)
                                 {
-                                    zy.Add(new SLV(InvoiceType2.SPECIAL, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(5008), ResourceStrings.StringTable.KKhhxK0eFw(4926), ResourceStrings.StringTable.KKhhxK0eFw(4926)));
+                                    zy.Add(new SLV(InvoiceType2.ZYFP, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(5008), ResourceStrings.StringTable.KKhhxK0eFw(4926), ResourceStrings.StringTable.KKhhxK0eFw(4926)));
                                 }
                                 else
                                 {
                                     string text = (slvCha * 100).ToString() + ResourceStrings.StringTable.KKhhxK0eFw(5002);
-                                    zy.Add(new SLV(InvoiceType2.SPECIAL, ZYFP_LX.NORMAL, slvCha.ToString(), text, text));
+                                    zy.Add(new SLV(InvoiceType2.ZYFP, ZYFP_LX.NORMAL, slvCha.ToString(), text, text));
                                 }
                             }
                         }
@@ -341,7 +341,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         // Imported lines must stay as they came from the file, so the combos are
                         // limited to ComboBox editing, the grid becomes read-only and adding rows
                         // is disabled.
-                        F5KNIbismm.Edit = EditStyle.ComboBox;
+                        ProductNameCombo.Edit = EditStyle.ComboBox;
                         ProductCategoryCombo.Edit = EditStyle.ComboBox;
                         ProductUnitCombo.Edit = EditStyle.ComboBox;
                         ProductQuantityCombo.Edit = EditStyle.ComboBox;
@@ -351,7 +351,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(buyerInfoProvider.Anaf8NlWiP());
+                        MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode());
                     }
                 }
 
@@ -375,7 +375,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 {
                     return null;
                 }
-                InvoiceInfo fp = new InvoiceInfo(InvoiceType2.COMMON, "", "");
+                InvoiceInfo fp = new InvoiceInfo(InvoiceType2.PTFP, "", "");
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(string_result);
@@ -452,7 +452,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // and date are then put back, and the grid and rate choices are set up for the invoice
             // kind.
             RedInvoiceButton.Checked = true;
-            RedInvoiceDialog fillRev_Invoice_form = new RedInvoiceDialog(InvoiceType2.COMMON);
+            RedInvoiceDialog fillRev_Invoice_form = new RedInvoiceDialog(InvoiceType2.PTFP);
 
             fillRev_Invoice_form.isSpecialMode = clearUnitOnNameChange;
             // flbmOverride starts false on each run and is set again below only when the original
@@ -471,7 +471,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     // TypeByte must hold at least 48 bytes or Array.Copy throws ArgumentException.
                     // The encrypted token combines a fixed text with the current time and is
                     // handed to the Invoice constructor.
-                    byte[] typeBytes = Invoice.TypeByte;
+                    byte[] typeBytes = BusinessObject.Invoice.TypeByte;
                     byte[] key = new byte[32];
                     Array.Copy(typeBytes, 0, key, 0, 32);
                     byte[] iv = new byte[16];
@@ -479,14 +479,14 @@ namespace Alritec.Fwkp.Fptk.Form
                     byte[] token = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(ResourceStrings.StringTable.KKhhxK0eFw(3408) + DateTime.Now.ToString(ResourceStrings.StringTable.KKhhxK0eFw(1040))), key, iv);
                     // IsGfSqdFp_Static is static, so clearing it affects every Invoice, not just
                     // the one built next.
-                    Invoice.IsGfSqdFp_Static = false;
-                    Invoice bluefpFPLX07 = new Invoice(_fpxx.Hsjbz, fpxxFromRedForm, token, (string)null);
+                    BusinessObject.Invoice.IsGfSqdFp_Static = false;
+                    BusinessObject.Invoice bluefpFPLX07 = new BusinessObject.Invoice(_fpxx.Hsjbz, fpxxFromRedForm, token, (string)null);
                     // The current code, number and date are saved before _fpxx is replaced and are
                     // restored after it, so the red invoice keeps this form's numbering.
                     string fpdm = _fpxx.Fpdm;
                     string fphm = _fpxx.Fphm;
                     string kprq = _fpxx.Kprq;
-                    Invoice invObj = bluefpFPLX07.GetRedInvoice(_fpxx.Hsjbz);
+                    BusinessObject.Invoice invObj = bluefpFPLX07.GetRedInvoice(_fpxx.Hsjbz);
                     // A null result or any code other than the expected one shows the error, but
                     // execution still continues into the assignment below.
                     if (invObj == null || bluefpFPLX07.GetCode() != ResourceStrings.StringTable.KKhhxK0eFw(4794))
@@ -531,7 +531,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     _spmcBt.Visible = false;
                     // Selects the last column of the first row, if a row exists.
                     if (_DataGridView.Rows.Count > 0) _DataGridView.Rows[0].Cells[_DataGridView.ColumnCount - 1].Selected = true;
-                    F5KNIbismm.Edit = EditStyle.ComboBox;
+                    ProductNameCombo.Edit = EditStyle.ComboBox;
                     ProductCategoryCombo.Edit = EditStyle.ComboBox;
                     ProductUnitCombo.Edit = EditStyle.ComboBox;
                     ProductQuantityCombo.Edit = EditStyle.ComboBox;
@@ -543,7 +543,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     {
                         UpdateGridHeaders(_DataGridView, true);
                         orgslvstr = ResourceStrings.StringTable.KKhhxK0eFw(4586);
-                        cachedResult = _GetSLv(InvoiceType2.COMMON, orgslvstr, 0);
+                        cachedResult = _GetSLv(InvoiceType2.PTFP, orgslvstr, 0);
                         _DataGridView.Columns[ResourceStrings.StringTable.KKhhxK0eFw(3860)].Tag = ResourceStrings.StringTable.KKhhxK0eFw(3416);
                     }
                     else
@@ -553,7 +553,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     if (_fpxx.ZyfpLx == ZYFP_LX.QUICK_FP)
                     {
                         orgslvstr = ResourceStrings.StringTable.KKhhxK0eFw(2762);
-                        cachedResult = _GetSLv(InvoiceType2.COMMON, orgslvstr, 0);
+                        cachedResult = _GetSLv(InvoiceType2.PTFP, orgslvstr, 0);
                     }
                     // A SHIYOUQI original turns the difference option on. Then the button is
                     // disabled for every red invoice, so the state cannot be toggled.
@@ -565,7 +565,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     _ChaeButton.Enabled = false;
 
                     string spmc;
-                    // For these four kinds, the ending of zyspmc picks KWasvAdvaU's index, from 0
+                    // For these four kinds, the ending of zyspmc picks zyfpTypeCombo's index, from 0
                     // to 3. If none of the four endings matches, the current selection stays as it
                     // is.
                     if (fpxxFromRedForm.zyfpLx == ZYFP_LX.USEDCAR ||
@@ -576,19 +576,19 @@ namespace Alritec.Fwkp.Fptk.Form
                         spmc = fpxxFromRedForm.zyspmc;
                         if (spmc.EndsWith(ResourceStrings.StringTable.KKhhxK0eFw(1810)))
                         {
-                            KWasvAdvaU.SelectedIndex = 0;
+                            zyfpTypeCombo.SelectedIndex = 0;
                         }
                         else if (spmc.EndsWith(ResourceStrings.StringTable.KKhhxK0eFw(1824)))
                         {
-                            KWasvAdvaU.SelectedIndex = 1;
+                            zyfpTypeCombo.SelectedIndex = 1;
                         }
                         else if (spmc.EndsWith(ResourceStrings.StringTable.KKhhxK0eFw(1846)))
                         {
-                            KWasvAdvaU.SelectedIndex = 2;
+                            zyfpTypeCombo.SelectedIndex = 2;
                         }
                         else if (spmc.EndsWith(ResourceStrings.StringTable.KKhhxK0eFw(1860)))
                         {
-                            KWasvAdvaU.SelectedIndex = 3;
+                            zyfpTypeCombo.SelectedIndex = 3;
                         }
                     }
                 }

@@ -101,7 +101,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // A null invoice means the provider could not read one, so the message comes from
                 // its last error code and invoice numbers.
-                MessageManager.ShowMsgBox(buyerInfoProvider.GetLastErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
+                MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
                 flag = false;
             }
             else
@@ -150,7 +150,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 // TryFillInvoice writes fpxx into _fpxx; on false the provider's error is shown
                 // and the form is reset below.
-                bool flag8 = buyerInfoProvider.TryFillInvoice(fpxx, this._fpxx);
+                bool flag8 = buyerInfoProvider.YN_TCFP_RedInvoice(fpxx, this._fpxx);
                 if (flag8)
                 {
                     this.SyncPartyInfoFromTaxCard();
@@ -188,7 +188,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     // After the rows are shown, the name and category combos, the grid and the row
                     // buttons are locked; the return skips the error branch below.
                     this._ShowDataGridMxxx(this._DataGridView);
-                    this.F5KNIbismm.Edit = EditStyle.CANTEDIT;
+                    this.ProductNameCombo.Edit = EditStyle.CANTEDIT;
                     this.ProductCategoryCombo.Edit = EditStyle.CANTEDIT;
                     this._DataGridView.ReadOnly = true;
                     this._AddRowButton.Enabled = false;
@@ -196,7 +196,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     this._spmcBt.Visible = false;
                     return;
                 }
-                MessageManager.ShowMsgBox(buyerInfoProvider.GetLastErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
+                MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
                 this.ResetInvoiceForm(false);
             }
         }
@@ -369,7 +369,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     bool flag2 = !this.buyerInfoProvider.IsInvoiceIssued(redNumber, invoiceType);
                     if (flag2)
                     {
-                        MessageManager.ShowMsgBox(buyerInfoProvider.GetLastErrorCode(), new string[]
+                        MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), new string[]
                         {
                             redNumber
                         });
@@ -402,7 +402,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // For JSP the button only opens a menu below itself with the three sources, and
                 // the menu items' handlers do the work.
-                bool flag = base._fpxx.Fplx == InvoiceType2.JSP;
+                bool flag = base._fpxx.Fplx == InvoiceType2.JSFP;
                 if (flag)
                 {
                     ContextMenuStrip contextMenuStrip = new ContextMenuStrip();
@@ -410,7 +410,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     {
                         this.ImportFileMenuItem,
                         this.SelectHistoryMenuItem,
-                        this.N9BNbt0SEQ
+                        this.historyDataMenuItem
                     });
                     contextMenuStrip.Show(this, new Point(this.RedInvoiceButton.Bounds.X, this.RedInvoiceButton.Bounds.Bottom));
                 }
@@ -455,7 +455,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                 // the next 16 bytes the IV, so TypeByte needs at least 48 bytes or
                                 // Array.Copy throws. A timestamped text encrypted with them is
                                 // passed to the Invoice constructor.
-                                byte[] typeByte = Invoice.TypeByte;
+                                byte[] typeByte = BusinessObject.Invoice.TypeByte;
                                 byte[] array = new byte[32];
                                 Array.Copy(typeByte, 0, array, 0, 32);
                                 byte[] array2 = new byte[16];
@@ -463,15 +463,15 @@ namespace Alritec.Fwkp.Fptk.Form
                                 byte[] array3 = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(" C#ceTestj: " + DateTime.Now.ToString("静态工具kj")), array, array2);
                                 // This static flag is set on the Invoice type, not on one
                                 // instance, before the blue invoice is built.
-                                Invoice.IsGfSqdFp_Static = false;
-                                Invoice invoice = new Invoice(this._fpxx.Hsjbz, selectedInvoice, array3, null);
+                                BusinessObject.Invoice.IsGfSqdFp_Static = false;
+                                BusinessObject.Invoice invoice = new BusinessObject.Invoice(this._fpxx.Hsjbz, selectedInvoice, array3, null);
                                 // The form's code, number and date are saved before _fpxx is
                                 // replaced and copied back, so the red invoice keeps the form's
                                 // own values.
                                 string fpdm = this._fpxx.Fpdm;
                                 string fphm = this._fpxx.Fphm;
                                 string kprq = this._fpxx.Kprq;
-                                Invoice redInvoice = invoice.GetRedInvoice(this._fpxx.Hsjbz);
+                                BusinessObject.Invoice redInvoice = invoice.GetRedInvoice(this._fpxx.Hsjbz);
                                 bool flag6 = redInvoice == null || invoice.GetCode() != "";
                                 if (flag6)
                                 {
@@ -531,7 +531,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                 }
                                 else
                                 {
-                                    this.F5KNIbismm.Edit = EditStyle.CANTEDIT;
+                                    this.ProductNameCombo.Edit = EditStyle.CANTEDIT;
                                     this.ProductCategoryCombo.Edit = EditStyle.CANTEDIT;
                                     this.ProductUnitCombo.Edit = EditStyle.CANTEDIT;
                                     this.ProductQuantityCombo.Edit = EditStyle.CANTEDIT;
@@ -661,13 +661,13 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             else
             {
-                array[0] = this.F5KNIbismm.Text;
+                array[0] = this.ProductNameCombo.Text;
                 array[1] = this.ProductCategoryCombo.Text;
                 array[2] = this.ProductUnitCombo.Text;
                 array[3] = this.ProductQuantityCombo.Text;
             }
             // For JSP a blank or whitespace-only category shows a message and nothing is sent.
-            bool flag2 = this._fpxx.Fplx == InvoiceType2.JSP && this.ProductCategoryCombo.Text.Trim() == "";
+            bool flag2 = this._fpxx.Fplx == InvoiceType2.JSFP && this.ProductCategoryCombo.Text.Trim() == "";
             if (flag2)
             {
                 MessageManager.ShowMsgBox("静态工具kj");

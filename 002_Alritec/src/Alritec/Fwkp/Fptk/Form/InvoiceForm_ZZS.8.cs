@@ -15,14 +15,10 @@ using System.Windows.Forms;
 using Alritec.Fwkp.Fptk.Common.Forms;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Fwkp.Fptk.Common;
-using Alritec.Framework.Plugin.Core.Message;
-using Alritec.Fwkp.Fptk.bllEle;
 using Alritec.Fwkp.BusinessObject;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Service;
 using Alritec.Fwkp.CommonLibrary;
-using Alritec.Fwkp.Fptk.Common.Util;
-using Alritec.Fwkp.Fptk.Print;
 using log4net;
 
 namespace Alritec.Fwkp.Fptk.Form
@@ -54,7 +50,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 ClearSavedInvoiceFields();
 
                 Object[] querypara = ServiceFactory.InvokePubService(QueryFp.ServiceName
-                    , new object[] { Invoice.FPLX2Str(_fpxx.Fplx), _fpxx.ZyfpLx });
+                    , new object[] { BusinessObject.Invoice.FPLX2Str(_fpxx.Fplx), _fpxx.ZyfpLx });
                 isAutoIssue = true;
 
                 if (querypara != null && querypara.Length == 3)
@@ -378,7 +374,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             }
                             else
                             {
-                                    MessageManager.ShowMsgBox(buyerInfoProvider.GetErrInfoNum(), buyerInfoProvider.GetInvoiceNumbers());
+                                    MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
                             }
                         }
                         }
@@ -509,7 +505,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     }
                                     else
                                     {
-                                        MessageManager.ShowMsgBox(buyerInfoProvider.GetErrInfoNum(), buyerInfoProvider.GetInvoiceNumbers());
+                                        MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
                                     }
                                 }
                             }

@@ -108,14 +108,14 @@ namespace Alritec.Fwkp.Fptk.Form
                 fpxx.bz = bz;
             }
             fpxx.bz = Convert.ToBase64String(ToolUtil.GetBytes(fpxx.bz));
-            byte[] TypeByte = Invoice.TypeByte;
+            byte[] TypeByte = BusinessObject.Invoice.TypeByte;
             byte[] Key = new byte[32];
             Array.Copy(TypeByte, 0, Key, 0, 32);
             byte[] vi = new byte[16];
             Array.Copy(TypeByte, 32, vi, 0, 16);
             byte[] enTime = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(ResourceStrings.StringTable.GetString(3408)
                 + DateTime.Now.ToString(ResourceStrings.StringTable.GetString(1040))), Key, vi);
-            Invoice.IsGfSqdFp_Static = false;
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
             if (_fpxx.ZyfpLx == ZYFP_LX.SLDK || _fpxx.ZyfpLx == ZYFP_LX.ESCFP
                 || _fpxx.ZyfpLx == ZYFP_LX.ESCFPWGMQYFPTK || _fpxx.ZyfpLx == ZYFP_LX.ESCFPDSF)
             {
@@ -162,7 +162,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
 
 
-            _fpxx = new Invoice(false, fpxx, enTime, null);
+            _fpxx = new BusinessObject.Invoice(false, fpxx, enTime, null);
             if (fpxx.Mxxx.Count > count)
             {
                 _fpxx.SetQdbz(true);
@@ -221,7 +221,7 @@ namespace Alritec.Fwkp.Fptk.Form
             _spmcBt.Leave -= new EventHandler(this._spmcBt_leave);
             try
             {
-                if (clearUnitOnNameChange && ffpzlxCmb.SelectedIndex == -1)
+                if (clearUnitOnNameChange && zyfpTypeCombo.SelectedIndex == -1)
                 {
                     MessageManager.ShowMsgBox("未选择发票种类！请选择发票种类");
                     return;
@@ -292,15 +292,15 @@ namespace Alritec.Fwkp.Fptk.Form
                     string xfdzdh = buyerInfoProvider.GetPhone();
                     string xfyhzh = buyerInfoProvider.GetServerAddress();
                     string txlj = PropertyUtil.GetValue("FPXMXX", "DaemonPath");
-                    byte[] TypeByte = Invoice.TypeByte;
+                    byte[] TypeByte = BusinessObject.Invoice.TypeByte;
                     byte[] Key = new byte[32];
                     Array.Copy(TypeByte, 0, Key, 0, 32);
                     byte[] vi = new byte[16];
                     Array.Copy(TypeByte, 32, vi, 0, 16);
                     byte[] enTime = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(ResourceStrings.StringTable.GetString(3408)
                         + DateTime.Now.ToString(ResourceStrings.StringTable.GetString(1040))), Key, vi);
-                    Invoice.IsGfSqdFp_Static = false;
-                    Invoice invoice = new Invoice(false, false, txlj.Equals("2"), _fpxx.Fplx, enTime, null);//生成Invoice对象
+                    BusinessObject.Invoice.IsGfSqdFp_Static = false;
+                    BusinessObject.Invoice invoice = new BusinessObject.Invoice(false, false, txlj.Equals("2"), _fpxx.Fplx, enTime, null);//生成Invoice对象
                     invoice.Fpdm = getFpInfo[0];
                     invoice.Fphm = getFpInfo[1];
 

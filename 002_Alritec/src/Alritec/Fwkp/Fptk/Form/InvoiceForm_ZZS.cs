@@ -10,9 +10,6 @@ namespace Alritec.Fwkp.Fptk.Form
     using Alritec.Framework.Plugin.Core.Util;
     using Alritec.Fwkp.BusinessObject;
     using Alritec.Fwkp.Fptk.Common.Forms;
-    using Alritec.Fwkp.Fptk.Print;
-    using Alritec.Fwkp.Fptk.Prints;
-    using Alritec.Fwkp.Fptk.UIUtil;
     using App.InvoiceServices;
     using log4net;
     using System;
@@ -77,9 +74,6 @@ namespace Alritec.Fwkp.Fptk.Form
         private object cachedResult;
         private string sellerTaxNo;
         private bool initSucceeded;
-        private string expectedTaxCode;
-        private string certificatePath;
-        private string certificatePassword;
         private bool hasSaved;
         /// <summary>
         /// The array begins null rather than empty, so reading its Length before assignment would

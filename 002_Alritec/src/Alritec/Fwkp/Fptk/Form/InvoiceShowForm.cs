@@ -109,7 +109,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// Replaced for each record shown; the display methods read it, so none of them may run
         /// before the first ShowFpxx.
         /// </summary>
-        protected Invoice invoice;
+        protected BusinessObject.Invoice invoice;
         /// <summary>
         /// Set at the start of ShowFpxx and read by SetTitleStyle, ShowTitle and InitInvoiceShow to
         /// choose colours, background and title placement.
@@ -372,7 +372,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // The service is created only after the controls and fonts are ready, because ShowFpxx
             // writes straight into them.
             invoiceService = new InvoiceDataMapper();
-            m_fpxx = invoiceService.QueryInvoice(Invoice.ParseFPLX(strings[0]), strings[1], int.Parse(strings[2]));
+            m_fpxx = invoiceService.QueryInvoice(BusinessObject.Invoice.ParseFPLX(strings[0]), strings[1], int.Parse(strings[2]));
             ShowFpxx(m_fpxx, strings[3]);
         }
 
@@ -459,7 +459,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 // DialogResult.Ignore, and currentIndex is left pointing at that row for the
                 // caller.
                 string[] indexlist = invoiceRows[currentIndex];
-                InvoiceType2 _fplx_new = Invoice.ParseFPLX(indexlist[0]);
+                InvoiceType2 _fplx_new = BusinessObject.Invoice.ParseFPLX(indexlist[0]);
                 if (_fplx_new == InvoiceType2.PTFP || _fplx_new == InvoiceType2.ZYFP)
                 {
                     this.m_fpxx = invoiceService.QueryInvoice(_fplx_new, indexlist[1], int.Parse(indexlist[2]));
@@ -759,7 +759,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // The first 32 bytes of Invoice.TypeByte become the key and the next 16 the IV, so
             // Invoice.TypeByte must hold at least 48 bytes or Array.Copy throws. The value
             // encrypted is today's date in yyyyMMdd form prefixed with "Invoice".
-            Byte[] TypeTmp = Invoice.TypeByte;
+            Byte[] TypeTmp = BusinessObject.Invoice.TypeByte;
             Byte[] Key = new Byte[32];
             //32字节密钥
             Array.Copy(TypeTmp, 0, Key, 0, 32);
@@ -769,10 +769,10 @@ namespace Alritec.Fwkp.Fptk.Form
             Byte[] TypeByte = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("Invoice" + DateTime.Now.ToString("yyyyMMdd")), Key, iv);
             // The static flag is shared by every Invoice, so it is cleared before constructing
             // this one.
-            Invoice.IsGfSqdFp_Static = false;
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
             // The first argument is true only when the KPJH property is exactly "1"; the default
             // "01" gives false.
-            invoice = new Invoice(KPJH.Equals("1"), fpxx, TypeByte, (string)null);
+            invoice = new BusinessObject.Invoice(KPJH.Equals("1"), fpxx, TypeByte, (string)null);
             slvList = GetPdfSlvsList();
             lblFpdm.Text = invoice.Fpdm;
             lblKprq.Text = invoice.Kprq;
@@ -969,7 +969,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     //纸票打印，查询发票表，取出发票信息并打印
                     //单张发票打印
 
-                    FPPrint fpPrint = new FPPrint(Invoice.FPLX2Str(invoice.Fplx), m_fpxx.fpdm, int.Parse(m_fpxx.fphm));
+                    FPPrint fpPrint = new FPPrint(BusinessObject.Invoice.FPLX2Str(invoice.Fplx), m_fpxx.fpdm, int.Parse(m_fpxx.fphm));
                     ((IPrint)fpPrint).Print(true);
                     String ss = ((IPrint)fpPrint).IsPrint;
                     if (ss != "-1" && ss != "-2")
@@ -994,7 +994,7 @@ namespace Alritec.Fwkp.Fptk.Form
         private void Copy_Click(object sender, EventArgs e)
         {
             object[] res;
-            res = ServiceFactory.InvokePubService("SaveAsImage", new object[] { Invoice.FPLX2Str(m_fpxx.fplx), m_fpxx.fpdm, m_fpxx.fphm, 0 });
+            res = ServiceFactory.InvokePubService("SaveAsImage", new object[] { BusinessObject.Invoice.FPLX2Str(m_fpxx.fplx), m_fpxx.fpdm, m_fpxx.fphm, 0 });
             if (res != null && res.Length > 0 && res[0] != null)
             {
                 Boolean ss = Convert.ToBoolean(res[0]);

@@ -48,7 +48,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// total, header and toggle method reads it. Its Hsjbz flag holds the current tax-inclusive
         /// state, and its Qdbz flag decides whether goods come with a separate list.
         /// </summary>
-        protected Invoice _fpxx;
+        protected BusinessObject.Invoice _fpxx;
         /// <summary>
         /// Copied from the queried record at the start of ShowInvoice. SetBackground, ShowTitle and
         /// SetGridStyle choose colours and images from it.
@@ -220,7 +220,7 @@ namespace Alritec.Fwkp.Fptk.Form
             this.invoiceService = new InvoiceDataMapper();
             // int.Parse throws a FormatException if row[2] is not an integer. The record becomes
             // invoiceInfo, and ShowInvoice receives the printed flag from row[3].
-            this.invoiceInfo = this.invoiceService.QueryInvoice(Invoice.ParseFPLX(strArray[0]), strArray[1], int.Parse(strArray[2]));
+            this.invoiceInfo = this.invoiceService.QueryInvoice(BusinessObject.Invoice.ParseFPLX(strArray[0]), strArray[1], int.Parse(strArray[2]));
             this.ShowInvoice(this.invoiceInfo, strArray[3]);
         }
 
@@ -325,7 +325,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (changed)
             {
                 string[] row = this.invoiceRows[this.currentIndex];
-                InvoiceType2 type = Invoice.ParseFPLX(row[0]);
+                InvoiceType2 type = BusinessObject.Invoice.ParseFPLX(row[0]);
                 if (type == InvoiceType2.ZYFP || type == InvoiceType2.DZFP)
                 {
                     this.invoiceInfo = this.invoiceService.QueryInvoice(type, row[1], int.Parse(row[2]));
@@ -646,7 +646,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // the array must hold at least 48 bytes. The encrypted Unicode bytes of a table prefix
             // plus the current time, formatted by a table pattern, are passed to the Invoice
             // constructor.
-            byte[] typeBytes = Invoice.TypeByte;
+            byte[] typeBytes = BusinessObject.Invoice.TypeByte;
             byte[] key = new byte[32];
             Array.Copy(typeBytes, 0, key, 0, 32);
             byte[] iv = new byte[16];
@@ -654,8 +654,8 @@ namespace Alritec.Fwkp.Fptk.Form
             byte[] signature = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(StringTable.GetString(3408) + DateTime.Now.ToString(StringTable.GetString(1040))), key, iv);
             // A static flag, so clearing it here applies to every Invoice in the process, not just
             // the one built next.
-            Invoice.IsGfSqdFp_Static = false;
-            this._fpxx = new Invoice(setting.Equals(StringTable.GetString(3416)), info, signature, (string)null);
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
+            this._fpxx = new BusinessObject.Invoice(setting.Equals(StringTable.GetString(3416)), info, signature, (string)null);
             // Must follow the _fpxx assignment, because GetTaxRates returns an empty list while
             // _fpxx is null.
             this.taxRateList = this.GetTaxRates();
@@ -875,7 +875,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 try
                 {
-                    FPPrint fprint = new FPPrint(Invoice.FPLX2Str(this._fpxx.Fplx), this.invoiceInfo.fpdm, int.Parse(this.invoiceInfo.fphm));
+                    FPPrint fprint = new FPPrint(BusinessObject.Invoice.FPLX2Str(this._fpxx.Fplx), this.invoiceInfo.fpdm, int.Parse(this.invoiceInfo.fphm));
                     ((IPrint)fprint).Print(true);
                     string printState = ((IPrint)fprint).IsPrint;
                     if (printState != StringTable.GetString(4794) && printState != StringTable.GetString(9938))
@@ -901,7 +901,7 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             string serviceName = StringTable.GetString(16414);
             object[] args = new object[4];
-            args[0] = Invoice.FPLX2Str(this.invoiceInfo.fplx);
+            args[0] = BusinessObject.Invoice.FPLX2Str(this.invoiceInfo.fplx);
             args[1] = this.invoiceInfo.fpdm;
             args[2] = this.invoiceInfo.fphm;
             args[3] = 0;

@@ -116,7 +116,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// Display model built from InputInvoice in InitialData. Totals, item rows, the tax toggle
         /// and the print check all read from it.
         /// </summary>
-        protected Invoice CurrentInvoice;
+        protected BusinessObject.Invoice CurrentInvoice;
         private InvoiceType2 fplx;
         /// <summary>
         /// Created in the constructor before the first InitialData call, which needs it for
@@ -409,7 +409,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // Record [0] is parsed into a type, [1] is passed through, [2] is parsed as int and
             // throws FormatException if it is not numeric, and [3] goes to InitialData as the
             // returned flag.
-            this.InputInvoice = this.invoiceManager.QueryInvoice(Invoice.ParseFPLX(item[0]), item[1], int.Parse(item[2]));
+            this.InputInvoice = this.invoiceManager.QueryInvoice(BusinessObject.Invoice.ParseFPLX(item[0]), item[1], int.Parse(item[2]));
             this.InitialData(this.InputInvoice, item[3]);
         }
 
@@ -495,7 +495,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (flag)
             {
                 string[] array = this.InvoiceRecords[this.CurrentIndex];
-                InvoiceType2 fPLX = Invoice.ParseFPLX(array[0]);
+                InvoiceType2 fPLX = BusinessObject.Invoice.ParseFPLX(array[0]);
                 // Only ZYFP and JSFP records are reloaded in place. The rows are cleared first
                 // because FillSPGrid only adds rows, so a longer previous invoice would otherwise
                 // leave its extra rows behind.
@@ -732,7 +732,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // Key and IV are the first 32 bytes and the next 16 bytes of Invoice.TypeByte, so it
             // must hold at least 48 bytes. The encrypted payload is "0" followed by today's date
             // in UTF-16, and it is handed to the Invoice constructor.
-            byte[] bytes = Invoice.TypeByte;
+            byte[] bytes = BusinessObject.Invoice.TypeByte;
             byte[] key = new byte[32];
             Array.Copy(bytes, 0, key, 0, 32);
             byte[] iv = new byte[16];
@@ -740,10 +740,10 @@ namespace Alritec.Fwkp.Fptk.Form
             byte[] status = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("0" + DateTime.Now.ToString("yyyy-MM-dd")), key, iv);
             // Static flag shared by all Invoice instances; it is reset before construction so a
             // value left by an earlier invoice does not carry over.
-            Invoice.IsGfSqdFp_Static = false;
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
             // The first argument is always true here; the current print template is passed
             // through.
-            this.CurrentInvoice = new Invoice(type.Equals("1"), fpxx, status, InvoiceForm_JS.PrintTemplate);
+            this.CurrentInvoice = new BusinessObject.Invoice(type.Equals("1"), fpxx, status, InvoiceForm_JS.PrintTemplate);
             // Must run after CurrentInvoice is assigned, because GetSLV returns an empty list
             // while it is null.
             this.sqslv = this.GetSLV();
@@ -942,7 +942,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 try
                 {
-                    IPrint print = new FPPrint(Invoice.FPLX2Str(this.CurrentInvoice.Fplx), this.InputInvoice.fpdm, int.Parse(this.InputInvoice.fphm));
+                    IPrint print = new FPPrint(BusinessObject.Invoice.FPLX2Str(this.CurrentInvoice.Fplx), this.InputInvoice.fpdm, int.Parse(this.InputInvoice.fphm));
                     print.Print(true);
                     string isPrint = print.IsPrint;
                     // IsPrint "0000" or "0001" counts as success; any other code shows the failure
@@ -973,7 +973,7 @@ namespace Alritec.Fwkp.Fptk.Form
             string name = "Fpgl.GetJdcdk";
             object[] args = new object[]
             {
-                Invoice.FPLX2Str(this.InputInvoice.fplx),
+                BusinessObject.Invoice.FPLX2Str(this.InputInvoice.fplx),
                 this.InputInvoice.fpdm,
                 this.InputInvoice.fphm,
                 0

@@ -55,7 +55,7 @@ namespace Alritec.Fwkp.Fptk.Form
             toolButton4.ToolTipText = "将当前的单据打印出来，然后清空录入区，您需要放好打印纸才点此按钮！";
             toolButton3.ToolTipText = "清空录入区";
             toolButton5.ToolTipText = "将当前的单据保存至暂存箱，再录入下一张单据以提高录入效率";
-            exitButton.ToolTipText = "退出单据录入的工作窗口";
+            toolButton1.ToolTipText = "退出单据录入的工作窗口";
             toolButton4.CheckOnClick = false;
             // With CheckOnClick on, Checked has already toggled by the time SaveCheckedState runs
             // in the Click handler, so the value it stores is the new one.
@@ -70,7 +70,7 @@ namespace Alritec.Fwkp.Fptk.Form
             toolButton4.Click += new EventHandler(this.CheckInvoiceAbolished);
             toolButton3.Click += new EventHandler(this.HandleInvoiceLoad);
             toolButton5.Click += new EventHandler(OnRedInvoiceClick);
-            exitButton.Click += new EventHandler(this.OnConfirmClick);
+            toolButton1.Click += new EventHandler(this.OnConfirmClick);
             toolMenuItem2.Click += new EventHandler(OnSaveBuyerInfoClick);
             AutoPrintMenuItem.Click += new EventHandler(SaveCheckedState);
             
@@ -103,7 +103,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 ConfigureMultiCombox(NumberCombo,
                     "身份证号/组织机构代码");
 
-                InitCombo(vehicleTypeCombo, "车辆类型");
+                InitCombo(MultiCombo3, "车辆类型");
                 BindTextChanged();
 
                 ((System.Windows.Forms.ComboBox)RateCombo).SelectedIndexChanged += new EventHandler(OnTaxRateChanged);
@@ -271,7 +271,7 @@ namespace Alritec.Fwkp.Fptk.Form
             ((System.Windows.Forms.Control)NameCombo).Text = currentInvoice2.Gfsh;   //购买方税号
             ((System.Windows.Forms.Control)CodeCombo).Text = currentInvoice2.Gfmc;    //购买方名称
             ((System.Windows.Forms.Control)NumberCombo).Text = currentInvoice2.Sfzh_zzjgdm;    //身份证号
-            ((System.Windows.Forms.Control)vehicleTypeCombo).Text = currentInvoice2.Cllx;       //车辆类型
+            ((System.Windows.Forms.Control)MultiCombo3).Text = currentInvoice2.Cllx;       //车辆类型
             ((System.Windows.Forms.Control)InvoiceNoTextBox).Text = currentInvoice2.Cpxh;        //车牌型号
             ((System.Windows.Forms.Control)secondaryText).Text = currentInvoice2.Hgzh;    //合格证号
             ((System.Windows.Forms.Control)remarkText).Text = currentInvoice2.Jkzmsh;       //进口证明书
@@ -299,7 +299,7 @@ namespace Alritec.Fwkp.Fptk.Form
             ((System.Windows.Forms.Control)CodeCombo).Text = currentInvoice2.Gfmc;
             ((System.Windows.Forms.Control)NameCombo).Text = currentInvoice2.Gfsh;
             ((System.Windows.Forms.Control)NumberCombo).Text = currentInvoice2.Sfzh_zzjgdm;
-            ((System.Windows.Forms.Control)vehicleTypeCombo).Text = currentInvoice2.Cllx;
+            ((System.Windows.Forms.Control)MultiCombo3).Text = currentInvoice2.Cllx;
             ((System.Windows.Forms.Control)InvoiceNoTextBox).Text = currentInvoice2.Cpxh;
             ((System.Windows.Forms.Control)DateBox).Text = currentInvoice2.Cd;
             ((System.Windows.Forms.Control)secondaryText).Text = currentInvoice2.Hgzh;
@@ -336,7 +336,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             // Invoice.TypeByte must hold at least 48 bytes. Bytes 0–31 become the key and bytes
             // 32–47 the IV; if it is shorter, Array.Copy throws.
-            byte[] Kb = Invoice.TypeByte;
+            byte[] Kb = BusinessObject.Invoice.TypeByte;
             byte[] key = new byte[32];
             Array.Copy(Kb, 0, key, 0, 32);
 
@@ -348,10 +348,10 @@ namespace Alritec.Fwkp.Fptk.Form
 
             // The static flag is cleared before constructing, so the new Invoice does not inherit
             // whatever value an earlier use left in it.
-            Invoice.IsGfSqdFp_Static = false;
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
             // currentInvoice2 must be assigned before the display calls below, since each of them
             // reads from it.
-            currentInvoice2 = new Invoice(false, fpxx, basicInfo, null);
+            currentInvoice2 = new BusinessObject.Invoice(false, fpxx, basicInfo, null);
             ShowInvoiceCodeAndNumber();
             ShowSellerInfo();
             BindInvoiceToControls();
@@ -429,7 +429,7 @@ namespace Alritec.Fwkp.Fptk.Form
             CodeCombo.Edit = EditStyle.Null;
             NameCombo.Edit = EditStyle.Null;
             NumberCombo.Edit = EditStyle.Null;
-            vehicleTypeCombo.Edit = EditStyle.Null;
+            MultiCombo3.Edit = EditStyle.Null;
         }
 
         /// <summary>

@@ -23,8 +23,6 @@ using Alritec.Framework.Dao;
 using log4net;
 using Alritec.Fwkp.BusinessObject;
 using Alritec.Fwkp.Fptk.Common;
-using Alritec.Fwkp.Fptk.Common.Const;
-using Alritec.FWKP.Const;
 
 namespace Alritec.Fwkp.Fptk.Form
 {
@@ -235,7 +233,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         MessageBox.Show(Constants.MSG_ERR + Environment.NewLine + Constants.FPLX_ZYFPZXGGS);
                     }
                 }
-                KfqUVCTELE.Text = o[0].ToString();
+                MultiCombo3.Text = o[0].ToString();
                 InvoiceNoTextBox.Text= o[1].ToString();
                 DateBox.Text= o[2].ToString();
                 AmountBox.Text= o[3].ToString();
@@ -253,7 +251,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             bool bad = Boolean.Parse(result[0].ToString());
                             if (!bad) {
                                 invoiceCode = "";
-                                KfqUVCTELE.Text = "";
+                                MultiCombo3.Text = "";
                                 MessageManager.ShowMsgBox(MSG_CONSTS.NSRSB_NOTLEGAL, new string[] { "", "" });
                                 return;
                             }
@@ -440,22 +438,22 @@ namespace Alritec.Fwkp.Fptk.Form
                     {
                         if (!invoiceCode.StartsWith("91") || FPLX)
                         {
-                            slvList.Add(new SLV(InvoiceType2.JDCCXFP, ZYFP_LX.ZYFP, Constants.FPLXName_M, "不征税", "不征税"));
+                            slvList.Add(new SLV(InvoiceType2.JDCFP, ZYFP_LX.ZYFP, Constants.FPLXName_M, "不征税", "不征税"));
                         }
                     }
                     else
                     {
                         if (projectDescriptionDetail.Contains("0") || isChange)
                         {
-                            slvList.Add(new SLV(InvoiceType2.JDCCXFP, ZYFP_LX.ZYFP, Constants.FPLXName_M, "免税", "免税"));
+                            slvList.Add(new SLV(InvoiceType2.JDCFP, ZYFP_LX.ZYFP, Constants.FPLXName_M, "免税", "免税"));
                         }
                         if (projectDescriptionDetail.Contains("不征税"))
                         {
-                            slvList.Add(new SLV(InvoiceType2.JDCCXFP, ZYFP_LX.ZYFP, Constants.FPLXName_M, "不征税", "不征税"));
+                            slvList.Add(new SLV(InvoiceType2.JDCFP, ZYFP_LX.ZYFP, Constants.FPLXName_M, "不征税", "不征税"));
                         }
                         if (projectDescriptionDetail.Contains("复合征收"))
                         {
-                            slvList.Add(new SLV(InvoiceType2.JDCCXFP, ZYFP_LX.ZYFP, Constants.FPLXName_M, "复合征收", "复合征收"));
+                            slvList.Add(new SLV(InvoiceType2.JDCFP, ZYFP_LX.ZYFP, Constants.FPLXName_M, "复合征收", "复合征收"));
                         }
                     }
                 }
@@ -469,7 +467,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     // The label is the rate times 100 with '%' and the value is the rate itself,
                     // so 0.13 shows as "13%" with the value "0.13".
                     string sl = (vat * 100d).ToString() + "%";
-                    slvList.Add(new SLV(InvoiceType2.JDCCXFP, ZYFP_LX.ZYFP, vat.ToString(), sl, sl));
+                    slvList.Add(new SLV(InvoiceType2.JDCFP, ZYFP_LX.ZYFP, vat.ToString(), sl, sl));
                 }
             }
             

@@ -18,6 +18,7 @@ using Alritec.Fwkp.CommonLibrary;
 using Alritec.Fwkp.Fptk.CommonEle;
 using Alritec.Fwkp.Fptk.Form;
 using Alritec.Fwkp.Print;
+using Alritec.Fwkp.Fptk.Properties;
 using Alritec.Framework.MainForm;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Controls;
@@ -256,7 +257,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // print button was not armed.
             TaxCard taxCard = TaxCardFactory.CreateTaxCard();
             DateTime taxClock = taxCard.TaxClock;
-            if (!Can_print && invoiceRules.IsBillingDateOutdated(taxClock))
+            if (!Can_print && invoiceRules.IsUploadDue(taxClock))
             {
                 invoiceRules.SetBillingDate(taxClock);
             }
@@ -446,7 +447,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // int.Parse throws if the invoice number is not numeric; the catch below then logs
                 // it and shows the same printer-status message.
-                IPrint fPPrint = new FPPrint(Invoice.FPLX2Str(currentInvoice2.Fplx), invoiceInfo.fpdm, int.Parse(invoiceInfo.fphm));
+                IPrint fPPrint = new FPPrint(BusinessObject.Invoice.FPLX2Str(currentInvoice2.Fplx), invoiceInfo.fpdm, int.Parse(invoiceInfo.fphm));
                 fPPrint.Print(true);
                 string isPrint = fPPrint.IsPrint;
                 // Only "OK" and the void-success text count as a normal print state; anything else

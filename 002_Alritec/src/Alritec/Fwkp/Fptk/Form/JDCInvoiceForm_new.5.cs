@@ -12,12 +12,8 @@ using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Service;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Framework.Plugin.Core.Crypto;
-using Alritec.Framework.Startup.Common;
-using Alritec.Framework.Startup.Invoice;
 using Alritec.Framework.Startup.Login;
-using Alritec.FTaxBase.Common;
 using log4net;
-using Alritec.Fwkp.CommonLibrary.DynamicLoad;
 using System.Threading;
 
 namespace Alritec.Fwkp.Fptk.Form
@@ -120,7 +116,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 AmountBox.Text = byo[3];
                 secondaryText.Text = byo[1];
-                KfqUVCTELE.Text = byo[5];
+                MultiCombo3.Text = byo[5];
                 if (isselcard)
                     strbuyer += byo[6];
                 if (isselcode)
@@ -138,7 +134,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 AmountBox.Text = byo[0];
                 secondaryText.Text = "";
-                KfqUVCTELE.Text = byo[2];
+                MultiCombo3.Text = byo[2];
                 if (isselcard)
                     strbuyer += byo[1];
                 if (isselcode)
@@ -159,7 +155,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (!IsRestrictedMode())
             {
                 IBaseDAO systemdao = BaseDAOFactory.GetBaseDAOSQLite();
-                var aPara = new Dictionary<string, object> { { "Taxcode", KfqUVCTELE.Text }, { "Name", InvoiceNoTextBox.Text }, { "Phone", DateBox.Text }, { "Address", AmountBox.Text } };
+                var aPara = new Dictionary<string, object> { { "Taxcode", MultiCombo3.Text }, { "Name", InvoiceNoTextBox.Text }, { "Phone", DateBox.Text }, { "Address", AmountBox.Text } };
                 ArrayList arrylist = systemdao.querySQL(@"select [Name],[Taxcode],[Phone],[Address],[Bank_Name],[Bank_Account],[Email],[Is_Hide],[Bank_Account_No] 
   from History_Gfs where [Taxcode]=@Taxcode and [Name]=@Name and [Phone]=@Phone and [Address]=@Address", aPara);
                 if (arrylist != null && arrylist.Count > 0)
@@ -185,12 +181,12 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    string name = KfqUVCTELE.Text + "&&&&&&" + InvoiceNoTextBox.Text + "&&&&&&" + DateBox.Text + "&&&&&&" + AmountBox.Text;
+                    string name = MultiCombo3.Text + "&&&&&&" + InvoiceNoTextBox.Text + "&&&&&&" + DateBox.Text + "&&&&&&" + AmountBox.Text;
                     const string fun = "GetCodeByInfo";
 
                     object[] args = { name };
                     object[] buyerlist = ServiceFactory.InvokePubService(fun, args);
-                    if (null == buyerlist) KfqUVCTELE.Text = "";
+                    if (null == buyerlist) MultiCombo3.Text = "";
                     this.ApplyInvoiceData(buyerlist);
                 }
             }
@@ -234,14 +230,14 @@ namespace Alritec.Fwkp.Fptk.Form
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnImportSetClick(object sender, EventArgs e)
         {
-            ImportSet set = new Form.ImportSet(InvoiceType2.JDC);
+            ImportSet set = new Form.ImportSet(InvoiceType2.JDCFP);
             set.ShowDialog();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnImportFileClick(object sender, EventArgs e)
         {
-            KfqUVCTELE.Leave -= new EventHandler(ComCL_leave);
+            MultiCombo3.Leave -= new EventHandler(ComCL_leave);
             try
             {
                 OpenFileDialog open = new OpenFileDialog();
@@ -259,7 +255,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                     if (lstDj.Count > 0)
                     {
-                        ManualImport manualImport = new ManualImport(InvoiceType2.JDC, 0);
+                        ManualImport manualImport = new ManualImport(InvoiceType2.JDCFP, 0);
                         manualImport.DjfpList.AddRange(lstDj);
                         manualImport.AllDjfpList.AddRange(lstDj);
                         DeclarationRecord djfp = null;
@@ -300,7 +296,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             finally
             {
-                KfqUVCTELE.Leave += new EventHandler(ComCL_leave);
+                MultiCombo3.Leave += new EventHandler(ComCL_leave);
             }
         }
 
@@ -378,10 +374,10 @@ namespace Alritec.Fwkp.Fptk.Form
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnAutoImportClick(object sender, EventArgs e)
         {
-            KfqUVCTELE.Leave -= new EventHandler(ComCL_leave);
+            MultiCombo3.Leave -= new EventHandler(ComCL_leave);
             try
             {
-                AutoImport auto = new AutoImport(InvoiceType2.JDC, currentInvoice2.GetSqSLv(), currentInvoice2.ZyfpLx);
+                AutoImport auto = new AutoImport(InvoiceType2.JDCFP, currentInvoice2.GetSqSLv(), currentInvoice2.ZyfpLx);
                 if (!AutoImport.hasConfigError)
                 {
                     string fpdm = currentInvoice2.Fpdm;
@@ -400,7 +396,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         }
                         if (auto.CurFpdm == "00000000" || auto.CurFphm == "00000000")//未自动添加空白票成功
                         {
-                            string rtnmessage = invoiceRules.GetStatusCode();
+                            string rtnmessage = invoiceRules.GetErrorCode();
                             MessageManager.ShowMsgBox(rtnmessage, invoiceRules.GetInvoiceNumbers());
                             if (rtnmessage != INVOICEEVENTID.INVOICE_S_30010)
                             {
@@ -421,7 +417,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             finally
             {
-                KfqUVCTELE.Leave += new EventHandler(ComCL_leave);
+                MultiCombo3.Leave += new EventHandler(ComCL_leave);
             }
         }
 
@@ -498,7 +494,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 else//未初始化时无发票号码
                 {
                     AutoImport.success = false;
-                    errMsg = FPDJHelper.GetErrorMessage(invoiceRules.GetStatusCode(), currentInvoice2.Params);
+                    errMsg = FPDJHelper.GetErrorMessage(invoiceRules.GetErrorCode(), currentInvoice2.Params);
 
                     AutoImport.resultMessage = string.Format("[{0}] 代机动车销售统一发票({1})({2}) 导入失败! ({3})",
                                                        TaxCardInstance.TaxClock.ToString("HH:mm:ss"),

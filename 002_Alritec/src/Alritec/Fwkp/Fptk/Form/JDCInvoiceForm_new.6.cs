@@ -80,13 +80,13 @@ namespace Alritec.Fwkp.Fptk.Form
                     // string, [3] passed on to LoadInvoice, [5] a status string whose fifth
                     // character is tested.
                     string[] strArray = this.invoiceRows[this.currentIndex];
-                    InvoiceType2 fplx = Invoice.ParseFPLX(strArray[0]);
+                    InvoiceType2 fplx = BusinessObject.Invoice.ParseFPLX(strArray[0]);
                     string s = strArray[5];
                     // Substring(4, 1) needs s to have at least five characters, or it throws
                     // ArgumentOutOfRangeException. A row that is not JDC, or whose fifth character
                     // is not "2", ends paging: the window closes with DialogResult.Ignore for the
                     // caller to act on.
-                    if ((fplx == InvoiceType2.JDC) && (s.Substring(4, 1) == "2"))
+                    if ((fplx == InvoiceType2.JDCFP) && (s.Substring(4, 1) == "2"))
                     {
                         this.currentInvoice = this.invoiceRules.QueryInvoice(fplx, strArray[1], int.Parse(strArray[2]));
                         this.LoadInvoice(this.currentInvoice, strArray[3]);

@@ -150,9 +150,9 @@ namespace Alritec.Fwkp.Fptk.Form
 
 		private IInvoiceService invoiceRules;
 
-		private Invoice currentInvoice;
+		private InvoiceInfo currentInvoice;
 
-		private InvoiceInfo currentInvoice2;
+		private BusinessObject.Invoice currentInvoice2;
 
 		private bool isListActive;
 
@@ -236,7 +236,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			xmlComponentLoader.Name = "XC";
 			xmlComponentLoader.Size = new Size(964, 762);
 			xmlComponentLoader.TabIndex = 0;
-			xmlComponentLoader.XMLPath = "XML/JDCInvoice_new.xml";
+			xmlComponentLoader.XMLPath = LayoutPath;
 			base.AutoScaleDimensions = new SizeF(6f, 12f);
 			base.ClientSize = new Size(964, 762);
 			base.Controls.Add(xmlComponentLoader);

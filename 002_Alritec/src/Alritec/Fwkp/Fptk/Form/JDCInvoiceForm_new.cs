@@ -74,16 +74,16 @@ namespace Alritec.Fwkp.Fptk.Form
 
             // Machine number, address, phone and account details come from invoiceRules, so a new
             // invoice starts with the seller's own data in place.
-            currentInvoice2.Jqbh = invoiceRules.GetJqbh();
-            currentInvoice2.Dz = invoiceRules.GetSelfAddress();
-            currentInvoice2.Dh = invoiceRules.GetSelfPhone();
-            currentInvoice2.Zh = invoiceRules.GetSelfBankAccounts();
-            currentInvoice2.Khyh = invoiceRules.GetSelfBankAccounts();
+            currentInvoice2.Jqbh = invoiceRules.GetMachineCode();
+            currentInvoice2.Dz = invoiceRules.GetAddress();
+            currentInvoice2.Dh = invoiceRules.GetBankAccount();
+            currentInvoice2.Zh = invoiceRules.GetServerAddress();
+            currentInvoice2.Khyh = invoiceRules.GetServerAddress();
 
             // CurStaxorgCode may return null, and then the tax-office code and name stay as the
             // new Invoice left them. A non-null array must hold at least two entries or the
             // indexing below throws.
-            string[] taxRegCodeArray = invoiceRules.CurStaxorgCode();
+            string[] taxRegCodeArray = invoiceRules.GetAllInvoiceTypes();
             if (taxRegCodeArray != null)
             {
                 //监控所机构代码
@@ -96,7 +96,7 @@ namespace Alritec.Fwkp.Fptk.Form
             currentInvoice2.Fphm = fphm;
             // The issue date comes from invoiceRules.GetSystemTime rather than DateTime.Now. The
             // issuer is the logged-in user's name from UserInfo.
-            currentInvoice2.Kprq = invoiceRules.GetSystemTime();
+            currentInvoice2.Kprq = invoiceRules.GetDeviceNumber();
             currentInvoice2.Kpr = UserInfo.Yhmc;
             // An empty RateCombo after loading counts as having no usable device. In that case
             // initialized is cleared, an error is shown and Tax_device_on_Check_Changed is
@@ -160,7 +160,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // temp[2] goes through int.Parse, which throws FormatException on non-numeric text.
             // The invoice is loaded into currentInvoice, not into the currentInvoice2 that the
             // field handlers write to.
-            currentInvoice = invoiceRules.GetInvoice(Invoice.ParseFPLX(temp[0]), temp[1], int.Parse(temp[2]));
+            currentInvoice = invoiceRules.QueryInvoice(BusinessObject.Invoice.ParseFPLX(temp[0]), temp[1], int.Parse(temp[2]));
             LoadInvoice(currentInvoice, temp[3]);
         }
 
@@ -186,21 +186,21 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private void CreateInvoice(bool flag, InvoiceType2 fplx)
         {
-            byte[] result = Invoice.TypeByte;
+            byte[] result = BusinessObject.Invoice.TypeByte;
             byte[] key = new byte[32], iv = new byte[16];
             Array.Copy(result, 0, key, 0, 32);
             Array.Copy(result, 32, iv, 0, 16);
             byte[] deviceicNo = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes("INVOICE_CODE_INFO" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")), key, iv);
             // IsGfSqdFp_Static is static and shared by every Invoice, so it is set to false before
             // the constructor runs.
-            Invoice.IsGfSqdFp_Static = false;
-            currentInvoice2 = new Invoice(flag, false, false, fplx, deviceicNo, null);
+            BusinessObject.Invoice.IsGfSqdFp_Static = false;
+            currentInvoice2 = new BusinessObject.Invoice(flag, false, false, fplx, deviceicNo, null);
 
             // The code version comes from GetMaxCodeVersion, and the seller tax code and name come
             // from invoiceRules.
             currentInvoice2.Bmbbbh = GetMaxCodeVersion();
-            currentInvoice2.Xfsh = invoiceRules.GetSelfTaxCode();
-            currentInvoice2.Xfmc = invoiceRules.GetSelfName();
+            currentInvoice2.Xfsh = invoiceRules.GetSellerName();
+            currentInvoice2.Xfmc = invoiceRules.GetTaxNumber();
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace Alritec.Fwkp.Fptk.Form
             this.CodeCombo.OnTextChanged += new EventHandler(this.OnBuyerNameChanged);
             this.NameCombo.OnTextChanged += new EventHandler(this.OnBuyerTaxIdChanged);
             this.NumberCombo.OnTextChanged += new EventHandler(this.OnBuyerOrgCodeChanged);
-            this.textBoxcllx.OnTextChanged += new EventHandler(this.OnVehicleTypeChanged);
+            this.MultiCombo3.OnTextChanged += new EventHandler(this.OnVehicleTypeChanged);
             this.comboBox1.TextChanged += new EventHandler(this.OnEngineNoChanged);
             this.InvoiceNoTextBox.TextChanged += new EventHandler(this.OnProductModelChanged);
             this.DateBox.TextChanged += new EventHandler(this.OnOriginChanged);
@@ -301,7 +301,7 @@ namespace Alritec.Fwkp.Fptk.Form
             this.CodeCombo.OnTextChanged -= new EventHandler(this.OnBuyerNameChanged);
             this.NameCombo.OnTextChanged -= new EventHandler(this.OnBuyerTaxIdChanged);
             this.NumberCombo.OnTextChanged -= new EventHandler(this.OnBuyerOrgCodeChanged);
-            this.textBoxcllx.OnTextChanged -= new EventHandler(this.OnVehicleTypeChanged);
+            this.MultiCombo3.OnTextChanged -= new EventHandler(this.OnVehicleTypeChanged);
             this.comboBox1.TextChanged -= new EventHandler(this.OnEngineNoChanged);
             this.InvoiceNoTextBox.TextChanged -= new EventHandler(this.OnProductModelChanged);
             this.DateBox.TextChanged -= new EventHandler(this.OnOriginChanged);
@@ -360,12 +360,12 @@ namespace Alritec.Fwkp.Fptk.Form
 
         private void OnVehicleTypeChanged(object sender, EventArgs e)
         {
-            string text = this.textBoxcllx.Text;
+            string text = this.MultiCombo3.Text;
             currentInvoice2.Cllx = text;
             if (currentInvoice2.Cllx != text)
             {
-                this.textBoxcllx.Text = currentInvoice2.Cllx;
-                this.textBoxcllx.SelectionStart = this.textBoxcllx.Text.Length;
+                this.MultiCombo3.Text = currentInvoice2.Cllx;
+                this.MultiCombo3.SelectionStart = this.MultiCombo3.Text.Length;
             }
         }
 
@@ -557,7 +557,7 @@ namespace Alritec.Fwkp.Fptk.Form
             currentInvoice2.Gfsh = this.NameCombo.Text.Trim();
             currentInvoice2.Sfzh_zzjgdm = this.NumberCombo.Text.Trim();
 
-            currentInvoice2.Cllx = this.textBoxcllx.Text.Trim();
+            currentInvoice2.Cllx = this.MultiCombo3.Text.Trim();
             currentInvoice2.Cpxh = this.InvoiceNoTextBox.Text.Trim();
             currentInvoice2.Cd = this.DateBox.Text.Trim();
             currentInvoice2.Hgzh = this.secondaryText.Text.Trim();

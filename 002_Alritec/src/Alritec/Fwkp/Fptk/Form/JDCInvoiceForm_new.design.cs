@@ -5,7 +5,7 @@
  * that order, so the controls show the filled object. The red-invoice handler builds a reversal
  * Invoice from the verify dialog's selection and replaces currentInvoice2 with it. ResetFormState
  * rebuilds currentInvoice2 but carries over code, number, date, tax authority, machine number and
- * version flag. Handlers that change combo text detach ComCL's Leave handler first and reattach it
+ * version flag. Handlers that change combo text detach MultiCombo3's Leave handler first and reattach it
  * in finally, so their own edits don't run it.
  */
 using System;
@@ -33,12 +33,12 @@ namespace Alritec.Fwkp.Fptk.Form
 		{
 			// Detached so the text changes below don't run ComCL_leave; the finally block
 			// reattaches it even after an early return or an exception.
-			this.ComCL.Leave -= new EventHandler(this.ComCL_leave);
+			this.MultiCombo3.Leave -= new EventHandler(this.ComCL_leave);
 			try
 			{
 				string text = ResourceStrings.StringTable.GetString(6014);
 				object[] param = new object[2];
-				param[0] = Invoice.FPLX2Str(this.currentInvoice2.Fplx);
+				param[0] = BusinessObject.Invoice.FPLX2Str(this.currentInvoice2.Fplx);
 				param[1] = default(ZYFP_LX);
 				// The service gets the invoice type string and a default ZYFP_LX. A usable reply
 				// has exactly three items: item 1 becomes the code and item 2 the integer number
@@ -51,7 +51,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					// is loaded and the form is left as it was.
 					if (array3[0] != null && array3[0].ToString() != "" && array3[2] != null && int.TryParse(array3[2].ToString(), out num))
 					{
-						InvoiceInfo fpxx = this.invoiceRules.GetInvoice(this.currentInvoice2.Fplx, array3[1].ToString(), num);
+						InvoiceInfo fpxx = this.invoiceRules.QueryInvoice(this.currentInvoice2.Fplx, array3[1].ToString(), num);
 						if (fpxx != null)
 						{
 							// An empty or null bmbbbh takes this path, which fills the parties
@@ -92,11 +92,11 @@ namespace Alritec.Fwkp.Fptk.Form
 									string salesName = this.RateCombo.SelectedItem.ToString();
 									IBaseDAO iBaseDAO = BaseDAOFactory.GetBaseDAOSQLite();
 									Dictionary<string, object> dictionary = new Dictionary<string, object>();
-									dictionary.Add(ResourceStrings.StringTable.GetString(2514), this.ComCL.Text);
+									dictionary.Add(ResourceStrings.StringTable.GetString(2514), this.MultiCombo3.Text);
 									dictionary.Add(ResourceStrings.StringTable.GetString(21628), this.InvoiceNoTextBox.Text);
 									dictionary.Add(ResourceStrings.StringTable.GetString(21640), this.DateBox.Text);
 									dictionary.Add(ResourceStrings.StringTable.GetString(21648), this.AmountBox.Text);
-									// The local SQLite query is keyed on the ComCL text, invoice
+									// The local SQLite query is keyed on the MultiCombo3 text, invoice
 									// number, date and amount exactly as they appear in the
 									// controls.
 									ArrayList arrayList = iBaseDAO.querySQL(ResourceStrings.StringTable.GetString(22298), dictionary);
@@ -129,7 +129,7 @@ namespace Alritec.Fwkp.Fptk.Form
 										// separator, value, separator and so on, and sent to
 										// another public service.
 										string[] array4 = new string[7];
-										array4[0] = this.ComCL.Text;
+										array4[0] = this.MultiCombo3.Text;
 										array4[1] = ResourceStrings.StringTable.GetString(22366);
 										array4[2] = this.InvoiceNoTextBox.Text;
 										array4[3] = ResourceStrings.StringTable.GetString(22366);
@@ -141,11 +141,11 @@ namespace Alritec.Fwkp.Fptk.Form
 										{
 											text3
 										});
-										// A null reply clears ComCL and Cllx and resets the form
+										// A null reply clears MultiCombo3 and Cllx and resets the form
 										// while keeping its current red state.
 										if (array5 == null)
 										{
-											this.ComCL.Text = "";
+											this.MultiCombo3.Text = "";
 											this.currentInvoice2.Cllx = "";
 											this.ResetFormState(this.currentInvoice2.IsRed);
 										}
@@ -193,7 +193,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			}
 			finally
 			{
-				this.ComCL.Leave += new EventHandler(this.ComCL_leave);
+				this.MultiCombo3.Leave += new EventHandler(this.ComCL_leave);
 			}
 		}
 
@@ -240,8 +240,8 @@ namespace Alritec.Fwkp.Fptk.Form
 			if (this.currentInvoice2 != null)
 			{
 				this.currentInvoice2.Xfmc = this.invoiceRules.GetSellerName();
-				this.currentInvoice2.Xfsh = this.invoiceRules.GetSellerTaxCode();
-				string[] array = this.invoiceRules.GetTaxAuthority();
+				this.currentInvoice2.Xfsh = this.invoiceRules.GetSellerName();
+				string[] array = this.invoiceRules.GetAllInvoiceTypes();
 				// A null tax-authority array leaves the existing code and name; a non-null one
 				// must hold at least two items.
 				if (array != null)
@@ -249,7 +249,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					this.currentInvoice2.Zgswjg_dm = array[0];
 					this.currentInvoice2.Zgswjg_mc = array[1];
 				}
-				this.currentInvoice2.Jqbh = this.invoiceRules.GetMachineNumber();
+				this.currentInvoice2.Jqbh = this.invoiceRules.GetMachineCode();
 			}
 		}
 
@@ -271,7 +271,7 @@ namespace Alritec.Fwkp.Fptk.Form
 		{
 			string text = ResourceStrings.StringTable.GetString(16414);
 			object[] param = new object[4];
-			param[0] = Invoice.FPLX2Str(this.currentInvoice.fplx);
+			param[0] = BusinessObject.Invoice.FPLX2Str(this.currentInvoice.fplx);
 			param[1] = this.currentInvoice.fpdm;
 			param[2] = this.currentInvoice.fphm;
 			param[3] = 0;
@@ -300,7 +300,7 @@ namespace Alritec.Fwkp.Fptk.Form
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnRedInvoiceClick(object sender, EventArgs e)
 		{
-			this.ComCL.Leave -= new EventHandler(this.ComCL_leave);
+			this.MultiCombo3.Leave -= new EventHandler(this.ComCL_leave);
 			try
 			{
 				// toolButton5 works as a toggle: unchecked starts a red invoice, and checked ends
@@ -347,19 +347,19 @@ namespace Alritec.Fwkp.Fptk.Form
 							// Saved because currentInvoice2 is replaced by redInvoice below, and
 							// the flag is copied back onto it.
 							bool jdcVerNew = this.currentInvoice2.Jdc_ver_new;
-							Invoice.IsGfSqdFp_Static = false;
+							BusinessObject.Invoice.IsGfSqdFp_Static = false;
 							// Bytes 0–31 of Invoice.TypeByte serve as the key and bytes 32–47 as
 							// the IV for AES_Crypt.Encrypt. It encrypts a string-table prefix plus
 							// the current time formatted by entry 1040, and the result is the
 							// token for the Invoice constructor.
-							byte[] typeByte = Invoice.TypeByte;
+							byte[] typeByte = BusinessObject.Invoice.TypeByte;
 							byte[] array = new byte[32];
 							Array.Copy(typeByte, 0, array, 0, 32);
 							byte[] array2 = new byte[16];
 							Array.Copy(typeByte, 32, array2, 0, 16);
 							byte[] token = AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(ResourceStrings.StringTable.GetString(3408) + DateTime.Now.ToString(ResourceStrings.StringTable.GetString(1040))), array, array2);
-							Invoice invoice = new Invoice(false, redValue, token, (string)null);
-							Invoice redInvoice = invoice.GetRedInvoice(false);
+							BusinessObject.Invoice invoice = new BusinessObject.Invoice(false, redValue, token, (string)null);
+							BusinessObject.Invoice redInvoice = invoice.GetRedInvoice(false);
 							// The message shows if no red invoice was produced or the code differs
 							// from entry 4794. A red invoice produced with another code is still
 							// used after the message.
@@ -415,7 +415,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			}
 			finally
 			{
-				this.ComCL.Leave += new EventHandler(this.ComCL_leave);
+				this.MultiCombo3.Leave += new EventHandler(this.ComCL_leave);
 			}
 		}
 
@@ -448,8 +448,8 @@ namespace Alritec.Fwkp.Fptk.Form
 				this.currentInvoice2.Dh = this.sellerPhoneText.Text;
 				this.currentInvoice2.Khyh = this.sellerBankText.Text;
 				this.currentInvoice2.Zh = this.sellerAccountText.Text;
-				this.currentInvoice2.Dz = this.invoiceRules.GetSellerAddress();
-				this.currentInvoice2.Dh = this.invoiceRules.GetSellerPhone();
+				this.currentInvoice2.Dz = this.invoiceRules.GetAddress();
+				this.currentInvoice2.Dh = this.invoiceRules.GetBankAccount();
 			}
 			// The rate is read from RateCombo's current text before the combo becomes a drop-down
 			// list and the inputs are cleared.
@@ -471,7 +471,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			this.CodeCombo.Edit = Alritec.Framework.Plugin.Core.Controls.EditStyle.AutoCompleteComboList;
 			this.NameCombo.Edit = Alritec.Framework.Plugin.Core.Controls.EditStyle.AutoCompleteComboList;
 			this.NumberCombo.Edit = Alritec.Framework.Plugin.Core.Controls.EditStyle.AutoCompleteComboList;
-			this.ComCL.Edit = Alritec.Framework.Plugin.Core.Controls.EditStyle.AutoCompleteComboList;
+			this.MultiCombo3.Edit = Alritec.Framework.Plugin.Core.Controls.EditStyle.AutoCompleteComboList;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -483,7 +483,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			this.CodeCombo.Text = "";
 			this.NameCombo.Text = "";
 			this.NumberCombo.Text = "";
-			this.ComCL.Text = "";
+			this.MultiCombo3.Text = "";
 			this.InvoiceNoTextBox.Text = "";
 			this.DateBox.Text = "";
 			this.secondaryText.Text = "";
@@ -520,7 +520,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					return;
 				}
 				this.ShowAmountInWords();
-				this.ApplyTaxRateItem(this.RateCombo.SelectedItem.ToString());
+				this.UpdateRateState(this.RateCombo.SelectedItem.ToString());
 			}
 		}
 
@@ -624,7 +624,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				vehCert.Veh_Connect = compName;
 				vehCert.ViewBarcodeInfo(ResourceStrings.StringTable.GetString(22666));
 				string vehTmxx = vehCert.Veh_Tmxx;
-				this.FillVehicleCertInfo(vehTmxx, 1);
+				this.SetBuyerValue(vehTmxx, 1);
 			}
 		}
 
@@ -640,7 +640,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				vCertificateI.Connect = compName;
 				vCertificateI.ViewBarcodeInfoByWindow();
 				string barcodeInfo = vCertificateI.BarcodeInfo;
-				this.FillVehicleCertInfo(barcodeInfo, 2);
+				this.SetBuyerValue(barcodeInfo, 2);
 			}
 		}
 

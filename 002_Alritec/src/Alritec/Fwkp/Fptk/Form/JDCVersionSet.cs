@@ -9,17 +9,12 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using Alritec.Fwkp.BusinessObject;
-using Alritec.Fwkp.Print.Form;
 using Alritec.Fwkp.Print;
 using Alritec.Framework.Plugin.Core;
-using Alritec.Framework.Plugin.Core.PlugIn;
 using Alritec.Framework.Plugin.Core.Controls;
-using Alritec.Framework.Plugin.Core.Resource;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Fwkp.Fptk.Entry;
 using System.Xml;
-using Alritec.Framework.Plugin.Core.Security;
-using Alritec.Framework.Plugin.Core.Business;
 using log4net;
 
 namespace Alritec.Fwkp.Fptk.Form
@@ -83,12 +78,12 @@ namespace Alritec.Fwkp.Fptk.Form
                     SavePath();
                 if (radioButton_old.Checked)
                 {
-                    VehicleInvEntry.OldJdcForm = new JDCInvoiceForm_old(InvoiceType2.JDC, fpdm1, fphm1);
+                    VehicleInvEntry.OldJdcForm = new JDCInvoiceForm_old(InvoiceType2.JDCFP, fpdm1, fphm1);
                     VehicleInvEntry.OldJdcForm.ShowDialog();
                 }
                 else if (radioButton_new.Checked)
                 {
-                    VehicleInvEntry.NewJdcForm = new JDCInvoiceForm_new(InvoiceType2.JDC, fpdm1, fphm1);
+                    VehicleInvEntry.NewJdcForm = new JDCInvoiceForm_new(InvoiceType2.JDCFP, fpdm1, fphm1);
                     VehicleInvEntry.NewJdcForm.ShowDialog();
                 }
             }

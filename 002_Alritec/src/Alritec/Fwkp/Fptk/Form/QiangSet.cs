@@ -10,7 +10,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using Alritec.Fwkp.Fptk.Form.Properties;
+using Alritec.Fwkp.Fptk.Properties;
 using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Util;
 

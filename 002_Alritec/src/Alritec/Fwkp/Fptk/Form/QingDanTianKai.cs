@@ -14,6 +14,7 @@ using System.Windows.Forms;
 
 using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Util;
+using Alritec.Fwkp.BusinessObject;
 using Alritec.Fwkp.Print;
 
 namespace Alritec.Fwkp.Fptk.Form

@@ -402,7 +402,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			}
 			else
 			{
-				MessageManager.ShowMsgBox(invoiceService.Anaf8NlWiP(), "授权码：{0}", new string[1]
+				MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), "授权码：{0}", new string[1]
 				{
 					a
 				});
@@ -620,11 +620,11 @@ namespace Alritec.Fwkp.Fptk.Form
 			BaseForm baseForm = null;
 			if (invoiceType == InvoiceType2.ZYFP)
 			{
-				baseForm = new InvoiceShowForm(isCommonPrint: false, 0, list);
+				baseForm = new InvoiceShowForm(flag: false, 0, list);
 			}
 			else if (invoiceType == InvoiceType2.HYFP)
 			{
-				baseForm = new HYInvoiceForm(isCommonPrint: false, 0, list);
+				baseForm = new HYInvoiceForm(flag: false, 0, list);
 			}
 			if (baseForm != null)
 			{

@@ -77,19 +77,19 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private string GetFplzString(InvoiceType2 fplx)
         {
-            if (fplx == InvoiceType2.Zyfp)
+            if (fplx == InvoiceType2.ZYFP)
             {
                 return "Zyfp";
             }
-            else if (fplx == InvoiceType2.Ptfp)
+            else if (fplx == InvoiceType2.PTFP)
             {
                 return "Ptfp";
             }
-            else if (fplx == InvoiceType2.Hyfp)
+            else if (fplx == InvoiceType2.HYFP)
             {
                 return "Hyfp";
             }
-            else if (fplx == InvoiceType2.Jdcfp)
+            else if (fplx == InvoiceType2.JDCFP)
             {
                 return "Jdcfp";
             }
@@ -97,7 +97,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 return "CPYFP";
             }
-            else if (fplx == InvoiceType2.Jsfp)
+            else if (fplx == InvoiceType2.JSFP)
             {
                 return "Jsfp";
             }

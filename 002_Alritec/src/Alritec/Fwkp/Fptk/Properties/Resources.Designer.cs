@@ -6,13 +6,12 @@ using System.Diagnostics;
 using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Globalization;
-using App.Placeholders;
 
 namespace Alritec.Fwkp.Fptk.Properties
 {
 	[global::System.Diagnostics.DebuggerNonUserCode]
 	[global::System.CodeDom.Compiler.GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
-	internal class Resources
+	internal partial class Resources
 	{
 		private static ResourceManager resourceMan;
 

@@ -7,6 +7,26 @@ namespace Alritec.Fwkp.Print
     public interface IPrint
     {
         void Print(bool showDialog);
+
+        /// <summary>最近一次打印的结果（PrintConst）</summary>
+        string IsPrint { get; }
+    }
+
+    /// <summary>打印样式与打印结果</summary>
+    public static class PrintConst
+    {
+        public const string Print_Styple_PTQD = "PTQD";
+        public const string Print_Styple_ZYQD = "ZYQD";
+        public const string Print_Styple_JDCQD = "JDCQD";
+
+        /// <summary>已打印（或没有打印机时已预览）</summary>
+        public const string BlankNotPrint = "0";
+
+        /// <summary>该发票此前已经打印过</summary>
+        public const string BlankHasPrinted = "8";
+
+        /// <summary>用户在打印对话框中取消</summary>
+        public const string Cancelled = "-1";
     }
 
     /// <summary>
@@ -26,11 +46,15 @@ namespace Alritec.Fwkp.Print
         /// </summary>
         protected abstract void Draw(Graphics g, Rectangle page);
 
+        public string IsPrint { get; private set; } = PrintConst.Cancelled;
+
         public void Print(bool showDialog)
         {
+            IsPrint = PrintConst.Cancelled;
             if (PrinterSettings.InstalledPrinters.Count == 0)
             {
                 Preview();
+                IsPrint = PrintConst.BlankNotPrint;
                 return;
             }
             using (PrintDocument doc = new PrintDocument { DocumentName = title })
@@ -47,6 +71,7 @@ namespace Alritec.Fwkp.Print
                     }
                 }
                 doc.Print();
+                IsPrint = PrintConst.BlankNotPrint;
             }
         }
 
@@ -148,6 +173,37 @@ namespace Alritec.Fwkp.Print
                 int y = table.Top + table.Height / 5 + (table.Height * 4 / 5) * (i - 1) / 9;
                 g.DrawLine(Pens.Black, table.Left, y, table.Right, y);
             }
+        }
+    }
+
+    /// <summary>
+    /// 发票与销货清单打印：票面（或清单表格）上标出种类或清单样式、发票代码与号码
+    /// </summary>
+    public class FPPrint : ModelPrint
+    {
+        private readonly string kind;
+        private readonly string fpdm;
+        private readonly int fphm;
+
+        /// <summary>kind 为发票种类代码或清单打印样式（PrintConst）</summary>
+        public FPPrint(string kind, string fpdm, int fphm) : base("发票打印 " + fpdm + " " + fphm.ToString("00000000"))
+        {
+            this.kind = kind;
+            this.fpdm = fpdm;
+            this.fphm = fphm;
+        }
+
+        /// <summary>按清单样式打印一张发票的销货清单（setup 为打印设置，此处不用）</summary>
+        public static IPrint Create(string style, string fpdm, int fphm, bool setup)
+        {
+            return new FPPrint(style, fpdm, fphm);
+        }
+
+        protected override void Draw(Graphics g, Rectangle page)
+        {
+            int top = DrawTitle(g, page, title, page.Top);
+            g.DrawString("种类 " + kind + "  发票代码 " + fpdm + "  发票号码 " + fphm.ToString("00000000"), SystemFonts.DefaultFont, Brushes.Black, page.Left, top);
+            g.DrawRectangle(Pens.Black, new Rectangle(page.Left, top + 24, page.Width, page.Width * 5 / 9));
         }
     }
 }
