@@ -11,7 +11,7 @@ using Alritec.Framework.Plugin.Core.Controls;
 
 namespace Alritec.Framework.MainForm
 {
-    public class FormMain : Form
+    public partial class FormMain : Form
     {
         public delegate void ExecuteBeforeExitDelegate();
 

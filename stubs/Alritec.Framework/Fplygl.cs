@@ -3,9 +3,8 @@
  * project: only those members.
  * - BaseException (a message and its detail) and the controls the plug-in's layouts and forms use:
  *   plain WinForms subclasses; TextBoxRegex keeps only text its RegexText matches; a
- *   CustomStyleDataGrid adds columns with ColumnAdd and carries a GridStyle. XmlComponentLoader
- *   also builds a layout's tool strip items and grid columns and finds an item by its name.
- * - PropertyUtil.GetValue with a default, LogUtil.Ex2Str, MessageManager.GetMessageInfo (the code
+ *   CustomStyleDataGrid adds columns with ColumnAdd.
+ * - LogUtil.Ex2Str, MessageManager.GetMessageInfo (the code
  *   itself: the message table is not rebuilt), ToolUtil.GetJsPrintTemplate (the script print
  *   templates: the files of the folder JsPrint beside the program, each by name with its index),
  *   ToolUtil.GetReturnErrCode (the number a card answer starts with, 0 for "0000", -1 for none).
@@ -50,31 +49,8 @@ namespace Alritec.Framework.Plugin.Core
 
 namespace Alritec.Framework.Plugin.Core.Controls
 {
-    public class AlritecCMB : ComboBox
-    {
-    }
-
-    public class AlritecCHK : CheckBox
-    {
-    }
-
     public class AlritecGRP : GroupBox
     {
-    }
-
-    public enum CustomStyle
-    {
-        Default
-    }
-
-    public class CustomStyleDataGrid : DataGridView
-    {
-        public CustomStyle GridStyle { get; set; }
-
-        public void ColumnAdd(DataGridViewColumn column)
-        {
-            Columns.Add(column);
-        }
     }
 
     /// <summary>A text box that keeps only text its RegexText matches (any text while it is empty).</summary>
@@ -97,72 +73,10 @@ namespace Alritec.Framework.Plugin.Core.Controls
         }
     }
 
-    public partial class XmlComponentLoader
-    {
-        /// <summary>Adds the child to the parent's items (ToolStrip) or columns (DataGridView); false for a child control.</summary>
-        static bool AddItem(Control parent, XmlElement element)
-        {
-            Type type = typeof(Control).Assembly.GetType("System.Windows.Forms." + element.GetAttribute("Type"));
-            if (type == null || typeof(Control).IsAssignableFrom(type))
-            {
-                return false;
-            }
-            object item = Activator.CreateInstance(type);
-            foreach (XmlAttribute attribute in element.Attributes)
-            {
-                if (attribute.Name != "Type")
-                {
-                    PropertyDescriptor property = TypeDescriptor.GetProperties(item)[attribute.Name];
-                    property.SetValue(item, property.PropertyType == typeof(string) ? attribute.Value : property.Converter.ConvertFromInvariantString(attribute.Value));
-                }
-            }
-            if (parent is ToolStrip strip)
-            {
-                strip.Items.Add((ToolStripItem)item);
-            }
-            else
-            {
-                ((DataGridView)parent).Columns.Add((DataGridViewColumn)item);
-            }
-            return true;
-        }
-
-        /// <summary>The tool strip item of that name in the layout; null when there is none.</summary>
-        static ToolStripItem FindItem(Control parent, string name)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                ToolStripItem item = (child as ToolStrip)?.Items[name] ?? FindItem(child, name);
-                if (item != null)
-                {
-                    return item;
-                }
-            }
-            return null;
-        }
-    }
-
-    public static class ControlStyleUtil
-    {
-        public static void SetToolStripStyle(ToolStrip toolStrip)
-        {
-            toolStrip.RenderMode = ToolStripRenderMode.System;
-            toolStrip.GripStyle = ToolStripGripStyle.Hidden;
-        }
-    }
 }
 
 namespace Alritec.Framework.Plugin.Core.Util
 {
-    public static partial class PropertyUtil
-    {
-        public static string GetValue(string key, string unset)
-        {
-            string value = GetValue(key);
-            return value == "" ? unset : value;
-        }
-    }
-
     public static partial class LogUtil
     {
         public static string Ex2Str(Exception e)

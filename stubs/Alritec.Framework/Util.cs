@@ -69,8 +69,14 @@ namespace Alritec.Framework.Plugin.Core.Util
 
         public static string GetValue(string key)
         {
+            return GetValue(key, "");
+        }
+
+        /// <summary>The setting's value; defaultValue when it is not set.</summary>
+        public static string GetValue(string key, string defaultValue)
+        {
             XmlElement item = Item(key, false);
-            return item == null ? "" : item.GetAttribute("Value");
+            return item == null ? defaultValue : item.GetAttribute("Value");
         }
 
         public static void SetValue(string key, string value)
@@ -237,7 +243,7 @@ namespace Alritec.Framework.Plugin.Core.Util
         }
     }
 
-    public static class MessageBoxHelper
+    public static partial class MessageBoxHelper
     {
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
         {

@@ -111,6 +111,8 @@ namespace Alritec.FTaxBase
     {
         public InvoiceType invType;
         public double InvAmountLimit;
+        /// <summary>The kind's authorised tax rates (SQSL), e.g. 0.13,0.09,0.06;0.03.</summary>
+        public string TaxRate;
     }
 
     public class InvSQInfo
@@ -120,9 +122,9 @@ namespace Alritec.FTaxBase
 
     public partial class TaxSQInfo
     {
-        /// <summary>One authorisation per kind on the card (AmountLimit, 0 when unset).</summary>
+        /// <summary>One authorisation per kind on the card (AmountLimit, 0 when unset; SQSL).</summary>
         public List<PZSQType> PZSQType => TaxCard.State().SelectNodes("InvType").Cast<XmlElement>()
-            .Select(k => new PZSQType { invType = (InvoiceType)int.Parse(k.GetAttribute("Code")), InvAmountLimit = k.GetAttribute("AmountLimit") == "" ? 0 : double.Parse(k.GetAttribute("AmountLimit"), CultureInfo.InvariantCulture) })
+            .Select(k => new PZSQType { invType = (InvoiceType)int.Parse(k.GetAttribute("Code")), InvAmountLimit = k.GetAttribute("AmountLimit") == "" ? 0 : double.Parse(k.GetAttribute("AmountLimit"), CultureInfo.InvariantCulture), TaxRate = k.GetAttribute("SQSL") })
             .ToList();
     }
 

@@ -43,7 +43,16 @@ namespace Alritec.FTaxBase
         BankTaxCard = tacmNormal,
         BigTax = tacmNormal,
         CTAX_CARD_FPKJ = tacmNormal,
-        CTaxCardMode_Fwkp2_0 = tacmNormal
+        CTaxCardMode_Fwkp2_0 = tacmNormal,
+        // The invoicing plug-in (Fptk) names the same working mode seven more ways, one rule per
+        // menu command.
+        CTM_DZFP = tacmNormal,
+        TAX_CARD_MODE_HDISK = tacmNormal,
+        TaxCardMode_Tax = tacmNormal,
+        Mode_Self = tacmNormal,
+        COMMON_INVOICE_MODE = tacmNormal,
+        MODE_TAXCARD = tacmNormal,
+        Formal = tacmNormal
     }
 
     /// <summary>The card's authorisation details: the tax office (code,name) and DHYBZ.</summary>
@@ -53,7 +62,7 @@ namespace Alritec.FTaxBase
     }
 
     /// <summary>The card's authorisations, one flag per invoice kind.</summary>
-    public class SQXXLIST
+    public partial class SQXXLIST
     {
         public bool ISZYFP, ISPTFP, ISHY, ISJDC, ISPTFPJSP, ISPTFPDZ, ISTDQY;
     }
