@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -57,6 +59,24 @@ namespace Tests
                 timer.Stop();
             }
             return texts;
+        }
+
+        /// <summary>Shows the host window with the plug-ins of the test folder; returns the menu of the named plug-in.</summary>
+        public static ToolStripMenuItem StartHost(string plugin)
+        {
+            Alritec.Framework.MainForm.FormMain main = new Alritec.Framework.MainForm.FormMain();
+            main.MainMenuStrip = Host.Program.BuildMenu(Application.StartupPath);
+            main.Controls.Add(main.MainMenuStrip);
+            main.Show();
+            return main.MainMenuStrip.Items.Cast<ToolStripMenuItem>().Single(i => i.Text == plugin);
+        }
+
+        /// <summary>The plug-in menu's commands, each enabled as its check says when the menu opens.</summary>
+        public static IEnumerable<ToolStripItem> Commands(ToolStripMenuItem plugin)
+        {
+            plugin.ShowDropDown();
+            plugin.HideDropDown();
+            return plugin.DropDownItems.Cast<ToolStripItem>();
         }
     }
 }

@@ -11,14 +11,17 @@
  * Type is a class of this namespace or of System.Windows.Forms; every other attribute sets the
  * property of that name from its invariant text form, but for Panel="1|2": the panel of the
  * SplitContainer parent that holds the child. A tool-strip item (ToolStripButton ...) is added to
- * the items of its ToolStrip, or to the drop-down of its drop-down parent item; GetControlByName
- * finds controls and tool-strip items alike.
+ * the items of its ToolStrip, or to the drop-down of its drop-down parent item. A grid (DataGridView)
+ * takes its columns from <Column Name=".." HeaderText=".." DataPropertyName=".." [Type=".."]/>
+ * children (DataGridViewTextBoxColumn unless Type says otherwise). GetControlByName finds controls,
+ * tool-strip items and grid columns alike.
  */
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using Alritec.FTaxBase;
@@ -122,13 +125,46 @@ namespace Alritec.Framework.Plugin.Core.Controls
             }
             foreach (ToolStrip strip in Strips(this))
             {
-                ToolStripItem[] items = strip.Items.Find(name, true);
-                if (items.Length > 0)
+                ToolStripItem item = Find(strip.Items, name);
+                if (item != null)
                 {
-                    return items[0] as T;
+                    return item as T;
+                }
+            }
+            foreach (DataGridView grid in Descendants(this).OfType<DataGridView>())
+            {
+                if (grid.Columns.Contains(name))
+                {
+                    return grid.Columns[name] as T;
                 }
             }
             return null;
+        }
+
+        /// <summary>The item of that name among the items and their drop-down items, depth first.</summary>
+        static ToolStripItem Find(ToolStripItemCollection items, string name)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                ToolStripItem found = item.Name == name ? item : item is ToolStripDropDownItem ? Find(((ToolStripDropDownItem)item).DropDownItems, name) : null;
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        static IEnumerable<Control> Descendants(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control grandchild in Descendants(child))
+                {
+                    yield return grandchild;
+                }
+            }
         }
 
         static IEnumerable<ToolStrip> Strips(Control parent)
@@ -149,6 +185,10 @@ namespace Alritec.Framework.Plugin.Core.Controls
         static Control Create(XmlElement element)
         {
             Control control = (Control)Make(element);
+            foreach (XmlElement column in element.SelectNodes("Column"))
+            {
+                ((DataGridView)control).Columns.Add((DataGridViewColumn)Make(column));
+            }
             foreach (XmlElement child in element.SelectNodes("Control"))
             {
                 object made = Make(child);
@@ -176,6 +216,10 @@ namespace Alritec.Framework.Plugin.Core.Controls
         static object Make(XmlElement element)
         {
             string type = element.GetAttribute("Type");
+            if (type == "" && element.Name == "Column")
+            {
+                type = "DataGridViewTextBoxColumn";
+            }
             Type controlType = typeof(XmlComponentLoader).Assembly.GetType(typeof(XmlComponentLoader).Namespace + "." + type)
                 ?? typeof(Control).Assembly.GetType("System.Windows.Forms." + type, true);
             object made = Activator.CreateInstance(controlType);
@@ -184,7 +228,7 @@ namespace Alritec.Framework.Plugin.Core.Controls
                 if (attribute.Name != "Type" && attribute.Name != "Panel")
                 {
                     PropertyDescriptor property = TypeDescriptor.GetProperties(made)[attribute.Name];
-                    property.SetValue(made, property.Converter.ConvertFromInvariantString(attribute.Value));
+                    property.SetValue(made, property.PropertyType == typeof(string) ? attribute.Value : property.Converter.ConvertFromInvariantString(attribute.Value));
                 }
             }
             return made;

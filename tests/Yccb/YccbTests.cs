@@ -23,7 +23,7 @@ namespace Tests.Yccb
     {
         const string Due = "0 2025-04-03 0,2 2025-04-03 0";
         static readonly string Dir = Application.StartupPath;
-        static readonly ToolStripMenuItem Plugin = StartHost();
+        static readonly ToolStripMenuItem Plugin = StartHost("Alritec.Fwkp.Yccb");
         readonly string bureau;
 
         /// <summary>The server stand-in, one for all these tests.</summary>
@@ -49,20 +49,9 @@ namespace Tests.Yccb
             PropertyUtil.SetValue("TaxServerUrl", bureau);
         }
 
-        static ToolStripMenuItem StartHost()
-        {
-            FormMain main = new FormMain();
-            main.MainMenuStrip = Host.Program.BuildMenu(Dir);
-            main.Controls.Add(main.MainMenuStrip);
-            main.Show();
-            return main.MainMenuStrip.Items.Cast<ToolStripMenuItem>().Single(i => i.Text == "Alritec.Fwkp.Yccb");
-        }
-
         static IEnumerable<ToolStripItem> Items()
         {
-            Plugin.ShowDropDown();
-            Plugin.HideDropDown();
-            return Plugin.DropDownItems.Cast<ToolStripItem>();
+            return Commands(Plugin);
         }
 
         static string Click(string command)

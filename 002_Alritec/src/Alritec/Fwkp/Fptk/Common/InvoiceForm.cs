@@ -624,7 +624,7 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
             }
             try
             {
-                ArrayList rows = BaseDAOFactory.GetBaseDAOSQLite().querySQL("SELECT slvs FROM fplxyhsl WHERE yhzc_code = @code",
+                ArrayList rows = FptkDb.Open().querySQL("SELECT slvs FROM fplxyhsl WHERE yhzc_code = @code",
                     new Dictionary<string, object> { { "code", code } });
                 foreach (Dictionary<string, object> row in rows)
                 {

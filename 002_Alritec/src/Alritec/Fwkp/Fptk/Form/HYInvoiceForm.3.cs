@@ -367,7 +367,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private void ShowSellerFields()
         {
-            invoiceCodeLabel.Text = invoice.Fpdm;
+            lblxslx.Text = invoice.Fpdm;
             InvoiceNumberLabel.Text = invoice.Fphm;
             IssueDateLabel.Text = invoice.Kprq;
             remarkLabel.Text = invoice.Jqbh;

@@ -256,7 +256,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 invoice = oInvR;
                 invoice.Bmbbbh = oInv.Bmbbbh;
 
-                invoice.Fpdm = invoiceCodeLabel.Text;
+                invoice.Fpdm = lblxslx.Text;
                 invoice.Fphm = InvoiceNumberLabel.Text;
                 invoice.Kprq = IssueDateLabel.Text;
                 invoice.Kpr = Alritec.Framework.Startup.Login.UserInfo.Yhmc;

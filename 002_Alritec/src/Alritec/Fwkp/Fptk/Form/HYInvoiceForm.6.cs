@@ -59,7 +59,7 @@ namespace Alritec.Fwkp.Fptk.Form
             try
             {
                 Dictionary<string, object> param = new Dictionary<string, object>();
-                IBaseDAO dao = BaseDAOFactory.GetBaseDAOSQLite();
+                IBaseDAO dao = FptkDb.Open();
                 param.Add("ID", spxx[2].ToString());
                 ArrayList list = dao.querySQL("select jsmc,jc,fjsmc from BV_FYXM where fplx=0 and fyxmh=@ID order by xh desc;", param);
 

@@ -161,7 +161,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 Dictionary<string, object> queryCond = new Dictionary<string, object>();
                 IBaseDAO Dbbase;
-                Dbbase = BaseDAOFactory.GetBaseDAOSQLite();
+                Dbbase = FptkDb.Open();
                 queryCond.Add("GX_SJGXBMB_FKID", bmxx[5].ToString());
                 ArrayList dateList = Dbbase.querySQL("select (select SBH from SBFLB where SJGWBH_IP=(select IP from GX_SJGXBMB where FKID=@GX_SJGXBMB_FKID) and JQFLBH=(select JQBH from GX_SJGXBMB where FKID=@GX_SJGXBMB_FKID)) as SBH,(select SJSBH from GX_FPLXSBZKXXB where FKID=(select KR_FPLXSBZKXXB_FKID from SBFLB where SJGWBH_IP=(select IP from GX_SJGXBMB where FKID=@GX_SJGXBMB_FKID) and JQFLBH=(select JQBH from GX_SJGXBMB where FKID=@GX_SJGXBMB_FKID) and KR_FPLX=0)) as SJSBH ", queryCond);
                 // This default stands when the query returns no rows, and bmxx[9] then keeps its

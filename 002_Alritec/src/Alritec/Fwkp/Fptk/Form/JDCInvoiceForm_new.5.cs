@@ -154,7 +154,7 @@ namespace Alritec.Fwkp.Fptk.Form
             //从历史购方单位加载购方单位代码（客户代码）
             if (!IsRestrictedMode())
             {
-                IBaseDAO systemdao = BaseDAOFactory.GetBaseDAOSQLite();
+                IBaseDAO systemdao = FptkDb.Open();
                 var aPara = new Dictionary<string, object> { { "Taxcode", MultiCombo3.Text }, { "Name", InvoiceNoTextBox.Text }, { "Phone", DateBox.Text }, { "Address", AmountBox.Text } };
                 ArrayList arrylist = systemdao.querySQL(@"select [Name],[Taxcode],[Phone],[Address],[Bank_Name],[Bank_Account],[Email],[Is_Hide],[Bank_Account_No] 
   from History_Gfs where [Taxcode]=@Taxcode and [Name]=@Name and [Phone]=@Phone and [Address]=@Address", aPara);

@@ -155,7 +155,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (yhzc == "")//不享受优惠政策
                 return slvList;
             string sql = "SELECT * FROM fplxyhsl";
-            IBaseDAO dao = BaseDAOFactory.GetBaseDAOSQLite();
+            IBaseDAO dao = FptkDb.Open();
             Dictionary<string, object> parm = new Dictionary<string, object>();
             ArrayList ret = dao.querySQL(sql, parm);
             // Every row with the matching yhzc_code contributes, so duplicate rows add their rates
@@ -206,7 +206,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 slv = (((double.Parse(slv))*100).ToString()) + "%";
             }
             string sql = "SELECT * FROM fplxyhsl";
-            IBaseDAO dao = BaseDAOFactory.GetBaseDAOSQLite();
+            IBaseDAO dao = FptkDb.Open();
             Dictionary<string, object> parm = new Dictionary<string, object>();
             ArrayList ret = dao.querySQL(sql, parm);
             foreach (Dictionary<string, object> d in ret)

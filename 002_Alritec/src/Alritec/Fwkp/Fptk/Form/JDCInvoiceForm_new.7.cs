@@ -12,6 +12,9 @@ namespace Alritec.Fwkp.Fptk.Form
 {
     public partial class JDCInvoiceForm_new
     {
+        /// <summary>The layout file; the old-style form (JDCInvoiceForm_old) names its own.</summary>
+        protected virtual string LayoutPath => "XML/JDCInvoice_new.xml";
+
         /// <summary>Menu item that opens the vehicle-invoice version setting.</summary>
         private ToolStripMenuItem versionMenuItem
         {

@@ -3,12 +3,6 @@ using Alritec.Fwkp.BusinessObject;
 
 namespace Alritec.Fwkp.Fptk.Form
 {
-    public partial class JDCInvoiceForm_new
-    {
-        /// <summary>版式文件</summary>
-        protected virtual string LayoutPath => "XML/JDCInvoice_new.xml";
-    }
-
     /// <summary>旧版机动车销售统一发票：与新版窗口相同，只是版式不同</summary>
     public class JDCInvoiceForm_old : JDCInvoiceForm_new
     {
