@@ -114,21 +114,21 @@ namespace Tests.Fptk
         public void SpecialInvoiceEntryOpensTheVatForm()
         {
             Assert.Contains(CodesFailed, Run("SpecialInvEntry"));
-            OpensWithCardCode(InvoiceType2.ZYFP, (code, number) => new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.SPECIAL, code, number));
+            OpensWithCardCode(InvoiceType2.ZYFP, (code, number) => new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.ZYFP, code, number));
         }
 
         [Fact]
         public void SnyEntryOpensTheVatFormForItsKind()
         {
             Assert.Contains(CodesFailed, Run("SNYInvEntry"));
-            OpensWithCardCode(InvoiceType2.ZYFP, (code, number) => new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.NY, code, number));
+            OpensWithCardCode(InvoiceType2.ZYFP, (code, number) => new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.SNY, code, number));
         }
 
         [Fact]
         public void FarmSaleEntryOpensTheVatFormForFarmSales()
         {
             Assert.Contains(CodesFailed, Run("NCPXSInvEntry"));
-            OpensWithCardCode(InvoiceType2.ZYFP, (code, number) => new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.NCP, code, number));
+            OpensWithCardCode(InvoiceType2.ZYFP, (code, number) => new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.NCP_XS, code, number));
         }
 
         [Fact]
@@ -136,14 +136,14 @@ namespace Tests.Fptk
         {
             Assert.Contains(CodesFailed, Run("NCPSGInvEntry"));
             Assert.Contains("00012100", Shown(() => new JSFPJSelect(InvoiceType2.PTFP)));
-            OpensWithCardCode(InvoiceType2.PTFP, (code, number) => new InvoiceForm_ZZS(InvoiceType2.PTFP, ZYFP_LX.JDCFP_NCPJSFP, code, number));
+            OpensWithCardCode(InvoiceType2.PTFP, (code, number) => new InvoiceForm_ZZS(InvoiceType2.PTFP, ZYFP_LX.NCP_SG, code, number));
         }
 
         [Fact]
         public void ElectronicEntryOpensTheElectronicForm()
         {
             Assert.Contains(CodesFailed, Run("ElectronInvEntry"));
-            OpensWithCardCode(InvoiceType2.DZFP, (code, number) => new InvoiceForm_DZ(InvoiceType2.DZFP, ZYFP_LX.ZZS, code, number));
+            OpensWithCardCode(InvoiceType2.DZFP, (code, number) => new InvoiceForm_DZ(InvoiceType2.DZFP, ZYFP_LX.ZYFP, code, number));
         }
 
         [Fact]
@@ -158,7 +158,7 @@ namespace Tests.Fptk
         {
             Assert.Contains(CodesFailed, Run("RollInvEntry"));
             Assert.Contains("00012100", Shown(() => new JSFPJSelect(InvoiceType2.JSFP)));
-            OpensWithCardCode(InvoiceType2.JSFP, (code, number) => new InvoiceForm_JS(InvoiceType2.JSFP, ZYFP_LX.NORMAL, code, number));
+            OpensWithCardCode(InvoiceType2.JSFP, (code, number) => new InvoiceForm_JS(InvoiceType2.JSFP, ZYFP_LX.ZYFP, code, number));
         }
 
         [Fact]

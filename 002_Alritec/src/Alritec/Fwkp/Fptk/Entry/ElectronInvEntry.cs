@@ -74,7 +74,7 @@ namespace Alritec.Fwkp.Fptk.Entry
                         StartConfirmForm oForm = new StartConfirmForm(InvoiceType2.DZFP,strFPHM);
                         if (oForm.ShowDialog() == DialogResult.OK)
                         {
-                            ActiveInvoiceForm = new InvoiceForm_DZ(InvoiceType2.DZFP, ZYFP_LX.ZZS, strFPHM[0], strFPHM[1]);
+                            ActiveInvoiceForm = new InvoiceForm_DZ(InvoiceType2.DZFP, ZYFP_LX.ZYFP, strFPHM[0], strFPHM[1]);
                             if (ActiveInvoiceForm.InitSuccess)
                             {
                                 ActiveInvoiceForm.ShowDialog();

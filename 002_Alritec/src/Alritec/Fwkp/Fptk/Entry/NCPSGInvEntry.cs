@@ -103,7 +103,7 @@ namespace Alritec.Fwkp.Fptk.Entry
                                     // The form is stored before InitSuccess is checked. A form
                                     // that failed to initialise still occupies the field, and
                                     // HasShow decides the next run.
-                                    activeZzsForm = new InvoiceForm_ZZS(InvoiceType2.PTFP, ZYFP_LX.JDCFP_NCPJSFP, inputList1[0], inputList1[1]);
+                                    activeZzsForm = new InvoiceForm_ZZS(InvoiceType2.PTFP, ZYFP_LX.NCP_SG, inputList1[0], inputList1[1]);
                                     if (activeZzsForm.InitSuccess)
                                     {
                                         activeZzsForm.ShowDialog();

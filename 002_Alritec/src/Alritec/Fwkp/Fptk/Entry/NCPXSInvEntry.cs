@@ -72,7 +72,7 @@ namespace Alritec.Fwkp.Fptk.Entry
                             // The form is built only after the user confirms. If its setup fails,
                             // InitSuccess is false and it is never shown, but activeForm still
                             // refers to it for the next run's HasShow check.
-                            activeForm = new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.NCP, strArray[0], strArray[1]);
+                            activeForm = new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.NCP_XS, strArray[0], strArray[1]);
                             if (activeForm.InitSuccess)
                             {
                                 activeForm.ShowDialog();

@@ -95,7 +95,7 @@ protected override void RunCommand()
                                 {
                                     // Assumes the returned array has at least two elements, passed
                                     // in order as the form's two code arguments.
-                                    CurrentInvoiceForm = new InvoiceForm_JS(InvoiceType2.JSFP, ZYFP_LX.NORMAL, FPHMInfo[0], FPHMInfo[1]);
+                                    CurrentInvoiceForm = new InvoiceForm_JS(InvoiceType2.JSFP, ZYFP_LX.ZYFP, FPHMInfo[0], FPHMInfo[1]);
                                     // If initialization fails, no form is shown and no message is
                                     // given here.
                                     if (CurrentInvoiceForm.InitSuccess)

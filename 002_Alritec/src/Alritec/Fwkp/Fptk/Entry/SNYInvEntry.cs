@@ -1,6 +1,6 @@
 /*
  * Opens the farm-produce variant of the special VAT invoice form from a menu command, running the
- * same checks as SpecialInvEntry but passing ZYFP_LX.NY. RunCommand refuses to start while its own
+ * same checks as SpecialInvEntry but passing ZYFP_LX.SNY. RunCommand refuses to start while its own
  * form or the special invoice form is showing. It then confirms the code range from the invoice
  * service and shows InvoiceForm_ZZS modally. SpecialInvEntry reads the static activeSnyForm to
  * block the reverse case.
@@ -80,7 +80,7 @@ namespace Alritec.Fwkp.Fptk.Entry
                         {
                             // inputData[0] and inputData[1] become the form's code arguments, and
                             // the form is shown only when InitSuccess is true.
-                            activeSnyForm = new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.NY, inputData[0], inputData[1]);
+                            activeSnyForm = new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.SNY, inputData[0], inputData[1]);
 
                             if (activeSnyForm.InitSuccess)
                             {

@@ -84,7 +84,7 @@ namespace Alritec.Fwkp.Fptk.Entry
                             // The first two entries of inputData are passed as the form's code
                             // arguments, and the form is shown only if its constructor reports
                             // InitSuccess.
-                            ActiveSpecialForm = new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.SPECIAL, inputData[0], inputData[1]);
+                            ActiveSpecialForm = new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.ZYFP, inputData[0], inputData[1]);
                             logger.Info("一般专用发票InvoiceForm_ZZS初始化完毕");
                             if (ActiveSpecialForm.InitSuccess)
                             {

@@ -149,12 +149,12 @@ namespace Alritec.Fwkp.Fptk.Form
 					MessageManager.ShowMsgBox(ResourceStrings.StringTable.GetString(2976), ResourceStrings.StringTable.GetString(50262));
 					return;
 				}
-				if (zyfplx == ZYFP_LX.TXEWS && !TaxCardInstance.QYLX.ISNCPXS)
+				if (zyfplx == ZYFP_LX.NCP_XS && !TaxCardInstance.QYLX.ISNCPXS)
 				{
 					MessageManager.ShowMsgBox(ResourceStrings.StringTable.GetString(3028), ResourceStrings.StringTable.GetString(3052));
 					return;
 				}
-				if (zyfplx == ZYFP_LX.TXESG && !TaxCardInstance.QYLX.ISNCPSG)
+				if (zyfplx == ZYFP_LX.NCP_SG && !TaxCardInstance.QYLX.ISNCPSG)
 				{
 					MessageManager.ShowMsgBox(ResourceStrings.StringTable.GetString(3080), ResourceStrings.StringTable.GetString(3104));
 					return;
@@ -168,7 +168,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				isDetailMode = true;
 				zyfpType = ZYFP_LX.ZYFP;
 			}
-			else if (fplx == InvoiceType2.DZFP && zyfplx == ZYFP_LX.TXESG)
+			else if (fplx == InvoiceType2.DZFP && zyfplx == ZYFP_LX.NCP_SG)
 			{
 				checkBuyerTaxId = true;
 				zyfpType = zyfplx;
@@ -250,7 +250,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			_fpxx.Bmbbbh = getbmbbbh();
 			// The TXESG and TXEWS kinds are applied to the new invoice before the tax-rate lookup
 			// and before the first goods line is added.
-			if (fplx == InvoiceType2.DZFP && (zyfpType == ZYFP_LX.TXESG || zyfpType == ZYFP_LX.TXEWS))
+			if (fplx == InvoiceType2.DZFP && (zyfpType == ZYFP_LX.NCP_SG || zyfpType == ZYFP_LX.NCP_XS))
 			{
 				_fpxx.SetZyfpLx(zyfpType);
 			}
@@ -357,12 +357,12 @@ namespace Alritec.Fwkp.Fptk.Form
 			// For DZFP, only TXESG and TXEWS show the quantity label, each with its own text.
 			if (fplx == InvoiceType2.DZFP)
 			{
-				if (zyfpType == ZYFP_LX.TXESG)
+				if (zyfpType == ZYFP_LX.NCP_SG)
 				{
 					lblQuantity.Visible = true;
 					lblQuantity.Text = ResourceStrings.StringTable.GetString(3650);
 				}
-				else if (zyfpType == ZYFP_LX.TXEWS)
+				else if (zyfpType == ZYFP_LX.NCP_XS)
 				{
 					lblQuantity.Visible = true;
 					lblQuantity.Text = ResourceStrings.StringTable.GetString(3658);
@@ -432,11 +432,11 @@ namespace Alritec.Fwkp.Fptk.Form
 			}
 			else if (fplx == InvoiceType2.DZFP)
 			{
-				if (zyfpType == ZYFP_LX.TXESG)
+				if (zyfpType == ZYFP_LX.NCP_SG)
 				{
 					result = ResourceStrings.StringTable.GetString(50374);
 				}
-				else if (zyfpType == ZYFP_LX.TXEWS)
+				else if (zyfpType == ZYFP_LX.NCP_XS)
 				{
 					result = ResourceStrings.StringTable.GetString(3776);
 				}

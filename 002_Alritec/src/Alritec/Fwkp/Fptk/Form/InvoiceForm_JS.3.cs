@@ -40,14 +40,14 @@ namespace Alritec.Fwkp.Fptk.Form
 					"开票机将以税控开票主界面打开，您可以通过开票机和税控框架的相应功能操作进行报税。"
 				});
 			}
-			else if (zyfplx == Alritec.Fwkp.BusinessObject.ZYFP_LX.NCPXS && !TaxCardInstance.QYLX.ISNCPXS)
+			else if (zyfplx == Alritec.Fwkp.BusinessObject.ZYFP_LX.NCP_XS && !TaxCardInstance.QYLX.ISNCPXS)
 			{
 				Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox("INP-271346", new string[1]
 				{
 					"企业税控设备暂不支持农产品销售发票开票。"
 				});
 			}
-			else if (zyfplx == Alritec.Fwkp.BusinessObject.ZYFP_LX.NCPSG && !TaxCardInstance.QYLX.ISNCPSG)
+			else if (zyfplx == Alritec.Fwkp.BusinessObject.ZYFP_LX.NCP_SG && !TaxCardInstance.QYLX.ISNCPSG)
 			{
 				Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox("INP-271346", new string[1]
 				{

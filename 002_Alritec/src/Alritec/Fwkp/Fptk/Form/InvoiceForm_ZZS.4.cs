@@ -402,14 +402,14 @@ namespace Alritec.Fwkp.Fptk.Form
                     return;
                 }
             }
-            // Entering SPE, or leaving SPE for NORMAL, changes the invoice kind. With exactly one
-            // item, the kind is first reset to NORMAL; a false return from SetZyfpLx shows the
+            // Entering SPE, or leaving SPE for the plain ZYFP, changes the invoice kind. With exactly
+            // one item, the kind is first reset to ZYFP; a false return from SetZyfpLx shows the
             // invoice's code and params and rolls the combo back.
-            if ((zkfs.Fplx == InvoiceType2.ZYFP && zkfs.Zyfplx == ZYFP_LX.SPE) || (_fpxx.ZyfpLx == ZYFP_LX.SPE && zkfs.Zyfplx == ZYFP_LX.NORMAL))
+            if ((zkfs.Fplx == InvoiceType2.ZYFP && zkfs.Zyfplx == ZYFP_LX.SPE) || (_fpxx.ZyfpLx == ZYFP_LX.SPE && zkfs.Zyfplx == ZYFP_LX.ZYFP))
             {
                 if (_fpxx.GetSpxxs().Count == 1)
                 {
-                    _fpxx.SetZyfpLx(ZYFP_LX.NORMAL);
+                    _fpxx.SetZyfpLx(ZYFP_LX.ZYFP);
                 }
                 bool bResult = _fpxx.SetZyfpLx(zkfs.Zyfplx);
                 if (!bResult)
@@ -426,7 +426,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 if (_fpxx.GetSpxxs().Count == 1)
                 {
-                    _fpxx.SetZyfpLx(ZYFP_LX.NORMAL);
+                    _fpxx.SetZyfpLx(ZYFP_LX.ZYFP);
                 }
                 bool bResult = _fpxx.SetZyfpLx(zkfs.Zyfplx);
                 if (!bResult)

@@ -127,12 +127,12 @@ namespace Alritec.Fwkp.Fptk.Form
                                 }
                                 if (bHas0)
                                 {
-                                    dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4994), ResourceStrings.StringTable.KKhhxK0eFw(4994)));
+                                    dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.ZYFP, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4994), ResourceStrings.StringTable.KKhhxK0eFw(4994)));
                                 }
                             }
                             else if (slvCha == 0.00)
                             {
-                                dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(5008), ResourceStrings.StringTable.KKhhxK0eFw(4926), ResourceStrings.StringTable.KKhhxK0eFw(4926)));
+                                dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.ZYFP, ResourceStrings.StringTable.KKhhxK0eFw(5008), ResourceStrings.StringTable.KKhhxK0eFw(4926), ResourceStrings.StringTable.KKhhxK0eFw(4926)));
                             }
                             else
                             {
@@ -141,7 +141,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                 // 0.13*100 shows as "13" rather than 13.000000000000002, while the
                                 // stored value stays "0.13".
                                 string text = (slvCha*100).ToString() + ResourceStrings.StringTable.KKhhxK0eFw(5002);
-                                dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.NORMAL, slvCha.ToString(), text, text));
+                                dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.ZYFP, slvCha.ToString(), text, text));
                             }
                         }
                     }
@@ -163,16 +163,16 @@ namespace Alritec.Fwkp.Fptk.Form
                                 // gets an ordinary percentage entry in zy.
                                 if (slvCha == 0.05 && bHas0)
                                 {
-                                    dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4994), ResourceStrings.StringTable.KKhhxK0eFw(4994)));
+                                    dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.ZYFP, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4994), ResourceStrings.StringTable.KKhhxK0eFw(4994)));
                                 }
                                 else if (slvCha == 0.00)
                                 {
-                                    zy.Add(new SLV(InvoiceType2.ZYFP, ZYFP_LX.NORMAL, ResourceStrings.StringTable.KKhhxK0eFw(5008), ResourceStrings.StringTable.KKhhxK0eFw(4926), ResourceStrings.StringTable.KKhhxK0eFw(4926)));
+                                    zy.Add(new SLV(InvoiceType2.ZYFP, ZYFP_LX.ZYFP, ResourceStrings.StringTable.KKhhxK0eFw(5008), ResourceStrings.StringTable.KKhhxK0eFw(4926), ResourceStrings.StringTable.KKhhxK0eFw(4926)));
                                 }
                                 else
                                 {
                                     string text = (slvCha * 100).ToString() + ResourceStrings.StringTable.KKhhxK0eFw(5002);
-                                    zy.Add(new SLV(InvoiceType2.ZYFP, ZYFP_LX.NORMAL, slvCha.ToString(), text, text));
+                                    zy.Add(new SLV(InvoiceType2.ZYFP, ZYFP_LX.ZYFP, slvCha.ToString(), text, text));
                                 }
                             }
                         }
