@@ -40,7 +40,7 @@ namespace Tests.Fptk
             string lines = string.Concat(kinds.Split(',').Select(k => $"<InvType Code=\"{k}\" CSDate=\"2025-05-02\" LockDate=\"2025-05-15\" RepInfo=\"0\" "
                 + $"CurCode=\"{Code(int.Parse(k))}\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"0.13;0.09;0.06\" />"));
             File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), "<TaxCard TaxCode=\"110101201707010057\" Corporation=\"北京测试商贸有限公司\" TaxMode=\"tacmNormal\" "
-                + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" ControlNum=\"499000152106\" "
+                + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" InvControlNum=\"499000152106\" "
                 + $"QYLX=\"NCPSG,NCPXS,SNY\">{lines}</TaxCard>");
         }
 
