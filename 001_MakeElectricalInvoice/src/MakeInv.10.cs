@@ -22,8 +22,8 @@ namespace MakeElectricalInvoice
             XmlNode statusNode = Doc.SelectSingleNode(ResourceStrings.TextEntries.GetString(8614));
             XmlNode messageNode = Doc.SelectSingleNode(ResourceStrings.TextEntries.GetString(8630));
             // Any status other than the expected value is a failure. The volumes node is emptied,
-            // both flags are set, the reply's message goes into configSection and configKey, and
-            // nothing reaches the card.
+            // both flags are set, the reply's status goes into configSection and its message into
+            // configKey, and nothing reaches the card.
             if (statusNode.InnerText != ResourceStrings.TextEntries.GetString(2386))
             {
                 this.logger.Error(string.Concat(ResourceStrings.TextEntries.GetString(9010), statusNode.InnerText, messageNode.InnerText));
@@ -31,7 +31,7 @@ namespace MakeElectricalInvoice
                 clearNode.RemoveAll();
                 this.hasInvoiceVolumes = true;
                 this.hasTypeCode = true;
-                this.configSection = messageNode.InnerText;
+                this.configSection = statusNode.InnerText;
                 this.configKey = messageNode.InnerText;
                 return;
             }

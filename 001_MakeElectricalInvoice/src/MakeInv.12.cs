@@ -65,11 +65,11 @@ namespace MakeElectricalInvoice
                     xmlDocument.XmlResolver = null;
                     xmlDocument.LoadXml(this.inputXml);
                     // When a KPLSH element exists anywhere in the request, its trimmed text
-                    // replaces the nsrsbh1 value held in taxpayerId.
+                    // is kept as the invoice the upload names.
                     XmlNode i = xmlDocument.SelectSingleNode("//KPLSH");
                     if (i != null)
                     {
-                        this.taxpayerId = i.InnerText.Trim();
+                        this.invoiceNumber = i.InnerText.Trim();
                     }
                     // A missing SPECIAL_CKBS leaves the count at 0, which ends the call once the
                     // card connects; non-numeric text makes Convert.ToInt32 throw, which lands in
@@ -104,7 +104,7 @@ namespace MakeElectricalInvoice
                         this.configSection = "2231";
                         this.configKey = "ConnectSrv 连接HP服务器失败";
                         this.resultMessage = this.BuildTaxDocument(this.configSection, this.configKey).InnerXml;
-                        num = -100;
+                        num = this.resultCode = -100;
                         return num;
                     }
                     // A count of zero returns the current resultCode with an empty message, after
@@ -153,11 +153,11 @@ namespace MakeElectricalInvoice
                                     object[] array2 = (object[])array[2];
                                     obj = array2[0].ToString();
                                 }
-                                // A first element reading "0000" counts as a success and appends
+                                // A first element reading 8000 counts as a success and appends
                                 // "0000" followed by SPHM,KPLSH,FPLXDM and a comma; any other
                                 // value counts as a failure and also appends the error text and a
                                 // resource suffix.
-                                if (text8.Equals("0000"))
+                                if (text8.Equals("8000"))
                                 {
                                     num4++;
                                     this.logger.Info("发票号码代码成功:" + text5 + "," + text6 + "," + text7);

@@ -59,7 +59,7 @@ namespace MakeElectricalInvoice
                 XmlNode SKPBHNode = ScPzXml.SelectSingleNode("FPXT/SCETCKPXX/SKPBH");
                 if (SKPBHNode != null)
                 {
-                    authCode = Convert.ToString(SKPBHNode.InnerText).Trim();
+                    taxDeviceNo = Convert.ToString(SKPBHNode.InnerText).Trim();
                 }
                 XmlDocument LQParameter = new XmlDocument();
                 // A nonzero status from MakeInvoice ends the call with that status and its XML as
@@ -81,7 +81,7 @@ namespace MakeElectricalInvoice
                     configSection = "未设置发票领取！";
                     configKey = "请检查设置-发票管理-发票领用！";
                     this.resultMessage = BuildSummaryDocument(configSection, configKey).InnerXml;
-                    return -100;
+                    return this.resultCode = -100;
                 }
                 DataTable dt = new DataTable();
                 // Each row supplies FPZL_DM, ZHZHJHM and SWJG_MC, which are trimmed before use. An
@@ -117,10 +117,10 @@ namespace MakeElectricalInvoice
                                 object[] o=(object[])ranget[2];
                                 retNsrsbh = o[0].ToString(); 
                             }
-                            // Every row counts as either a success or a failure, so cgfp plus sbfp
-                            // equals the row count. Each outcome is also appended to ckmx for the
-                            // detail node.
-                            if (result == "成功")
+                            // Every row counts as either a success (8050) or a failure, so cgfp
+                            // plus sbfp equals the row count. Each outcome is also appended to ckmx
+                            // for the detail node.
+                            if (result == "8050")
                             {
                                 cgfp++;
                                 this.logger.Info("【发票领取】[" + mw + "]发票代码：" + fpdm + ",号码：" + fphm);
@@ -161,10 +161,6 @@ namespace MakeElectricalInvoice
                                 this.resultMessage = BuildSummaryXml(swjgmc, lqxx, ckmx);
                                 this.logger.Info("领取发票" + mw + "结果:" + ckmx);
                                 skplist.Add(mw);
-                                // The break ends the loop after the first download, so only the
-                                // first row's SWJG_MC value is sent and skplist never holds more
-                                // than one entry.
-                                break;
                             }
                         }
                     }

@@ -2,7 +2,7 @@
  * Takes one invoice request and answers with an XML reply. The reply's text and code go in the
  * resultMessage and resultCode fields, which the helper methods also write. ReportInvoiceData
  * stores the caller's arguments in instance fields and parses the request XML, which can override
- * the taxpayer number and authorization code. It then runs MakeInvoiceRetry, TryInitializeCard and
+ * the taxpayer number and device number. It then runs MakeInvoiceRetry, TryInitializeCard and
  * QueryDeviceInfo in that order, stopping at the first failure. DisonnectKP runs in a finally
  * block on every path that enters the try. CallPubService wraps the platform service call, and
  * LoadDataTable and QueryDataValue query the local store after TryInitialize succeeds.
@@ -64,7 +64,7 @@ namespace MakeElectricalInvoice
                 //开票申请信息
                 xmlDoc.LoadXml(this.inputXml);
 
-                // Values found in the request XML replace the nsrsbh1 and capin1 arguments; when a
+                // Values found in the request XML replace the nsrsbh1 and skpbh1 arguments; when a
                 // node is missing, the argument value stays in effect.
                 XmlNode nsrsbh = xmlDoc.SelectSingleNode(ResourceStrings.TextEntries.Ushn1vyok(13808));
                 if (nsrsbh != null) {
@@ -73,7 +73,7 @@ namespace MakeElectricalInvoice
 
                 XmlNode jqh = xmlDoc.SelectSingleNode(ResourceStrings.TextEntries.Ushn1vyok(13888));
                 if (jqh != null) {
-                    this.authCode = jqh.InnerText.Trim();
+                    this.taxDeviceNo = jqh.InnerText.Trim();
                 }
 
                 XmlDocument bsDoc;
@@ -93,10 +93,10 @@ namespace MakeElectricalInvoice
                     this.configSection = ResourceStrings.TextEntries.Ushn1vyok(3782);
                     this.configKey = ResourceStrings.TextEntries.Ushn1vyok(3794);
                     this.resultMessage = BuildPaymentDocument(this.configSection, this.configKey).InnerXml;
-                    return -100;
+                    return this.resultCode = -100;
                 }
                 this.logger.Debug(ResourceStrings.TextEntries.Ushn1vyok(13964));
-                string[] tmpInfo = QueryDeviceInfo(true, false);
+                string[] tmpInfo = QueryDeviceInfo(!this.monitoring, this.monitoring);
 
                 string tmpCode = "";
                 string tmpMsg = "";

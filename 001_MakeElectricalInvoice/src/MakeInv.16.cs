@@ -4,7 +4,6 @@
  * InvalidCastException.
  */
 using Alritec.Framework.Plugin.Core.Crypto;
-using Alritec.Fwkp.FptkEle;
 using System;
 using System.Data.SQLite;
 using System.Runtime.CompilerServices;

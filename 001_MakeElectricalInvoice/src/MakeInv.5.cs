@@ -108,6 +108,8 @@ namespace MakeElectricalInvoice
                         this.configSection = "-99";
                         this.configKey = "【-99】连接税控服务器不可用，请稍后再试...";
                         xmlDocument_1 = this.CreateXmlDocument(this.configSection, this.configKey);
+                        this.resultCode = -100;
+                        return;
                     }
                     // The document returned by MakeInvoive becomes the output, and its returncode
                     // is checked below.
@@ -149,7 +151,7 @@ namespace MakeElectricalInvoice
         }
 
         /// <summary>
-        /// Interface_DZ receives the request XML as a string and fills hzfpxx through its ref
+        /// Interface_DZ receives the request XML as a string and fills hzfpxx through its out
         /// parameter. That string is parsed, and a copy is written to MakeInvoice.xml in the
         /// working directory, replacing the copy from the previous call. A parse failure propagates
         /// to the caller's catch.
@@ -159,7 +161,7 @@ namespace MakeElectricalInvoice
             XmlDocument result = new XmlDocument();
             string hzfpxx = null;
             bool bcol = false;
-            new Interface_DZ(doc.InnerXml, ref hzfpxx, ref bcol);
+            new Interface_DZ(doc.InnerXml, out hzfpxx, out bcol);
             result.LoadXml(hzfpxx);
             result.Save("MakeInvoice.xml");
             return result;
@@ -192,7 +194,7 @@ namespace MakeElectricalInvoice
                         configSection = "-99";
                         configKey = "【-99】连接税控服务器不可用，请稍后再试...";
                         this.resultMessage = this.BuildBuyerDocument(configSection, configKey).InnerXml;
-                        return -100;
+                        return this.resultCode = -100;
                     }
                     else
                     {
@@ -246,9 +248,9 @@ namespace MakeElectricalInvoice
                 this.GetStatusText(this.invType);
                 string str = "";
                 string[] parts = new string[5];
-                parts[0] = "<business comment=\"查询发票-根据渠道号\" id=\"FPCX\"><body yylxdm=\"2\"><fpcx_kpfwq><qdhs";
+                parts[0] = "<business comment=\"查询发票-根据渠道号\" id=\"FPCX\"><body yylxdm=\"2\"><fpcx_kpfwq><qdhs>";
                 parts[1] = this.invoiceCode;
-                parts[2] = "><skpbhs>";
+                parts[2] = "</qdhs><skpbhs>";
                 parts[3] = this.invoiceNumber;
                 parts[4] = "</skpbhs></fpcx_kpfwq></body></business>";
                 str = string.Concat(parts);

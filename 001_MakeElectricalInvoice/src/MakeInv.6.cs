@@ -13,7 +13,6 @@ using System.Runtime.CompilerServices;
 using Alritec.Framework.Plugin.Core;
 using log4net;
 using System.Xml;
-using Alritec.Fwkp.FptkEle;
 using System.Collections;
 
 namespace MakeElectricalInvoice
@@ -82,9 +81,9 @@ namespace MakeElectricalInvoice
                     this.configSection = ResourceStrings.TextEntries.GetString(3782);
                     this.configKey = ResourceStrings.TextEntries.GetString(3794);
                     this.resultMessage = BuildSellerDocument(this.configSection, this.configKey).InnerXml;
-                    // This early return bypasses the duration log at the end. resultCode keeps
-                    // whatever value the connect call set, while the caller receives -100.
-                    return -100;
+                    // This early return bypasses the duration log at the end; resultCode and
+                    // the caller both get -100.
+                    return this.resultCode = -100;
                 }
                 // A non-zero connect code passes the service's own response document back
                 // unchanged as the message.
@@ -160,7 +159,7 @@ namespace MakeElectricalInvoice
                     this.configSection = ResourceStrings.TextEntries.GetString(3782);
                     this.configKey = ResourceStrings.TextEntries.GetString(3794);
                     this.resultMessage = CreateXmlDocumentChecked(this.configSection, this.configKey).InnerXml;
-                    return -100;
+                    return this.resultCode = -100;
                 }
                 if (this.resultCode != 0)
                 {

@@ -7,7 +7,6 @@
  * message.
  */
 using MakeElectricalInvoice;
-using Alritec.Fwkp.FptkEle;
 using System;
 using System.Data.SQLite;
 using System.Xml;
@@ -55,7 +54,7 @@ namespace MakeElectricalInvoice
                     resultMessage = CreateXmlDocumentAlt(configSection, configKey).InnerXml;
                     // Returns directly, so the elapsed-time log at the end is not written on this
                     // path.
-                    return -100;
+                    return this.resultCode = -100;
                 }
                 else if (authCode.Length == 0)
                 {

@@ -101,13 +101,13 @@ namespace MakeElectricalInvoice
 
             XmlElement taxCodeElement = xmlDocument.CreateElement("NSRSBH");
             string taxCode = Convert.ToString(GetTaxCode(this.taxCard));
-            // A twelve-character tax code with either prefix is not sent. The value in
-            // this.defaultValue is written in its place, and every other code is written as read.
+            // The tax code is written as read, a twelve-character one with either prefix
+            // included.
             if (taxCode.Length == 12
                 && (taxCode.StartsWith(ResourceStrings.TextEntries.Ushn1vyok(7948))
                     || taxCode.StartsWith(ResourceStrings.TextEntries.Ushn1vyok(7956))))
             {
-                taxCodeElement.InnerText = this.defaultValue;
+                taxCodeElement.InnerText = taxCode;
             }
             else
             {

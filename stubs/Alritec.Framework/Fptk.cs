@@ -226,7 +226,7 @@ namespace Alritec.Framework.Plugin.Core.Util
 
 namespace Alritec.Framework.Plugin.Core.Crypto
 {
-    public static class AES_Crypt
+    public static partial class AES_Crypt
     {
         public static byte[] Encrypt(byte[] data, byte[] key, byte[] iv)
         {

@@ -14,7 +14,7 @@ using Alritec.FTaxBase;
 
 namespace Alritec.Framework.Plugin.Core
 {
-    public static class TaxCardFactory
+    public static partial class TaxCardFactory
     {
         static readonly TaxCard card = new TaxCard();
 

@@ -30,6 +30,7 @@
 //   month before csrq, else 0000; sdrq = the 15th of the month after csrq's month (yyyy-MM-dd),
 //   qkxx = upper-case hex MD5 of UTF-8 (nsrsbh + fpzl + ssq + sdrq), as the card checks it.
 // Requests of the invoice-volume plug-in (007), each POSTed to /<its name>: Fplygl.cs.
+// Requests of the MakeInv library (001) and the host's invoice upload service: MakeInv.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -121,6 +122,11 @@ namespace TaxServer
                 else if (request.HttpMethod == "POST" && (answer = Fplygl(path.TrimStart('/'), body)) != null)
                 {
                     kind = "fplygl";
+                    type = "text/xml; charset=utf-8";
+                }
+                else if (request.HttpMethod == "POST" && (answer = MakeInv(path.TrimStart('/'), body)) != null)
+                {
+                    kind = "makeinv";
                     type = "text/xml; charset=utf-8";
                 }
                 else
