@@ -185,6 +185,7 @@ namespace Alritec.Framework.Plugin.Core.Controls
                     OnAutoComplate?.Invoke(this, e);
                 }
             };
+            KeyPress += (sender, e) => e.Handled = e.Handled || Locked;
             DropDown += (sender, e) => OnButtonClick?.Invoke(this, e);
             SelectionChangeCommitted += (sender, e) => Pick(SelectedIndex);
         }
@@ -192,13 +193,12 @@ namespace Alritec.Framework.Plugin.Core.Controls
         public EditStyle Edit
         {
             get { return edit; }
-            set
-            {
-                edit = value;
-                DropDownStyle = value == EditStyle.ReadOnly || value == EditStyle.NoEdit || value == EditStyle.UnEdit
-                    || value == EditStyle.CANTEDIT || value == EditStyle.Forbidden ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
-            }
+            set { edit = value; }
         }
+
+        /// <summary>The styles that refuse typing; the program still sets the text it shows.</summary>
+        bool Locked => edit == EditStyle.ReadOnly || edit == EditStyle.NoEdit || edit == EditStyle.UnEdit
+            || edit == EditStyle.CANTEDIT || edit == EditStyle.Forbidden;
 
         public bool ReadOnly
         {
@@ -206,7 +206,7 @@ namespace Alritec.Framework.Plugin.Core.Controls
             set { Enabled = !value; }
         }
 
-        /// <summary>The rows offered in the drop-down, shown by Columns (all columns when none are given).</summary>
+        /// <summary>The rows offered in the drop-down, shown by Columns (all columns when none of them is in the table).</summary>
         public new DataTable DataSource
         {
             get { return dataSource; }
@@ -230,7 +230,7 @@ namespace Alritec.Framework.Plugin.Core.Controls
 
         string Describe(DataRow row)
         {
-            IEnumerable<string> names = Columns.Count > 0
+            IEnumerable<string> names = Columns.Any(c => row.Table.Columns.Contains(c.Name))
                 ? Columns.Select(c => c.Name).Where(n => row.Table.Columns.Contains(n))
                 : row.Table.Columns.Cast<DataColumn>().Select(c => c.ColumnName);
             return string.Join("  ", names.Select(n => Convert.ToString(row[n], CultureInfo.InvariantCulture)));

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the host platform's start program, written for this project: loads the plug-ins
- * beside it (Alritec.Fwkp.*.dll), registers each of their services (AbstractService) under its class
- * name in ServiceFactory, and shows the main window (FormMain) with one menu per plug-in (in rows
+ * beside it (Alritec.Fwkp.*.dll), registers each of their services (AbstractService, public or
+ * internal) under its class
+ * name in ServiceFactory (and its own issued-invoice query, QueryFp), and shows the main window (FormMain) with one menu per plug-in (in rows
  * that wrap) listing its commands (AbstractCommand: the public ones, and the internal ones with
  * their own RunCommand, which the real host's menu file names) by class name: an item is enabled
  * as the command's SetValid says, checked again each time the menu opens, and runs the command
@@ -60,11 +61,12 @@ namespace Host
         public static MenuStrip BuildMenu(string folder)
         {
             MenuStrip menu = new MenuStrip { LayoutStyle = ToolStripLayoutStyle.Flow };
+            ServiceFactory.RegPubService(nameof(QueryFp), null, typeof(QueryFp).FullName, typeof(QueryFp).Assembly);
             foreach (string file in Directory.GetFiles(folder, "Alritec.Fwkp.*.dll").OrderBy(f => f))
             {
                 Assembly plugin = Assembly.Load(AssemblyName.GetAssemblyName(file));
                 ToolStripMenuItem top = new ToolStripMenuItem(plugin.GetName().Name);
-                foreach (Type type in Loadable(plugin).Where(t => (t.IsPublic || OwnRunCommand(t)) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
+                foreach (Type type in Loadable(plugin).Where(t => (t.IsPublic || OwnRunCommand(t) || typeof(AbstractService).IsAssignableFrom(t)) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
                 {
                     if (typeof(AbstractService).IsAssignableFrom(type))
                     {

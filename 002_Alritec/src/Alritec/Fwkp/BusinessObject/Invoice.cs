@@ -770,17 +770,17 @@ namespace Alritec.Fwkp.BusinessObject
 
         #region 行计算
 
+        /// <summary>新商品行：每个商品行字段都有值（未填的为空），开票窗口按字段名直接读取</summary>
         private static Dictionary<InvoiceItemField, string> NewLine(string spmc, string spsm, string slv)
         {
-            return new Dictionary<InvoiceItemField, string>
-            {
-                { InvoiceItemField.XH, "" }, { InvoiceItemField.SPMC, spmc ?? "" }, { InvoiceItemField.SPSM, spsm ?? "" },
-                { InvoiceItemField.GGXH, "" }, { InvoiceItemField.JLDW, "" }, { InvoiceItemField.SL, "" }, { InvoiceItemField.DJ, "" },
-                { InvoiceItemField.JE, "" }, { InvoiceItemField.SLV, Normal(slv) }, { InvoiceItemField.SE, "" },
-                { InvoiceItemField.HSJBZ, "false" }, { InvoiceItemField.FLBM, "" }, { InvoiceItemField.SPBH, "" },
-                { InvoiceItemField.XSYH, "0" }, { InvoiceItemField.YHSM, "" }, { InvoiceItemField.LSLVBS, "" },
-                { InvoiceItemField.FPHXZ, ((int)FPHXZ.SPXX).ToString() }, { InvoiceItemField.KCE, "" }
-            };
+            Dictionary<InvoiceItemField, string> line = Enum.GetValues(typeof(InvoiceItemField)).Cast<InvoiceItemField>().Distinct().ToDictionary(f => f, f => "");
+            line[InvoiceItemField.SPMC] = spmc ?? "";
+            line[InvoiceItemField.SPSM] = spsm ?? "";
+            line[InvoiceItemField.SLV] = Normal(slv);
+            line[InvoiceItemField.HSJBZ] = "false";
+            line[InvoiceItemField.XSYH] = "0";
+            line[InvoiceItemField.FPHXZ] = ((int)FPHXZ.SPXX).ToString();
+            return line;
         }
 
         private void Renumber()

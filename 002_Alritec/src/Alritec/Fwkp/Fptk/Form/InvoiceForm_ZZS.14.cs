@@ -277,15 +277,15 @@ namespace Alritec.Fwkp.Fptk.Form
 
         
         /// <summary>
-        /// Copies ProductQuantityCombo text into TempText only while isAllZeroRate is set;
-        /// SyncSellerBankToProperty handles the opposite state, so for a given isAllZeroRate only
-        /// one of the two writes TempText.
+        /// Copies ProductQuantityCombo text into the bank account setting only while isAllZeroRate
+        /// is set; SyncSellerBankToProperty handles the opposite state, so for a given
+        /// isAllZeroRate only one of the two writes it.
         /// </summary>
         private void SyncBuyerBankToProperty(object sender, EventArgs e)
         {
             if (isAllZeroRate)
             {
-                PropertyUtil.SetValue("TempText", ProductQuantityCombo.Text);
+                PropertyUtil.SetValue(ResourceStrings.StringTable.GetString(10496), ProductQuantityCombo.Text);
             }
         }
 
@@ -294,22 +294,22 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             if (!isAllZeroRate)
             {
-                PropertyUtil.SetValue("TempText", ProductQuantityAltCombo.Text);
+                PropertyUtil.SetValue(ResourceStrings.StringTable.GetString(10496), ProductQuantityAltCombo.Text);
             }
         }
         
         /// <summary>
-        /// Stores the reviewer text under GFSOffinvFindItem; SyncPayeeToProperty does the same for
-        /// the payee under XFSOffinvFindItem.
+        /// Stores the reviewer text under the reviewer setting; SyncPayeeToProperty does the same for
+        /// the payee under the payee setting.
         /// </summary>
         private void SyncReviewerToProperty(object sender, EventArgs e)
         {
-            PropertyUtil.SetValue("GFSOffinvFindItem", reviewerCombo.Text);
+            PropertyUtil.SetValue(ResourceStrings.StringTable.GetString(9604), reviewerCombo.Text);
         }
         
         private void SyncPayeeToProperty(object sender, EventArgs e)
         {
-            PropertyUtil.SetValue("XFSOffinvFindItem", payeeCombo.Text);
+            PropertyUtil.SetValue(ResourceStrings.StringTable.GetString(9630), payeeCombo.Text);
         }
 
         
@@ -527,9 +527,9 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             _fpxx.Bmbbbh = base.getbmbbbh();
 
-            // A code other than "0" from _fpxx is shown with its Params and the form is reset, so
+            // A code other than "0000" from _fpxx is shown with its Params and the form is reset, so
             // none of the later steps run.
-            if (_fpxx.GetCode() != "0")
+            if (_fpxx.GetCode() != "0000")
             {
                 MessageManager.ShowMsgBox(_fpxx.GetCode(), _fpxx.Params);
                 ResetInvoiceForm(false);

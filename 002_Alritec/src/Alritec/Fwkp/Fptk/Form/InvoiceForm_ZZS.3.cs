@@ -397,9 +397,9 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 
 					this.LoadPayeeAndReviewerOptions();
 					this.SubscribeTextChanged();
-					string gfnsrsbh = buyerInfoProvider.GetTaxNumber();
+					string gfnsrsbh = buyerInfoProvider.GetSellerName();
 					string gfmc = buyerInfoProvider.GetTaxNumber();
-					string gfdz = buyerInfoProvider.GetBankAccount();
+					string gfdz = buyerInfoProvider.GetServerAddress();
 					string gfdzdh = buyerInfoProvider.GetPhone();
 					string kprq = buyerInfoProvider.GetDeviceNumber();
 					this._fpxx.Fpdm = fpdm;

@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Alritec.Framework.Plugin.Core;
+using Alritec.Framework.Plugin.Core.Controls;
+using Alritec.Framework.Plugin.Core.Util;
+using Alritec.FTaxBase;
+using Alritec.Fwkp.BusinessObject;
+using Alritec.Fwkp.Fptk.Form;
+using Xunit;
+using static Tests.WinForms;
+
+namespace Tests.Fptk
+{
+    /// <summary>
+    /// The paper VAT invoice form (special, SNY, farm sale, farm purchase) as its entries open it after
+    /// the start confirmation, on a card with the special (0) and ordinary (2) kinds: buyer, goods
+    /// lines and subtype filled in through the form's own controls and handlers, then issued on the
+    /// card. Saving the issued invoice runs hidden statements, so it fails as without them; the
+    /// steps behind it run from there.
+    /// </summary>
+    public class ZzsTests
+    {
+        const string SaveFailed = "INP-241103", CodesFailed = "S5870";
+        static readonly string Dir = Application.StartupPath;
+        static readonly ToolStripMenuItem Plugin = StartHost("Alritec.Fwkp.Fptk");
+
+        public ZzsTests()
+        {
+            Card("");
+            PropertyUtil.SetValue("MaxBMBBBH", "33.0");
+        }
+
+        static void Card(string attributes, string lockDate = "2025-05-15")
+        {
+            string kinds = string.Concat(new[] { "0", "2" }.Select(k => $"<InvType Code=\"{k}\" CSDate=\"2025-05-02\" LockDate=\"{lockDate}\" RepInfo=\"0\" "
+                + $"CurCode=\"11002511{k}0\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"0.13,0.09,0.06{(k == "2" ? ",0" : "")}\" />"));
+            File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), "<TaxCard TaxCode=\"110101201707010057\" Corporation=\"北京测试商贸有限公司\" TaxMode=\"tacmNormal\" "
+                + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" QYLX=\"NCPSG,NCPXS,SNY\" "
+                + $"Address=\"北京市东城区1号\" Telephone=\"010-12345678\" BankAccount=\"工行 0200001&#13;&#10;建行 1100002\" {attributes}>{kinds}</TaxCard>");
+        }
+
+        /// <summary>The card's current number of the kind.</summary>
+        static string Number(InvoiceType2 kind)
+        {
+            return XElement.Load(Path.Combine(Dir, "TaxCard.xml")).Elements("InvType").Single(k => (string)k.Attribute("Code") == ((int)kind).ToString()).Attribute("CurNum").Value;
+        }
+
+        /// <summary>The form of the kind and subtype with the card's current code and number, shown.</summary>
+        static InvoiceForm_ZZS Open(InvoiceType2 kind, ZYFP_LX subtype)
+        {
+            InvCodeNum current = TaxCardFactory.CreateTaxCard().GetCurrentInvCode(kind);
+            InvoiceForm_ZZS form = null;
+            Answering(() =>
+            {
+                form = new InvoiceForm_ZZS(kind, subtype, current.InvTypeCode, current.InvNum);
+                form.Show();
+                Application.DoEvents();
+            });
+            return form;
+        }
+
+        static Control Control(Form form, string name)
+        {
+            return form.Controls.Find(name, true).Single();
+        }
+
+        static string Click(Form form, string button)
+        {
+            ToolStrip strip = (ToolStrip)Control(form, "toolStrip1");
+            return Answering(() => strip.Items.Find(button, true).Single().PerformClick());
+        }
+
+        static CustomStyleDataGrid Grid(Form form)
+        {
+            return (CustomStyleDataGrid)Control(form, "InvoiceItemGrid");
+        }
+
+        static string Row(Form form, int row)
+        {
+            return string.Join("|", Grid(form).Rows[row].Cells.Cast<DataGridViewCell>().Take(8).Select(c => c.Value));
+        }
+
+        /// <summary>Types a goods line as a user would: the cells edited, the name typed into its box, the rate picked from its list.</summary>
+        static void Line(Form form, int row, string name, string unit, string quantity, string price, string rate)
+        {
+            CustomStyleDataGrid grid = Grid(form);
+            string[] values = { "", unit, quantity, price };
+            for (int i = 1; i < values.Length; i++)
+            {
+                grid.CurrentCell = grid[i + 1, row];
+                grid.BeginEdit(true);
+                grid.EditingControl.Text = values[i];
+                grid.EndEdit();
+            }
+            grid.CurrentCell = grid[0, row];
+            AlritecMultiCombox names = Get<AlritecMultiCombox>(form, "_spmcBt");
+            names.Text = name;
+            Call(form, "_spmcBt_leave", names, EventArgs.Empty);
+            grid.CurrentCell = grid[6, row];
+            ComboBox rates = Get<ComboBox>(form, "comboBox_SLV");
+            rates.SelectedItem = rates.Items.Cast<object>().First(r => r.ToString() == rate);
+        }
+
+        /// <summary>An invoice with two goods lines at 13% and 9% for the buyer typed in.</summary>
+        static void Fill(Form form, string buyer, string taxCode)
+        {
+            Control(form, "InvoiceNumberComboBox").Text = buyer;
+            Control(form, "InvoiceCodeComboBox").Text = taxCode;
+            Line(form, 0, "钢材", "吨", "2", "1000", "13S5002");
+            Click(form, "AddRowButton");
+            Line(form, 1, "小麦", "千克", "100", "3", "9S5002");
+        }
+
+        [Fact]
+        public void SpecialInvoiceIsFilledThenWrittenToTheCardUpToItsHiddenSave()
+        {
+            InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            Assert.Equal("110101201707010057", Control(form, "GFMCCB").Text);
+            Assert.Equal("北京测试商贸有限公司", Control(form, "GFSLHComboBoxkhsh").Text);
+            Fill(form, "上海购方有限公司", "91310000000000001A");
+            Assert.Equal("钢材||吨|2|1000|2000.00|13%|260.00", Row(form, 0));
+            Assert.Equal("小麦||千克|100|3|300.00|9%|27.00", Row(form, 1));
+            Assert.Equal("2300.00", Control(form, "LblGFXXSM").Text.Substring(4));
+            Assert.Equal("287.00", Control(form, "LblGFXXXS").Text.Substring(4));
+            Assert.Equal("2587.00", Control(form, "LblXFXXXS").Text.Substring(4));
+            Assert.Equal("贰仟伍佰捌拾柒元整", Control(form, "LblXFXXSM").Text);
+            string boxes = Click(form, "SaveButton");
+            Assert.Equal("00012002", Number(InvoiceType2.ZYFP));
+            Assert.True(boxes.IndexOf(SaveFailed) < boxes.IndexOf(CodesFailed), boxes);
+            Assert.True(form.IsDisposed);
+        }
+    }
+}
