@@ -133,5 +133,68 @@ namespace Tests.Fptk
             Assert.True(boxes.IndexOf(SaveFailed) < boxes.IndexOf(CodesFailed), boxes);
             Assert.True(form.IsDisposed);
         }
+
+        [Fact]
+        public void BehindTheHiddenSaveTheInvoiceIsPrintedAndTheFormMovesToTheCardsNextNumber()
+        {
+            InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            Fill(form, "上海购方有限公司", "91310000000000001A");
+            Alritec.Fwkp.BusinessObject.Invoice invoice = Get<Alritec.Fwkp.BusinessObject.Invoice>(form, "_fpxx");
+            InvoiceInfo issued = invoice.GetFpData();
+            Assert.True(invoice.MakeCardInvoice(issued, false));
+            Assert.Contains("发票打印 1100251100 00012001", Answering(() => Call(form, "PrintInvoice", issued)));
+            InvCodeNum next = TaxCardFactory.CreateTaxCard().GetCurrentInvCode(InvoiceType2.ZYFP);
+            string[] codes = { next.InvTypeCode, next.InvNum };
+            Answering(() =>
+            {
+                Assert.Equal(DialogResult.OK, new StartConfirmForm(InvoiceType2.ZYFP, codes).ShowDialog());
+                Call(form, "SetInvoiceCodeAndNumber", new object[] { codes });
+            });
+            Assert.Equal("00012002", Control(form, "InvoiceTypeCode").Text);
+            Assert.Equal("上海购方有限公司", Control(form, "InvoiceNumberComboBox").Text);
+            Assert.Equal(1, Grid(form).Rows.Count);
+            Assert.Equal("0.00", Get<Alritec.Fwkp.BusinessObject.Invoice>(form, "_fpxx").GetHjJe());
+            Answering(form.Close);
+        }
+
+        [Fact]
+        public void SnyInvoiceAsksForItsSubtypeAndABuyerBeforeTheCardIsWritten()
+        {
+            InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.SNY);
+            Fill(form, "", "91310000000000001A");
+            Assert.Contains("INP-210002", Click(form, "SaveButton"));
+            Answering(() => ((ComboBox)Control(form, "InvoiceType")).SelectedIndex = 1);
+            Assert.Equal(ZYFP_LX.SNY, Get<Alritec.Fwkp.BusinessObject.Invoice>(form, "_fpxx").ZyfpLx);
+            Assert.Contains("购方名称不能为空", Click(form, "SaveButton"));
+            Assert.Equal("00012001", Number(InvoiceType2.ZYFP));
+            Control(form, "InvoiceNumberComboBox").Text = "河北农户合作社";
+            Assert.Contains(SaveFailed, Click(form, "SaveButton"));
+            Assert.Equal("00012002", Number(InvoiceType2.ZYFP));
+        }
+
+        [Fact]
+        public void FarmSaleInvoiceIsWrittenToTheSpecialKind()
+        {
+            InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.NCP_XS);
+            Fill(form, "上海购方有限公司", "91310000000000001A");
+            Assert.Contains(SaveFailed, Click(form, "SaveButton"));
+            Assert.Equal("00012002", Number(InvoiceType2.ZYFP));
+            Assert.Equal("00012001", Number(InvoiceType2.PTFP));
+        }
+
+        [Fact]
+        public void FarmPurchaseInvoiceHasTheCardAsBuyerAndTheFarmerAsSeller()
+        {
+            InvoiceForm_ZZS form = Open(InvoiceType2.PTFP, ZYFP_LX.NCP_SG);
+            Assert.Equal("北京测试商贸有限公司", Control(form, "InvoiceNumberComboBox").Text);
+            Assert.Equal("110101201707010057", Control(form, "InvoiceCodeComboBox").Text);
+            Control(form, "GFSLHComboBoxkhsh").Text = "张三";
+            Control(form, "GFMCCB").Text = "130102198001011234";
+            Line(form, 0, "玉米", "千克", "500", "2", "S4926");
+            Assert.Equal("玉米||千克|500|2|1000.00|S5008|0.00", Row(form, 0));
+            Assert.Contains(SaveFailed, Click(form, "SaveButton"));
+            Assert.Equal("00012002", Number(InvoiceType2.PTFP));
+            Assert.Equal("00012001", Number(InvoiceType2.ZYFP));
+        }
     }
 }
