@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Controls;
+using Alritec.Framework.Plugin.Core.Service;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.FTaxBase;
 using Alritec.Fwkp.BusinessObject;
@@ -34,9 +35,9 @@ namespace Tests.Fptk
             PropertyUtil.SetValue("MaxBMBBBH", "33.0");
         }
 
-        static void Card(string attributes, string lockDate = "2025-05-15")
+        static void Card(string attributes, string lockDate = "2025-05-15", string reportDate = "2025-05-02")
         {
-            string kinds = string.Concat(new[] { "0", "2" }.Select(k => $"<InvType Code=\"{k}\" CSDate=\"2025-05-02\" LockDate=\"{lockDate}\" RepInfo=\"0\" "
+            string kinds = string.Concat(new[] { "0", "2" }.Select(k => $"<InvType Code=\"{k}\" CSDate=\"{reportDate}\" LockDate=\"{lockDate}\" RepInfo=\"0\" "
                 + $"CurCode=\"11002511{k}0\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"0.13,0.09,0.06{(k == "2" ? ",0" : "")}\" />"));
             File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), "<TaxCard TaxCode=\"110101201707010057\" Corporation=\"北京测试商贸有限公司\" TaxMode=\"tacmNormal\" "
                 + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" QYLX=\"NCPSG,NCPXS,SNY\" "
@@ -195,6 +196,76 @@ namespace Tests.Fptk
             Assert.Contains(SaveFailed, Click(form, "SaveButton"));
             Assert.Equal("00012002", Number(InvoiceType2.PTFP));
             Assert.Equal("00012001", Number(InvoiceType2.ZYFP));
+        }
+
+        [Fact]
+        public void IssueStopsAtEachOfTheCodesChecksWithItsMessageAndLeavesTheCardUnwritten()
+        {
+            InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            Click(form, "DeleteRowButton");
+            Assert.Contains("INP-210001", Click(form, "SaveButton"));
+            Click(form, "AddRowButton");
+            Fill(form, "上海购方有限公司", "9131000");
+            Assert.Contains("INP-241008\n购方纳税人", Click(form, "SaveButton"));
+            Control(form, "InvoiceCodeComboBox").Text = "91310000000000001A";
+            Card("QZD=\"1\"");
+            Line(form, 0, "钢材", "吨", "40", "1000", "13S5002");
+            Assert.Contains("INP-241109", Click(form, "SaveButton"));
+            Card("", lockDate: "2025-05-01");
+            Assert.Contains("TCD_9108", Click(form, "SaveButton"));
+            Assert.Equal("00012001", Number(InvoiceType2.ZYFP));
+            Answering(form.Close);
+            ToolStripItem entry = Commands(Plugin).Single(i => i.Text == "SpecialInvEntry");
+            Assert.Contains("S29490", Answering(entry.PerformClick));
+            Card("", reportDate: "2025-04-02");
+            Assert.Contains("S29514", Answering(entry.PerformClick));
+        }
+
+        [Fact]
+        public void LoadingAnIssuedInvoiceStopsAtItsHiddenQueryAndBehindItTheFormShowsTheInvoice()
+        {
+            InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            Fill(form, "上海购方有限公司", "91310000000000001A");
+            InvoiceInfo issued = Get<Alritec.Fwkp.BusinessObject.Invoice>(form, "_fpxx").GetFpData();
+            Click(form, "SaveButton");
+            form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            Assert.Contains("发票代码\n1100251100\n发票号码\n00012001", Click(form, "RedButton"));
+            Assert.Equal("", Control(form, "InvoiceNumberComboBox").Text);
+            System.Reflection.FieldInfo cache = typeof(App.Invoicing.InvoiceDataMapper).GetField("cachedInvoice", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            cache.SetValue(null, issued);
+            try
+            {
+                Click(form, "RedButton");
+            }
+            finally
+            {
+                cache.SetValue(null, null);
+            }
+            Assert.Equal("上海购方有限公司", Control(form, "InvoiceNumberComboBox").Text);
+            Assert.Equal("钢材||吨|2|1000|2000.00|13%|260.00", Row(form, 0));
+            Assert.Equal("小麦||千克|100|3|300.00|9%|27.00", Row(form, 1));
+            Assert.Equal("287.00", Control(form, "LblGFXXXS").Text.Substring(4));
+            Answering(form.Close);
+        }
+
+        [Fact]
+        public void CloseButtonConfirmsAndClosesTheForm()
+        {
+            InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            Click(form, "IssueButton");
+            Assert.Equal(DialogResult.OK, form.DialogResult);
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
+        public void HostServicesChooseTheRollOfTheOrdinaryKindAndCheckTheNoticeNumberUpToItsHiddenFormat()
+        {
+            object[] chosen = null;
+            Assert.Contains("00012100", Answering(() => chosen = ServiceFactory.InvokePubService("InvoiceSelectionService", "2")));
+            Assert.Equal(new object[] { true }, chosen);
+            Assert.Equal(new object[] { false }, ServiceFactory.InvokePubService("InvoiceSelectionService", "0"));
+            Assert.Equal(new object[] { false }, ServiceFactory.InvokePubService("InvoiceTypeValidationService", "1100251100000001", "ZYFP"));
+            Assert.Null(ServiceFactory.InvokePubService("InvoiceTypeValidationService", "1100251100000001", "NOKIND"));
         }
     }
 }
