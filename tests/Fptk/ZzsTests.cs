@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -25,7 +26,8 @@ namespace Tests.Fptk
     /// </summary>
     public class ZzsTests
     {
-        const string SaveFailed = "INP-241103", CodesFailed = "S5870";
+        /// <summary>The errors of the hidden save and of the hidden format of the next codes; the seller's bank account setting (a hidden name).</summary>
+        const string SaveFailed = "INP-241103", CodesFailed = "S5870", BankSetting = "S10496";
         static readonly string Dir = Application.StartupPath;
         static readonly ToolStripMenuItem Plugin = StartHost("Alritec.Fwkp.Fptk");
 
@@ -41,7 +43,7 @@ namespace Tests.Fptk
                 + $"CurCode=\"11002511{k}0\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"0.13,0.09,0.06{(k == "2" ? ",0" : "")}\" />"));
             File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), "<TaxCard TaxCode=\"110101201707010057\" Corporation=\"北京测试商贸有限公司\" TaxMode=\"tacmNormal\" "
                 + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" QYLX=\"NCPSG,NCPXS,SNY\" "
-                + $"Address=\"北京市东城区1号\" Telephone=\"010-12345678\" BankAccount=\"工行 0200001&#13;&#10;建行 1100002\" {attributes}>{kinds}</TaxCard>");
+                + $"Address=\"北京市东城区1号\" Telephone=\"010-12345678\" BankAccount=\"工行 0200001&#10;建行 1100002\" {attributes}>{kinds}</TaxCard>");
         }
 
         /// <summary>The card's current number of the kind.</summary>
@@ -114,6 +116,29 @@ namespace Tests.Fptk
             Line(form, 0, "钢材", "吨", "2", "1000", "13S5002");
             Click(form, "AddRowButton");
             Line(form, 1, "小麦", "千克", "100", "3", "9S5002");
+        }
+
+        /// <summary>Runs an action while each dialog it opens gets the text typed into its text box and is confirmed.</summary>
+        static void Typing(string text, Action action)
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    dialog.Controls.OfType<TextBox>().First().Text = text;
+                    dialog.DialogResult = DialogResult.OK;
+                }
+            };
+            timer.Start();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                timer.Stop();
+            }
         }
 
         [Fact]
@@ -266,6 +291,54 @@ namespace Tests.Fptk
             Assert.Equal(new object[] { false }, ServiceFactory.InvokePubService("InvoiceSelectionService", "0"));
             Assert.Equal(new object[] { false }, ServiceFactory.InvokePubService("InvoiceTypeValidationService", "1100251100000001", "ZYFP"));
             Assert.Null(ServiceFactory.InvokePubService("InvoiceTypeValidationService", "1100251100000001", "NOKIND"));
+        }
+
+        [Fact]
+        public void GoodsLinesTakeADiscountLineTheTaxInclusiveToggleAndDeletionWithTheirTotals()
+        {
+            InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            Fill(form, "上海购方有限公司", "91310000000000001A");
+            Grid(form).CurrentCell = Grid(form)[1, 0];
+            Typing("200", () => Click(form, "DiscountButton"));
+            Assert.Equal("钢材|||||-200.00|13%|-26.00", Row(form, 1));
+            Click(form, "ChangeTaxcodeButton");
+            Assert.Equal("钢材||吨|2|1130|2260.00|13%|260.00", Row(form, 0));
+            Click(form, "ChangeTaxcodeButton");
+            Assert.Equal("钢材||吨|2|1000|2000.00|13%|260.00", Row(form, 0));
+            Grid(form).CurrentCell = Grid(form)[1, 2];
+            Click(form, "DeleteRowButton");
+            Assert.Equal(2, Grid(form).Rows.Count);
+            Assert.Equal("1800.00", Control(form, "LblGFXXSM").Text.Substring(4));
+            Assert.Equal("234.00", Control(form, "LblGFXXXS").Text.Substring(4));
+            Assert.Contains("金额：1800.00", Click(form, "SummaryButton"));
+            Answering(form.Close);
+        }
+
+        [Fact]
+        public void BuyerPickedFromTheListFillsTheBuyerAndTheSellersChosenBankAccountIsKept()
+        {
+            PropertyUtil.SetValue(BankSetting, "");
+            InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            DataTable buyers = new DataTable();
+            foreach (string column in new[] { "BMB_BBH", "MC", "DZDH", "BZ" })
+            {
+                buyers.Columns.Add(column);
+            }
+            buyers.Rows.Add("上海购方有限公司", "91310000000000001A", "上海市1号 021-1234", "中行 3300001");
+            AlritecMultiCombox buyer = (AlritecMultiCombox)Control(form, "InvoiceNumberComboBox");
+            buyer.DataSource = buyers;
+            buyer.SelectedIndex = 0;
+            Call(buyer, "OnSelectionChangeCommitted", EventArgs.Empty);
+            Alritec.Fwkp.BusinessObject.Invoice invoice = Get<Alritec.Fwkp.BusinessObject.Invoice>(form, "_fpxx");
+            Assert.Equal(new[] { "上海购方有限公司", "91310000000000001A", "上海市1号 021-1234", "中行 3300001" }, new[] { invoice.Gfmc, invoice.Gfsh, invoice.Gfdzdh, invoice.Gfyhzh });
+            Control(form, "beizhutxt").Text = "合同 A-1";
+            Assert.Equal("合同 A-1", invoice.Bz);
+            AlritecMultiCombox bank = (AlritecMultiCombox)Control(form, "GFDWMCCB");
+            Assert.Equal("工行 0200001", bank.Text);
+            bank.SelectedIndex = 1;
+            Call(bank, "OnSelectionChangeCommitted", EventArgs.Empty);
+            Answering(form.Close);
+            Assert.Equal("建行 1100002", Control(Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP), "GFDWMCCB").Text);
         }
     }
 }
