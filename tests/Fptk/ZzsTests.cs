@@ -88,11 +88,11 @@ namespace Tests.Fptk
         }
 
         /// <summary>Types a goods line as a user would: the cells edited, the name typed into its box, the rate picked from its list.</summary>
-        static void Line(Form form, int row, string name, string unit, string quantity, string price, string rate)
+        static void Line(Form form, int row, string name, string spec, string unit, string quantity, string price, string rate)
         {
             CustomStyleDataGrid grid = Grid(form);
-            string[] values = { "", unit, quantity, price };
-            for (int i = 1; i < values.Length; i++)
+            string[] values = { spec, unit, quantity, price };
+            for (int i = 0; i < values.Length; i++)
             {
                 grid.CurrentCell = grid[i + 1, row];
                 grid.BeginEdit(true);
@@ -113,9 +113,9 @@ namespace Tests.Fptk
         {
             Control(form, "InvoiceNumberComboBox").Text = buyer;
             Control(form, "InvoiceCodeComboBox").Text = taxCode;
-            Line(form, 0, "钢材", "吨", "2", "1000", "13S5002");
+            Line(form, 0, "钢材", "Q235", "吨", "2", "1000", "13S5002");
             Click(form, "AddRowButton");
-            Line(form, 1, "小麦", "千克", "100", "3", "9S5002");
+            Line(form, 1, "小麦", "", "千克", "100", "3", "9S5002");
         }
 
         /// <summary>Runs an action while each dialog it opens gets the text typed into its text box and is confirmed.</summary>
@@ -148,7 +148,7 @@ namespace Tests.Fptk
             Assert.Equal("110101201707010057", Control(form, "GFMCCB").Text);
             Assert.Equal("北京测试商贸有限公司", Control(form, "GFSLHComboBoxkhsh").Text);
             Fill(form, "上海购方有限公司", "91310000000000001A");
-            Assert.Equal("钢材||吨|2|1000|2000.00|13%|260.00", Row(form, 0));
+            Assert.Equal("钢材|Q235|吨|2|1000|2000.00|13%|260.00", Row(form, 0));
             Assert.Equal("小麦||千克|100|3|300.00|9%|27.00", Row(form, 1));
             Assert.Equal("2300.00", Control(form, "LblGFXXSM").Text.Substring(4));
             Assert.Equal("287.00", Control(form, "LblGFXXXS").Text.Substring(4));
@@ -216,7 +216,7 @@ namespace Tests.Fptk
             Assert.Equal("110101201707010057", Control(form, "InvoiceCodeComboBox").Text);
             Control(form, "GFSLHComboBoxkhsh").Text = "张三";
             Control(form, "GFMCCB").Text = "130102198001011234";
-            Line(form, 0, "玉米", "千克", "500", "2", "S4926");
+            Line(form, 0, "玉米", "", "千克", "500", "2", "S4926");
             Assert.Equal("玉米||千克|500|2|1000.00|S5008|0.00", Row(form, 0));
             Assert.Contains(SaveFailed, Click(form, "SaveButton"));
             Assert.Equal("00012002", Number(InvoiceType2.PTFP));
@@ -234,7 +234,7 @@ namespace Tests.Fptk
             Assert.Contains("INP-241008\n购方纳税人", Click(form, "SaveButton"));
             Control(form, "InvoiceCodeComboBox").Text = "91310000000000001A";
             Card("QZD=\"1\"");
-            Line(form, 0, "钢材", "吨", "40", "1000", "13S5002");
+            Line(form, 0, "钢材", "Q235", "吨", "40", "1000", "13S5002");
             Assert.Contains("INP-241109", Click(form, "SaveButton"));
             Card("", lockDate: "2025-05-01");
             Assert.Contains("TCD_9108", Click(form, "SaveButton"));
@@ -267,7 +267,7 @@ namespace Tests.Fptk
                 cache.SetValue(null, null);
             }
             Assert.Equal("上海购方有限公司", Control(form, "InvoiceNumberComboBox").Text);
-            Assert.Equal("钢材||吨|2|1000|2000.00|13%|260.00", Row(form, 0));
+            Assert.Equal("钢材|Q235|吨|2|1000|2000.00|13%|260.00", Row(form, 0));
             Assert.Equal("小麦||千克|100|3|300.00|9%|27.00", Row(form, 1));
             Assert.Equal("287.00", Control(form, "LblGFXXXS").Text.Substring(4));
             Answering(form.Close);
@@ -302,9 +302,9 @@ namespace Tests.Fptk
             Typing("200", () => Click(form, "DiscountButton"));
             Assert.Equal("钢材|||||-200.00|13%|-26.00", Row(form, 1));
             Click(form, "ChangeTaxcodeButton");
-            Assert.Equal("钢材||吨|2|1130|2260.00|13%|260.00", Row(form, 0));
+            Assert.Equal("钢材|Q235|吨|2|1130|2260.00|13%|260.00", Row(form, 0));
             Click(form, "ChangeTaxcodeButton");
-            Assert.Equal("钢材||吨|2|1000|2000.00|13%|260.00", Row(form, 0));
+            Assert.Equal("钢材|Q235|吨|2|1000|2000.00|13%|260.00", Row(form, 0));
             Grid(form).CurrentCell = Grid(form)[1, 2];
             Click(form, "DeleteRowButton");
             Assert.Equal(2, Grid(form).Rows.Count);
