@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -108,7 +107,7 @@ namespace Tests.Fptk
             rates.SelectedItem = rates.Items.Cast<object>().First(r => r.ToString() == rate);
         }
 
-        /// <summary>An invoice with two goods lines at 13% and 9% for the buyer typed in.</summary>
+        /// <summary>An invoice with two goods lines at 13% and 9% (the rate list writes each with a hidden suffix) for the buyer typed in.</summary>
         static void Fill(Form form, string buyer, string taxCode)
         {
             Control(form, "InvoiceNumberComboBox").Text = buyer;
@@ -338,7 +337,9 @@ namespace Tests.Fptk
             bank.SelectedIndex = 1;
             Call(bank, "OnSelectionChangeCommitted", EventArgs.Empty);
             Answering(form.Close);
-            Assert.Equal("建行 1100002", Control(Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP), "GFDWMCCB").Text);
+            form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            Assert.Equal("建行 1100002", Control(form, "GFDWMCCB").Text);
+            Answering(form.Close);
         }
     }
 }

@@ -376,8 +376,8 @@ namespace Alritec.Fwkp.Fptk.Form
 					{
 						PrintInvoice(invoiceread);
 
-						PropertyUtil.SetValue(ResourceStrings.StringTable.GetString(9604), reviewerCombo.Text);
-						PropertyUtil.SetValue(ResourceStrings.StringTable.GetString(9630), payeeCombo.Text);
+						PropertyUtil.SetValue("receiver", reviewerCombo.Text);
+						PropertyUtil.SetValue("drawer", payeeCombo.Text);
 
 						if (!_onlyShow && sellerTaxNo != "")
 						{

@@ -299,17 +299,17 @@ namespace Alritec.Fwkp.Fptk.Form
         }
         
         /// <summary>
-        /// Stores the reviewer text under the reviewer setting; SyncPayeeToProperty does the same for
-        /// the payee under the payee setting.
+        /// Stores the reviewer text under GFSOffinvFindItem; SyncPayeeToProperty does the same for
+        /// the payee under XFSOffinvFindItem.
         /// </summary>
         private void SyncReviewerToProperty(object sender, EventArgs e)
         {
-            PropertyUtil.SetValue(ResourceStrings.StringTable.GetString(9604), reviewerCombo.Text);
+            PropertyUtil.SetValue("GFSOffinvFindItem", reviewerCombo.Text);
         }
         
         private void SyncPayeeToProperty(object sender, EventArgs e)
         {
-            PropertyUtil.SetValue(ResourceStrings.StringTable.GetString(9630), payeeCombo.Text);
+            PropertyUtil.SetValue("XFSOffinvFindItem", payeeCombo.Text);
         }
 
         
