@@ -1,11 +1,11 @@
 /*
  * Stand-in for the host platform's start program, written for this project: loads the plug-ins
  * beside it (Alritec.Fwkp.*.dll), registers each of their services (AbstractService, public or
- * internal) under its class
- * name in ServiceFactory (and its own issued-invoice query, QueryFp), and shows the main window (FormMain) with one menu per plug-in (in rows
- * that wrap) listing its commands (AbstractCommand: the public ones, and the internal ones with
- * their own RunCommand, which the real host's menu file names) by class name: an item is enabled
- * as the command's SetValid says, checked again each time the menu opens, and runs the command
+ * internal) under its class name in ServiceFactory (and its own issued-invoice query, QueryFp), and
+ * shows the main window (FormMain) with one menu per plug-in (in rows that wrap) listing its
+ * commands (AbstractCommand: the public ones, and the internal ones with their own RunCommand,
+ * which the real host's menu file names) by class name: an item is enabled as the command's
+ * SetValid says, checked again each time the menu opens, and runs the command
  * when clicked. With the settings plug-in (Alritec.Fwkp.Xtsz) beside it, the host opens its
  * first-run wizard at the start while the system is not set up (setting QYSDZP not 1) and offers
  * re-initialise (重新初始化) in its menu.

@@ -773,7 +773,7 @@ namespace Alritec.Fwkp.BusinessObject
         /// <summary>新商品行：每个商品行字段都有值（未填的为空），开票窗口按字段名直接读取</summary>
         private static Dictionary<InvoiceItemField, string> NewLine(string spmc, string spsm, string slv)
         {
-            Dictionary<InvoiceItemField, string> line = Enum.GetValues(typeof(InvoiceItemField)).Cast<InvoiceItemField>().Distinct().ToDictionary(f => f, f => "");
+            Dictionary<InvoiceItemField, string> line = Enum.GetValues(typeof(InvoiceItemField)).Cast<InvoiceItemField>().ToDictionary(f => f, f => "");
             line[InvoiceItemField.SPMC] = spmc ?? "";
             line[InvoiceItemField.SPSM] = spsm ?? "";
             line[InvoiceItemField.SLV] = Normal(slv);
