@@ -167,6 +167,7 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
             {
                 return;
             }
+            grid.AllowUserToAddRows = false;
             while (grid.Rows.Count <= row)
             {
                 grid.Rows.Add();
@@ -337,13 +338,14 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
             _ShowDataGrid(grid, _fpxx.GetSpxx(row), row);
         }
 
-        /// <summary>商品名称随录入显示在单元格中</summary>
+        /// <summary>商品名称随录入显示在单元格中并写入当前商品行</summary>
         protected void _spmcBt_TextChanged(object sender, EventArgs e)
         {
             CustomStyleDataGrid grid = CurrentGrid;
             if (grid != null && grid.CurrentCell != null && grid.CurrentCell.ColumnIndex == 0 && !_SpmcChangeError())
             {
                 grid.CurrentCell.Value = _spmcBt.Text;
+                _fpxx.SetSpmc(grid.CurrentCell.RowIndex, _spmcBt.Text);
             }
         }
 
