@@ -3,7 +3,8 @@
  * did, written for this project (the rest of the host is in Plugin.cs, Util.cs, Dao.cs, Fptk.cs,
  * Fplygl.cs ...):
  * - TaxCardFactory.CardType: the kind of device the factory opens (the stand-in has one card).
- * - ServiceFactory.ClearService: forgets every registered service.
+ * - ServiceFactory.ClearService: forgets every registered service; the host's own (the e-mail
+ *   export settings) stay.
  * - ToolUtil.LoadPlugInSql: runs a plug-in's SQL script on Host.db; a script that is not there is
  *   logged and skipped.
  * - AES_Crypt.Decrypt with a fourth argument of another type than PaddingMode (the library's
@@ -19,6 +20,7 @@
  */
 using System;
 using System.IO;
+using System.Linq;
 using System.Security;
 using System.Security.Cryptography;
 using System.Text;
@@ -44,7 +46,10 @@ namespace Alritec.Framework.Plugin.Core.Service
     {
         public static void ClearService()
         {
-            services.Clear();
+            foreach (string id in services.Keys.Where(id => !(services[id] is EmailExportSettingService)).ToList())
+            {
+                services.Remove(id);
+            }
         }
     }
 }
