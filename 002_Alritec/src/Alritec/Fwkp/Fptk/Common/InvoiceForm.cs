@@ -167,6 +167,8 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
             {
                 return;
             }
+            // 表格没有供录入新行的空行：行号与商品行一一对应
+            grid.AllowUserToAddRows = false;
             while (grid.Rows.Count <= row)
             {
                 grid.Rows.Add();

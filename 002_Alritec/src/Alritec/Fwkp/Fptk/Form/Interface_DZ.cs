@@ -85,6 +85,16 @@ namespace Alritec.Fwkp.Fptk.Form
             outdoc.LoadXml(outputXML);
         }
         /// <summary>
+        /// 电子发票窗口的自动导入：以窗口中已载入的发票开具单据（AutoImportDzfp）
+        /// </summary>
+        /// <param name="invoice">窗口的发票</param>
+        internal Interface_DZ(BusinessObject.Invoice invoice)
+        {
+            this.invoice = invoice;
+            invoiceService = new InvoiceDataMapper();
+            _taxCard = TaxCardFactory.CreateTaxCard();
+        }
+        /// <summary>
         /// 对账单开票
         /// </summary>
         /// <param name="inputXML">对账单报文</param>

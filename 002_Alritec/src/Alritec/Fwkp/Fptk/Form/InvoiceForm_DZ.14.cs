@@ -41,31 +41,22 @@ namespace Alritec.Fwkp.Fptk.Form
         }
 
         /// <summary>
-        /// 自动导入：窗口中已载入的单据开具（写卡、保存），结果写入 AutoImport.resultMessage，
-        /// 然后换用下一代码号码并告知导入窗口
+        /// 自动导入：窗口中已载入的单据由对账单开票接口开具（Interface_DZ.AutoImportDzfp：写卡、保存），
+        /// 结果写入 AutoImport.resultMessage；开具成功时换用下一代码号码并告知导入窗口
         /// </summary>
         public void AutoImportDzfp(AutoImport impForm, DeclarationRecord djfp)
         {
-            if (djfp == null || djfp.Fpxx == null)
-            {
-                AutoImport.success = false;
-                return;
-            }
-            InvoiceInfo fp = _fpxx.GetFpData();
+            string fpdm = _fpxx.Fpdm, fphm = _fpxx.Fphm;
+            string error = new Interface_DZ(_fpxx).AutoImportDzfp(djfp);
             string date = TaxCardInstance.TaxClock.ToString("yyyyMMdd");
-            if (fp != null && _fpxx.MakeCardInvoice(fp, false) && invoiceService.ValidateInvoice(fp))
+            AutoImport.success = error == null;
+            AutoImport.resultMessage = error == null ? string.Format("{0}    单据{1}开具成功  发票代码【{2}】 发票号码【{3}】", date, djfp.Djh, fpdm, fphm)
+                : string.Format("{0}    单据{1}开具失败  {2}", date, djfp == null ? "" : djfp.Djh, error);
+            if (error == null)
             {
-                AutoImport.success = true;
-                AutoImport.resultMessage = string.Format("{0}    单据{1}开具成功  发票代码【{2}】 发票号码【{3}】", date, djfp.Djh, fp.fpdm, fp.fphm);
                 CreateInvoiceFromDevice();
                 impForm.CurFpdm = _fpxx.Fpdm;
                 impForm.CurFphm = _fpxx.Fphm;
-            }
-            else
-            {
-                AutoImport.success = false;
-                AutoImport.resultMessage = string.Format("{0}    单据{1}开具失败  {2}", date, djfp.Djh,
-                    FPDJHelper.GetErrorMessage(_fpxx.GetCode() == BusinessObject.Invoice.SUCCESS ? invoiceService.GetErrorCode() : _fpxx.GetCode(), _fpxx.Params));
             }
         }
     }

@@ -113,7 +113,7 @@ namespace Alritec.Fwkp.Fptk.Form
             object[] ret = ServiceFactory.InvokePubService(CommonLibrary.CommonLibraryModuleName.OPEN_SELECT_FORM, param1);
             // Outside WM mode, an empty element 11 means the selection is matched again using
             // elements 1 and 0. The result of that call replaces `ret` completely.
-            if (!isWM() && ret != null && ret.Length >= 11 && ret[11].ToString() == "")
+            if (!isWM() && ret != null && ret.Length > 11 && ret[11].ToString() == "")
             {
                 param1 = new object[] { ret[1].ToString(), "", ret[0].ToString(), true };
                 ret = ServiceFactory.InvokePubService(CommonLibrary.CommonLibraryModuleName.AUTO_MATCH_CODES, param1);
@@ -179,12 +179,12 @@ namespace Alritec.Fwkp.Fptk.Form
         }
 
         /// <summary>
-        /// Seller-name autocomplete. The dispatch and the return handling are the same as in the
-        /// buyer version below.
+        /// Seller-name autocomplete from the seller module. The return handling is the same as in
+        /// the buyer version below.
         /// </summary>
         protected override DataTable _XfxxOnAutoCompleteDataSource(string str)
         {
-            string dispatchName = CommonLibrary.CommonLibraryModuleName.GFMC_AUTO_COMPLETE;
+            string dispatchName = CommonLibrary.CommonLibraryModuleName.XFMC_AUTO_COMPLETE;
             object[] param = new object[] { str, 20, "CommonLibrary" };
             object[] retValue = Alritec.Framework.Plugin.Core.Service.ServiceFactory.InvokePubService(dispatchName, param);
             if (retValue != null && retValue.Length > 0)

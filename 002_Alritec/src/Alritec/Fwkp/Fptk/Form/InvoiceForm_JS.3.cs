@@ -202,7 +202,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					LoadPayeeAndReviewerLists();
 					BindTextChangedHandlers();
 					string text2 = BuyerInfo.GetSellerName();
-					string text3 = BuyerInfo.GetSellerName();
+					string text3 = BuyerInfo.GetTaxNumber();
 					string text4 = BuyerInfo.GetServerAddress();
 					string text5 = BuyerInfo.GetPhone();
 					string text6 = BuyerInfo.GetDeviceNumber();
@@ -398,7 +398,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			object[] array = Alritec.Framework.Plugin.Core.Service.ServiceFactory.InvokePubService("ChaxunSpmc", text, num, type, showDisableSLv, "", errMsg);
 			// When the isWM check fails and slot 11 of the result is empty, the details are
 			// fetched again by the values in slots 1 and 0.
-			if (!isWM() && array != null && array.Length >= 11 && array[11].ToString() == "")
+			if (!isWM() && array != null && array.Length > 11 && array[11].ToString() == "")
 			{
 				array = Alritec.Framework.Plugin.Core.Service.ServiceFactory.InvokePubService("ChaxunSpmxx", array[1].ToString(), "", array[0].ToString(), true);
 			}

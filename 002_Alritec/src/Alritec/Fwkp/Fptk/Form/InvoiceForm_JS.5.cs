@@ -348,14 +348,14 @@ namespace Alritec.Fwkp.Fptk.Form
                 int i = 0;
                 while (i < SpxxList.Count)
                 {
-                    if (SpxxList[i][InvoiceItemField.Xsyh] != ResourceStrings.StringTable.KKhhxK0eFw(2720) &&
-                        SpxxList[i][InvoiceItemField.Xsyh] != ResourceStrings.StringTable.KKhhxK0eFw(7596) &&
-                        SpxxList[i][InvoiceItemField.Xsyh] != ResourceStrings.StringTable.KKhhxK0eFw(6246))
+                    if (SpxxList[i][InvoiceItemField.XSYH] != ResourceStrings.StringTable.KKhhxK0eFw(2720) &&
+                        SpxxList[i][InvoiceItemField.XSYH] != ResourceStrings.StringTable.KKhhxK0eFw(7596) &&
+                        SpxxList[i][InvoiceItemField.XSYH] != ResourceStrings.StringTable.KKhhxK0eFw(6246))
                     {
                         i = i + 1;
                         continue;
                     }
-                    else if (SpxxList[i][InvoiceItemField.Spmlbm] == "")
+                    else if (SpxxList[i][InvoiceItemField.FLBM] == "")
                     {
                         MessageManager.ShowMsgBox(ResourceStrings.StringTable.KKhhxK0eFw(9382), new string[] { (i + 1).ToString() });
                         return;
@@ -369,20 +369,20 @@ namespace Alritec.Fwkp.Fptk.Form
             List<Dictionary<InvoiceItemField, string>> spxxs = _fpxx.GetSpxxs();
             for (int i = 0; i < spxxs.Count; i++)
             {
-                if (isXT(spxxs[i][InvoiceItemField.Spmc].ToString()))
+                if (isXT(spxxs[i][InvoiceItemField.SPMC].ToString()))
                 {
                     MessageManager.ShowMsgBox(ResourceStrings.StringTable.KKhhxK0eFw(35898));
                     return;
                 }
-                // Yhsm is cleared when Spsm has this value, and Xsyh is reset when Yhzcbs is
-                // empty, so these fields stay consistent before GetFpData builds the data.
-                if (spxxs[i][InvoiceItemField.Spsm] == ResourceStrings.StringTable.KKhhxK0eFw(2720))
+                // Yhsm is cleared when Spsm has this value, and Xsyh is reset when Yhsm is empty,
+                // so these fields stay consistent before GetFpData builds the data.
+                if (spxxs[i][InvoiceItemField.SPSM] == ResourceStrings.StringTable.KKhhxK0eFw(2720))
                 {
                     _fpxx.SetYhsm(i, "");
                 }
 
 
-                if (spxxs[i][InvoiceItemField.Yhzcbs] == "")
+                if (spxxs[i][InvoiceItemField.YHSM] == "")
                 {
                     _fpxx.SetXsyh(i, ResourceStrings.StringTable.KKhhxK0eFw(2720));
                 }

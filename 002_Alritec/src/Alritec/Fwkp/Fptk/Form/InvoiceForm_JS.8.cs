@@ -268,11 +268,12 @@ namespace Alritec.Fwkp.Fptk.Form
             if (runKey == null) return false;  //判断是否安装pdf阅读器   
             object o = runKey.GetValue("Path");
             if (o == null) return false;
-            // ExecutablePath is set only when File.Exists confirms the registered path as a file.
-            // On any false return it keeps its previous value.
-            if (File.Exists(o.ToString()))
+            // The Path value is the reader's folder; ExecutablePath is set only when the reader is
+            // found in it. On any false return it keeps its previous value.
+            string reader = Path.Combine(o.ToString(), "AcroRd32.exe");
+            if (File.Exists(reader))
             {
-                this.ExecutablePath =  o.ToString();
+                this.ExecutablePath = reader;
                 return true;
             }
             return false; 
