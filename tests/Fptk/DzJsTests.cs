@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Alritec.Framework.Plugin.Core;
@@ -46,7 +47,7 @@ namespace Tests.Fptk
         static void Card(string attributes)
         {
             string kinds = string.Concat(new[] { "51:011002500511", "41:011002500411", "2:1100251230" }.Select(k => k.Split(':')).Select(k =>
-                $"<InvType Code=\"{k[0]}\" CSDate=\"2025-05-02\" LockDate=\"2025-05-15\" RepInfo=\"0\" CurCode=\"{k[1]}\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"0.13;0.09;0.06\" />"));
+                $"<InvType Code=\"{k[0]}\" CSDate=\"2025-05-02\" LockDate=\"2025-05-15\" RepInfo=\"0\" CurCode=\"{k[1]}\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"0.13,0.09,0.06\" />"));
             File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), "<TaxCard TaxCode=\"110101201707010057\" Corporation=\"北京测试商贸有限公司\" TaxMode=\"tacmNormal\" "
                 + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" InvControlNum=\"499000152106\" "
                 + $"QYLX=\"NCPSG,NCPXS\" {attributes}>{kinds}</TaxCard>");
@@ -72,13 +73,14 @@ namespace Tests.Fptk
         }
 
         /// <summary>
-        /// Runs the action; host message boxes are answered in turn with the answers given, then 是;
-        /// other modal windows are closed. Returns what they showed.
+        /// Runs the action; each modal window it opens is handled by the next step given: a text
+        /// clicks the button of that text, an Action&lt;Form&gt; runs. Without steps left a host
+        /// message box is answered 是 and any other window closed. Returns what the windows showed.
         /// </summary>
-        static string Drive(Action action, params string[] answers)
+        static string Drive(Action action, params object[] steps)
         {
             string texts = "";
-            Queue<string> answer = new Queue<string>(answers);
+            Queue<object> step = new Queue<object>(steps);
             HashSet<Form> seen = new HashSet<Form>();
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
@@ -86,9 +88,9 @@ namespace Tests.Fptk
                 Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
                 if (top != null && seen.Add(top))
                 {
-                    texts += Texts(top) + "\n";
-                    string click = answer.Count > 0 ? answer.Dequeue() : "是";
-                    top.BeginInvoke(new Action(() => (top.Text == "Host" ? (Action)Find(top, click).PerformClick : top.Close)()));
+                    texts += top.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(top) + Texts(top) + "\n";
+                    object next = step.Count > 0 ? step.Dequeue() : top.Text == "Host" ? "是" : null;
+                    top.BeginInvoke(next is string ? Find(top, (string)next).PerformClick : next == null ? top.Close : (Action)(() => ((Action<Form>)next)(top)));
                 }
             };
             timer.Start();
@@ -149,6 +151,28 @@ namespace Tests.Fptk
             XmlDocument card = new XmlDocument();
             card.Load(Path.Combine(Dir, "TaxCard.xml"));
             return ((XmlElement)card.SelectSingleNode($"/TaxCard/InvType[@Code='{kind}']")).GetAttribute("CurNum");
+        }
+
+        [Fact]
+        public void ElectronicFormTakesRatesDiscountsAndTaxInclusivePrices()
+        {
+            InvoiceForm_DZ form = Dz(ZYFP_LX.ZYFP);
+            Fill(form, "上海购方贸易有限公司", "91310115000000000X");
+            CustomStyleDataGrid grid = Get<CustomStyleDataGrid>(form, "_DataGridView");
+            grid.CurrentCell = grid[6, 1];
+            ComboBox rates = Get<ComboBox>(form, "comboBox_SLV");
+            Assert.Equal("13% 9% 6%", string.Join(" ", rates.Items.Cast<object>()));
+            rates.SelectedIndex = 1;
+            grid.CurrentCell = grid[1, 0];
+            Drive(() => Click(form, "_ZhekouButton"), (Action<Form>)(box => { box.Controls.OfType<TextBox>().Single().Text = "20"; Find(box, "确定").PerformClick(); }));
+            Assert.Contains("合计：230.00\n", Texts(form));
+            Assert.Contains("合计：27.90\n", Texts(form));
+            Assert.Contains("合计：257.90\n贰佰伍拾柒元玖角\n", Texts(form));
+            Assert.Contains("金额：230.00\n税额：27.90\n", Drive(() => Click(form, "_StatisticButton")));
+            Click(form, "_HsjbzButton");
+            Assert.Equal("113 226.00 13% 26.00 | -22.60 13% -2.60 | 54.50 9% 4.50", string.Join(" | ", grid.Rows.Cast<DataGridViewRow>()
+                .Select(r => string.Join(" ", r.Cells.Cast<DataGridViewCell>().Skip(4).Take(4).Select(c => c.Value).Where(v => v + "" != "")))));
+            form.Close();
         }
 
         [Fact]
@@ -342,6 +366,21 @@ namespace Tests.Fptk
             Assert.False((bool)Call(statements, "ImportDZInvoice", records));
             Assert.Equal("00012002", CurNum(51));
             Assert.Contains("<Cljg>开具PDF稅票文件失败！</Cljg>", Get<XmlDocument>(statements, "xmldoc").InnerXml);
+        }
+
+        [Fact]
+        public void AutoImportIssuesTheElectronicFormThroughTheStatementInterface()
+        {
+            InvoiceForm_DZ form = Dz(ZYFP_LX.ZYFP);
+            Fill(form, "上海购方贸易有限公司", "91310115000000000X");
+            AutoImport import = null;
+            Drive(() => import = new AutoImport(InvoiceType2.DZZZS_ZYFP, "", ZYFP_LX.ZYFP));
+            form.AutoImportDzfp(import, new DeclarationRecord("DJ0001") { Fpxx = Get<Model>(form, "_fpxx").GetFpData() });
+            Assert.False(AutoImport.success);
+            Assert.Equal("20250506    单据DJ0001开具失败  开具PDF稅票文件失败！", AutoImport.resultMessage);
+            Assert.Equal("00012002", CurNum(51));
+            import.Close();
+            form.Close();
         }
 
         static string Line(string name, string price, string quantity, string amount, string tax)
