@@ -198,11 +198,14 @@ namespace Tests.Fptk
             Assert.Contains("合计：282.50\n贰佰捌拾贰元伍角\n", texts);
             Assert.Contains("S9514\nS9560", Drive(() => Click(form, "btnSave"), "否"));
             Assert.Equal("00012001", CurNum(51));
+            // the card writes the invoice; its save runs hidden SQL (S30342) and fails with S9696; the
+            // viewer asks for the issued invoice by hidden SQL (S30644), gets none and throws
             Exception viewer = null;
             Assert.Contains("S9696", Drive(() => viewer = Record.Exception(() => Click(form, "btnSave"))));
             Assert.Equal("00012002", CurNum(51));
             Assert.IsType<NullReferenceException>(viewer);
             Assert.Contains("InvoiceShowForm_DZ", viewer.StackTrace);
+            // behind the stops: the next code and number the card gives
             InvCodeNum next = Current(InvoiceType2.DZFP);
             Call(form, "RefreshAfterRed", (object)new[] { next.InvTypeCode, next.InvNum });
             Assert.Contains("00012002\n", Texts(form));
@@ -245,6 +248,8 @@ namespace Tests.Fptk
             InvoiceInfo invoice = Get<Model>(issued, "_fpxx").GetFpData();
             issued.Close();
             InvoiceForm_DZ form = Dz(ZYFP_LX.ZYFP);
+            // the query service's name is hidden (S6014): nothing is loaded; behind the query (hidden
+            // SQL S30644) the loaded invoice is compared with a hidden success code (S4794) and refused
             Assert.Equal("", Drive(() => Click(form, "btnPrint")));
             Assert.DoesNotContain("上海购方贸易有限公司", Texts(form));
             Get<Model>(form, "_fpxx").CopyFpxx(invoice);
@@ -294,6 +299,7 @@ namespace Tests.Fptk
             Assert.Contains("合计税额:28.76\n合计金额:221.24\n价税合计:250.00\n贰佰伍拾元整\n", Texts(form));
             Assert.Contains("S9514\nS35922", Drive(() => Click(form, "printButton"), "否"));
             Assert.Equal("00012001", CurNum(41));
+            // save: hidden SQL (S30342), S9696; next number: hidden format (S29812), S5870, the form closes
             Assert.Contains("S9696\n确定\n否\n是\n\nS5870", Drive(() => Click(form, "printButton")).Replace("Host\n", ""));
             Assert.Equal("00012002", CurNum(41));
             Assert.True(form.IsDisposed);
@@ -308,10 +314,13 @@ namespace Tests.Fptk
             InvoiceForm_JS form = Js();
             Fill(form, "上海购方贸易有限公司", "91310115000000000X", "BuyerNameCombo", "BuyerTaxIdCombo");
             InvoiceInfo invoice = Get<Model>(form, "_fpxx").GetFpData();
+            // as in the electronic form: hidden service (S6014), hidden SQL, hidden success code; the
+            // publish service is named by a placeholder no host serves
             Assert.Equal("", Drive(() => Click(form, "toolButton6")));
             Assert.Equal(2, Get<Model>(form, "_fpxx").GetSpxxs().Count);
             Get<Model>(form, "_fpxx").CopyFpxx(invoice);
             Assert.Contains("0000", Drive(() => Call(form, "ShowInvoiceData", invoice)));
+            Assert.Single(Get<Model>(form, "_fpxx").GetSpxxs());
             Assert.Equal("", Drive(() => Click(form, "menuItem2")));
             Click(form, "toolButton1");
             Assert.True(form.IsDisposed);
@@ -355,8 +364,10 @@ namespace Tests.Fptk
             string output;
             bool result;
             Interface_DZ statements = new Interface_DZ(statement, out output, out result);
+            // as MakeInv calls it: stops where the card's code and number are formatted (S29812)
             Assert.False(result);
             Assert.Contains("<Cljg>S5870</Cljg>", output);
+            // behind it: the seller, the statement, the card write; the save's SQL is hidden (S30342)
             InvCodeNum current = Current(InvoiceType2.DZFP);
             Assert.Null(Call(statements, "FwxxCheck", InvoiceType2.DZFP, current.InvTypeCode, current.InvNum));
             object[] parse = { InvoiceType2.DZFP, statement, null };
