@@ -361,12 +361,14 @@ namespace Tests.Fptk
                 + "<Xfsh/><Xfmc/><Xfdzdh>北京市东城区1号</Xfdzdh><Xfyhzh/><Gfsh>91310115000000000X</Gfsh><Gfmc>上海购方贸易有限公司</Gfmc><Gfdzdh/><Gfyhzh/>"
                 + "<Kpr/><Skr/><Fhr/><Bz>对账单</Bz><Je>250.00</Je><Se>32.50</Se><Hjje>282.50</Hjje></field></parentData><mxxx>"
                 + Line("办公用品", "100", "2", "200.00", "26.00") + Line("打印纸", "", "", "50.00", "6.50") + "</mxxx></billData></body></business>";
+            XmlDocument request = new XmlDocument();
+            request.LoadXml(statement);
+            // MakeInv's call stops where the card's code and number are formatted (S29812)
+            Assert.Equal("S5870", MakeElectricalInvoice.MakeInv.MakeInvoive(request).SelectSingleNode("/business/itemData/Cljg").InnerText);
             string output;
             bool result;
             Interface_DZ statements = new Interface_DZ(statement, out output, out result);
-            // as MakeInv calls it: stops where the card's code and number are formatted (S29812)
             Assert.False(result);
-            Assert.Contains("<Cljg>S5870</Cljg>", output);
             // behind it: the seller, the statement, the card write; the save's SQL is hidden (S30342)
             InvCodeNum current = Current(InvoiceType2.DZFP);
             Assert.Null(Call(statements, "FwxxCheck", InvoiceType2.DZFP, current.InvTypeCode, current.InvNum));
