@@ -1,7 +1,8 @@
 /*
  * Stand-in for the host platform's start program, written for this project: loads the plug-ins
  * beside it (Alritec.Fwkp.*.dll), registers each of their services (AbstractService) under its class
- * name in ServiceFactory, as well as its own customer library's (CustomerLibrary), and shows the main window (FormMain) with one menu per plug-in (in rows
+ * name in ServiceFactory (and the services of its own customer library, CustomerLibrary), and
+ * shows the main window (FormMain) with one menu per plug-in (in rows
  * that wrap) listing its commands (AbstractCommand: the public ones, and the internal ones with
  * their own RunCommand, which the real host's menu file names) by class name: an item is enabled
  * as the command's SetValid says, checked again each time the menu opens, and runs the command
