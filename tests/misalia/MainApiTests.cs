@@ -194,7 +194,7 @@ namespace Tests.misalia
                 log4net.Appender.MemoryAppender log = new log4net.Appender.MemoryAppender();
                 log4net.Config.BasicConfigurator.Configure(log);
                 Call(Main, "AutoUploadInv");
-                log4net.LogManager.GetRepository().ResetConfiguration();
+                ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Root.RemoveAppender(log);
                 Assert.Equal("2", Text(Main.QueryInvDetail(Dm, "00000001"), "//fpxx/sczt"));
                 Assert.Contains("上报状态：0000", log.GetEvents().Select(e => e.RenderedMessage));
             }
