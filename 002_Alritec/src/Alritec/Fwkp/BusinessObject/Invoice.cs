@@ -38,6 +38,7 @@ namespace Alritec.Fwkp.BusinessObject
         private string hjje;
         private string hjse;
         private bool hsjbz;
+        private string fpSlv = "";
 
         public string[] Params = new string[0];
 
@@ -248,13 +249,14 @@ namespace Alritec.Fwkp.BusinessObject
             return Ok();
         }
 
-        /// <summary>发票税率：每一行都用这个税率（货运、机动车等单一税率发票）</summary>
+        /// <summary>发票税率：每一行都用这个税率，其后由价税合计加入的一行也用它（货运、机动车等单一税率发票）</summary>
         public bool SetFpSLv(string slv)
         {
             if (!IsAuthorised(slv))
             {
                 return Fail("税率未授权", slv);
             }
+            fpSlv = Normal(slv);
             for (int i = 0; i < spxxs.Count; i++)
             {
                 spxxs[i][InvoiceItemField.SLV] = Normal(slv);
@@ -505,7 +507,7 @@ namespace Alritec.Fwkp.BusinessObject
             {
                 return Fail("数值格式不正确", jshj);
             }
-            if (spxxs.Count == 0 && InsertSpxx(0, new Spxx("", "", SLv)) < 0)
+            if (spxxs.Count == 0 && InsertSpxx(0, new Spxx("", "", fpSlv)) < 0)
             {
                 return false;
             }
@@ -606,7 +608,7 @@ namespace Alritec.Fwkp.BusinessObject
 
         #region 发票信息
 
-        /// <summary>开具前的校验：至少一行商品，每行有名称且金额不为零，购方名称已填</summary>
+        /// <summary>开具前的校验：至少一行商品，每行有名称（机动车发票的一行没有）且金额不为零，购方名称已填</summary>
         public bool CheckFpData()
         {
             if (spxxs.Count == 0)
@@ -615,7 +617,7 @@ namespace Alritec.Fwkp.BusinessObject
             }
             for (int i = 0; i < spxxs.Count; i++)
             {
-                if (spxxs[i][InvoiceItemField.SPMC].Trim() == "")
+                if (Fplx != InvoiceType2.JDCFP && spxxs[i][InvoiceItemField.SPMC].Trim() == "")
                 {
                     return Fail("商品名称不能为空", (i + 1).ToString());
                 }
@@ -779,7 +781,7 @@ namespace Alritec.Fwkp.BusinessObject
                 { InvoiceItemField.JE, "" }, { InvoiceItemField.SLV, Normal(slv) }, { InvoiceItemField.SE, "" },
                 { InvoiceItemField.HSJBZ, "false" }, { InvoiceItemField.FLBM, "" }, { InvoiceItemField.SPBH, "" },
                 { InvoiceItemField.XSYH, "0" }, { InvoiceItemField.YHSM, "" }, { InvoiceItemField.LSLVBS, "" },
-                { InvoiceItemField.FPHXZ, ((int)FPHXZ.SPXX).ToString() }, { InvoiceItemField.KCE, "" }
+                { InvoiceItemField.FPHXZ, ((int)FPHXZ.SPXX).ToString() }, { InvoiceItemField.KCE, "" }, { InvoiceItemField.YHZCBS, "" }
             };
         }
 

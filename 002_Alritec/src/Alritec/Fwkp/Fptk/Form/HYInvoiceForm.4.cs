@@ -104,7 +104,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 List<System.Collections.Generic.Dictionary<InvoiceItemField, string>> spxxs = invoice.GetSpxxs();
                 for (int i = 0; i < spxxs.Count; i++)
                 {
-                    if (spxxs[i][InvoiceItemField.SPFLBM] == "")
+                    if (spxxs[i][InvoiceItemField.FLBM] == "")
                     {
                         MessageManager.ShowMsgBox("INP-242202", new string[] { (i + 1).ToString() });
                         return;

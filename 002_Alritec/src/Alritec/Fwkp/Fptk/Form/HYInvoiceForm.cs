@@ -82,7 +82,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private ILog log = LogUtil.GetLogger<HYInvoiceForm>();
         /// <summary>
-        /// Queried by the read-only constructor to fetch the stored invoice; none of the shown code
+        /// Queried by the read-only constructor to fetch the stored invoice; InitInvoiceHelper
         /// assigns it.
         /// </summary>
         private IInvoiceService errorHelper;
@@ -317,7 +317,7 @@ else
 // The read-only setup below assumes the control fields are already bound; each of them is
 // dereferenced directly.
 this.closeConfirmed = true;
-this.ChooseDisplayFont();
+this.InitInvoiceHelper();
 this.moreDropDown.Visible = false;
 this.RedInvoiceButton.Visible = false;
 this.btnImport.Visible = false;

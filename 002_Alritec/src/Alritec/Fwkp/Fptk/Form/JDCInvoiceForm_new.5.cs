@@ -40,7 +40,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     {
                         byte[] grsfztmp = new byte[30];
 
-                        int grsfzlen = 36;
+                        int grsfzlen = 30;
                         GetPeopleIDCode(ref grsfztmp[0], ref grsfzlen);
 
                         byte[] grsfztmp1 = new byte[30];
@@ -61,7 +61,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox("读取卡成功");
+                    MessageManager.ShowMsgBox("读取卡失败");
                 }
             }
             catch (Exception ex)

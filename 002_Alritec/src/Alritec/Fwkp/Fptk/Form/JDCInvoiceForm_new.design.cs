@@ -239,7 +239,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			// With a null currentInvoice2 nothing is written.
 			if (this.currentInvoice2 != null)
 			{
-				this.currentInvoice2.Xfmc = this.invoiceRules.GetSellerName();
+				this.currentInvoice2.Xfmc = this.invoiceRules.GetTaxNumber();
 				this.currentInvoice2.Xfsh = this.invoiceRules.GetSellerName();
 				string[] array = this.invoiceRules.GetAllInvoiceTypes();
 				// A null tax-authority array leaves the existing code and name; a non-null one

@@ -56,7 +56,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
             //获取配置参数的CMB中应当显示哪条记录
             string selectstr = PropertyUtil.GetValue(Resources.SetReg_BeiyongSelect);
-            if ((selectstr != null || selectstr != "") && cmbBeiyongStr.Items.Count > 0)
+            if ((selectstr != null && selectstr != "") && cmbBeiyongStr.Items.Count > 0)
             {
                 int icmbitems = cmbBeiyongStr.Items.Count;
                 // The loop does not stop at a match, so with duplicate entries the last one is
