@@ -27,5 +27,17 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
         {
             return ShowValue;
         }
+
+        /// <summary>种类、类型、税率值与显示文字都相同的两项相同（下拉框据此查找一个税率是否在列）</summary>
+        public override bool Equals(object obj)
+        {
+            SLV other = obj as SLV;
+            return other != null && other.Fplx == Fplx && other.Zyfplx == Zyfplx && other.DataValue == DataValue && other.ShowValue == ShowValue;
+        }
+
+        public override int GetHashCode()
+        {
+            return (DataValue ?? "").GetHashCode();
+        }
     }
 }

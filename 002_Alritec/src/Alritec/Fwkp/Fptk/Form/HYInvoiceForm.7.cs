@@ -144,19 +144,19 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // The three flag checks come first, so a row that matches one of them never
                 // reaches the table lookup.
-                if (FPXXlisttemp[i][InvoiceItemField.yhzcbs] == StringTable.KKhhxK0eFw(2720))
+                if (FPXXlisttemp[i][InvoiceItemField.YHZCBS] == StringTable.KKhhxK0eFw(2720))
                 {
                     this.invoice.SetYhsm(i, StringTable.KKhhxK0eFw(5020));
                 }
-                else if (FPXXlisttemp[i][InvoiceItemField.yhzcbs] == StringTable.KKhhxK0eFw(3416))
+                else if (FPXXlisttemp[i][InvoiceItemField.YHZCBS] == StringTable.KKhhxK0eFw(3416))
                 {
                     this.invoice.SetYhsm(i, StringTable.KKhhxK0eFw(4908));
                 }
-                else if (FPXXlisttemp[i][InvoiceItemField.yhzcbs] == StringTable.KKhhxK0eFw(6214))
+                else if (FPXXlisttemp[i][InvoiceItemField.YHZCBS] == StringTable.KKhhxK0eFw(6214))
                 {
                     this.invoice.SetYhsm(i, StringTable.KKhhxK0eFw(4916));
                 }
-                else if (FPXXlisttemp[i][InvoiceItemField.yhzcmc].ToString() == StringTable.KKhhxK0eFw(3416))
+                else if (FPXXlisttemp[i][InvoiceItemField.YHZCMC].ToString() == StringTable.KKhhxK0eFw(3416))
                 {
                     // The stored note text is split on three separators with empty parts dropped.
                     // The first part that the table lists for this row's tax rate becomes the

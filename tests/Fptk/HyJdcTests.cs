@@ -1,0 +1,311 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml;
+using Alritec.Framework.Dao;
+using Alritec.Framework.Plugin.Core.Util;
+using Alritec.Fwkp.BusinessObject;
+using Alritec.Fwkp.Fptk.Entry;
+using Alritec.Fwkp.Fptk.Form;
+using Microsoft.Win32;
+using Xunit;
+using static Tests.WinForms;
+using Model = Alritec.Fwkp.BusinessObject.Invoice;
+
+namespace Tests.Fptk
+{
+    /// <summary>
+    /// The freight (货运) and motor-vehicle (机动车) invoices, on a card written by each test with
+    /// both kinds in stock. From the menu each entry stops where it formats the kind by a hidden
+    /// format string (S5870); each test goes on behind it with the form the entry opens, driving
+    /// its buttons, fields and grid as a user would.
+    /// </summary>
+    public class HyJdcTests
+    {
+        const string CodesFailed = "S5870", HyCode = "1100251111", JdcCode = "011002500012", Number = "00012001";
+        static readonly string Dir = Application.StartupPath;
+        static readonly ToolStripMenuItem Plugin = StartHost("Alritec.Fwkp.Fptk");
+
+        public HyJdcTests()
+        {
+            File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), "<TaxCard TaxCode=\"110101201707010057\" Corporation=\"北京测试运输有限公司\" TaxMode=\"tacmNormal\" "
+                + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" QYLX=\"\">"
+                + $"<InvType Code=\"11\" CSDate=\"2025-05-02\" RepInfo=\"0\" LockDate=\"2025-05-15\" CurCode=\"{HyCode}\" CurNum=\"{Number}\" EndNum=\"00012100\" SQSL=\"0.09;0.06\" />"
+                + $"<InvType Code=\"12\" CSDate=\"2025-05-02\" RepInfo=\"0\" LockDate=\"2025-05-15\" CurCode=\"{JdcCode}\" CurNum=\"{Number}\" EndNum=\"00012100\" SQSL=\"0.13;0.09\" /></TaxCard>");
+            PropertyUtil.SetValue("MaxBMBBBH", "33.0");
+            PropertyUtil.SetValue(AlritecPlanningProperty.INOVICE_RECORD, Dir);
+        }
+
+        /// <summary>The card's current number of a kind.</summary>
+        static string CardNumber(int kind)
+        {
+            XmlDocument card = new XmlDocument();
+            card.Load(Path.Combine(Dir, "TaxCard.xml"));
+            return ((XmlElement)card.SelectSingleNode($"/TaxCard/InvType[@Code='{kind}']")).GetAttribute("CurNum");
+        }
+
+        /// <summary>Runs the command from the host menu; returns what its message boxes showed.</summary>
+        static string Run(string command)
+        {
+            return Answer(() => Commands(Plugin).Single(i => i.Text == command).PerformClick());
+        }
+
+        /// <summary>
+        /// Runs the action; each modal window it opens gets the next step: a text clicks that
+        /// button of a message box, an Action&lt;Form&gt; acts on the window; with no step left a
+        /// window is answered OK. Returns the texts of the message boxes.
+        /// </summary>
+        static string Answer(Action action, params object[] steps)
+        {
+            string texts = "";
+            int next = 0;
+            Form last = null;
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (top == null || top == last)
+                {
+                    return;
+                }
+                last = top;
+                FieldInfo text = top.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                texts += text == null ? string.Concat(top.Controls.OfType<Label>().Select(l => l.Text + "\n")) : text.GetValue(top) + "\n";
+                object step = next < steps.Length ? steps[next++] : "确定";
+                top.BeginInvoke(new Action(() =>
+                {
+                    if (step is Action<Form>)
+                    {
+                        ((Action<Form>)step)(top);
+                        return;
+                    }
+                    Button button = top.Controls.OfType<Button>().FirstOrDefault(b => b.Text == (string)step);
+                    if (button != null)
+                    {
+                        button.PerformClick();
+                    }
+                    else
+                    {
+                        top.DialogResult = DialogResult.OK;
+                    }
+                    last = null;
+                }));
+            };
+            timer.Start();
+            try
+            {
+                action();
+                Application.DoEvents();
+            }
+            finally
+            {
+                timer.Stop();
+            }
+            return texts;
+        }
+
+        static T Shown<T>(Func<T> make) where T : Form
+        {
+            T form = null;
+            Answer(() =>
+            {
+                form = make();
+                form.Show();
+            });
+            return form;
+        }
+
+        static void Click(Form form, string item)
+        {
+            Get<ToolStripItem>(form, item).PerformClick();
+        }
+
+        static void Type(Form form, string control, string text)
+        {
+            Get<Control>(form, control).Text = text;
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        /// <summary>Types the text into a grid cell and ends the edit.</summary>
+        static void Edit(DataGridView grid, int row, int column, string text)
+        {
+            grid.CurrentCell = grid.Rows[row].Cells[column];
+            grid.BeginEdit(true);
+            grid.EditingControl.Text = text;
+            grid.EndEdit();
+        }
+
+        static string Rows(DataGridView grid)
+        {
+            return string.Join(";", grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["MC"].Value + "," + r.Cells["JE"].Value));
+        }
+
+        static string Label(Form form, string name)
+        {
+            return Get<Control>(form, name).Text;
+        }
+
+        /// <summary>The freight form as the entry opens it, with the buyer, consignee, shipper and route filled in.</summary>
+        static HYInvoiceForm Freight()
+        {
+            HYInvoiceForm form = Shown(() => new HYInvoiceForm(InvoiceType2.HYFP, HyCode, Number));
+            Type(form, "PrimaryCodeCombo", "北京收票商贸有限公司");
+            Type(form, "PrimaryNameCombo", "91110105000000000A");
+            Type(form, "SecondaryCodeCombo", "天津收货有限公司");
+            Type(form, "SecondaryNameCombo", "91120000000000000B");
+            Type(form, "TertiaryCodeCombo", "河北发货有限公司");
+            Type(form, "TertiaryNameCombo", "91130000000000000C");
+            Type(form, "quantityText", "北京-天津");
+            Type(form, "remarkText", "钢材20吨");
+            Type(form, "phoneText", "京A12345");
+            Type(form, "addressText", "20");
+            return form;
+        }
+
+        /// <summary>Two cargo lines: the fee item names and amounts typed into the grid, a third line added and deleted.</summary>
+        static DataGridView TwoCargoLines(HYInvoiceForm form)
+        {
+            DataGridView grid = Get<DataGridView>(form, "itemGrid");
+            Edit(grid, 0, 0, "运费");
+            Edit(grid, 0, 1, "1000");
+            Click(form, "AddRowButton");
+            Edit(grid, 1, 0, "装卸费");
+            Edit(grid, 1, 1, "200");
+            Click(form, "AddRowButton");
+            Click(form, "DeleteRowButton");
+            return grid;
+        }
+
+        static void Close(Form form)
+        {
+            Answer(form.Close, "是");
+        }
+
+        [Fact]
+        public void FreightLinesAreAddedDeletedTotalledAndShownTaxInclusive()
+        {
+            Assert.Contains(CodesFailed, Run("CargoInvEntry"));
+            HYInvoiceForm form = Freight();
+            Assert.Equal("S15694", form.Text);
+            Assert.Equal("9%", Label(form, "InvoiceTypeCombo"));
+            DataGridView grid = TwoCargoLines(form);
+            Assert.Equal("运费,1000.00;装卸费,200.00", Rows(grid));
+            Assert.Equal("金额合计：1200.00", Label(form, "pictureLabel"));
+            Assert.Equal("金额合计：108.00", Label(form, "totalTaxLabel"));
+            Assert.Equal("壹仟叁佰零捌元整", Label(form, "statusLabel"));
+            Click(form, "ModeToggleButton");
+            Assert.Equal("运费,1090.00;装卸费,218.00", Rows(grid));
+            Assert.Equal("金额合计：1308.00", Label(form, "checkCodeLabel"));
+            Click(form, "ModeToggleButton");
+            Assert.Contains("金额：1200.00", Answer(() => Click(form, "hiddenToolButton")));
+            Model invoice = Get<Model>(form, "invoice");
+            Assert.Equal(new[] { "北京收票商贸有限公司", "天津收货有限公司", "91120000000000000B", "河北发货有限公司", "北京-天津", "钢材20吨", "京A12345", "20" },
+                new[] { invoice.Gfmc, invoice.Shrmc, invoice.Shrsh, invoice.Fhrmc, invoice.Qyd_jy_ddd, invoice.Yshwxx, invoice.Czch, invoice.Ccdw });
+            Close(form);
+        }
+
+        [Fact]
+        public void FreightInvoiceIsWrittenToTheCardBehindTheHiddenPolicyQuery()
+        {
+            IBaseDAO db = BaseDAOFactory.GetBaseDAOSQLite();
+            db.updateSQL("CREATE TABLE IF NOT EXISTS GoodsCoding (mc TEXT, bm TEXT, flbm TEXT, hsbz TEXT, yhsm TEXT); DELETE FROM GoodsCoding;"
+                + "INSERT INTO GoodsCoding VALUES ('运费', '3040502', '3040502', '1', ''), ('装卸费', '3040503', '3040503', '0', '');", null);
+            db.updateSQL(File.ReadAllText(Path.Combine(Dir, "lib", "Fptk", "Fptk.sql")) + "DELETE FROM BV_FYXM; INSERT INTO BV_FYXM (fplx, fyxmh, xh, jsmc, jc) VALUES (0, '3040502', 1, '运费', 'HY+DL');", null);
+            HYInvoiceForm form = Freight();
+            DataGridView grid = TwoCargoLines(form);
+            Assert.Equal("INP-242202\n1\n", Answer(() => Click(form, "enabledToolButton")));
+
+            ComboBox goods = Get<ComboBox>(form, "goodsNameCombo");
+            foreach (int row in new[] { 0, 1 })
+            {
+                grid.CurrentCell = grid.Rows[row].Cells[0];
+                goods.Text = (string)grid.Rows[row].Cells[0].Value;
+                Call(form, "OnDetailClick", goods, EventArgs.Empty);
+            }
+            Dictionary<string, object> fee = (Dictionary<string, object>)db.querySQL("select hsbz, kce from BV_FYXM where fyxmh='3040502'", null)[0];
+            Assert.Equal("1 DL", fee["hsbz"] + " " + fee["kce"]);
+            Model invoice = Get<Model>(form, "invoice");
+            Assert.Equal("3040502000000000000 DL 0;3040503000000000000  1", string.Join(";", invoice.GetSpxxs().Select(
+                sp => sp[InvoiceItemField.FLBM] + " " + sp[InvoiceItemField.YHSM] + " " + sp[InvoiceItemField.XSYH])));
+
+            // The policy check of each line runs a hidden statement (S17214) and fails as it would without it.
+            Assert.Contains("S17214", Assert.ThrowsAny<Exception>(() => Click(form, "enabledToolButton")).Message);
+            InvoiceInfo issued = invoice.GetFpData();
+            Assert.True((bool)Call(form, "TryMakeCardInvoice", issued));
+            Assert.Equal("00012002", CardNumber(11));
+            Assert.Equal(new[] { "1200.00", "108.00", HyCode, Number }, new[] { issued.je, issued.se, issued.fpdm, issued.fphm });
+            Assert.NotEmpty(issued.jym);
+            // Saving runs the hidden statement S30394, so it reports failure as it would without it.
+            Assert.False(new App.Invoicing.InvoiceDataMapper().ValidateInvoice(issued));
+            Assert.Contains("打印出错.", Answer(() => Call(form, "DoConfirmAndPrint", issued), (Action<Form>)(preview => preview.Close())));
+            // The next number is asked for through the same hidden format as the entry's; the form closes.
+            Assert.Equal(CodesFailed + "\n", Answer(() => Call(form, "ShowStartConfirm")));
+            Assert.True(form.IsDisposed);
+        }
+
+        /// <summary>An issued freight invoice as the invoice query gives it, its lines keyed as the loader keys them.</summary>
+        static InvoiceInfo IssuedFreight()
+        {
+            InvoiceInfo info = new InvoiceInfo(InvoiceType2.HYFP, HyCode, Number)
+            {
+                kprq = "2025-05-06", gfmc = "北京收票商贸有限公司", gfsh = "91110105000000000A", shrmc = "天津收货有限公司", fhrmc = "河北发货有限公司",
+                qyd = "北京-天津", sLv = "0.09", je = "1200.00", se = "108.00", bmbbbh = "33.0", fhr = "李四", skr = "王五"
+            };
+            foreach (string[] line in new[] { new[] { "运费", "1000.00", "90.00" }, new[] { "装卸费", "200.00", "18.00" } })
+            {
+                info.Mxxx.Add(new Dictionary<InvoiceItemField, string> { { InvoiceItemField.SPMC, line[0] }, { InvoiceItemField.JE, line[1] }, { InvoiceItemField.SE, line[2] },
+                    { InvoiceItemField.SLV, "0.09" }, { InvoiceItemField.YHZCBS, "" }, { InvoiceItemField.YHZCMC, "" } });
+            }
+            return info;
+        }
+
+        [Fact]
+        public void IssuedFreightInvoiceLoadsBehindTheHiddenQuery()
+        {
+            HYInvoiceForm form = Freight();
+            DataGridView grid = Get<DataGridView>(form, "itemGrid");
+            // The loader asks a hidden service (S6014) for the invoice to load: without it nothing changes.
+            Assert.Equal("", Answer(() => Click(form, "btnImport")));
+            Assert.Equal(",", Rows(grid));
+            // The viewer queries the invoice by a hidden statement and has nothing to show.
+            Assert.Throws<NullReferenceException>(() => new HYInvoiceForm(false, 0, new List<string[]> { new[] { "11", HyCode, Number, "0" } }));
+
+            InvoiceInfo item = IssuedFreight();
+            Model invoice = Get<Model>(form, "invoice");
+            invoice.DelSpxxAll();
+            invoice.CopyFpxx(item);
+            Assert.Equal("", Answer(() =>
+            {
+                Call(form, "reset_fpxx");
+                Call(form, "ApplyLoadedInvoice", item);
+            }));
+            Assert.Equal("运费,1000.00;装卸费,200.00", Rows(grid));
+            Assert.Equal("天津收货有限公司", Label(form, "SecondaryCodeCombo"));
+            Assert.Equal("金额合计：1200.00", Label(form, "pictureLabel"));
+
+            Assert.Equal("", Answer(() => Call(form, "LoadInvoice", item, "查看")));
+            Assert.Equal("查看发票", form.Text);
+            Assert.True(form.Controls.Find("readOnlyHint", true).Single().Visible);
+            Assert.Equal("李四", Label(form, "cmbReviewer"));
+            Close(form);
+        }
+
+        [Fact]
+        public void FreightFormClosesOnlyWhenTheUserConfirms()
+        {
+            HYInvoiceForm form = Freight();
+            Assert.Equal("S17190\n", Answer(() => Click(form, "marginToolButton"), "否"));
+            Assert.True(form.Visible);
+            Answer(() => Click(form, "marginToolButton"), "是");
+            Assert.True(form.IsDisposed);
+        }
+    }
+}
