@@ -119,9 +119,11 @@ namespace Tests.Fptk
             return form;
         }
 
+        /// <summary>Clicks the tool-strip item the form holds in that field or property.</summary>
         static void Click(Form form, string item)
         {
-            Get<ToolStripItem>(form, item).PerformClick();
+            PropertyInfo property = form.GetType().GetProperty(item, BindingFlags.NonPublic | BindingFlags.Instance);
+            (property == null ? Get<ToolStripItem>(form, item) : (ToolStripItem)property.GetValue(form)).PerformClick();
         }
 
         static void Type(Form form, string control, string text)
@@ -276,7 +278,7 @@ namespace Tests.Fptk
             Assert.Equal("", Answer(() => Click(form, "btnImport")));
             Assert.Equal(",", Rows(grid));
             // The viewer queries the invoice by a hidden statement and has nothing to show.
-            Assert.Throws<NullReferenceException>(() => new HYInvoiceForm(false, 0, new List<string[]> { new[] { "11", HyCode, Number, "0" } }));
+            Assert.Contains("LoadInvoice", Assert.Throws<NullReferenceException>(() => new HYInvoiceForm(false, 0, new List<string[]> { new[] { "11", HyCode, Number, "0" } })).StackTrace);
 
             InvoiceInfo item = IssuedFreight();
             Model invoice = Get<Model>(form, "invoice");
@@ -305,6 +307,166 @@ namespace Tests.Fptk
             Assert.Equal("S17190\n", Answer(() => Click(form, "marginToolButton"), "否"));
             Assert.True(form.Visible);
             Answer(() => Click(form, "marginToolButton"), "是");
+            Assert.True(form.IsDisposed);
+        }
+
+        /// <summary>The vehicle form as the entry opens it, with the buyer and the vehicle filled in, rate 9% and the total typed.</summary>
+        static JDCInvoiceForm_new Vehicle(string buyerTaxCode)
+        {
+            JDCInvoiceForm_new form = Shown(() => new JDCInvoiceForm_new(InvoiceType2.JDCFP, JdcCode, Number));
+            Type(form, "CodeCombo", "张三");
+            Type(form, "NameCombo", buyerTaxCode);
+            Type(form, "NumberCombo", "110101199001011234");
+            Type(form, "MultiCombo3", "轿车");
+            Type(form, "InvoiceNoTextBox", "BJ7000");
+            Type(form, "DateBox", "北京");
+            Type(form, "secondaryText", "WDZ123456");
+            Type(form, "amountText", "LSVAA4182E2000001");
+            Type(form, "comboBox1", "E12345");
+            Type(form, "AmountBox", "北京汽车制造厂");
+            Type(form, "quantityText", "5");
+            ComboBox rate = Get<ComboBox>(form, "RateCombo");
+            rate.SelectedIndex = rate.Items.Cast<object>().ToList().FindIndex(item => item.ToString() == "9%");
+            TextBox total = Get<TextBox>(form, "TotalAmountBox");
+            total.Text = "109000";
+            Call(total, "OnLostFocus", EventArgs.Empty);
+            return form;
+        }
+
+        [Fact]
+        public void VehicleLayoutChoiceIsWrittenAndOpensTheChosenForm()
+        {
+            Assert.Contains(CodesFailed, Run("VehicleInvEntry"));
+            string record = Path.Combine(Dir, "invoiceRecord.xml");
+            File.Delete(record);
+            JDCVersionSet choice = Shown(() => new JDCVersionSet(JdcCode, Number, JDCVersion.NULL));
+            Get<RadioButton>(choice, "radioButton_old").Checked = true;
+            Get<CheckBox>(choice, "checkBox").Checked = true;
+            Assert.Contains("INP-200309", Answer(() => Get<Button>(choice, "ok").PerformClick(), "确定", (Action<Form>)(form => form.Close()), "是"));
+            Assert.IsType<JDCInvoiceForm_old>(VehicleInvEntry.OldJdcForm);
+            Assert.Equal("机动车销售统一发票电子发票", VehicleInvEntry.OldJdcForm.Text);
+            Assert.Equal(JDCVersion.Old, CallStatic(typeof(VehicleInvEntry), "SavedVersion"));
+
+            // The form's version menu offers the choice again; choosing the new layout closes the form.
+            JDCInvoiceForm_new vehicle = Vehicle("");
+            Answer(() => Click(vehicle, "versionMenuItem"), (Action<Form>)(form => Get<Button>(form, "ok").PerformClick()), "确定", "是");
+            Assert.True(vehicle.IsDisposed);
+            Assert.Equal("1", File.ReadAllText(record).Split('>')[2].Split('<')[0]);
+            Assert.Equal(JDCVersion.New, CallStatic(typeof(VehicleInvEntry), "SavedVersion"));
+        }
+
+        [Fact]
+        public void VehicleInvoiceIsWrittenToTheCard()
+        {
+            JDCInvoiceForm_new form = Vehicle("");
+            Assert.Equal(new[] { "￥100000.00", "￥9000.00", "壹拾万零玖仟元整" }, new[] { Label(form, "label11"), Label(form, "label10"), Label(form, "label9") });
+            // Without the buyer's tax number the user is asked; declining issues nothing.
+            Assert.Contains("单据没有购方经办人，是否继续？", Answer(() => Click(form, "PrintButton"), "是", "否"));
+            Assert.Equal(Number, CardNumber(12));
+
+            Type(form, "NameCombo", "91110105000000000A");
+            // The VIN lookup is a hidden statement (S29330): without it the code asks whether to go on.
+            // Saving runs the hidden statement S30394 and the next number the entry's hidden format.
+            Assert.Equal("车辆识别代号/车架号码已开具过发票，是否继续？\nLSVAA4182E2000001\n保存发票出错\n" + CodesFailed + "\n",
+                Answer(() => Click(form, "PrintButton"), "是"));
+            Assert.Equal("00012002", CardNumber(12));
+            Assert.True(form.IsDisposed);
+            InvoiceInfo issued = Get<Model>(form, "currentInvoice2").GetFpData();
+            Assert.Equal(new[] { "100000.00", "9000.00", "0.09", "张三", "91110105000000000A", "轿车", "LSVAA4182E2000001", "北京测试运输有限公司", "110101201707010057" },
+                new[] { issued.je, issued.se, issued.sLv, issued.gfmc, issued.gfsh, issued.cllx, issued.clsbdh, issued.xfmc, issued.xfsh });
+            Assert.Contains("发票已打印成功，验证打印机状态失败", Answer(() => Call(form, "PrintInvoice", issued), (Action<Form>)(preview => preview.Close())));
+        }
+
+        [Fact]
+        public void IdCardReaderFillsTheBuyerOrSaysWhyItCannot()
+        {
+            JDCInvoiceForm_new form = Shown(() => new JDCInvoiceForm_new(InvoiceType2.JDCFP, JdcCode, Number));
+            string reader = Path.Combine(Dir, "termb_card.txt");
+            // The reader's button is hidden while the tools are not registered; behind that check it reads the card on the reader.
+            File.WriteAllText(reader, "port=1003\nname=李四\nid=110101198002023456\n", Encoding.GetEncoding("GBK"));
+            Assert.Equal("", Answer(() => Click(form, "toolButton7")));
+            Assert.Equal(new[] { "李四", "110101198002023456" }, new[] { Label(form, "CodeCombo"), Label(form, "NumberCombo") });
+            Assert.Equal("110101198002023456", Get<Model>(form, "currentInvoice2").Sfzh_zzjgdm);
+            File.WriteAllText(reader, "port=1003\n");
+            Assert.Equal("读取卡失败\n", Answer(() => Click(form, "toolButton7")));
+            File.Delete(reader);
+            Assert.Equal("读取卡连接失败\n", Answer(() => Click(form, "toolButton7")));
+            Close(form);
+        }
+
+        [Fact]
+        public void QiangSetSavesTheBackupConnectionAndFlagsAndReadsThemBack()
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Alritec\Fptk\Connect"))
+            {
+                key.SetValue("1", "Data Source=backup1.db");
+                key.SetValue("2", "Data Source=backup2.db");
+            }
+            JDCInvoiceForm_new form = Shown(() => new JDCInvoiceForm_new(InvoiceType2.JDCFP, JdcCode, Number));
+            Assert.Contains("未选择配置!", Answer(() => Click(form, "toolMenuItem5"), (Action<Form>)(set => Get<Button>(set, "btn_set").PerformClick()), "确定",
+                (Action<Form>)(set => set.Close())));
+            Answer(() => Click(form, "toolMenuItem5"), (Action<Form>)(set =>
+            {
+                Get<ComboBox>(set, "cmbBeiyongStr").SelectedItem = "Data Source=backup2.db";
+                Get<CheckBox>(set, "cbN50").Checked = true;
+                Get<CheckBox>(set, "cbN56").Checked = false;
+                Get<CheckBox>(set, "cbN90").Checked = true;
+                Get<Button>(set, "btn_set").PerformClick();
+            }));
+            Assert.Equal(new[] { "Data Source=backup2.db", "5" }, new[] { PropertyUtil.GetValue("BeiyongSelect"), PropertyUtil.GetValue("QiangDuN") });
+            string shown = "";
+            Answer(() => Click(form, "toolMenuItem5"), (Action<Form>)(set =>
+            {
+                shown = Get<ComboBox>(set, "cmbBeiyongStr").Text + " " + string.Concat(new[] { "cbN50", "cbN56", "cbN90" }.Select(box => Get<CheckBox>(set, box).Checked ? "1" : "0"));
+                Get<Button>(set, "btn_exit").PerformClick();
+            }));
+            Assert.Equal("Data Source=backup2.db 101", shown);
+            Close(form);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Alritec\Fptk\Connect");
+        }
+
+        [Fact]
+        public void IssuedVehicleInvoiceLoadsBehindTheHiddenQuery()
+        {
+            JDCInvoiceForm_new form = Shown(() => new JDCInvoiceForm_new(InvoiceType2.JDCFP, JdcCode, Number));
+            // The loader asks a hidden service (S6014) for the invoice to load: without it nothing changes.
+            Assert.Equal("", Answer(() => Click(form, "toolButton3")));
+            // The viewer queries the invoice by a hidden statement and has nothing to show.
+            Assert.Contains("LoadInvoice", Assert.Throws<NullReferenceException>(() => new JDCInvoiceForm_new(false, 0, new List<string[]> { new[] { "12", JdcCode, Number, "1" } })).StackTrace);
+
+            InvoiceInfo item = new InvoiceInfo(InvoiceType2.JDCFP, JdcCode, Number)
+            {
+                kprq = "2025-05-06", gfmc = "张三", gfsh = "91110105000000000A", sfzhm = "110101199001011234", cllx = "轿车", cpxh = "BJ7000",
+                clsbdh = "LSVAA4182E2000001", sLv = "0.09", je = "100000.00", se = "9000.00", bmbbbh = "33.0", skr = "", zyspmc = "", zyspsm = "", dw = "", mw = "密文"
+            };
+            item.Mxxx.Add(new Dictionary<InvoiceItemField, string> { { InvoiceItemField.JE, item.je }, { InvoiceItemField.SE, item.se }, { InvoiceItemField.SLV, item.sLv } });
+            Model invoice = Get<Model>(form, "currentInvoice2");
+            invoice.DelSpxxAll();
+            invoice.CopyFpxx(item);
+            // Behind the check of the copy's result against a hidden code (S4794) the loaded invoice is shown.
+            Answer(() =>
+            {
+                Call(form, "FillBuyerFields", item);
+                Call(form, "FillSellerInfo");
+                Call(form, "RefreshInvoiceView", false);
+            });
+            Assert.Equal(new[] { "北京测试运输有限公司", "110101201707010057", "张三", "轿车", "LSVAA4182E2000001", "109000.00" }, new[] { Label(form, "SellerNameLabel"),
+                Label(form, "SellerTaxIdLabel"), Label(form, "CodeCombo"), Label(form, "MultiCombo3"), Label(form, "amountText"), Label(form, "TotalAmountBox") });
+            Answer(() => Call(form, "LoadInvoice", item, "1"));
+            Assert.Equal(new[] { "密文", "9%" }, new[] { Label(form, "label14"), Label(form, "RateCombo") });
+            Assert.True(Get<Control>(form, "pictureBox1").Visible);
+            Close(form);
+        }
+
+        [Fact]
+        public void VehicleFormClosesOnlyWhenTheUserConfirms()
+        {
+            JDCInvoiceForm_new form = Vehicle("91110105000000000A");
+            // Saving the buyer calls a service by a hidden name (S22530); the certificate reader's component is a hidden setting (S13256).
+            Assert.Equal("", Answer(() => Click(form, "toolMenuItem2")) + Answer(() => Click(form, "toolMenuItem3")));
+            Assert.Equal("INP-200309\n", Answer(() => Click(form, "toolButton1"), "否"));
+            Assert.True(form.Visible);
+            Answer(() => Click(form, "toolButton1"), "是");
             Assert.True(form.IsDisposed);
         }
     }
