@@ -5,7 +5,7 @@
  * The tax-rate combo is shared state: LoadSlvItems fills it, AddInvoiceItem reads its text for the
  * first line's code, and later changes reach OnTaxRateChanged. The goods-name combo is one editor
  * hosted inside the item grid; its Leave, select and Enter handlers look goods up by the typed
- * text, fall back to a service call, and pass one result to FillGoodsRow.
+ * text, fall back to a service call, and pass one result to ShowSpmcSlv.
  */
 using Alritec.Fwkp.Fptk.Common.Forms;
 using Alritec.Framework.Plugin.Core.Controls;
@@ -310,7 +310,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				// A static event on the main form delivers user-name changes to OnUserNameUpdated.
 				Alritec.Framework.MainForm.FormMain.UpdateUserNameEvent += new Alritec.Framework.MainForm.FormMain.UpdateUserNameDelegate(this.OnUserNameUpdated);
 			}
-            // KeyPreview lets isHotKey see key presses before the focused control, whatever
+            // KeyPreview lets OnFormKeyDown see key presses before the focused control, whatever
             // closeConfirmed is.
             base.KeyPreview = true;
 
@@ -339,7 +339,7 @@ namespace Alritec.Fwkp.Fptk.Form
 		private void WireGridEvents()
 		{
 			// With StandardTab off, Tab moves between cells instead of leaving the grid;
-			// OnGridPreviewKeyDown sees keys before that handling.
+			// dgridViewLCNew_PreviewKeyDown sees keys before that handling.
 			this.itemGrid.StandardTab = false;
 			this.itemGrid.PreviewKeyDown += new PreviewKeyDownEventHandler(this.dgridViewLCNew_PreviewKeyDown);
 			this.itemGrid.CellEndEdit += new DataGridViewCellEventHandler(this.dgridViewLCNew_CellEndEdit);
@@ -453,7 +453,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                 false
                             };
                             // The service gets the typed text, two empty strings and false; a null
-                            // result clears the combo text, and FillGoodsRow still receives that
+                            // result clears the combo text, and ShowSpmcSlv still receives that
                             // result.
                             object[] array = ServiceFactory.InvokePubService(ResourceStrings.StringTable.GetString(15804), args);
                             if (array == null)
@@ -468,7 +468,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 {
                     // First choice is a row whose name (key 2514) equals the trimmed text and
                     // whose key-3956 value is non-empty; its seven fields go straight to
-                    // FillGoodsRow, in the order ApplySelectedGoods uses.
+                    // ShowSpmcSlv, in the order ApplySelectedGoods uses.
                     for (int i = 0; i < dataTable.Rows.Count; i++)
                     {
                         if (dataTable.Rows[i][ResourceStrings.StringTable.GetString(3956)].ToString() != "" && text == dataTable.Rows[i][ResourceStrings.StringTable.GetString(2514)].ToString())

@@ -278,7 +278,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     // cell.
                     itemGrid.Rows[0].Cells[itemGrid.ColumnCount - 1].Selected = true;
                 }
-                // Hides the floating name combo, calls SetWPLXStatus(false) and locks the invoice
+                // Hides the floating name combo, calls SetPageStatic(false) and locks the invoice
                 // type, so the type cannot change once a red invoice is loaded.
                 goodsNameCombo.Visible = false;
                 SetPageStatic(false);
