@@ -59,8 +59,8 @@ namespace Alritec.Fwkp.Fptk
                     return djfps;
                 }
 
-                // Created before the order loop, so it collects the distinct line rates of the
-                // current order and of every earlier order. It decides fpxx.sLv below.
+                // Created before the order loop and cleared for each order, so it collects the
+                // distinct line rates of the current order. It decides fpxx.sLv below.
                 List<double> sqsl_list = new List<double>();
                 // Keeps only the part after the last backslash; with no backslash LastIndexOf
                 // gives -1, so the whole name is kept (e.g. "D:\\in\\a.xml" becomes "a.xml").
@@ -71,6 +71,7 @@ namespace Alritec.Fwkp.Fptk
                     // cleared here and then set to the current order number once it is read.
                     errorTip = @"";
                     DjhHex = "";
+                    sqsl_list.Clear();
                     // An Fp without an Fpt child leaves fpt null, so the next call throws and ends
                     // in the catch block instead of producing a message.
                     XmlNode fpt = fpNode.SelectSingleNode(@"Fpt");

@@ -132,7 +132,7 @@ namespace Alritec.Fwkp.Fptk
                         {
                             errorTip = string.Format("[{0}]找不到[BMBBH]节点对应的值", djh);
                             AutoImport.writer.WriteLine(string.Format("[{0}][{1}]{2}", taxCard.TaxClock.ToString("HH:mm:ss"), DjhHex, errorTip));
-                            break;
+                            continue;
                         }
                         fpxx.bmbbbh = xn1.InnerXml;
                         // An empty BMBBH, or one whose byte count from ToolUtil.GetByteCount
@@ -141,7 +141,7 @@ namespace Alritec.Fwkp.Fptk
                         {
                             errorTip = string.Format("[{0}]节点[BMBBH]的长度大于8", djh);
                             AutoImport.writer.WriteLine(string.Format("[{0}][{1}]{2}", taxCard.TaxClock.ToString("HH:mm:ss"), DjhHex, errorTip));
-                            break;
+                            continue;
                         }
                     }
                     //【SHRMC】

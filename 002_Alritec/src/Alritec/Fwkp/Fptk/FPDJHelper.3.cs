@@ -145,7 +145,7 @@ namespace Alritec.Fwkp.Fptk
 										{
 											errorTip = string.Format(StringTable.GetString(38186), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										fpxx.bmbbbh = xmlNode.SelectSingleNode(StringTable.GetString(38168)).InnerXml;
 										// The version must be non-empty, and its size as measured
@@ -156,7 +156,7 @@ namespace Alritec.Fwkp.Fptk
 										{
 											errorTip = string.Format(StringTable.GetString(38248), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 
 										ff_node1 = xmlNode.SelectSingleNode(StringTable.GetString(39594));
@@ -164,7 +164,7 @@ namespace Alritec.Fwkp.Fptk
 										{
 											errorTip = string.Format(StringTable.GetString(40450), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										// fw_str is validated by IsValidTaxCode. It is also used
 										// later to decide the rate rule at 185 and is stored in
@@ -174,14 +174,14 @@ namespace Alritec.Fwkp.Fptk
 										{
 											errorTip = string.Format(StringTable.GetString(39662), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										ff_node1 = xmlNode.SelectSingleNode(StringTable.GetString(39682));
 										if (ff_node1 == null)
 										{
 											errorTip = string.Format(StringTable.GetString(39694), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										string djfile_skfplxdm = ff_node1.InnerXml;
 										// This value has no format rule, only a size limit of
@@ -191,14 +191,14 @@ namespace Alritec.Fwkp.Fptk
 										{
 											errorTip = string.Format(StringTable.GetString(39750), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										ff_node1 = xmlNode.SelectSingleNode(StringTable.GetString(39776));
 										if (ff_node1 == null)
 										{
 											errorTip = string.Format(StringTable.GetString(39792), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										string djfile_sjlydm = ff_node1.InnerXml.ToString();
 										// Only three values are accepted: empty, string 2720 or
@@ -208,7 +208,7 @@ namespace Alritec.Fwkp.Fptk
 										{
 											errorTip = string.Format(StringTable.GetString(39852), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										if (djfile_sjlydm == "")
 										{
@@ -219,7 +219,7 @@ namespace Alritec.Fwkp.Fptk
 										{
 											errorTip = string.Format(StringTable.GetString(39902), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										string shbzm = ff_node1.InnerXml;
 										// shbzm is limited to MaxGoodsRemarkByteCount. It may be
@@ -228,14 +228,14 @@ namespace Alritec.Fwkp.Fptk
 										{
 											errorTip = string.Format(StringTable.GetString(39964), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										ff_node1 = xmlNode.SelectSingleNode(StringTable.GetString(39996));
 										if (ff_node1 == null)
 										{
 											errorTip = string.Format(StringTable.GetString(40010), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										string zsbm = ff_node1.InnerXml;
 										// zsbm must be empty or one of four StringTable values
@@ -245,7 +245,7 @@ namespace Alritec.Fwkp.Fptk
 										{
 											errorTip = string.Format(StringTable.GetString(40068), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										ff_node1 = xmlNode.SelectSingleNode(StringTable.GetString(40506));
 										string hj = ff_node1 == null ? null : ff_node1.InnerXml;
@@ -263,7 +263,7 @@ namespace Alritec.Fwkp.Fptk
 										{
 											errorTip = string.Format(StringTable.GetString(38970), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
-											break;
+											continue;
 										}
 										if (fw_str.StartsWith(StringTable.GetString(4960)) && Convert.ToDouble(hj) == 0)
 										{

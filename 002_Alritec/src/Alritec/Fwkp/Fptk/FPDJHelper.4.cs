@@ -162,10 +162,10 @@ namespace Alritec.Fwkp.Fptk
                     }
                     else
                     {
-                        fpxx.gfsh = djNode.SelectSingleNode("xfsh").InnerXml;
+                        fpxx.xfsh = djNode.SelectSingleNode("xfsh").InnerXml;
                     }
 
-                    //gfyhzh
+                    //xfyhzh
                     cNode = djNode.SelectSingleNode("xfyhzh");
                     if (cNode == null)
                     {
@@ -175,10 +175,10 @@ namespace Alritec.Fwkp.Fptk
                     }
                     else
                     {
-                        fpxx.gfyhzh = djNode.SelectSingleNode("xfyhzh").InnerXml;
+                        fpxx.xfyhzh = djNode.SelectSingleNode("xfyhzh").InnerXml;
                     }
 
-                    //gfdzdh
+                    //xfdzdh
                     cNode = djNode.SelectSingleNode("xfdzdh");
                     if (cNode == null)
                     {
@@ -188,7 +188,7 @@ namespace Alritec.Fwkp.Fptk
                     }
                     else
                     {
-                        fpxx.gfdzdh = djNode.SelectSingleNode("xfdzdh").InnerXml;
+                        fpxx.xfdzdh = djNode.SelectSingleNode("xfdzdh").InnerXml;
                     }
 
 
@@ -207,7 +207,7 @@ namespace Alritec.Fwkp.Fptk
                         fpxx.bz = djNode.SelectSingleNode("bz").InnerXml;
                     }
 
-                    //fhr
+                    //kpr
                     cNode = djNode.SelectSingleNode("kpr");
                     if (cNode == null)
                     {
@@ -217,7 +217,7 @@ namespace Alritec.Fwkp.Fptk
                     }
                     else
                     {
-                        fpxx.fhr = djNode.SelectSingleNode("kpr").InnerXml;
+                        fpxx.kpr = djNode.SelectSingleNode("kpr").InnerXml;
                     }
 
                     //skr
@@ -246,7 +246,7 @@ namespace Alritec.Fwkp.Fptk
                         {
                             errorTip = string.Format("{0}单据xml文件没有包括元素<bmbbbh>", djh);
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
-                            break;
+                            continue;
                         }
                         else
                         {
@@ -256,7 +256,7 @@ namespace Alritec.Fwkp.Fptk
                         {
                             errorTip = string.Format("{0}单据xml文件<bmbbbh>的值不正确", djh);
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
-                            break;
+                            continue;
                         }
                     }
 
@@ -267,7 +267,7 @@ namespace Alritec.Fwkp.Fptk
                     {
                         errorTip = string.Format("{0}单据xml文件没有包括元素<ddztxm>", djh);
                         Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
-                        break;
+                        continue;
                     }
                     else if (djNode.SelectSingleNode("ddztxm").InnerXml == StringTable.GetString(3416))
                     {
@@ -277,7 +277,7 @@ namespace Alritec.Fwkp.Fptk
                         {
                             errorTip = string.Format("{0}文件<line>谊素中<jshj>元素的值不正确", djh);
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
-                            break;
+                            continue;
                         }
                     }
 
@@ -291,13 +291,13 @@ namespace Alritec.Fwkp.Fptk
                         {
                             errorTip = string.Format("{0}xml文件<ddztxm>项表示平台统一下的货运订单，未购买金融企业税收分类统一版", djh);
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
-                            break;
+                            continue;
                         }
                         else if (zyfplx != ZYFP_LX.ZYYD && zyfplx != ZYFP_LX.PTSJ_JR)
                         {
                             errorTip = string.Format("{0}xml文件<ddztxm>项表示平台统一下的货运订单，开票只能为金融平台或者专用发票平台", djh);
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
-                            break;
+                            continue;
                         }
                         else
                             fpxx.zyfpLx = ZYFP_LX.PTSJ_JR;

@@ -67,8 +67,8 @@ namespace Alritec.Fwkp.Fptk
                     return djfpList;
                 }
 
-                // Holds the distinct line tax rates seen while reading. When it holds exactly one
-                // value, that rate becomes fpxx.sLv further down.
+                // Holds the distinct line tax rates of the document being read, cleared for each.
+                // When it holds exactly one value, that rate becomes fpxx.sLv further down.
                 List<double> slvListForCheck = new List<double>();//用作检查电子单据号内部是否包含不同税率的数据
 
                 // Keeps only the text after the last separator from entry 9782. If the separator
@@ -83,6 +83,7 @@ namespace Alritec.Fwkp.Fptk
                     // entries.
                     errorTip = "";
                     DjhHex = "";
+                    slvListForCheck.Clear();
 
                     XmlNode node;
                     #region 销售单据表头部分
@@ -218,7 +219,7 @@ namespace Alritec.Fwkp.Fptk
                         {
                             errorTip = string.Format(StringTable.GetString(46056), new object[0]);
                             hx_Insert(djh, errorTip);
-                            break;
+                            continue;
                         }
 
                         fpxx.bmbbbh = node.InnerXml;
@@ -229,7 +230,7 @@ namespace Alritec.Fwkp.Fptk
                         {
                             errorTip = string.Format(StringTable.GetString(46112), djh);
                             hx_Insert(djh, errorTip);
-                            break;
+                            continue;
                         }
                     }
                     #endregion
@@ -387,7 +388,7 @@ namespace Alritec.Fwkp.Fptk
                     {
                         errorTip = string.Format(StringTable.GetString(47042), djh);
                         hx_Insert(djh, errorTip);
-                        break;
+                        continue;
                     }
                     node = xsdjbhNode.SelectSingleNode(StringTable.GetString(23544));
                     if (node == null)

@@ -323,7 +323,7 @@ namespace Alritec.Fwkp.Fptk
 
                     XmlNode xfyhzh2;
                     xfyhzh2 = doc.CreateElement("xfdzdh");
-                    xfyhzh2.InnerText = fp.xfyhzh;
+                    xfyhzh2.InnerText = fp.xfdzdh;
                     root.AppendChild(xfyhzh2);
 
                     XmlNode bz;
@@ -722,7 +722,7 @@ namespace Alritec.Fwkp.Fptk
 
                     XmlNode xfyhzh2;
                     xfyhzh2 = doc.CreateElement("xfdzdh");
-                    xfyhzh2.InnerText = fp.xfyhzh;
+                    xfyhzh2.InnerText = fp.xfdzdh;
                     root.AppendChild(xfyhzh2);
 
                     // 添加税控开关
@@ -861,29 +861,18 @@ namespace Alritec.Fwkp.Fptk
             hyxx.AppendChild(jehsl);
 
             sl = doc.CreateElement("sl");
-            // The comparison is an exact string match, so only "2" selects Get_Print_Dj. Values
-            // such as " 2" go to the else branch. A missing HSJBZ key throws before either branch
-            // runs.
-            if (sp[InvoiceItemField.HSJBZ] == "2")
-            {
-                // Get_Print_Dj is called on the owning invoice with this item and the argument 1,
-                // and its result is written into the sl element.
-                sl.InnerText = fp.Get_Print_Dj(sp, 1);
-            }
-            else
-            {
-                sl.InnerText = sp[InvoiceItemField.DJ];
-            }
+            sl.InnerText = sp[InvoiceItemField.SL];
             hyxx.AppendChild(sl);
 
             dj = doc.CreateElement("dj");
-            // The dj element is filled from the SL entry, and the slv element below from GGXH. The
-            // element names are fixed by these CreateElement strings.
-            dj.InnerText = sp[InvoiceItemField.SL];
+            // The comparison is an exact string match, so only "2" selects Get_Print_Dj, called on
+            // the owning invoice with this item and the argument 1. Values such as " 2" take the
+            // item's DJ. A missing HSJBZ key throws.
+            dj.InnerText = sp[InvoiceItemField.HSJBZ] == "2" ? fp.Get_Print_Dj(sp, 1) : sp[InvoiceItemField.DJ];
             hyxx.AppendChild(dj);
 
             slv = doc.CreateElement("slv");
-            slv.InnerText = sp[InvoiceItemField.GGXH];
+            slv.InnerText = sp[InvoiceItemField.SLV];
             hyxx.AppendChild(slv);
 
             dw = doc.CreateElement("dw");

@@ -32,8 +32,8 @@ namespace Alritec.Fwkp.Fptk.Form
 	{
 		#region 成员变量
 		/// <summary>
-		/// Routes to one of four form fields by fplx: ZYFP and CPZYFP share the ZZS form,
-		/// DZZZS_ZYFP uses djedzp, HYFP uses the HY form, and every other type falls to the JDC
+		/// Routes to one of four form fields by fplx: ZYFP, PTFP and CPZYFP share the ZZS form,
+		/// DZZZS_ZYFP and DZFP use djedzp, HYFP uses the HY form, and every other type falls to the JDC
 		/// form. The setter casts with 'as', so a form whose class does not match the current fplx
 		/// is stored as null, and InvoiceFormStart then issues nothing. No other code here assigns
 		/// the four form fields, so this must be set before a run.
@@ -42,11 +42,11 @@ namespace Alritec.Fwkp.Fptk.Form
 		{
 			get
 			{
-				if (this.fplx == InvoiceType2.ZYFP || this.fplx == InvoiceType2.CPZYFP)
+				if (this.fplx == InvoiceType2.ZYFP || this.fplx == InvoiceType2.CPZYFP || this.fplx == InvoiceType2.PTFP)
 				{
 					return this.InvoiceForm_ZZS;
 				}
-				else if (this.fplx == InvoiceType2.DZZZS_ZYFP)
+				else if (this.fplx == InvoiceType2.DZZZS_ZYFP || this.fplx == InvoiceType2.DZFP)
 				{
 					return this.djedzp;
 				}
@@ -61,11 +61,11 @@ namespace Alritec.Fwkp.Fptk.Form
 			}
 			set
 			{
-				if (this.fplx == InvoiceType2.ZYFP || this.fplx == InvoiceType2.CPZYFP)
+				if (this.fplx == InvoiceType2.ZYFP || this.fplx == InvoiceType2.CPZYFP || this.fplx == InvoiceType2.PTFP)
 				{
 					this.InvoiceForm_ZZS = value as InvoiceForm_ZZS;
 				}
-				else if (this.fplx == InvoiceType2.DZZZS_ZYFP)
+				else if (this.fplx == InvoiceType2.DZZZS_ZYFP || this.fplx == InvoiceType2.DZFP)
 				{
 					this.djedzp = value as InvoiceForm_DZ;
 				}
@@ -531,9 +531,9 @@ namespace Alritec.Fwkp.Fptk.Form
         /// <summary>
         /// Returns an empty string when the red record may be issued; otherwise returns the message
         /// to report. The blue invoice's code and number come from the record. When the number
-        /// parses, the local store is queried and the result is kept in the static blueFpxx. A
-        /// local match is checked by CheckRed; with no match, QueryBlueInvoiceBalance asks the
-        /// remote service.
+        /// parses, the local store is queried and the result is kept in the static blueFpxx,
+        /// cleared first so that no earlier record's invoice stands for this one. A local match is
+        /// checked by CheckRed; with no match, QueryBlueInvoiceBalance asks the remote service.
         /// </summary>
         public string CheckDZRed(DeclarationRecord dj)
         {
@@ -543,6 +543,7 @@ namespace Alritec.Fwkp.Fptk.Form
             string retVal = "";
             int fphm = 0;
             IInvoiceService query;
+            blueFpxx = null;
             if (Int32.TryParse(curfphm, out fphm))
             {
                 query = new InvoiceDataMapper();
@@ -562,7 +563,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
 
             }
-            else 
+            else if (retVal == "")
             {
                 blueRet = QueryBlueInvoiceBalance(curfpdm, curfphm, curFpxx.je);
                 if (blueRet != "")
@@ -810,7 +811,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private void InvoiceFormStart(DeclarationRecord djfp)
         {
-            if ((fplx == InvoiceType2.ZYFP || fplx == InvoiceType2.CPZYFP) && InvoiceForm_ZZS != null)
+            if ((fplx == InvoiceType2.ZYFP || fplx == InvoiceType2.CPZYFP || fplx == InvoiceType2.PTFP) && InvoiceForm_ZZS != null)
             {
                 bool set = InvoiceForm_ZZS.SaveInvoice(djfp);
                 backgroundWorker.ReportProgress(2, djfp);
@@ -820,7 +821,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     backgroundWorker.ReportProgress(7, null);
                 }
             }
-            else if (fplx == InvoiceType2.DZZZS_ZYFP && djedzp != null)
+            else if ((fplx == InvoiceType2.DZZZS_ZYFP || fplx == InvoiceType2.DZFP) && djedzp != null)
             {
                 bool set = false;
                 if (djfp.Fpxx.isRed)
@@ -945,18 +946,19 @@ namespace Alritec.Fwkp.Fptk.Form
         }
 
         /// <summary>
-        /// Chooses the parser by fplx: ZYFP and CPZYFP share one parser, and HYFP or any type not
+        /// Chooses the parser by fplx: ZYFP, PTFP and CPZYFP share one parser, DZZZS_ZYFP and DZFP
+        /// take the electronic one, JDCFP its own, and HYFP or any type not
         /// listed goes to the HY parser. The full path of the request file is passed.
         /// </summary>
         private List<DeclarationRecord> parseDjFile(string filename)
         {
             string message = "";
             List<DeclarationRecord> djfps;
-            if (fplx == InvoiceType2.ZYFP || fplx == InvoiceType2.CPZYFP)
+            if (fplx == InvoiceType2.ZYFP || fplx == InvoiceType2.CPZYFP || fplx == InvoiceType2.PTFP)
             {
                 djfps = emankp.ParseDjFile(fplx, filename, out message, sqsl, PZFPC_LX);
             }
-            else if (fplx == InvoiceType2.DZZZS_ZYFP)
+            else if (fplx == InvoiceType2.DZZZS_ZYFP || fplx == InvoiceType2.DZFP)
             {
                 djfps = emankp.ParseDZDjFile(fplx, filename, out message, sqsl, PZFPC_LX);
             }
@@ -1276,13 +1278,13 @@ namespace Alritec.Fwkp.Fptk.Form
 
         /// <summary>
         /// Reads the three folders and the interval from settings whose keys carry a prefix for
-        /// each type group; ZYFP and CPZYFP share the plain AutoImport keys. An interval that does
+        /// each type group; ZYFP, PTFP and CPZYFP share the plain AutoImport keys. An interval that does
         /// not parse becomes 0, and a type not listed leaves all four fields as they were.
         /// </summary>
         private void LoadConfig(InvoiceType2 type)
         {
             string val;
-            if (type == InvoiceType2.ZYFP || type == InvoiceType2.CPZYFP)
+            if (type == InvoiceType2.ZYFP || type == InvoiceType2.CPZYFP || type == InvoiceType2.PTFP)
             {
                 inputDir = PropertyUtil.GetValue("AutoImport.inputDir");
                 outputDir = PropertyUtil.GetValue("AutoImport.outputDir");
@@ -1290,7 +1292,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 val = PropertyUtil.GetValue("AutoImport.Interval");
                 Int32.TryParse(val, out interval);
             }
-            else if (type == InvoiceType2.DZZZS_ZYFP)
+            else if (type == InvoiceType2.DZZZS_ZYFP || type == InvoiceType2.DZFP)
             {
                 inputDir = PropertyUtil.GetValue("AutoImportDZ.inputDir");
                 outputDir = PropertyUtil.GetValue("AutoImportDZ.outputDir");

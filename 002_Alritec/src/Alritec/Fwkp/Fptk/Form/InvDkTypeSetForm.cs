@@ -54,7 +54,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
             //将存储的路径名称读入进来
             string pathsource = PropertyUtil.GetValue("BMB_EXEPath");
-            String txtcerpath = AppDomain.CurrentDomain.BaseDirectory + AlritecConstant.CERTIFICATE_NAME;
+            String txtcerpath = PropertyUtil.GetValue("LockInfoPath") + AlritecConstant.CERTIFICATE_SOURCE;
             if (pathsource.Trim().Length > 0 && File.Exists(txtcerpath))
             {
                 lblName.Text = pathsource;

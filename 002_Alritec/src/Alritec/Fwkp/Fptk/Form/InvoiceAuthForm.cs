@@ -106,7 +106,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(InvoiceVerifyForm));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(InvoiceAuthForm));
             this.xmlComponentLoader1 = new Alritec.Framework.Plugin.Core.Controls.XmlComponentLoader();
             this.SuspendLayout();
 
@@ -219,12 +219,15 @@ namespace Alritec.Fwkp.Fptk.Form
         }
 
         /// <summary>
-        /// Shows the input step first, which runs NumText_KeyUp while sPPhwidJmmc is still null;
-        /// the null check there lets that call pass. The stored pair is fetched afterwards and is
-        /// used by later key presses.
+        /// Puts the code and number the caller prefilled into both pairs of fields, then shows the
+        /// input step, which runs NumText_KeyUp while sPPhwidJmmc is still null; the null check
+        /// there lets that call pass. The stored pair is fetched afterwards and is used by later
+        /// key presses.
         /// </summary>
         private void HZFPTK_PP_Load(object sender, EventArgs e)
         {
+            this.txtPwKey.Text = this.txtPwKeyRepeat.Text = InvoiceCode;
+            this.txtAdminPwKey.Text = this.txtAdminPwKeyRepeat.Text = InvoiceNumber;
             this.GoStep(0);
             IInvoiceService service = new InvoiceDataMapper();
             this.sPPhwidJmmc = service.GetInvoiceCodes(this.alritecFplx);

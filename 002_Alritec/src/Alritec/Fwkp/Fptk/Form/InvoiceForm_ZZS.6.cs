@@ -452,7 +452,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // and date are then put back, and the grid and rate choices are set up for the invoice
             // kind.
             RedInvoiceButton.Checked = true;
-            RedInvoiceDialog fillRev_Invoice_form = new RedInvoiceDialog(InvoiceType2.PTFP);
+            RedInvoiceDialog fillRev_Invoice_form = new RedInvoiceDialog(_fpxx.Fplx);
 
             fillRev_Invoice_form.isSpecialMode = clearUnitOnNameChange;
             // flbmOverride starts false on each run and is set again below only when the original

@@ -118,7 +118,6 @@ namespace Alritec.Fwkp.Fptk.Form
 
         private void btnHide_Click(object sender, EventArgs e)
         {
-            // Runs when btnMX is clicked, because the wiring in InitializeComponent is crossed.
             // Setting DialogResult closes the modal dialog, and IsToMX reads false.
             isToMX = false;
             DialogResult = DialogResult.OK;
@@ -197,7 +196,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 dataGrid.CurrentCell = dataGrid[0, 0];
             }
 
-            // Runs when btnHide is clicked, because of the crossed wiring. IsToMX becomes true.
+            // IsToMX becomes true.
             isToMX = true;
             DialogResult = DialogResult.OK;
         }
@@ -236,8 +235,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
         /// <summary>
         /// Loads the layout first, then fetches each control by its XML name. addButton, editButton
-        /// and removeButton map to differently named entries. btnMX's click runs btnHide_Click, and
-        /// btnHide's click runs btnMX_Click.
+        /// and removeButton map to differently named entries.
         /// </summary>
         private void InitializeComponent()
         {
@@ -259,9 +257,9 @@ namespace Alritec.Fwkp.Fptk.Form
             ControlStyleUtil.SetToolStripStyle(toolStrip1);
             checkButton.CheckOnClick = true;
             btnPrint.Enabled = false;
-            btnMX.Click += new EventHandler(btnHide_Click);
+            btnMX.Click += new EventHandler(btnMX_Click);
             btnPrint.Click += new EventHandler(btnPrint_Click);
-            btnHide.Click += new EventHandler(btnMX_Click);
+            btnHide.Click += new EventHandler(btnHide_Click);
         }
 
     }

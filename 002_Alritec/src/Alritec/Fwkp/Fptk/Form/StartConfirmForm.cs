@@ -1,6 +1,6 @@
 /*
- * Shows a fixed-size dialog that confirms the start of issuing invoices. The invoice type, first
- * invoice number and count come from the constructor, and OK or Cancel becomes the DialogResult.
+ * Shows a fixed-size dialog that confirms the start of issuing invoices. The invoice type and the
+ * card's code and number come from the constructor, and OK or Cancel becomes the DialogResult.
  * Controls are built from an XML layout by XmlComponentLoader and fetched by name. Initialize must
  * therefore run before any label or button field is touched.
  */
@@ -47,10 +47,10 @@ namespace Alritec.Fwkp.Fptk.Form
                 this.lb_note.Text = "（中石化加油站发票不支持红票、正数负开功能）";
             }
             this.lb_fpzl.Text = GetFplzString(fplx);
-            // icn needs at least two entries, the start number at index 0 and the total count at
-            // index 1; a shorter array throws IndexOutOfRangeException.
-            this.lb_startNumber.Text = icn[0];
-            this.lb_totalCount.Text = icn[1];
+            // icn needs at least two entries, the card's current code at index 0 and the start
+            // number at index 1; a shorter array throws IndexOutOfRangeException.
+            this.lb_startNumber.Text = icn[1];
+            this.lb_totalCount.Text = icn[0];
         }
 
         #endregion Constructors
