@@ -31,6 +31,7 @@
 //   qkxx = upper-case hex MD5 of UTF-8 (nsrsbh + fpzl + ssq + sdrq), as the card checks it.
 // Requests of the invoice-volume plug-in (007), each POSTed to /<its name>: Fplygl.cs.
 // Requests of the MakeInv library (001) and the host's invoice upload service: MakeInv.cs.
+// Requests of the invoicing plug-in's dialogs (002: invoice checks, tax-agent invoices): Fptk.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -128,6 +129,10 @@ namespace TaxServer
                 {
                     kind = "makeinv";
                     type = "text/xml; charset=utf-8";
+                }
+                else if (request.HttpMethod == "POST" && (answer = Fptk(path.TrimStart('/'), body)) != null)
+                {
+                    kind = "fptk";
                 }
                 else
                 {
