@@ -158,6 +158,7 @@ namespace Alritec.Framework.Plugin.Core.Service
         static ServiceFactory()
         {
             services[EmailExportCommand.IMPORT] = new EmailExportSettingService();
+            services[SaveAsImageService.ID] = new SaveAsImageService();
         }
     }
 

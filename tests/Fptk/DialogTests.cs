@@ -24,6 +24,7 @@ namespace Tests.Fptk
     {
         const string TaxCode = "110101201707010057";
         static readonly string Dir = Application.StartupPath;
+        static readonly ToolStripMenuItem Plugin = StartHost("Alritec.Fwkp.Fptk");
 
         /// <summary>The server stand-in with a data folder of these tests.</summary>
         public sealed class Bureau : IDisposable
@@ -80,7 +81,7 @@ namespace Tests.Fptk
         static InvoiceInfo Blue(InvoiceType2 kind, string je = "100.00")
         {
             InvoiceInfo fp = new InvoiceInfo(kind, "1100251130", "00012001") { kprq = "2025-05-06", gfmc = "买方公司", gfsh = "91110108MA01ABCD2X",
-                je = je, se = "13.00", xfmc = "北京测试商贸有限公司", xfsh = TaxCode, sLv = "0.13", bz = "" };
+                je = je, se = "13.00", xfmc = "北京测试商贸有限公司", xfsh = TaxCode, sLv = "0.13", bz = "", jym = "12345678901234567890" };
             fp.Mxxx.Add(new Dictionary<InvoiceItemField, string> { { InvoiceItemField.SPMC, "钢材" }, { InvoiceItemField.SL, "2" }, { InvoiceItemField.DJ, "50" },
                 { InvoiceItemField.JE, je }, { InvoiceItemField.SLV, "0.13" }, { InvoiceItemField.SE, "13.00" } });
             return fp;
@@ -101,6 +102,51 @@ namespace Tests.Fptk
         static string Click(Form dialog, string button)
         {
             return Answering(() => Get<Button>(dialog, button).PerformClick());
+        }
+
+        /// <summary>
+        /// Runs the action; each modal window it opens in turn gets the next step, and those after the
+        /// steps are closed with 确定; returns their titles and texts.
+        /// </summary>
+        static string Drive(Action action, params Action<Form>[] steps)
+        {
+            string texts = "";
+            int next = 0;
+            List<Form> seen = new List<Form>();
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (top == null || seen.Contains(top))
+                {
+                    return;
+                }
+                seen.Add(top);
+                texts += top.Text + "\n" + Texts(top);
+                Action<Form> step = next < steps.Length ? steps[next++] : (form => form.DialogResult = DialogResult.OK);
+                top.BeginInvoke(new Action(() => step(top)));
+            };
+            timer.Start();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                timer.Stop();
+            }
+            return texts;
+        }
+
+        static string Texts(Control parent)
+        {
+            return string.Concat(parent.Controls.Cast<Control>().Select(c => c.Text + "\n" + Texts(c)));
+        }
+
+        /// <summary>The step that answers a question with 是.</summary>
+        static void Yes(Form box)
+        {
+            box.Controls.OfType<Button>().Single(b => b.Text == "是").PerformClick();
         }
 
         /// <summary>Types the text into the box and lets the dialog's key handler see it.</summary>
@@ -189,6 +235,90 @@ namespace Tests.Fptk
             Click(dialog, "btnSubmit");
             Assert.Equal("退回功能不能对处于未订阅企业版状态下的发票操作!", Get<TextBox>(dialog, "txtDetail").Text);
             Answering(dialog.Close);
+        }
+
+        [Fact]
+        public void TaxAgentQueryFromItsEntryAsksTheBureauAndReturnsTheChosenInvoice()
+        {
+            Commands(Plugin).Single(i => i.Text == "WSPZCXEntry").PerformClick();
+            WSPZCXForm query = Application.OpenForms.OfType<WSPZCXForm>().Last();
+            Assert.Contains("请输入发票号码或发票代码", Click(query, "btnQuery"));
+            Type(query, "txtinvCode", "91110105MA02EFGH3Y");
+            Get<DateTimePicker>(query, "dpBegin").Value = new DateTime(2025, 4, 1);
+            Click(query, "btnQuery");
+            DataGridView grid = Get<DataGridView>(query, "dataGrid");
+            Assert.Equal(new[] { "3411000000000001", "3411000000000002" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value));
+            grid.CurrentCell = grid[0, 1];
+            string asked = Drive(() => Get<ToolStripButton>(query, "btnConfirm").PerformClick(), Yes);
+            Assert.Contains("3411000000000002", asked);
+            Assert.Equal(DialogResult.OK, query.DialogResult);
+            Assert.Equal("800.00", query.selectedInvoice.fpxx.je);
+            Assert.Equal("咨询服务", query.selectedInvoice.fpxx.Mxxx[0][InvoiceItemField.SPMC]);
+            Answering(query.Close);
+        }
+
+        [Fact]
+        public void ViewerPagesPrintsSavesAsImageAndShowsTheList()
+        {
+            List<string[]> rows = new List<string[]> { new[] { "0", "1100251130", "00012001", "0" }, new[] { "0", "1100251130", "00012002", "0" } };
+            Stored(Blue(InvoiceType2.ZYFP));
+            InvoiceShowForm viewer = Open(new InvoiceShowForm(true, 0, rows));
+            Assert.Equal("00012001", Get<Label>(viewer, "lblFphm").Text);
+            Assert.Equal("￥113.00", Get<Label>(viewer, "lblJeHs").Text);
+            Assert.Contains("-2001248", Drive(() => Get<ToolStripItem>(viewer, "m_Print").PerformClick()));
+            Assert.Contains("INP-292107", Drive(() => Get<ToolStripItem>(viewer, "m_Save").PerformClick()));
+            Assert.True(File.Exists(Path.Combine(Dir, "Image", "1100251130_00012001.png")));
+            Assert.Equal("1", rows[0][3]);
+
+            InvoiceInfo listed = Blue(InvoiceType2.ZYFP, "300.00");
+            listed.fphm = "00012002";
+            listed.Qdxx.AddRange(Enumerable.Range(0, 9).Select(i => new Dictionary<InvoiceItemField, string> { { InvoiceItemField.SPMC, "钢材" + i },
+                { InvoiceItemField.JE, "100.00" }, { InvoiceItemField.SLV, "0.13" }, { InvoiceItemField.SE, "13.00" } }));
+            Stored(listed);
+            Call(viewer, "InvoiceShowForm_KeyDown", viewer, new KeyEventArgs(Keys.PageDown));
+            Assert.Equal("00012002", Get<Label>(viewer, "lblFphm").Text);
+            int shown = 0;
+            string printed = Drive(() => Get<ToolStripItem>(viewer, "m_Qingdan").PerformClick(), list =>
+            {
+                shown = ((QingDanTianKai)list).dataGrid.RowCount;
+                printed = Drive(() => Get<ToolStripButton>(list, "btnPrint").PerformClick());
+                Get<ToolStripButton>(list, "btnMX").PerformClick();
+            });
+            Assert.Equal(9, shown);
+            Assert.Contains("发票打印 1100251130 00012002", printed);
+            Answering(viewer.Close);
+        }
+
+        [Fact]
+        public void ElectronicRollAndVehicleViewersShowTheInvoiceAndTheElectronicOneMarksIt()
+        {
+            InvoiceInfo electronic = Blue(InvoiceType2.DZFP);
+            electronic.fpdm = "011002500051";
+            electronic.yysbz = "0000000000";
+            // the fields the mark file writes, as the store holds them
+            foreach (string field in new[] { "spbm", "SerialNumber=1", "ItemName=钢材", "Unit", "Quantity=2", "UnitPrice=50", "Amount=100.00", "TaxRate=0.13",
+                "TaxAmount=13.00", "PriceTaxFlag=0", "TaxInclusiveFlag=0", "DeductionAmount", "PreferentialPolicyFlag=0", "ZeroRateFlag", "VatSpecialManagement" })
+            {
+                electronic.Mxxx[0][(InvoiceItemField)Enum.Parse(typeof(InvoiceItemField), field.Split('=')[0])] = field.Contains("=") ? field.Split('=')[1] : "";
+            }
+            Stored(electronic);
+            InvoiceShowForm_DZ viewer = Open(new InvoiceShowForm_DZ(false, 0, new List<string[]> { new[] { "51", "011002500051", "00012001", "0" } }));
+            Assert.Contains("00012001", Texts(viewer));
+            Assert.Contains("S17330", Drive(() => Get<ToolStripButton>(viewer, "btnMark").PerformClick()));
+            Assert.Contains("S9950", Drive(() => Get<ToolStripButton>(viewer, "btnPrint").PerformClick()));
+            Answering(viewer.Close);
+
+            InvoiceInfo roll = Blue(InvoiceType2.JSFP);
+            Stored(roll);
+            Form shown = Open(new InvoiceShowForm_JS(false, 0, new List<string[]> { new[] { "41", "1100251130", "00012001", "0" } }));
+            Assert.Contains("00012001", Texts(shown));
+            Answering(shown.Close);
+            InvoiceInfo vehicle = Blue(InvoiceType2.JDCFP);
+            vehicle.skr = vehicle.zyspmc = vehicle.zyspsm = "";
+            Stored(vehicle);
+            shown = Open(new JDCInvoiceForm_new(false, 0, new List<string[]> { new[] { "12", "1100251130", "00012001", "0" } }));
+            Assert.Contains("00012001", Texts(shown));
+            Answering(shown.Close);
         }
     }
 }
