@@ -320,5 +320,35 @@ namespace Tests.Fptk
             Assert.Contains("00012001", Texts(shown));
             Answering(shown.Close);
         }
+
+        [Fact]
+        public void GoodsListFromTheVatFormListsTheLinesAndClosesToTheListOrToTheFace()
+        {
+            InvoiceForm_ZZS form = null;
+            Drive(() =>
+            {
+                form = new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.ZYFP, "1100251130", "00012001");
+                form.Show();
+                Application.DoEvents();
+            });
+            // the eight lines the face holds, as typed; the ninth is added in the list
+            Alritec.Fwkp.BusinessObject.Invoice invoice = Get<Alritec.Fwkp.BusinessObject.Invoice>(form, "_fpxx");
+            for (int i = 0; i < 8; i++)
+            {
+                invoice.AddSpxx(new Spxx("钢材" + i, "", "0.13", "", "吨", "10", false, ZYFP_LX.ZYFP));
+            }
+            int listed = 0;
+            Drive(() => Get<ToolStripButton>(form, "_QingdanButton").PerformClick(), list =>
+            {
+                ((QingDanTianKai)list).addButton.PerformClick();
+                listed = ((QingDanTianKai)list).dataGrid.RowCount;
+                Get<ToolStripButton>(list, "btnHide").PerformClick();
+            });
+            Assert.Equal(9, listed);
+            Assert.True(invoice.Qdbz);
+            Drive(() => Get<ToolStripButton>(form, "_QingdanButton").PerformClick(), list => Get<ToolStripButton>(list, "btnMX").PerformClick());
+            Assert.False(invoice.Qdbz);
+            Answering(form.Close);
+        }
     }
 }

@@ -779,7 +779,8 @@ namespace Alritec.Fwkp.BusinessObject
                 { InvoiceItemField.JE, "" }, { InvoiceItemField.SLV, Normal(slv) }, { InvoiceItemField.SE, "" },
                 { InvoiceItemField.HSJBZ, "false" }, { InvoiceItemField.FLBM, "" }, { InvoiceItemField.SPBH, "" },
                 { InvoiceItemField.XSYH, "0" }, { InvoiceItemField.YHSM, "" }, { InvoiceItemField.LSLVBS, "" },
-                { InvoiceItemField.FPHXZ, ((int)FPHXZ.SPXX).ToString() }, { InvoiceItemField.KCE, "" }
+                { InvoiceItemField.FPHXZ, ((int)FPHXZ.SPXX).ToString() }, { InvoiceItemField.KCE, "" },
+                { InvoiceItemField.YHZCMC, "" }
             };
         }
 

@@ -478,11 +478,15 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
 
         #region 清单
 
-        /// <summary>清单窗口的表格与按钮接到本窗口：复核键为含税切换，另三键增行、删行、选商品</summary>
+        /// <summary>
+        /// 清单窗口的表格与按钮接到本窗口：复核键为含税切换，另三键增行、删行、选商品；清单窗口打开期间
+        /// 发票按清单行数上限录入，关闭时再按行数定是否开具清单
+        /// </summary>
         protected void _SetQingdanFormProp(System.Windows.Forms.Form qingdan, CustomStyleDataGrid grid, ToolStripButton checkButton,
             ToolStripButton removeButton, ToolStripButton addButton, ToolStripButton editButton)
         {
             _DataGridView_qd = grid;
+            _fpxx.SetQdbz(true);
             WireGrid(grid);
             Wire(checkButton, _hsjbzButton_Click);
             Wire(removeButton, (sender, e) => DeleteCurrentRow(grid));
