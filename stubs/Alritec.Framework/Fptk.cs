@@ -168,10 +168,14 @@ namespace Alritec.Framework.Plugin.Core.Util
 
     public static class FileUtil
     {
-        /// <summary>The files of the folder matching the pattern, by name; none when the folder is missing.</summary>
+        /// <summary>
+        /// The files of the folder matching the pattern, by name, their paths separated by '\' as the
+        /// host gives them (its callers take the name after the last '\'; MONO_IOMAP=all opens them);
+        /// none when the folder is missing.
+        /// </summary>
         public static List<string> SearchDirectory(string folder, string pattern)
         {
-            return Directory.Exists(folder) ? Directory.GetFiles(folder, pattern).OrderBy(f => f).ToList() : new List<string>();
+            return Directory.Exists(folder) ? Directory.GetFiles(folder, pattern).OrderBy(f => f).Select(f => f.Replace('/', '\\')).ToList() : new List<string>();
         }
     }
 

@@ -60,6 +60,7 @@ namespace Tests.Fptk
                 + Agent("3411000000000002", "2025-04-20", "800.00", "104.00")
                 + "</TaxAgentInvoices>");
             Stored(null);
+            PropertyUtil.SetValue("FLBM", "1");
         }
 
         /// <summary>A tax-agent invoice of agent 91110105MA02EFGH3Y with one line.</summary>
@@ -349,6 +350,127 @@ namespace Tests.Fptk
             Drive(() => Get<ToolStripButton>(form, "_QingdanButton").PerformClick(), list => Get<ToolStripButton>(list, "btnMX").PerformClick());
             Assert.False(invoice.Qdbz);
             Answering(form.Close);
+        }
+
+        /// <summary>A freight document of the batch import file: header, one line.</summary>
+        static string Freight(string number, string amount)
+        {
+            return $"<DJXX><DJH>{number}</DJH><XSDJBH>{number}</XSDJBH><KPR>张三</KPR><SHRMC>收货方</SHRMC><SHRNSRSBH>91110108MA01ABCD2X</SHRNSRSBH>"
+                + "<FHRMC>发货方</FHRMC><FHRNSRSBH>91110105MA02EFGH3Y</FHRNSRSBH><SPFMC>受票方</SPFMC><SPFNSRSBH>91110108MA01ABCD2X</SPFNSRSBH>"
+                + $"<JE>{amount}</JE><SLV>0.09</SLV><SE>9.00</SE><JSHJ>109.00</JSHJ><SKR>李四</SKR><FHR>王五</FHR>"
+                + "<MXXX><MXGROUP><SPMC>运输服务</SPMC><JE>100.00</JE><SE>9.00</SE></MXGROUP></MXXX></DJXX>";
+        }
+
+        [Fact]
+        public void AutoImportFromTheFreightFormReportsTheBadDocumentAndHandsTheGoodOneToTheForm()
+        {
+            string folder = Path.Combine(Dir, "AutoImportHY");
+            string[] dirs = { Path.Combine(folder, "in"), Path.Combine(folder, "out"), Path.Combine(folder, "bak") };
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+            Array.ForEach(dirs, d => Directory.CreateDirectory(d));
+            HYInvoiceForm form = null;
+            Drive(() =>
+            {
+                form = new HYInvoiceForm(InvoiceType2.HYFP, "1100251111", "00012001");
+                form.Show();
+                Application.DoEvents();
+            });
+            Drive(() => new ImportSet(InvoiceType2.HYFP).ShowDialog(), settings =>
+            {
+                string[] values = { dirs[0], dirs[1], dirs[2], "30" };
+                foreach (int i in Enumerable.Range(0, 4))
+                {
+                    settings.Controls.Cast<Control>().Single(c => c.Name == new[] { "inputDir", "outputDir", "backupDir", "Interval" }[i]).Text = values[i];
+                }
+                settings.Controls.OfType<Button>().Single(b => b.Name == "ok").PerformClick();
+            });
+            File.WriteAllText(Path.Combine(dirs[0], "发票请求01.txt"), "<Root>" + Freight("D1", "1O0.00") + Freight("D2", "100.00") + "</Root>");
+
+            // without commodity codes (setting FLBM): their line checks match codes by a hidden pattern
+            PropertyUtil.SetValue("FLBM", "0");
+            AutoImport import = null;
+            Drive(() =>
+            {
+                import = new AutoImport(InvoiceType2.HYFP, "0.13;0.09;0.06", ZYFP_LX.ZYFP) { FPTKForm = form };
+                import.Show();
+                Get<Button>(import, "btn_Start").PerformClick();
+                DateTime end = DateTime.Now.AddSeconds(60);
+                while ((!Get<bool>(import, "bSave") || File.Exists(Path.Combine(dirs[0], "发票请求01.txt"))) && DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                }
+            });
+            PropertyUtil.SetValue("FLBM", "1");
+            string log = File.ReadAllText(Path.Combine(dirs[1], "发票请求01.xml"), System.Text.Encoding.GetEncoding("GBK"));
+            Assert.Contains("[D1]中[JE]节点的值无效", log);
+            Assert.Contains("单据号：D2", log);
+            Assert.True(File.Exists(Path.Combine(dirs[2], "发票请求01.txt")));
+            Answering(import.Close);
+            Answering(form.Close);
+        }
+
+        [Fact]
+        public void BatchImportGoesOnToTheNextDocumentWhenOneLacksItsCodeVersion()
+        {
+            string file = Path.Combine(Dir, "发票请求02.txt");
+            File.WriteAllText(file, "<Root>" + Freight("D1", "100.00") + Freight("D2", "100.00").Replace("<MXXX>", "<BMBBH>33.0</BMBBH><MXXX>")
+                .Replace("<SPMC>运输服务</SPMC>", "<SPMC>运输服务</SPMC><FPHXZ>3010101000000000000</FPHXZ>") + "</Root>");
+            MemoryStream log = new MemoryStream();
+            AutoImport.writer = new StreamWriter(log);
+            string error;
+            Assert.Empty(new Alritec.Fwkp.Fptk.FPDJHelper().ParseHYDjFile(file, out error, "0.13;0.09;0.06"));
+            AutoImport.writer.Flush();
+            string written = System.Text.Encoding.UTF8.GetString(log.ToArray());
+            Assert.Contains("[D1]找不到[BMBBH]节点对应的值", written);
+            Assert.Contains("[D2]中[FPHXZ]节点的值无效", written);
+        }
+
+        [Fact]
+        public void TaxAgentXmlCarriesTheSellerAddressAndEachLinesQuantityPriceAndRate()
+        {
+            InvoiceInfo invoice = Blue(InvoiceType2.PTFP);
+            invoice.xfdzdh = "北京东城 010-1";
+            invoice.xfyhzh = "工行 0200";
+            invoice.bz = Convert.ToBase64String(System.Text.Encoding.GetEncoding("GBK").GetBytes("备注"));
+            Dictionary<InvoiceItemField, string> line = invoice.Mxxx[0];
+            line[InvoiceItemField.NAME] = "钢材";
+            line[InvoiceItemField.CODE] = "";
+            line[InvoiceItemField.hsbz] = "0";
+            line[InvoiceItemField.HSJBZ] = "0";
+            line[InvoiceItemField.GGXH] = "Q235";
+            line[InvoiceItemField.DW] = "吨";
+            System.Xml.XmlDocument kpda = new Alritec.Fwkp.Fptk.XmlProcessor().CreateDKFPXml(invoice, "0", "0");
+            Assert.Equal("北京东城 010-1", kpda.SelectSingleNode("kpda/xfdzdh").InnerText);
+            System.Xml.XmlNode item = kpda.SelectSingleNode("kpda/hylist/hyxx");
+            Assert.Equal(new[] { "2", "50", "0.13" }, new[] { "sl", "dj", "slv" }.Select(n => item.SelectSingleNode(n).InnerText));
+        }
+
+        [Fact]
+        public void AutoImportTakesTheSettingsAndFormOfTheOrdinaryAndElectronicKinds()
+        {
+            PropertyUtil.SetValue("AutoImport.inputDir", Dir);
+            PropertyUtil.SetValue("AutoImport.outputDir", Dir);
+            PropertyUtil.SetValue("AutoImport.backupDir", Dir);
+            PropertyUtil.SetValue("AutoImport.Interval", "30");
+            InvoiceForm_ZZS form = null;
+            AutoImport import = null;
+            Drive(() =>
+            {
+                form = new InvoiceForm_ZZS(InvoiceType2.PTFP, ZYFP_LX.ZYFP, "1100251102", "00012001");
+                import = new AutoImport(InvoiceType2.PTFP, "0.13", ZYFP_LX.ZYFP) { FPTKForm = form };
+            });
+            Assert.True(Get<Button>(import, "btn_Start").Enabled);
+            Assert.Same(form, import.FPTKForm);
+
+            // a red electronic document whose blue number is no number is refused with that reason, whatever was checked before
+            AutoImport.blueFpxx = Blue(InvoiceType2.DZFP);
+            Drive(() => import = new AutoImport(InvoiceType2.DZZZS_ZYFP, "0.13", ZYFP_LX.ZYFP));
+            DeclarationRecord red = new DeclarationRecord("R1") { Fpxx = new InvoiceInfo(InvoiceType2.DZZZS_ZYFP, "", "") { isRed = true, blueFpdm = "011002500051", blueFphm = "1200A", je = "-500.00" } };
+            Assert.Equal("蓝字发票号码格式不正确", import.CheckDZRed(red));
+            Assert.Null(AutoImport.blueFpxx);
         }
     }
 }

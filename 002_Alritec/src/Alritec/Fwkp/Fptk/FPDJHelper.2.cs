@@ -479,8 +479,11 @@ namespace Alritec.Fwkp.Fptk
                             AutoImport.writer.WriteLine(string.Format("[{0}][{1}]{2}", taxCard.TaxClock.ToString("HH:mm:ss"), DjhHex, errorTip));
                             break;
                         }
-                        // The line amount is stored under WSJG as trimmed text.
+                        // The line amount is stored under WSJG as trimmed text, and under JE with an
+                        // empty SPSM, as the freight form reads an imported line.
                         spmx.Add(InvoiceItemField.WSJG, xnspmx.SelectSingleNode("JE").InnerXml.Trim());
+                        spmx[InvoiceItemField.JE] = spmx[InvoiceItemField.WSJG];
+                        spmx[InvoiceItemField.SPSM] = "";
                         //【SE】
                         xn1 = xnspmx.SelectSingleNode("SE");
                         if (xn1 == null)
