@@ -277,15 +277,15 @@ namespace Alritec.Fwkp.Fptk.Form
 
         
         /// <summary>
-        /// Copies ProductQuantityCombo text into TempText only while isAllZeroRate is set;
-        /// SyncSellerBankToProperty handles the opposite state, so for a given isAllZeroRate only
-        /// one of the two writes TempText.
+        /// Copies ProductQuantityCombo text into the bank account setting only while isAllZeroRate
+        /// is set; SyncSellerBankToProperty handles the opposite state, so for a given
+        /// isAllZeroRate only one of the two writes it.
         /// </summary>
         private void SyncBuyerBankToProperty(object sender, EventArgs e)
         {
             if (isAllZeroRate)
             {
-                PropertyUtil.SetValue("TempText", ProductQuantityCombo.Text);
+                PropertyUtil.SetValue(ResourceStrings.StringTable.GetString(10496), ProductQuantityCombo.Text);
             }
         }
 
@@ -294,7 +294,7 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             if (!isAllZeroRate)
             {
-                PropertyUtil.SetValue("TempText", ProductQuantityAltCombo.Text);
+                PropertyUtil.SetValue(ResourceStrings.StringTable.GetString(10496), ProductQuantityAltCombo.Text);
             }
         }
         
@@ -527,9 +527,9 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             _fpxx.Bmbbbh = base.getbmbbbh();
 
-            // A code other than "0" from _fpxx is shown with its Params and the form is reset, so
+            // A code other than "0000" from _fpxx is shown with its Params and the form is reset, so
             // none of the later steps run.
-            if (_fpxx.GetCode() != "0")
+            if (_fpxx.GetCode() != "0000")
             {
                 MessageManager.ShowMsgBox(_fpxx.GetCode(), _fpxx.Params);
                 ResetInvoiceForm(false);
