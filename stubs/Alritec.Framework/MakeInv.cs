@@ -4,7 +4,7 @@
  * Fplygl.cs ...):
  * - TaxCardFactory.CardType: the kind of device the factory opens (the stand-in has one card).
  * - ServiceFactory.ClearService: forgets every registered service; the host's own (the e-mail
- *   export settings) stay.
+ *   export settings, saving an invoice as an image) stay.
  * - ToolUtil.LoadPlugInSql: runs a plug-in's SQL script on Host.db; a script that is not there is
  *   logged and skipped.
  * - AES_Crypt.Decrypt with a fourth argument of another type than PaddingMode (the library's
@@ -46,7 +46,7 @@ namespace Alritec.Framework.Plugin.Core.Service
     {
         public static void ClearService()
         {
-            foreach (string id in services.Keys.Where(id => !(services[id] is EmailExportSettingService)).ToList())
+            foreach (string id in services.Keys.Where(id => !(services[id] is EmailExportSettingService || services[id] is SaveAsImageService)).ToList())
             {
                 services.Remove(id);
             }

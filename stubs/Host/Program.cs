@@ -8,7 +8,8 @@
  * SetValid says, checked again each time the menu opens, and runs the command
  * when clicked. With the settings plug-in (Alritec.Fwkp.Xtsz) beside it, the host opens its
  * first-run wizard at the start while the system is not set up (setting QYSDZP not 1) and offers
- * re-initialise (重新初始化) in its menu.
+ * re-initialise (重新初始化) in its menu; with the invoicing plug-in it offers that plug-in's
+ * certificate setting (数字证书设置, InvDkTypeSetForm) there too.
  */
 using System;
 using System.IO;
@@ -92,6 +93,12 @@ namespace Host
             if (Type.GetType("Alritec.Fwkp.Xtsz.Forms.InitialForm, Alritec.Fwkp.Xtsz") != null)
             {
                 menu.Items.Add(new ToolStripMenuItem("重新初始化", null, (sender, e) => OpenXtsz("InitialForm", true)));
+            }
+            Type certificate = Type.GetType("Alritec.Fwkp.Fptk.Form.InvDkTypeSetForm, Alritec.Fwkp.Fptk");
+            if (certificate != null)
+            {
+                menu.Items.Add(new ToolStripMenuItem("数字证书设置", null,
+                    (sender, e) => ((Form)certificate.GetMethod("GetInstance", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null)).ShowDialog()));
             }
             return menu;
         }

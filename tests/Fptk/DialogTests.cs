@@ -279,14 +279,15 @@ namespace Tests.Fptk
             Call(viewer, "InvoiceShowForm_KeyDown", viewer, new KeyEventArgs(Keys.PageDown));
             Assert.Equal("00012002", Get<Label>(viewer, "lblFphm").Text);
             int shown = 0;
-            string printed = Drive(() => Get<ToolStripItem>(viewer, "m_Qingdan").PerformClick(), list =>
+            string printed = "";
+            string boxes = Drive(() => Get<ToolStripItem>(viewer, "m_Qingdan").PerformClick(), list =>
             {
                 shown = ((QingDanTianKai)list).dataGrid.RowCount;
                 printed = Drive(() => Get<ToolStripButton>(list, "btnPrint").PerformClick());
                 Get<ToolStripButton>(list, "btnMX").PerformClick();
             });
             Assert.Equal(9, shown);
-            Assert.Contains("发票打印 1100251130 00012002", printed);
+            Assert.Contains("发票打印 1100251130 00012002", boxes + printed);
             Answering(viewer.Close);
         }
 
@@ -471,6 +472,38 @@ namespace Tests.Fptk
             DeclarationRecord red = new DeclarationRecord("R1") { Fpxx = new InvoiceInfo(InvoiceType2.DZZZS_ZYFP, "", "") { isRed = true, blueFpdm = "011002500051", blueFphm = "1200A", je = "-500.00" } };
             Assert.Equal("蓝字发票号码格式不正确", import.CheckDZRed(red));
             Assert.Null(AutoImport.blueFpxx);
+        }
+
+        [Fact]
+        public void CertificateSettingFromTheHostMenuShowsTheStoredCertificateAndTakesANewOne()
+        {
+            string lockFolder = Path.Combine(Dir, "Lock") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(lockFolder + "EInvoiceBMB");
+            File.WriteAllText(lockFolder + "Certificate.cer", "old");
+            File.WriteAllText(Path.Combine(Dir, "new.cer"), "new");
+            PropertyUtil.SetValue("LockInfoPath", lockFolder);
+            PropertyUtil.SetValue("BMB_EXEPath", "Certificate.cer");
+            ToolStripItem item = Plugin.Owner.Items.Cast<ToolStripItem>().Single(i => i.Text == "数字证书设置");
+            string label = null;
+            string boxes = "";
+            string shown = Drive(() => item.PerformClick(), form =>
+            {
+                label = Get<Label>(form, "lblName").Text;
+                boxes += Drive(() => Get<Button>(form, "btnSure").PerformClick());
+                boxes += Drive(() => Get<Button>(form, "btnHelp").PerformClick(), files =>
+                {
+                    files.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = Path.Combine(Dir, "new.cer");
+                    files.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+                });
+                Get<TextBox>(form, "txtAport").Text = "123456";
+                Get<TextBox>(form, "txtAport1").Text = "654321";
+                boxes += Drive(() => Get<Button>(form, "btnSure").PerformClick());
+                Get<Button>(form, "btnCancel").PerformClick();
+            });
+            Assert.Equal("Certificate.cer", label);
+            Assert.Contains("INP-242437", shown + boxes);
+            Assert.Contains("INP-242438", shown + boxes);
+            Assert.Equal("new", File.ReadAllText(lockFolder + "Certificate.cer"));
         }
     }
 }
