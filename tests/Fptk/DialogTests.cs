@@ -505,5 +505,27 @@ namespace Tests.Fptk
             Assert.Contains("INP-242438", shown + boxes);
             Assert.Equal("new", File.ReadAllText(lockFolder + "Certificate.cer"));
         }
+
+        [Fact]
+        public void VatFormImportsStopAtTheRegistrationCheckAndTheHiddenRateQuery()
+        {
+            File.WriteAllText(Path.Combine(Dir, "单据.xml"), "<Invoice />");
+            InvoiceForm_ZZS form = null;
+            Drive(() =>
+            {
+                form = new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.ZYFP, "1100251130", "00012001");
+                form.Show();
+                Application.DoEvents();
+            });
+            Assert.Contains("S7192", Drive(() => Get<ToolStripButton>(form, "smartBillButton").PerformClick()));
+            string boxes = Drive(() => Get<ToolStripMenuItem>(form, "resetMenuItem").PerformClick(), files =>
+            {
+                files.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = Path.Combine(Dir, "单据.xml");
+                files.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+            });
+            Assert.Contains("File name:", boxes);
+            Assert.DoesNotContain("选择单据", boxes);
+            Answering(form.Close);
+        }
     }
 }
