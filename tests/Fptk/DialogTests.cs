@@ -150,6 +150,13 @@ namespace Tests.Fptk
             box.Controls.OfType<Button>().Single(b => b.Text == "是").PerformClick();
         }
 
+        /// <summary>The step that picks the file in the file dialog: its name typed in, then Open.</summary>
+        static void Choose(Form files, string path)
+        {
+            files.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+            files.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+        }
+
         /// <summary>Types the text into the box and lets the dialog's key handler see it.</summary>
         static void Type(Form dialog, string box, string text, string keyUp = null)
         {
@@ -490,11 +497,7 @@ namespace Tests.Fptk
             {
                 label = Get<Label>(form, "lblName").Text;
                 boxes += Drive(() => Get<Button>(form, "btnSure").PerformClick());
-                boxes += Drive(() => Get<Button>(form, "btnHelp").PerformClick(), files =>
-                {
-                    files.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = Path.Combine(Dir, "new.cer");
-                    files.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
-                });
+                boxes += Drive(() => Get<Button>(form, "btnHelp").PerformClick(), files => Choose(files, Path.Combine(Dir, "new.cer")));
                 Get<TextBox>(form, "txtAport").Text = "123456";
                 Get<TextBox>(form, "txtAport1").Text = "654321";
                 boxes += Drive(() => Get<Button>(form, "btnSure").PerformClick());
@@ -518,11 +521,7 @@ namespace Tests.Fptk
                 Application.DoEvents();
             });
             Assert.Contains("S7192", Drive(() => Get<ToolStripButton>(form, "smartBillButton").PerformClick()));
-            string boxes = Drive(() => Get<ToolStripMenuItem>(form, "resetMenuItem").PerformClick(), files =>
-            {
-                files.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = Path.Combine(Dir, "单据.xml");
-                files.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
-            });
+            string boxes = Drive(() => Get<ToolStripMenuItem>(form, "resetMenuItem").PerformClick(), files => Choose(files, Path.Combine(Dir, "单据.xml")));
             Assert.Contains("File name:", boxes);
             Assert.DoesNotContain("选择单据", boxes);
             Answering(form.Close);
