@@ -102,23 +102,24 @@ namespace Tests.Fptk
         /// <summary>Clicks the dialog's button; returns what the message boxes showed.</summary>
         static string Click(Form dialog, string button)
         {
-            return Answering(() => Get<Button>(dialog, button).PerformClick());
+            return Drive(() => Get<Button>(dialog, button).PerformClick());
         }
 
         /// <summary>
-        /// Runs the action; each modal window it opens in turn gets the next step, and those after the
-        /// steps are closed with 确定; returns their titles and texts.
+        /// Runs the action; each modal window it opens (not those open before) in turn gets the next
+        /// step, and those after the steps are closed with 确定; returns their titles and texts.
         /// </summary>
         static string Drive(Action action, params Action<Form>[] steps)
         {
             string texts = "";
             int next = 0;
-            List<Form> seen = new List<Form>();
+            int level = ++driving;
+            List<Form> seen = Application.OpenForms.Cast<Form>().ToList();
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (sender, e) =>
             {
                 Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                if (top == null || seen.Contains(top))
+                if (level != driving || top == null || seen.Contains(top))
                 {
                     return;
                 }
@@ -135,9 +136,13 @@ namespace Tests.Fptk
             finally
             {
                 timer.Stop();
+                driving--;
             }
             return texts;
         }
+
+        /// <summary>How many drivers run, one inside another's step; only the innermost answers.</summary>
+        static int driving;
 
         static string Texts(Control parent)
         {
@@ -168,37 +173,52 @@ namespace Tests.Fptk
         }
 
         [Fact]
-        public void RedInvoiceDialogStopsAtTheHiddenCodeCheckAndBehindItTakesTheOriginalInvoice()
+        public void RedInvoiceFromTheVatFormStopsAtTheHiddenCodeCheckAndBehindItIsFilledFromTheOriginal()
         {
-            RedInvoiceDialog dialog = Open(new RedInvoiceDialog(InvoiceType2.ZYFP));
-            Type(dialog, "txtSetPwd", "5100000000000001");
-            Type(dialog, "txtCheckPwd", "5100000000000001");
-            Assert.Contains("S29296", Click(dialog, "btnContinue"));
-            Assert.Equal(0, Get<int>(dialog, "currentStep"));
+            InvoiceForm_ZZS form = null;
+            Drive(() =>
+            {
+                form = new InvoiceForm_ZZS(InvoiceType2.PTFP, ZYFP_LX.ZYFP, "1100251102", "00012001");
+                form.Show();
+                Application.DoEvents();
+            });
+            string refused = "", notFound = "", found = "";
+            bool blocked = false;
+            Drive(() => Get<ToolStripMenuItem>(form, "ImportFileMenuItem").PerformClick(), window =>
+            {
+                RedInvoiceDialog dialog = (RedInvoiceDialog)window;
+                Type(dialog, "txtSetPwd", "5100000000000001");
+                Type(dialog, "txtCheckPwd", "5100000000000001");
+                refused = Click(dialog, "btnContinue");
 
-            // behind the stop: the dialog's own way past the code check, taken when it comes back from the result
-            dialog.GetType().GetField("currentStep", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dialog, 2);
-            dialog.ConfirmInput();
-            Assert.Equal("5100000000000001", dialog.accessCode);
-            Type(dialog, "txtInvoiceCode", "1100251130");
-            Type(dialog, "txtInvoiceNumber", "00012001");
-            Click(dialog, "btnContinue");
-            Assert.Contains("税局中没有查询到此原发票号码和代码对应的正确发票", Get<TextBox>(dialog, "txtCheck").Text);
+                // behind the stop: the dialog's own way past the code check, taken when it comes back from the result
+                dialog.GetType().GetField("currentStep", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dialog, 2);
+                dialog.ConfirmInput();
+                Type(dialog, "txtInvoiceCode", "1100251130");
+                Type(dialog, "txtInvoiceNumber", "00012001");
+                Click(dialog, "btnContinue");
+                notFound = Get<TextBox>(dialog, "txtCheck").Text;
 
-            Stored(Blue(InvoiceType2.ZYFP, "-100.00"));
-            Click(dialog, "btnReturn");
-            Click(dialog, "btnContinue");
-            Assert.Contains("原发票金额不能为负数", Get<TextBox>(dialog, "txtCheck").Text);
-            Assert.False(Get<Button>(dialog, "btnContinue").Enabled);
+                Stored(Blue(InvoiceType2.PTFP, "-100.00"));
+                Click(dialog, "btnReturn");
+                Click(dialog, "btnContinue");
+                blocked = !Get<Button>(dialog, "btnContinue").Enabled;
 
-            Stored(Blue(InvoiceType2.ZYFP));
-            Click(dialog, "btnReturn");
-            Click(dialog, "btnContinue");
-            Assert.Contains("发票号码：00012001", Get<TextBox>(dialog, "txtCheck").Text);
-            Click(dialog, "btnContinue");
-            Assert.Equal(DialogResult.OK, dialog.DialogResult);
-            Assert.Equal("100.00", dialog.invoiceInfo.je);
-            Answering(dialog.Close);
+                Stored(Blue(InvoiceType2.PTFP));
+                Click(dialog, "btnReturn");
+                Click(dialog, "btnContinue");
+                found = Get<TextBox>(dialog, "txtCheck").Text;
+                Click(dialog, "btnContinue");
+            });
+            Assert.Contains("S29296", refused);
+            Assert.Contains("税局中没有查询到此原发票号码和代码对应的正确发票", notFound);
+            Assert.True(blocked);
+            Assert.Contains("发票号码：00012001", found);
+            Alritec.Fwkp.BusinessObject.Invoice red = Get<Alritec.Fwkp.BusinessObject.Invoice>(form, "_fpxx");
+            Assert.True(red.IsRed);
+            Assert.Equal(new[] { "1100251102", "00012001", "1100251130" }, new[] { red.Fpdm, red.Fphm, red.BlueFpdm });
+            Assert.Equal("-100.00", red.GetSpxxs()[0][InvoiceItemField.JE]);
+            Answering(form.Close);
         }
 
         [Fact]
@@ -287,14 +307,14 @@ namespace Tests.Fptk
             Assert.Equal("00012002", Get<Label>(viewer, "lblFphm").Text);
             int shown = 0;
             string printed = "";
-            string boxes = Drive(() => Get<ToolStripItem>(viewer, "m_Qingdan").PerformClick(), list =>
+            Drive(() => Get<ToolStripItem>(viewer, "m_Qingdan").PerformClick(), list =>
             {
                 shown = ((QingDanTianKai)list).dataGrid.RowCount;
                 printed = Drive(() => Get<ToolStripButton>(list, "btnPrint").PerformClick());
                 Get<ToolStripButton>(list, "btnMX").PerformClick();
             });
             Assert.Equal(9, shown);
-            Assert.Contains("发票打印 1100251130 00012002", boxes + printed);
+            Assert.Contains("发票打印 1100251130 00012002", printed);
             Answering(viewer.Close);
         }
 
@@ -493,7 +513,7 @@ namespace Tests.Fptk
             ToolStripItem item = Plugin.Owner.Items.Cast<ToolStripItem>().Single(i => i.Text == "数字证书设置");
             string label = null;
             string boxes = "";
-            string shown = Drive(() => item.PerformClick(), form =>
+            Drive(() => item.PerformClick(), form =>
             {
                 label = Get<Label>(form, "lblName").Text;
                 boxes += Drive(() => Get<Button>(form, "btnSure").PerformClick());
@@ -504,8 +524,8 @@ namespace Tests.Fptk
                 Get<Button>(form, "btnCancel").PerformClick();
             });
             Assert.Equal("Certificate.cer", label);
-            Assert.Contains("INP-242437", shown + boxes);
-            Assert.Contains("INP-242438", shown + boxes);
+            Assert.Contains("INP-242437", boxes);
+            Assert.Contains("INP-242438", boxes);
             Assert.Equal("new", File.ReadAllText(lockFolder + "Certificate.cer"));
         }
 
