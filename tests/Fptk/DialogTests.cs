@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.Fwkp.BusinessObject;
 using Alritec.Fwkp.Fptk.Form;
