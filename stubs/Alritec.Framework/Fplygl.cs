@@ -159,6 +159,7 @@ namespace Alritec.Framework.Plugin.Core.Service
         {
             services[EmailExportCommand.IMPORT] = new EmailExportSettingService();
             services[GoodsCodingService.GetFLBM] = new GoodsCodingService();
+            services[SaveAsImageService.ID] = new SaveAsImageService();
         }
     }
 

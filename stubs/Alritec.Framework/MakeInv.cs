@@ -4,7 +4,7 @@
  * Fplygl.cs ...):
  * - TaxCardFactory.CardType: the kind of device the factory opens (the stand-in has one card).
  * - ServiceFactory.ClearService: forgets every registered service of the plug-ins; the host's own
- *   (e-mail export settings, goods coding, customer library ...) stay.
+ *   (e-mail export settings, goods coding, saving an invoice as an image, customer library ...) stay.
  * - ToolUtil.LoadPlugInSql: runs a plug-in's SQL script on Host.db; a script that is not there is
  *   logged and skipped.
  * - AES_Crypt.Decrypt with a fourth argument of another type than PaddingMode (the library's

@@ -132,7 +132,7 @@ namespace Alritec.Fwkp.Fptk
                         {
                             errorTip = string.Format("[{0}]找不到[BMBBH]节点对应的值", djh);
                             AutoImport.writer.WriteLine(string.Format("[{0}][{1}]{2}", taxCard.TaxClock.ToString("HH:mm:ss"), DjhHex, errorTip));
-                            break;
+                            continue;
                         }
                         fpxx.bmbbbh = xn1.InnerXml;
                         // An empty BMBBH, or one whose byte count from ToolUtil.GetByteCount
@@ -141,7 +141,7 @@ namespace Alritec.Fwkp.Fptk
                         {
                             errorTip = string.Format("[{0}]节点[BMBBH]的长度大于8", djh);
                             AutoImport.writer.WriteLine(string.Format("[{0}][{1}]{2}", taxCard.TaxClock.ToString("HH:mm:ss"), DjhHex, errorTip));
-                            break;
+                            continue;
                         }
                     }
                     //【SHRMC】
@@ -479,8 +479,11 @@ namespace Alritec.Fwkp.Fptk
                             AutoImport.writer.WriteLine(string.Format("[{0}][{1}]{2}", taxCard.TaxClock.ToString("HH:mm:ss"), DjhHex, errorTip));
                             break;
                         }
-                        // The line amount is stored under WSJG as trimmed text.
+                        // The line amount is stored under WSJG as trimmed text, and under JE with an
+                        // empty SPSM, as the freight form reads an imported line.
                         spmx.Add(InvoiceItemField.WSJG, xnspmx.SelectSingleNode("JE").InnerXml.Trim());
+                        spmx[InvoiceItemField.JE] = spmx[InvoiceItemField.WSJG];
+                        spmx[InvoiceItemField.SPSM] = "";
                         //【SE】
                         xn1 = xnspmx.SelectSingleNode("SE");
                         if (xn1 == null)
