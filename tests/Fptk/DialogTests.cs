@@ -520,11 +520,18 @@ namespace Tests.Fptk
                 Get<TextBox>(form, "txtAport").Text = "123456";
                 Get<TextBox>(form, "txtAport1").Text = "654321";
                 boxes += Drive(() => Get<Button>(form, "btnSure").PerformClick());
-                Get<Button>(form, "btnCancel").PerformClick();
+                Get<TextBox>(form, "txtAport1").Text = "123456";
+                boxes += Drive(() => Get<Button>(form, "btnSure").PerformClick());
+                if (form.Visible)
+                {
+                    form.Close();
+                }
             });
             Assert.Equal("Certificate.cer", label);
             Assert.Contains("INP-242437", boxes);
             Assert.Contains("INP-242438", boxes);
+            Assert.Contains("INP-242440", boxes);
+            Assert.Equal("123456", PropertyUtil.GetValue("CertificatePassword"));
             Assert.Equal("new", File.ReadAllText(lockFolder + "Certificate.cer"));
         }
 
