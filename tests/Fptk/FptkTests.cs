@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Alritec.Framework.Dao;
 using Alritec.Framework.Plugin.Core;
 using Alritec.Framework.Plugin.Core.Util;
 using Alritec.FTaxBase;
@@ -159,6 +160,20 @@ namespace Tests.Fptk
             Assert.Contains(CodesFailed, Run("RollInvEntry"));
             Assert.Contains("00012100", Shown(() => new JSFPJSelect(InvoiceType2.JSFP)));
             OpensWithCardCode(InvoiceType2.JSFP, (code, number) => new InvoiceForm_JS(InvoiceType2.JSFP, ZYFP_LX.ZYFP, code, number));
+        }
+
+        [Fact]
+        public void RollEntryWarnsOfTheMonthsIssuedTotalOverTheLimitAndGoesOn()
+        {
+            string card = Path.Combine(Dir, "TaxCard.xml");
+            File.WriteAllText(card, File.ReadAllText(card).Replace("ISTDQY=\"0\"", "ISTDQY=\"0\" QZD=\"1\""));
+            BaseDAOFactory.GetBaseDAOSQLite().updateSQL("CREATE TABLE IF NOT EXISTS FPXX (KPRQ TEXT, JE REAL); DELETE FROM FPXX; INSERT INTO FPXX VALUES (@D, 30000.01)",
+                new Dictionary<string, object> { { "D", DateTime.Now.ToString("yyyy-MM-dd") } });
+            string boxes = Run("RollInvEntry");
+            BaseDAOFactory.GetBaseDAOSQLite().updateSQL("DELETE FROM FPXX", null);
+            Assert.Contains("INP-260130", boxes);
+            Assert.Contains("30000.01", boxes);
+            Assert.Contains(CodesFailed, boxes);
         }
 
         [Fact]

@@ -314,6 +314,21 @@ namespace Tests.Fptk
         }
 
         [Fact]
+        public void RateRefusedOnADifferenceInvoiceReturnsToTheLastAcceptedRate()
+        {
+            InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            Fill(form, "上海购方有限公司", "91310000000000001A");
+            ComboBox rates = Get<ComboBox>(form, "comboBox_SLV");
+            rates.SelectedItem = rates.Items.Cast<object>().First(r => r.ToString() == "6S5002");
+            Get<ToolStripButton>(form, "_ChaeButton").Checked = true;
+            string boxes = Answering(() => rates.SelectedItem = rates.Items.Cast<object>().First(r => r.ToString() == "13S5002"));
+            Assert.Contains("差额发票不能使用折扣行!", boxes);
+            Assert.Equal("6S5002", rates.SelectedItem.ToString());
+            Assert.Equal("小麦||千克|100|3|300.00|6%|18.00", Row(form, 1));
+            Answering(form.Close);
+        }
+
+        [Fact]
         public void BuyerPickedFromTheListFillsTheBuyerAndTheSellersChosenBankAccountIsKept()
         {
             PropertyUtil.SetValue(BankSetting, "");

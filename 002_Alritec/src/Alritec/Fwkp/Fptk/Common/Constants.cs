@@ -160,7 +160,6 @@ namespace Alritec.Fwkp.CommonLibrary
         public const string GFXX_ZZS_STATIC = "CommonLibrary.GfxxZzs";
         public const string GFXX_BZ_STATIC = "CommonLibrary.GfxxBz";
         public const string GFMC_AUTO_COMPLETE = "CommonLibrary.GfmcAutoComplete";
-        public const string XFMC_AUTO_COMPLETE = "CommonLibrary.XfmcAutoComplete";
     }
 }
 

@@ -43,7 +43,7 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
         protected CustomStyleDataGrid _DataGridView;
         protected CustomStyleDataGrid _DataGridView_qd;
         protected AlritecMultiCombox _spmcBt;
-        protected ComboBox comboBox_SLV;
+        protected AlritecCMB comboBox_SLV;
         protected ToolStripButton _QingdanButton;
         protected ToolStripButton _AddRowButton;
         protected ToolStripButton _DelRowButton;
@@ -78,7 +78,7 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
             _spmcBt.OnTextChanged += _spmcBt_TextChanged;
             _spmcBt.OnAutoComplate += (sender, e) => _spmcBt.DataSource = _SpmcOnAutoCompleteDataSource(CurrentGrid, _spmcBt.Text);
             _spmcBt.OnButtonClick += (sender, e) => _SpmcSelect(CurrentGrid, 0, 0);
-            comboBox_SLV = new ComboBox { Visible = false, DropDownStyle = ComboBoxStyle.DropDownList };
+            comboBox_SLV = new AlritecCMB { Visible = false, DropDownStyle = ComboBoxStyle.DropDownList };
             comboBox_SLV.SelectedIndexChanged += _comboBox_SLV_SelectedIndexChanged;
             KeyPreview = true;
             KeyDown += _InvoiceForm_KeyDown;

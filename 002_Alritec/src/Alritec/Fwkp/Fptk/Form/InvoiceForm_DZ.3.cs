@@ -161,7 +161,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				}
 			}
 			// ZYFP with YYDJ turns on detail mode but records the kind as plain ZYFP. DZFP with
-			// TXESG also sets checkBuyerTaxId, which later puts the company's own identity on the
+			// NCP_SG also sets checkBuyerTaxId, which later puts the company's own identity on the
 			// buyer side and uses a fixed tax rate for the first line.
 			if (fplx == InvoiceType2.ZYFP && zyfplx == ZYFP_LX.YYDJ)
 			{
@@ -248,7 +248,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			BusinessObject.Invoice.IsGfSqdFp_Static = false;
 			_fpxx = new BusinessObject.Invoice(false, false, value.Equals(ResourceStrings.StringTable.GetString(3416)), fplx, initVector, null);
 			_fpxx.Bmbbbh = getbmbbbh();
-			// The TXESG and TXEWS kinds are applied to the new invoice before the tax-rate lookup
+			// The NCP_SG and NCP_XS kinds are applied to the new invoice before the tax-rate lookup
 			// and before the first goods line is added.
 			if (fplx == InvoiceType2.DZFP && (zyfpType == ZYFP_LX.NCP_SG || zyfpType == ZYFP_LX.NCP_XS))
 			{
@@ -354,7 +354,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				ddbHelp.Visible = false;
 			}
 			lblQuantity.Visible = false;
-			// For DZFP, only TXESG and TXEWS show the quantity label, each with its own text.
+			// For DZFP, only NCP_SG and NCP_XS show the quantity label, each with its own text.
 			if (fplx == InvoiceType2.DZFP)
 			{
 				if (zyfpType == ZYFP_LX.NCP_SG)

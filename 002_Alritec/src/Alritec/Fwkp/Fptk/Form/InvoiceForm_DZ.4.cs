@@ -179,12 +179,12 @@ namespace Alritec.Fwkp.Fptk.Form
         }
 
         /// <summary>
-        /// Seller-name autocomplete from the seller module. The return handling is the same as in
-        /// the buyer version below.
+        /// Seller-name autocomplete. The dispatch and the return handling are the same as in the
+        /// buyer version below.
         /// </summary>
         protected override DataTable _XfxxOnAutoCompleteDataSource(string str)
         {
-            string dispatchName = CommonLibrary.CommonLibraryModuleName.XFMC_AUTO_COMPLETE;
+            string dispatchName = CommonLibrary.CommonLibraryModuleName.GFMC_AUTO_COMPLETE;
             object[] param = new object[] { str, 20, "CommonLibrary" };
             object[] retValue = Alritec.Framework.Plugin.Core.Service.ServiceFactory.InvokePubService(dispatchName, param);
             if (retValue != null && retValue.Length > 0)

@@ -272,7 +272,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     {
                                         // On failure the form resets to blue and shows
                                         // invoiceService's last error. If that is empty, it shows
-                                        // the message built from Anaf8NlWiP and GetInvoiceNumbers.
+                                        // the message built from GetErrorCode and GetInvoiceNumbers.
                                         RefreshData(false);
                                         if (invoiceService.GetLastError() != "")
                                         {

@@ -294,7 +294,7 @@ namespace Alritec.Fwkp.Fptk.Form
             TaxCard card = TaxCardFactory.CreateTaxCard();
             DateTime taxtime = card.TaxClock;
             // The tax card's clock is read first. It becomes the billing date only when Can_print
-            // is false and rKZaOaigAP accepts it.
+            // is false and IsUploadDue accepts it.
             if (Can_print == false && this.BuyerInfo.IsUploadDue(taxtime))
             {
                 this.BuyerInfo.SetBillingDate(taxtime);

@@ -436,10 +436,10 @@ namespace Alritec.Fwkp.Fptk.Form
                     return;
                 }
             }
-            // The base handler runs only after every check has passed; a code other than "0"
+            // The base handler runs only after every check has passed; a code other than "0000"
             // afterwards means it failed, and the combo rolls back without updating cachedResult.
             base._comboBox_SLV_SelectedIndexChanged(sender, e);
-            if (_fpxx.GetCode() != "0")
+            if (_fpxx.GetCode() != "0000")
             {
                 RestoreSlvSelection();
                 return;
