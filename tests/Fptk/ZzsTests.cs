@@ -117,13 +117,13 @@ namespace Tests.Fptk
             Line(form, 1, "小麦", "", "千克", "100", "3", "9S5002");
         }
 
-        /// <summary>Runs an action while each dialog it opens gets the text typed into its text box and is confirmed.</summary>
+        /// <summary>Runs an action while each dialog it opens with a text box gets the text typed into it and is confirmed.</summary>
         static void Typing(string text, Action action)
         {
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (sender, e) =>
             {
-                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Controls.OfType<TextBox>().Any()).ToList())
                 {
                     dialog.Controls.OfType<TextBox>().First().Text = text;
                     dialog.DialogResult = DialogResult.OK;
