@@ -292,7 +292,7 @@ namespace Tests.Fptk
             InvoiceShowForm viewer = Open(new InvoiceShowForm(true, 0, rows));
             Assert.Equal("00012001", Get<Label>(viewer, "lblFphm").Text);
             Assert.Equal("￥113.00", Get<Label>(viewer, "lblJeHs").Text);
-            Assert.Contains("-2001248", Drive(() => Get<ToolStripItem>(viewer, "m_Print").PerformClick()));
+            Assert.Contains("发票打印 1100251130 00012001\n", Drive(() => Get<ToolStripItem>(viewer, "m_Print").PerformClick()));
             Assert.Contains("INP-292107", Drive(() => Get<ToolStripItem>(viewer, "m_Save").PerformClick()));
             Assert.True(File.Exists(Path.Combine(Dir, "Image", "1100251130_00012001.png")));
             Assert.Equal("1", rows[0][3]);
