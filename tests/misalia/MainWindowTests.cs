@@ -40,6 +40,7 @@ namespace Tests.misalia
                 main.Show();
                 Assert.Contains("是否确认注销账户", Answering(() => Call(main, "btnSd_Click", null, EventArgs.Empty)));
                 Assert.True(login.Visible);
+                Get<System.Threading.Thread>(login, "thread").Join();
                 Assert.False(main.Visible);
                 Get<NotifyIcon>(main, "notify").Visible = false;
                 login.Hide();

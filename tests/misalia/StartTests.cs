@@ -89,6 +89,8 @@ namespace Tests.misalia
             using (FrmLogin next = new FrmLogin())
             {
                 next.Show();
+                // the check reads the setting on its own thread: it must end before another test replaces the settings
+                Get<System.Threading.Thread>(next, "thread").Join();
                 Assert.Equal("91120000MA05", Get<TextBox>(next, "txtSh").Text);
                 Assert.Equal("1001", Get<TextBox>(next, "txtDm").Text);
                 Assert.Equal("secret", Get<TextBox>(next, "txtMm").Text);
