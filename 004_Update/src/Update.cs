@@ -44,6 +44,7 @@ namespace Update
                 msgList.Add("正在获取版本及文件列表...\r\n");
                 string v_filepath = Application.StartupPath + "\\update_" + System.DateTime.Now.ToString("yyyy-MM-dd") + ".log";
                 //更新包地址
+                Interaction.MsgBox("FilePath=" + v_filepath, MsgBoxStyle.OkOnly, null);
                 sr = new StreamReader(v_filepath, System.Text.Encoding.GetEncoding("gb2312"));
                 tmp_filesmd5 = sr.ReadToEnd();
             }

@@ -192,7 +192,7 @@ namespace misalia
                 SysCloseWithUpdate();
                 #endregion
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e is System.Runtime.Serialization.SerializationException)
             {
                 log.Error("工具箱升级失败: " + e.ToString());
             }

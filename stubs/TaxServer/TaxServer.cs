@@ -12,10 +12,10 @@
 //                        them; without the file every submit is refused
 // Requests (what misalia sends):
 //   POST / data=<request>: misalia's login, version check and file list all go to this one address.
-//     A request that carries a login (a non-empty <request>) is the login: base64(UTF-8
+//     A request whose package names a taxpayer (nsrsbh) is the login: base64(UTF-8
 //     "<RESPONSE>json</RESPONSE>\n"), code "M000". The version check is made when the login window
-//     opens, before any password is set, so its <request> is empty: <RESPONSE>json</RESPONSE>, code
-//     "00", the newest version. The file list repeats that same request: the same client's repeat
+//     opens, before a taxpayer is typed, so its package names none (or the body is empty):
+//     <RESPONSE>json</RESPONSE>, code "00", the newest version. The file list repeats that same request: the same client's repeat
 //     within a minute of a check that offered a forced update, while that version is still the
 //     newest, is answered with the file list of that version, same wrapping.
 //   GET  /update/<version>/<name>                one update file
@@ -108,7 +108,7 @@ namespace TaxServer
                     type = "text/xml; charset=utf-8";
                     answer = Utf8(Yccb(body, kind == "clear"));
                 }
-                else if (request.HttpMethod == "POST" && path == "/" && (body.StartsWith("data=") ? body.Substring(5) : body).Trim() != "")
+                else if (request.HttpMethod == "POST" && path == "/" && NamesTaxpayer(body))
                 {
                     kind = "login";
                     type = "text/html; charset=utf-8";
@@ -175,6 +175,18 @@ namespace TaxServer
             }
             string inner = Encoding.ASCII.GetString(Convert.FromBase64String(data.Trim()));
             return json.Deserialize<Dictionary<string, object>>(Encoding.UTF8.GetString(Convert.FromBase64String(inner)));
+        }
+
+        static bool NamesTaxpayer(string body)
+        {
+            try
+            {
+                return Text(Part(ReadRequest(body), "packageInfo"), "nsrsbh") != "";
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         static string Login(string body)

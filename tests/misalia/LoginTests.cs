@@ -80,14 +80,20 @@ namespace Tests.misalia
         }
 
         [Fact]
-        public void UpdateCheckWritesNoListForAnOptionalUpdate()
+        public void LoginWindowOpensAndStaysWithTheServerOfferingAnOptionalUpdate()
         {
             string list = Path.Combine(Application.StartupPath, "update_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
             File.Delete(list);
             Directory.CreateDirectory(Path.Combine(data, "update", "1.0.1"));
             File.WriteAllText(Path.Combine(data, "update", "1.0.1", "payload.txt"), "new");
-            UpdaterTests.CheckUpdate(login, "1.0.0");
+            // as the program opens the window: no taxpayer or password typed yet
+            ClsTaxpayer.Sh = "";
+            ClsTaxpayer.Pass = "";
+            login.Show();
+            Get<System.Threading.Thread>(login, "thread").Join();
             Assert.False(File.Exists(list));
+            Assert.True(login.Visible);
+            login.Hide();
         }
     }
 }

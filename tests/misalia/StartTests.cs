@@ -73,6 +73,20 @@ namespace Tests.misalia
         }
 
         [Fact]
+        public void LoginWindowStaysOpenWhenNoServerAnswersTheUpdateCheck()
+        {
+            Start();
+            ClsAddress.Zport = TaxServerProcess.FreePort();
+            using (FrmLogin login = new FrmLogin())
+            {
+                login.Show();
+                Get<System.Threading.Thread>(login, "thread").Join();
+                Assert.True(login.Visible);
+                login.Hide();
+            }
+        }
+
+        [Fact]
         public void LoginWindowRestoresTheSavedUnitCodeCodeAndPassword()
         {
             Start();

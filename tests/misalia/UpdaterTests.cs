@@ -42,10 +42,11 @@ namespace Tests.misalia
             server.Dispose();
         }
 
-        /// <summary>The check as the login window starts it on opening: no password set yet, no login under way.</summary>
+        /// <summary>The check as the login window starts it on opening: no taxpayer or password typed yet, a login under way.</summary>
         internal static void CheckUpdate(FrmLogin login, string version)
         {
-            ClsTaxpayer.Pass = null;
+            ClsTaxpayer.Sh = "";
+            ClsTaxpayer.Pass = "";
             typeof(FrmLogin).GetField("version", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(login, version);
             typeof(FrmLogin).GetField("IsLogin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(login, true);
             Call(login, "CheckUpdate");
@@ -56,7 +57,7 @@ namespace Tests.misalia
             using (global::Update.Update updater = new global::Update.Update())
             {
                 Call(updater, "ReadCfg");
-                Call(updater, "updateFiles");
+                Assert.Contains("FilePath=", Answering(() => Call(updater, "updateFiles")));
                 Assert.True(Get<bool>(updater, "flag"));
             }
             XmlDocument doc = new XmlDocument();
