@@ -186,6 +186,30 @@ namespace Tests.Fplygl
         }
 
         [Fact]
+        public void CancelledDownloadListOpensTheManualDialogOnACardWithoutDownloadFlag()
+        {
+            Card("<Stock />", kinds: "<InvType Code=\"0\" CSDate=\"2025-04-03\" LockDate=\"2025-05-15\" RepInfo=\"0\" />");
+            Taxpayer(Offer(0, "1100251130", 3001, 50, "Offered"));
+            Assert.Contains("INP-243516", Run("WebDownloadEntry", Click("确定")));
+            string listed = "";
+            int kinds = -1;
+            Drive(() => new WebDownloadController().Execute(), list =>
+            {
+                Named<Button>(list, "Btn_continue").PerformClick();
+                listed = Describe(Named<DataGridView>(list, "gkbzDataGridView"));
+                Named<Button>(list, "Btn_cancel").PerformClick();
+            }, manual =>
+            {
+                Assert.Equal("手动分发发票卷", manual.Text);
+                kinds = Named<ComboBox>(manual, "cmbFpHZYS").Items.Count;
+                Named<Button>(manual, "btnCancel").PerformClick();
+            });
+            Assert.Contains("\nTrue H3046 1100251130 H7016 50\n", listed);
+            Assert.Equal(0, kinds);
+            Assert.Empty(Held("Stock/Volume"));
+        }
+
+        [Fact]
         public void DownloadQueryListsTheVolumesDownloadedInTheChosenDays()
         {
             Card("");

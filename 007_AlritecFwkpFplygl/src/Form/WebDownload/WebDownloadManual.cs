@@ -16,6 +16,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Data;
+    using System.Linq;
     using System.Drawing;
     using System.Windows.Forms;
 
@@ -129,9 +130,9 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
 
         private void LoadInvoiceTypes()
         {
-            // Only the first character of DHYBZ is used; each entry below checks it for '1', for
-            // '1' or '0', or not at all.
-            char dHYBZ = base.TaxCardInstance.SQInfo.DHYBZ[0];
+            // Only the first character of DHYBZ is used (none when it is empty); each entry below
+            // checks it for '1', for '1' or '0', or not at all.
+            char dHYBZ = base.TaxCardInstance.SQInfo.DHYBZ.FirstOrDefault();
             DataTable table = new DataTable();
             table.Columns.Add("TEXT");
             table.Columns.Add("VALUE");
