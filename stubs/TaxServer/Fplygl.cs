@@ -34,12 +34,27 @@
 //                                         the kind's first offered volume, or all it holds) and
 //                                         confirms the one the card holds; downloadResult 04 while
 //                                         volumes are offered, 00000000 when none is left
+//   FpMonth                               the same for the download service: confirms the volume the
+//                                         card holds (FpMonthReq), hands out the one asked for
+//                                         (FpyzlMonthReq); MessageType 0000, FpMonthOut with
+//                                         FpMonthReq/TypeCode (the confirmation) and
+//                                         FpyzlMonthOut/MonthRetData (the data)
 //   SEARCH_INV_WEB_DOWNLOAD               downloaded volumes and allotments, by machine, kind, day
 //   AllocateVolume, ReturnVolume          an allotment to an extension machine, its return
 //   Services/ServiceDispatch              the allotments an extension machine may download
 //   WEBUP-FPXZ/inputInvInfo|acceptInvInfo hands an allotment to its extension machine, confirms it
-//   QueryChangeRecord                     the allotments, by machine, state and day
+//   QueryChangeRecord, QueryAllocateInfor the allotments, by machine, state and day; a request
+//                                         naming KPJH (the handling machine: only the main machine,
+//                                         0, allots) and SYJH: the allotments waiting for SYJH
 //   1119, URL_RECLAIM                     the main machine's remaining volumes, their reclaim
+//   InvoiceRecovery                       the remaining volumes as 1119 asks, as doc1/newsign
+//                                         (ReturnCode, ReturnCodeDescribe, one issueditem each:
+//                                         fplx_Dm, Fpdm, Qshm, Fpfs)
+//   FWQ_RECLAIM_DOWNFPMW_SERVICE          the reclaim for the reclaim service: confirms the volume
+//                                         the card gives back (FPXX_YUANSHILINGYONG, FPMW its data),
+//                                         takes the one asked back (FPXX_YJJKJCZ); CLIENT/RESPONSE
+//                                         with RETURNCODE 0000, FPXX_YUANSHILINGYONG/FPMW (the
+//                                         confirmation) and FPXX_YJJKJCZ/JBMW (the data)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -66,6 +81,7 @@ namespace TaxServer
             { "INVQUERY", Offers },
             { "downloadRequest", Download },
             { "downloadRequestdzfp", Download },
+            { "FpMonth", MonthDownload },
             { "SEARCH_INV_WEB_DOWNLOAD", Downloads },
             { "AllocateVolume", body => AllotOrReturn(body, false) },
             { "ReturnVolume", body => AllotOrReturn(body, true) },
@@ -73,8 +89,11 @@ namespace TaxServer
             { "WEBUP-FPXZ/inputInvInfo", ExtensionDownload },
             { "WEBUP-FPXZ/acceptInvInfo", ExtensionDownload },
             { "QueryChangeRecord", AllotmentRecords },
+            { "QueryAllocateInfor", AllotmentRecords },
             { "1119", Remaining },
-            { "URL_RECLAIM", Reclaim }
+            { "InvoiceRecovery", ReclaimList },
+            { "URL_RECLAIM", Reclaim },
+            { "FWQ_RECLAIM_DOWNFPMW_SERVICE", ReclaimDownload }
         };
 
         static readonly Dictionary<string, string> kindNames = new Dictionary<string, string>
@@ -238,30 +257,77 @@ namespace TaxServer
             XElement taxpayer = Taxpayer(nsrsbh);
             XElement held = key.Element("volumeReqInfo");
             XElement wanted = key.Element("invInfo");
-            XElement heldOffer = held == null || taxpayer == null ? null : Find(taxpayer.Elements("Offer"), Key(held, "InvType", "TypeCode", "HeadCode", "Number"), "Sent");
-            XElement wantedOffer = wanted == null || taxpayer == null ? null : Part(taxpayer.Elements("Offer"), ByCount(taxpayer, Key(wanted, "InvType", "TypeCode", "HeadCode", "Number")), "Offered");
-            string error = taxpayer == null ? "纳税人 " + nsrsbh + " 没有可下载的发票"
-                : Field(key, "infoTaxpayerIDCheck") != HashCheck(nsrsbh) ? "纳税人识别号校验码不符"
-                : held != null && heldOffer == null ? "待确认的发票段不是本纳税人下载的发票"
-                : wanted != null && wantedOffer == null ? "发票号码不在可下载的发票段内" : null;
+            XElement heldOffer;
+            XElement wantedOffer;
+            string error = DownloadStep(taxpayer, nsrsbh, Field(key, "infoTaxpayerIDCheck"), held == null ? null : Key(held, "InvType", "TypeCode", "HeadCode", "Number"),
+                wanted == null ? null : Key(wanted, "InvType", "TypeCode", "HeadCode", "Number"), out heldOffer, out wantedOffer);
             XElement data = new XElement("data");
-            if (error == null)
+            if (error == null && heldOffer != null)
             {
-                if (heldOffer != null)
-                {
-                    heldOffer.SetAttributeValue("State", "Downloaded");
-                    data.Add(new XElement("volumeReqInfo", new XElement("InvType", Attr(heldOffer, "InvType")), new XElement("authorizeFile", Confirmation(nsrsbh, Field(held, "randSeed")))));
-                }
-                if (wantedOffer != null)
-                {
-                    wantedOffer.SetAttributeValue("State", "Sent");
-                    data.Add(new XElement("invInfo", new XElement("InvType", Attr(wantedOffer, "InvType")), new XElement("signData", VolumeData(wantedOffer))));
-                }
-                Save(nsrsbh, taxpayer);
+                data.Add(new XElement("volumeReqInfo", new XElement("InvType", Attr(heldOffer, "InvType")), new XElement("authorizeFile", Confirmation(nsrsbh, Field(held, "randSeed")))));
+            }
+            if (error == null && wantedOffer != null)
+            {
+                data.Add(new XElement("invInfo", new XElement("InvType", Attr(wantedOffer, "InvType")), new XElement("signData", VolumeData(wantedOffer))));
             }
             string result = error != null ? (held != null && heldOffer == null ? "03" : "01")
                 : taxpayer.Elements("Offer").Any(o => Attr(o, "State") == "Offered") ? "04" : "00000000";
             return new XElement("downloadRspMsg", new XElement("resultMsg", new XElement("downloadResult", result), new XElement("errMsg", error ?? "")), data);
+        }
+
+        /// <summary>
+        /// The month's download (DownloadExcuteService): FpMonthReq is the volume the card holds,
+        /// SoftVersion its Base64 data; FpyzlMonthReq the volume asked for, as in downloadRequest.
+        /// </summary>
+        static XElement MonthDownload(XElement body)
+        {
+            string nsrsbh = Field(body, "TaxCode");
+            XElement held = body.Descendants("FpMonthReq").FirstOrDefault();
+            XElement wanted = body.Descendants("FpyzlMonthReq").FirstOrDefault();
+            XElement heldOffer;
+            XElement wantedOffer;
+            string error = DownloadStep(Taxpayer(nsrsbh), nsrsbh, Field(body, "HashTaxCode"), held == null ? null : Key(held, "Type", "TypeCode", "FpCode", "FpNum"),
+                wanted == null ? null : Key(wanted, "Type", "TypeCode", "FpCode", "FpNum"), out heldOffer, out wantedOffer);
+            XElement month = new XElement("FpMonthOut");
+            if (error == null && heldOffer != null)
+            {
+                month.Add(new XElement("FpMonthReq", new XElement("Type", Attr(heldOffer, "InvType")), new XElement("TypeCode", Confirmation(nsrsbh, Field(held, "SoftVersion")))));
+            }
+            if (error == null && wantedOffer != null)
+            {
+                month.Add(new XElement("FpyzlMonthOut", new XElement("Type", Attr(wantedOffer, "InvType")), new XElement("MonthRetData", VolumeData(wantedOffer))));
+            }
+            return new XElement("Fpxz_DownLoadOut", new XElement("ReturnStateInfo", new XElement("MessageType", error == null ? "0000" : "1001"),
+                new XElement("ReturnMsg", error ?? "")), month);
+        }
+
+        /// <summary>
+        /// The offers the card holds (Sent) and asks for (Offered, split to the part asked for); the
+        /// error, or null when the first is confirmed (Downloaded), the second handed out (Sent)
+        /// and both are written back.
+        /// </summary>
+        static string DownloadStep(XElement taxpayer, string nsrsbh, string check, string[] heldKey, string[] wantedKey, out XElement heldOffer, out XElement wantedOffer)
+        {
+            heldOffer = heldKey == null || taxpayer == null ? null : Find(taxpayer.Elements("Offer"), heldKey, "Sent");
+            wantedOffer = wantedKey == null || taxpayer == null ? null : Part(taxpayer.Elements("Offer"), ByCount(taxpayer, wantedKey), "Offered");
+            string error = taxpayer == null ? "纳税人 " + nsrsbh + " 没有可下载的发票"
+                : check != HashCheck(nsrsbh) ? "纳税人识别号校验码不符"
+                : heldKey != null && heldOffer == null ? "待确认的发票段不是本纳税人下载的发票"
+                : wantedKey != null && wantedOffer == null ? "发票号码不在可下载的发票段内" : null;
+            if (error != null)
+            {
+                return error;
+            }
+            if (heldOffer != null)
+            {
+                heldOffer.SetAttributeValue("State", "Downloaded");
+            }
+            if (wantedOffer != null)
+            {
+                wantedOffer.SetAttributeValue("State", "Sent");
+            }
+            Save(nsrsbh, taxpayer);
+            return null;
         }
 
         /// <summary>
@@ -379,8 +445,10 @@ namespace TaxServer
         static XElement AllotmentRecords(XElement body)
         {
             XElement taxpayer = Taxpayer(Field(body, "NSRSBH"));
-            string machine = Field(body, "SBBH");
-            string pushed = Field(body, "JKZT");
+            // the download query names the handling machine (KPJH; the main machine, 0, allots) and the using one (SYJH): what waits for it
+            bool download = body.Descendants("KPJH").Any();
+            string machine = !download ? Field(body, "SBBH") : Field(body, "KPJH") == "0" ? Field(body, "SYJH") : "-";
+            string pushed = download ? "0" : Field(body, "JKZT");
             string cancelled = Field(body, "XQZT");
             List<XElement> found = taxpayer == null ? new List<XElement>() : taxpayer.Elements("Allotment")
                 .Where(a => (machine == "" || machine == Attr(a, "Machine"))
@@ -431,18 +499,35 @@ namespace TaxServer
             return held;
         }
 
+        /// <summary>The main machine's (SBBH empty or 0) remaining volumes of the kind (FPZL) bought in the days (QSRQ, JZRQ).</summary>
+        static List<XElement> Reclaimable(XElement taxpayer, XElement body)
+        {
+            string kind = Field(body, "FPZL");
+            return taxpayer == null || (Field(body, "SBBH") != "" && Field(body, "SBBH") != "0") ? new List<XElement>() : Holdings(taxpayer)
+                .Where(v => (kind == "" || kind == Attr(v, "InvType")) && Within(Attr(v, "Date"), Field(body, "QSRQ").Replace("-", ""), Field(body, "JZRQ").Replace("-", ""))).ToList();
+        }
+
         static XElement Remaining(XElement body)
         {
             XElement taxpayer = Taxpayer(Field(body, "NSRSBH"));
-            string kind = Field(body, "FPZL");
-            List<XElement> found = taxpayer == null || (Field(body, "SBBH") != "" && Field(body, "SBBH") != "0") ? new List<XElement>() : Holdings(taxpayer)
-                .Where(v => (kind == "" || kind == Attr(v, "InvType")) && Within(Attr(v, "Date"), Field(body, "QSRQ").Replace("-", ""), Field(body, "JZRQ").Replace("-", ""))).ToList();
+            List<XElement> found = Reclaimable(taxpayer, body);
             return new XElement("business", new XElement("returnStateInfo", new XElement("returnCode", taxpayer == null ? "1001" : "0000"),
                     new XElement("returnMessage", taxpayer == null ? "纳税人未登记" : "可回收 " + found.Count + " 卷")),
                 new XElement("responseData", new XElement("content", new XElement("volumes", found.Select(v => new XElement("volume", new XElement("machineNum", "0"),
                     new XElement("invType", Attr(v, "InvType")), new XElement("typeCode", Attr(v, "TypeCode")), new XElement("headCode", Attr(v, "HeadCode")),
                     new XElement("number", Attr(v, "Number")), new XElement("volumeStatus", Field(body, "CXLX") == "10" ? "税局人员" : "公共人员"),
                     new XElement("buyDate", Attr(v, "Date") + "0000")))))));
+        }
+
+        /// <summary>The reclaim query (ReclaimQueryService): the same volumes, in the doc1/newsign form of the return service's replies.</summary>
+        static XElement ReclaimList(XElement body)
+        {
+            XElement taxpayer = Taxpayer(Field(body, "NSRSBH"));
+            List<XElement> found = Reclaimable(taxpayer, body);
+            return new XElement("doc1", new XElement("newsign", new XElement("ReturnCode", taxpayer == null ? "1001" : "0000"),
+                new XElement("ReturnCodeDescribe", taxpayer == null ? "纳税人未登记" : "可回收 " + found.Count + " 卷"),
+                found.Select(v => new XElement("issueditem", new XElement("fplx_Dm", Attr(v, "InvType")), new XElement("Fpdm", Attr(v, "TypeCode")),
+                    new XElement("Qshm", Attr(v, "HeadCode")), new XElement("Fpfs", Attr(v, "Number"))))));
         }
 
         static XElement Reclaim(XElement body)
@@ -452,27 +537,75 @@ namespace TaxServer
             XElement taxpayer = Taxpayer(nsrsbh);
             XElement held = payer.Element("reqNo");
             XElement wanted = payer.Element("reqCond");
-            XElement heldOffer = held == null || taxpayer == null ? null : Find(taxpayer.Elements("Offer"), Key(held, "invType", "typeCode", "headCode", "number"), "Reclaiming");
-            XElement holding = wanted == null || taxpayer == null ? null : Find(Holdings(taxpayer), Key(wanted, "invType", "typeCode", "headCode", "number"), "Downloaded");
-            string error = taxpayer == null ? "纳税人未登记" : Field(payer, "shTaxCode") != HashCheck(nsrsbh) ? "纳税人识别号校验码不符"
-                : held != null && heldOffer == null ? "待确认的发票段不在回收中" : wanted != null && holding == null ? "主机没有这段可回收的发票" : null;
+            XElement heldOffer;
+            XElement part;
+            string error = ReclaimStep(taxpayer, nsrsbh, Field(payer, "shTaxCode"), held == null ? null : Key(held, "invType", "typeCode", "headCode", "number"),
+                wanted == null ? null : Key(wanted, "invType", "typeCode", "headCode", "number"), out heldOffer, out part);
             XElement secret = new XElement("secretInfo");
-            if (error == null)
+            if (heldOffer != null)
             {
-                if (heldOffer != null)
-                {
-                    heldOffer.SetAttributeValue("State", "Reclaimed");
-                    secret.Add(new XElement("reqNo", new XElement("invType", Attr(heldOffer, "InvType")), new XElement("cipherText", Confirmation(nsrsbh, Field(held, "cipherText")))));
-                }
-                if (holding != null)
-                {
-                    XElement part = Part(taxpayer.Elements("Offer"), Key(holding), "Downloaded");
-                    part.SetAttributeValue("State", "Reclaiming");
-                    secret.Add(new XElement("reqCond", new XElement("invType", Attr(part, "InvType")), new XElement("machineNo", VolumeData(part))));
-                }
-                Save(nsrsbh, taxpayer);
+                secret.Add(new XElement("reqNo", new XElement("invType", Attr(heldOffer, "InvType")), new XElement("cipherText", Confirmation(nsrsbh, Field(held, "cipherText")))));
+            }
+            if (part != null)
+            {
+                secret.Add(new XElement("reqCond", new XElement("invType", Attr(part, "InvType")), new XElement("machineNo", VolumeData(part))));
             }
             return new XElement("PackageXML", new XElement("respFlag", error == null ? "0" : "1"), new XElement("resultDesc", error ?? ""), secret);
+        }
+
+        /// <summary>
+        /// The reclaim service's exchange (ReclaimExcuteService): FPXX_YUANSHILINGYONG is the
+        /// volume the card is giving back, FPMW its Base64 data; FPXX_YJJKJCZ the volume asked back.
+        /// </summary>
+        static XElement ReclaimDownload(XElement body)
+        {
+            string nsrsbh = Field(body, "NSRSBH");
+            XElement held = body.Descendants("FPXX_YUANSHILINGYONG").FirstOrDefault();
+            XElement wanted = body.Descendants("FPXX_YJJKJCZ").FirstOrDefault();
+            XElement heldOffer;
+            XElement part;
+            string error = ReclaimStep(Taxpayer(nsrsbh), nsrsbh, Field(body, "SBBHWB"), held == null ? null : Key(held, "FPLXDM", "FPZLDM", "FPQSH", "FPFS"),
+                wanted == null ? null : Key(wanted, "FPLXDM", "FPZLDM", "FPQSH", "FPFS"), out heldOffer, out part);
+            XElement response = new XElement("RESPONSE", new XElement("RETURNCODE", error == null ? "0000" : "1001"), new XElement("RETURNMESSAGE", error ?? ""));
+            if (heldOffer != null)
+            {
+                response.Add(new XElement("FPXX_YUANSHILINGYONG", new XElement("FPLXDM", Attr(heldOffer, "InvType")), new XElement("FPMW", Confirmation(nsrsbh, Field(held, "FPMW")))));
+            }
+            if (part != null)
+            {
+                response.Add(new XElement("FPXX_YJJKJCZ", new XElement("FPLXDM", Attr(part, "InvType")), new XElement("JBMW", VolumeData(part))));
+            }
+            return new XElement("CLIENT", response);
+        }
+
+        /// <summary>
+        /// Confirms the volume the card gives back (Reclaiming: Reclaimed) and takes the remaining
+        /// volume asked back (its offer's numbers: Reclaiming); the error, or null when done and
+        /// written back. heldOffer and part are null unless done.
+        /// </summary>
+        static string ReclaimStep(XElement taxpayer, string nsrsbh, string check, string[] heldKey, string[] wantedKey, out XElement heldOffer, out XElement part)
+        {
+            heldOffer = heldKey == null || taxpayer == null ? null : Find(taxpayer.Elements("Offer"), heldKey, "Reclaiming");
+            XElement holding = wantedKey == null || taxpayer == null ? null : Find(Holdings(taxpayer), wantedKey, "Downloaded");
+            part = null;
+            string error = taxpayer == null ? "纳税人未登记" : check != HashCheck(nsrsbh) ? "纳税人识别号校验码不符"
+                : heldKey != null && heldOffer == null ? "待确认的发票段不在回收中" : wantedKey != null && holding == null ? "主机没有这段可回收的发票" : null;
+            if (error != null)
+            {
+                heldOffer = null;
+                return error;
+            }
+            if (heldOffer != null)
+            {
+                heldOffer.SetAttributeValue("State", "Reclaimed");
+            }
+            if (holding != null)
+            {
+                part = Part(taxpayer.Elements("Offer"), Key(holding), "Downloaded");
+                part.SetAttributeValue("State", "Reclaiming");
+            }
+            Save(nsrsbh, taxpayer);
+            return null;
         }
 
         // ---- the taxpayer's file and volumes ----

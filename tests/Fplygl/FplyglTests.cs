@@ -351,19 +351,27 @@ namespace Tests.Fplygl
         }
 
         [Fact]
-        public void ServicesAskingTheCentrePassItsAnswerOn()
+        public void ServicesAskingTheCentreAnswerFromTheServersFile()
         {
-            Card(Stock);
-            Assert.Contains("<errorCode>250</errorCode>", (string)ServiceFactory.InvokePubService("DownloadQueryService", "0", "1")[0]);
-            Assert.Contains("<errorCode>250</errorCode>", (string)ServiceFactory.InvokePubService("QueryAllocateInfoService", "", "0", "0", "2025-05-01", "2025-05-06")[0]);
-            Assert.Contains("<ReturnCode>250</ReturnCode>", (string)ServiceFactory.InvokePubService("ReclaimQueryService", "", "", "0", "0", "")[0]);
-            string download = "";
-            Drive(() => download = (string)ServiceFactory.InvokePubService("DownloadExcuteService", "0", "1100251130", "1051", "10")[0], Click("确定"));
-            Assert.Contains("<ReturnCode>0000</ReturnCode>", download);
-            string reclaim = "";
-            Drive(() => reclaim = (string)ServiceFactory.InvokePubService("ReclaimExcuteService", "0", "1100251130", "1001", "10")[0], Click("确定"));
-            Assert.Contains("<RETURNCODE>0000</RETURNCODE>", reclaim);
-            Assert.Equal(new[] { "0 1100251130 1001 50", "2 1100251140 2001 100" }, Held("Stock/Volume"));
+            Card("<Stock><Volume InvType=\"0\" TypeCode=\"1100251130\" HeadCode=\"1001\" Number=\"40\" BuyNumber=\"50\" BuyDate=\"2025-05-05\" Status=\"1\" /></Stock><Machine No=\"1\" />");
+            Taxpayer(Offer(0, "1100251130", 1001, 50, "Downloaded") + Offer(0, "1100251130", 3001, 50, "Offered")
+                + Allotment(1, 0, "1100251130", 1041, 10, "Allotted") + Allotment(1, 2, "1100251140", 2001, 20, "Downloaded"));
+            string records = (string)ServiceFactory.InvokePubService("QueryAllocateInfoService", "1", "1", "0", "2025-05-01", "2025-05-06")[0];
+            Assert.Contains("<record><machineNum>1</machineNum><typeName>增值税普通发票</typeName><typeCode>1100251140</typeCode><startNum>00002001</startNum>"
+                + "<endNum>00002020</endNum><count>20</count><buyDate>2025-05-05</buyDate><allocStatus>已下载</allocStatus></record>", records);
+            Assert.DoesNotContain("00001041", records);
+            string waiting = (string)ServiceFactory.InvokePubService("DownloadQueryService", "0", "1")[0];
+            Assert.Contains("<typeCode>1100251130</typeCode><startNum>00001041</startNum><endNum>00001050</endNum><count>10</count>", waiting);
+            Assert.DoesNotContain("00002001", waiting);
+            Assert.Contains("<issueditem><fplx_Dm>0</fplx_Dm><Fpdm>1100251130</Fpdm><Qshm>1001</Qshm><Fpfs>40</Fpfs></issueditem></newsign>",
+                (string)ServiceFactory.InvokePubService("ReclaimQueryService", "2025-05-01", "2025-05-06", "0", "0", "")[0]);
+            Assert.Contains("<RETURNCODE>0000</RETURNCODE><RETURNMESSAGE></RETURNMESSAGE><FPXX><FPLXDM>0</FPLXDM><FPZLDM>1100251130</FPZLDM><FPQSH>1001</FPQSH><FPFS>40</FPFS></FPXX>",
+                (string)ServiceFactory.InvokePubService("ReclaimExcuteService", "0", "1100251130", "1001", "40")[0]);
+            Assert.Contains("<ReturnCode>0000</ReturnCode><ReturnMessage></ReturnMessage><LocalInfo><InvoiceType>0</InvoiceType><TypeCode>1100251130</TypeCode>"
+                + "<InvoiceCode>3011</InvoiceCode><InvoiceNum>10</InvoiceNum></LocalInfo>", (string)ServiceFactory.InvokePubService("DownloadExcuteService", "0", "1100251130", "3011", "10")[0]);
+            Assert.Equal(new[] { "0 1100251130 3011 10" }, Held("Stock/Volume"));
+            Assert.Empty(Held("Unlock"));
+            Assert.Equal(new[] { "1001 40 Reclaimed", "1041 10 Downloaded", "3001 10 Offered", "3011 10 Downloaded", "3021 30 Offered" }, Server("Offer", "HeadCode", "Number", "State"));
         }
     }
 }
