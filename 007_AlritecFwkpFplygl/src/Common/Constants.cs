@@ -1,8 +1,8 @@
 /*
- * The plug-in's constants that its files name and no file held: request names sent through
- * HttpsSender (each the name the server stand-in answers under), XML element names of the service
- * replies, texts of the medium dialogs and combo boxes, the roll print formats, the stock grid's
- * column names and the factory keys.
+ * Constants of the invoice-volume plug-in: the names of the requests it sends to the service centre
+ * through HttpsSender, element names, codes and texts of the service replies, texts of the medium
+ * dialogs and combo boxes, the roll print formats, the stock grid's column names and the factory
+ * keys.
  */
 namespace Alritec.Fwkp.Fplygl
 {
