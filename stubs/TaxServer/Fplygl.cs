@@ -34,8 +34,9 @@
 //                                         the kind's first offered volume, or all it holds) and
 //                                         confirms the one the card holds; downloadResult 04 while
 //                                         volumes are offered, 00000000 when none is left
-//   FpMonth                               the same for the download service: confirms the volume the
-//                                         card holds (FpMonthReq), hands out the one asked for
+//   FpMonth, FpyzlMonth                   the same for the download service (FpyzlMonth for the
+//                                         roll kind): confirms the volume the card holds
+//                                         (FpMonthReq), hands out the one asked for
 //                                         (FpyzlMonthReq); MessageType 0000, FpMonthOut with
 //                                         FpMonthReq/TypeCode (the confirmation) and
 //                                         FpyzlMonthOut/MonthRetData (the data)
@@ -82,6 +83,7 @@ namespace TaxServer
             { "downloadRequest", Download },
             { "downloadRequestdzfp", Download },
             { "FpMonth", MonthDownload },
+            { "FpyzlMonth", MonthDownload },
             { "SEARCH_INV_WEB_DOWNLOAD", Downloads },
             { "AllocateVolume", body => AllotOrReturn(body, false) },
             { "ReturnVolume", body => AllotOrReturn(body, true) },
