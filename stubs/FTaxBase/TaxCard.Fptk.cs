@@ -6,7 +6,8 @@
  *            ECardType="Invalid|Ukey|TaxCard" QZD="0|1" CompanyType="0|1"
  *            QYLX="NCPSG,NCPXS,SNY,TLQY,XGM,XT (the extra enterprise flags the card carries)">
  *     <InvType Code=".." CurCode="current invoice code" CurNum="current number" EndNum="last number"
- *              SQSL="authorised rates separated by ;, e.g. 0.13;0.09;0.06" ... />
+ *              SQSL="authorised rates: the current ones separated by , and after a ; the earlier
+ *                    ones, e.g. 0.13,0.09,0.06;0.03" ... />
  *   </TaxCard>
  *
  * The stock of a kind runs from CurNum to EndNum. IssueInvoice writes an invoice of the kind: it

@@ -47,7 +47,7 @@ namespace Tests.Fptk
             File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), $"<TaxCard TaxCode=\"{TaxCode}\" Corporation=\"北京测试商贸有限公司\" TaxMode=\"tacmNormal\" "
                 + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" InvControlNum=\"499000152106\" QYLX=\"\">"
                 + string.Concat(new[] { 0, 2, 11, 12, 41, 51 }.Select(k => $"<InvType Code=\"{k}\" CSDate=\"2025-05-02\" LockDate=\"2025-05-15\" RepInfo=\"0\" "
-                    + $"CurCode=\"{(k < 12 ? "11002511" + k.ToString("00") : "0110025" + k.ToString("00000"))}\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"0.13;0.09;0.06\" />"))
+                    + $"CurCode=\"{(k < 12 ? "11002511" + k.ToString("00") : "0110025" + k.ToString("00000"))}\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"{(k == 12 ? "0.13" : "0.13,0.09,0.06")}\" />"))
                 + "</TaxCard>");
             Directory.CreateDirectory(Path.Combine(bureau.Data, "makeinv"));
             Directory.CreateDirectory(Path.Combine(bureau.Data, "fptk"));
@@ -421,7 +421,7 @@ namespace Tests.Fptk
             AutoImport import = null;
             Drive(() =>
             {
-                import = new AutoImport(InvoiceType2.HYFP, "0.13;0.09;0.06", ZYFP_LX.ZYFP) { FPTKForm = form };
+                import = new AutoImport(InvoiceType2.HYFP, "0.13,0.09,0.06", ZYFP_LX.ZYFP) { FPTKForm = form };
                 import.Show();
                 Get<Button>(import, "btn_Start").PerformClick();
                 DateTime end = DateTime.Now.AddSeconds(60);
@@ -448,7 +448,7 @@ namespace Tests.Fptk
             MemoryStream log = new MemoryStream();
             AutoImport.writer = new StreamWriter(log);
             string error;
-            Assert.Empty(new Alritec.Fwkp.Fptk.FPDJHelper().ParseHYDjFile(file, out error, "0.13;0.09;0.06"));
+            Assert.Empty(new Alritec.Fwkp.Fptk.FPDJHelper().ParseHYDjFile(file, out error, "0.13,0.09,0.06"));
             AutoImport.writer.Flush();
             string written = System.Text.Encoding.UTF8.GetString(log.ToArray());
             Assert.Contains("[D1]找不到[BMBBH]节点对应的值", written);

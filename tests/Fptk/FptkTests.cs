@@ -39,7 +39,7 @@ namespace Tests.Fptk
         static void Card(string kinds)
         {
             string lines = string.Concat(kinds.Split(',').Select(k => $"<InvType Code=\"{k}\" CSDate=\"2025-05-02\" LockDate=\"2025-05-15\" RepInfo=\"0\" "
-                + $"CurCode=\"{Code(int.Parse(k))}\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"0.13;0.09;0.06\" />"));
+                + $"CurCode=\"{Code(int.Parse(k))}\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"{(k == "12" ? "0.13" : "0.13,0.09,0.06")}\" />"));
             File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), "<TaxCard TaxCode=\"110101201707010057\" Corporation=\"北京测试商贸有限公司\" TaxMode=\"tacmNormal\" "
                 + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" InvControlNum=\"499000152106\" "
                 + $"QYLX=\"NCPSG,NCPXS,SNY\">{lines}</TaxCard>");
@@ -98,6 +98,32 @@ namespace Tests.Fptk
             string shown = Shown(() => form(current.InvTypeCode, current.InvNum));
             Assert.Contains(current.InvTypeCode, shown);
             Assert.Contains(current.InvNum, shown);
+        }
+
+        /// <summary>The rates the form offers in its first goods line's rate cell.</summary>
+        static string Rates(InvoiceType2 kind, Func<string, string, Form> make)
+        {
+            InvCodeNum current = TaxCardFactory.CreateTaxCard().GetCurrentInvCode(kind);
+            Form form = null;
+            string rates = "";
+            Answering(() =>
+            {
+                form = make(current.InvTypeCode, current.InvNum);
+                form.Show();
+                DataGridView grid = Get<DataGridView>(form, "_DataGridView");
+                grid.CurrentCell = grid[6, 0];
+                rates = string.Join(" ", Get<ComboBox>(form, "comboBox_SLV").Items.Cast<object>());
+            });
+            Answering(form.Close);
+            return rates;
+        }
+
+        [Fact]
+        public void FormsOfferTheShippedCardsRates()
+        {
+            File.Copy(Path.Combine(Dir, "Shipped", "TaxCard.xml"), Path.Combine(Dir, "TaxCard.xml"), true);
+            Assert.Equal("13S5002 9S5002 6S5002", Rates(InvoiceType2.ZYFP, (code, number) => new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.ZYFP, code, number)));
+            Assert.Equal("13% 9% 6% 3%", Rates(InvoiceType2.DZFP, (code, number) => new InvoiceForm_DZ(InvoiceType2.DZFP, ZYFP_LX.ZYFP, code, number)));
         }
 
         [Fact]

@@ -34,8 +34,8 @@ namespace Tests.Fptk
         {
             File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), "<TaxCard TaxCode=\"110101201707010057\" Corporation=\"北京测试运输有限公司\" TaxMode=\"tacmNormal\" "
                 + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" QYLX=\"\">"
-                + $"<InvType Code=\"11\" CSDate=\"2025-05-02\" RepInfo=\"0\" LockDate=\"2025-05-15\" CurCode=\"{HyCode}\" CurNum=\"{Number}\" EndNum=\"00012100\" SQSL=\"0.09;0.06\" />"
-                + $"<InvType Code=\"12\" CSDate=\"2025-05-02\" RepInfo=\"0\" LockDate=\"2025-05-15\" CurCode=\"{JdcCode}\" CurNum=\"{Number}\" EndNum=\"00012100\" SQSL=\"0.13;0.09\" /></TaxCard>");
+                + $"<InvType Code=\"11\" CSDate=\"2025-05-02\" RepInfo=\"0\" LockDate=\"2025-05-15\" CurCode=\"{HyCode}\" CurNum=\"{Number}\" EndNum=\"00012100\" SQSL=\"0.09,0.06\" />"
+                + $"<InvType Code=\"12\" CSDate=\"2025-05-02\" RepInfo=\"0\" LockDate=\"2025-05-15\" CurCode=\"{JdcCode}\" CurNum=\"{Number}\" EndNum=\"00012100\" SQSL=\"0.09\" /></TaxCard>");
             PropertyUtil.SetValue("MaxBMBBBH", "33.0");
             PropertyUtil.SetValue(AlritecPlanningProperty.INOVICE_RECORD, Dir);
         }
