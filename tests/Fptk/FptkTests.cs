@@ -70,16 +70,26 @@ namespace Tests.Fptk
         /// </summary>
         static string Shown(Func<Form> make)
         {
+            return Shown(make, out string cutOff);
+        }
+
+        /// <summary>As Shown; cutOff names the tool-strip items on the overflow and the strips and grids not inside the window.</summary>
+        static string Shown(Func<Form> make, out string cutOff)
+        {
             Form form = null;
-            string texts = "";
+            string texts = "", cut = "";
             string boxes = Answering(() =>
             {
                 form = make();
                 form.Show();
                 Application.DoEvents();
                 texts = form.Text + "\n" + Texts(form);
+                List<Control> shown = All(form).Where(c => c.Visible && (c is ToolStrip || c is DataGridView)).ToList();
+                cut = string.Join(" ", shown.OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Where(i => i.Available && i.IsOnOverflow).Select(i => i.Name)
+                    .Concat(shown.Where(c => !form.ClientRectangle.Contains(form.RectangleToClient(c.RectangleToScreen(c.ClientRectangle)))).Select(c => c.Name)));
             });
             Answering(form.Close);
+            cutOff = cut;
             return boxes + texts;
         }
 
@@ -88,16 +98,25 @@ namespace Tests.Fptk
             return string.Concat(parent.Controls.Cast<Control>().Select(c => c.Text + "\n" + Texts(c)));
         }
 
-        /// <summary>The start confirmation and then the form show the card's current code and number of the kind.</summary>
+        static IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        /// <summary>
+        /// The start confirmation and then the form show the card's current code and number of the
+        /// kind; the form opens showing its tool strips and grid whole.
+        /// </summary>
         static void OpensWithCardCode(InvoiceType2 kind, Func<string, string, Form> form)
         {
             InvCodeNum current = TaxCardFactory.CreateTaxCard().GetCurrentInvCode(kind);
             string confirm = Shown(() => new StartConfirmForm(kind, new[] { current.InvTypeCode, current.InvNum }));
             Assert.Contains(current.InvTypeCode, confirm);
             Assert.Contains(current.InvNum, confirm);
-            string shown = Shown(() => form(current.InvTypeCode, current.InvNum));
+            string shown = Shown(() => form(current.InvTypeCode, current.InvNum), out string cutOff);
             Assert.Contains(current.InvTypeCode, shown);
             Assert.Contains(current.InvNum, shown);
+            Assert.Equal("", cutOff);
         }
 
         /// <summary>The rates the form offers in its first goods line's rate cell.</summary>

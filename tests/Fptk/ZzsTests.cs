@@ -72,8 +72,8 @@ namespace Tests.Fptk
 
         static string Click(Form form, string button)
         {
-            ToolStrip strip = (ToolStrip)Control(form, "toolStrip1");
-            return Answering(() => strip.Items.Find(button, true).Single().PerformClick());
+            ToolStripItem item = form.Controls.Find("toolStrip1", true).Concat(form.Controls.Find("toolStrip2", true)).SelectMany(s => ((ToolStrip)s).Items.Find(button, true)).Single();
+            return Answering(() => item.PerformClick());
         }
 
         static CustomStyleDataGrid Grid(Form form)

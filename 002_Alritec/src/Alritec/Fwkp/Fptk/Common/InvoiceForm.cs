@@ -64,11 +64,13 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
 
         /// <summary>
         /// 载入版式：XmlComponentFile 指明的版式文件铺满窗口，建立商品名称与税率两个单元格编辑控件，
-        /// 接上窗口的关闭、按键、缩放与开票人改名事件。stamp 是派生窗口加密的当前时间，基类不解读
+        /// 接上窗口的关闭、按键、缩放与开票人改名事件。stamp 是派生窗口加密的当前时间，基类不解读。
+        /// 窗口与各查看窗口同大（964×702），版式的工具栏与商品表格都在其中
         /// </summary>
         protected void Initialize(byte[] stamp)
         {
             SuspendLayout();
+            ClientSize = new Size(964, 702);
             _xmlComponentLoader = new XmlComponentLoader { Dock = DockStyle.Fill, Name = "xmlComponentLoader" };
             _xmlComponentLoader.XMLPath = XmlComponentFile;
             Controls.Add(_xmlComponentLoader);
