@@ -176,6 +176,16 @@ namespace Tests.Fptk
         }
 
         [Fact]
+        public void ElectronicFormsImportIsRefusedByTheRegistrationCheck()
+        {
+            InvoiceForm_DZ form = Dz(ZYFP_LX.ZYFP);
+            string boxes = Drive(() => Click(form, "btnImport"));
+            Assert.Contains("S7192", boxes);
+            Assert.DoesNotContain("INP-331121", boxes);
+            form.Close();
+        }
+
+        [Fact]
         public void ElectronicEntryRefusesWhileTheFarmPurchaseFormIsOpen()
         {
             InvCodeNum ordinary = Current(InvoiceType2.PTFP);

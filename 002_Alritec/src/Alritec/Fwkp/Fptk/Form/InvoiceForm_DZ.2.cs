@@ -222,7 +222,7 @@ namespace Alritec.Fwkp.Fptk.Form
             this.btnUpload.Click += new EventHandler(this.OnAutoImportClick);
             this.btnReset.Click += new EventHandler(this.OpenInvoiceSelection);
             this.btnExport.Click += new EventHandler(this.ImportFromFile);
-            this.btnImport.Click += (sender, e) => this.ImportInvoiceFile();
+            this.btnImport.Click += new EventHandler(this.OnRegisterCheck);
             // Hidden right after its click handler is attached; 223 hides it again at the end of
             // the method.
             this.btnImport.Visible = false;

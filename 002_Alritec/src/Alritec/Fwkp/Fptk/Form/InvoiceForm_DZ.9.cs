@@ -15,6 +15,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Alritec.Fwkp.BusinessObject;
 using Alritec.Framework.Plugin.Core.Util;
+using Alritec.Framework.Plugin.Core.Registry;
 using Alritec.Fwkp.Fptk.Common.Forms;
 using Alritec.Fwkp.CommonLibrary;
 
@@ -346,6 +347,24 @@ namespace Alritec.Fwkp.Fptk.Form
                 return flag;
             }
             return flag;
+        }
+
+        /// <summary>
+        /// The import button's handler, as the VAT form's twin: without a registration file the
+        /// refusal is shown and nothing is imported; with one, ImportInvoiceFile runs.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnRegisterCheck(object sender, EventArgs e)
+        {
+            bool registered = RegisterManager.CheckRegFile(ResourceStrings.StringTable.GetString(2656));
+            if (!registered)
+            {
+                MessageManager.ShowMsgBox(ResourceStrings.StringTable.GetString(7192));
+            }
+            else
+            {
+                ImportInvoiceFile();
+            }
         }
 
         /// <summary>
