@@ -433,7 +433,7 @@ namespace Tests.Fptk
             PropertyUtil.SetValue("FLBM", "1");
             string log = File.ReadAllText(Path.Combine(dirs[1], "发票请求01.xml"), System.Text.Encoding.GetEncoding("GBK"));
             Assert.Contains("[D1]中[JE]节点的值无效", log);
-            Assert.Contains("单据号：D2 已保存", log);
+            Assert.Contains("单据号：D2 发票已写入金税卡，保存失败", log);
             Assert.True(File.Exists(Path.Combine(dirs[2], "发票请求01.txt")));
             Answering(import.Close);
             Answering(form.Close);

@@ -29,7 +29,7 @@ namespace Alritec.Fwkp.Fptk
         public const string MSG_NOTEXIT_YHZCMC = "优惠政策名称不存在";
         public const string FILE_DOWN = "XML文件(*.xml)|*.xml";
         public const string MUILT_AUTO_IMPORT_RESULT = "{0} 单据号：{1} 结果：{2} {3}";
-        public const string MUILT_AUTO_Save_RESULT = "{0} 单据号：{1} 已保存";
+        public const string MUILT_AUTO_Save_RESULT = "{0} 单据号：{1} 发票已写入金税卡，保存失败";
         public const string INVOICE_CODE_INIT = "";
         public const string INVOICE_NO_INIT = "";
     }
