@@ -5,10 +5,11 @@
  * - PropertyUtil: the settings file HostSettings.xml beside the program (<Item Key= Value=/>),
  *   read once, changed in memory by SetValue, written by Save.
  * - LogUtil: log4net loggers writing to Log/Host.log beside the program.
- * - MessageManager: a dialog showing the message code and its arguments, one a line, with the
- *   buttons 确定 (OK), 是 (Yes) and 否 (No): the host's message table, which gives each message
- *   its text and the buttons it offers, is not rebuilt, so the user answers a question with 是 or
- *   确定 as it asks. GetMessageInfo gives the code itself.
+ * - MessageManager: a dialog showing the message, its {0}, {1} ... filled with the arguments (a
+ *   code without them is followed by its arguments, one a line), with the buttons 确定 (OK),
+ *   是 (Yes) and 否 (No): the host's message table, which gives each message its text and the
+ *   buttons it offers, is not rebuilt, so the user answers a question with 是 or 确定 as it asks.
+ *   GetMessageInfo gives the code itself.
  * - HttpsSender: posts the message (UTF-8 text/xml) to the server named by the setting TaxServerUrl
  *   (default http://127.0.0.1:18080/): a relative url is taken under it, an absolute one keeps only
  *   its path. Returns 0 and the answer's body, 250 when the server answers with an error status,
@@ -136,7 +137,7 @@ namespace Alritec.Framework.Plugin.Core.Util
     {
         public static DialogResult ShowMsgBox(string code, params string[] args)
         {
-            string text = code + (args == null || args.Length == 0 ? "" : "\n" + string.Join("\n", args));
+            string text = args == null || args.Length == 0 ? code : code.Contains("{0}") ? string.Format(code, args) : code + "\n" + string.Join("\n", args);
             LogUtil.GetLogger("MessageManager").Info("MessageBox: " + text);
             using (Form box = new Form { Text = "Host", ClientSize = new Size(420, 180), FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterScreen })
             {

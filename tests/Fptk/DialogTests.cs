@@ -277,7 +277,7 @@ namespace Tests.Fptk
             Assert.Equal(new[] { "3411000000000001", "3411000000000002" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value));
             grid.CurrentCell = grid[0, 1];
             string asked = Drive(() => Get<ToolStripButton>(query, "btnConfirm").PerformClick(), Yes);
-            Assert.Contains("3411000000000002", asked);
+            Assert.Contains("您选择的发票号码是3411000000000002，请核对！", asked);
             Assert.Equal(DialogResult.OK, query.DialogResult);
             Assert.Equal("800.00", query.selectedInvoice.fpxx.je);
             Assert.Equal("咨询服务", query.selectedInvoice.fpxx.Mxxx[0][InvoiceItemField.SPMC]);
