@@ -7,7 +7,8 @@
 //   fptk/dkfp.xml            the invoices the tax office issued on taxpayers' behalf:
 //   <TaxAgentInvoices>
 //     <fpxxHz wspzhm=".." fpdm=".." fphm=".." kprq="yyyy-MM-dd" dkqysh="agent's tax code" jshj=".."
-//             sl=".." hjse=".." sfykphz="Y|N" ... (one attribute per field the query answers)>
+//             sl=".." hjse=".." sfykphz="Y|N" swdkfplx="invoice kind" zfzhbz="void flag"
+//             xfdzdh="seller's address and phone" ... (one attribute per field the query answers)>
 //       <fyxmxx spmc=".." sl=".." je=".." hsdj=".." se=".." ... />   its lines
 //       <ykpDmHm kpgcfpdm=".." kpgcfphm=".." />                        red invoices already issued from it
 //     </fpxxHz>
