@@ -324,7 +324,7 @@ namespace Tests.Fptk
             electronic.fpdm = "011002500051";
             electronic.yysbz = "0000000000";
             // the fields the mark file writes, as the store holds them
-            foreach (string field in new[] { "spbm", "SerialNumber=1", "ItemName=钢材", "Unit", "Quantity=2", "UnitPrice=50", "Amount=100.00", "TaxRate=0.13",
+            foreach (string field in new[] { "SPBM", "SerialNumber=1", "ItemName=钢材", "Unit", "Quantity=2", "UnitPrice=50", "Amount=100.00", "TaxRate=0.13",
                 "TaxAmount=13.00", "PriceTaxFlag=0", "TaxInclusiveFlag=0", "DeductionAmount", "PreferentialPolicyFlag=0", "ZeroRateFlag", "VatSpecialManagement" })
             {
                 electronic.Mxxx[0][(InvoiceItemField)Enum.Parse(typeof(InvoiceItemField), field.Split('=')[0])] = field.Contains("=") ? field.Split('=')[1] : "";
@@ -465,7 +465,7 @@ namespace Tests.Fptk
             Dictionary<InvoiceItemField, string> line = invoice.Mxxx[0];
             line[InvoiceItemField.NAME] = "钢材";
             line[InvoiceItemField.CODE] = "";
-            line[InvoiceItemField.hsbz] = "0";
+            line[InvoiceItemField.HSBZ] = "0";
             line[InvoiceItemField.HSJBZ] = "0";
             line[InvoiceItemField.GGXH] = "Q235";
             line[InvoiceItemField.DW] = "吨";

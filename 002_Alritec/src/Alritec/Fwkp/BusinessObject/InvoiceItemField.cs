@@ -6,16 +6,16 @@ namespace Alritec.Fwkp.BusinessObject
     /// </summary>
     public enum InvoiceItemField
     {
-        Amount, BMB_BBH, CODE, DeductionAmount, DJ, dj, djhh, djxh, DW, Fl, FLBM, flbm, FP_YHBZ,
-        FP_YHBZDESC, FPHXZ, fplx, FWMC, GG, GGXH, ggxh, GHMC, HH_BZ, HJJE, HSBZ, hsbz, HSDJ, HSJBZ,
-        HSJE, HSJG, HSJJE, HWMC, HXZ, ID, ItemName, JE, JLDW, jldw, KCE, kce, KCE_2, KCESM, LSLBM,
-        LSLBS, LSLVBS, Lslvbs, lslvbs, LSLVBZ, MC, mc, NAME, NCSE, PH, PreferentialPolicyFlag,
-        PriceTaxFlag, QBZK, Quantity, QYSPBM, QYSPMC, SE, se, SE_2, SerialNumber, SKDW, SL, sl, SL0,
-        SL_BZ, SLV, slv, SPBH, SPBM, spbm, SPDJ, SPDM, SPDW, SPFLBM, SPGGXH, SPHSJBZ, SPHXZ, SPJE,
-        spje, SPJLDW, SPMC, Spmc, spmc, Spmlbm, SPSE, spse, SPSL, spsl, SPSL_2, SPSLV, SPSM, Spsm,
+        Amount, BMB_BBH, CODE, DeductionAmount, DJ, djhh, djxh, DW, Fl, FLBM, FP_YHBZ,
+        FP_YHBZDESC, FPHXZ, fplx, FWMC, GG, GGXH, GHMC, HH_BZ, HJJE, HSBZ, HSDJ, HSJBZ,
+        HSJE, HSJG, HSJJE, HWMC, HXZ, ID, ItemName, JE, JLDW, KCE, KCE_2, KCESM, LSLBM,
+        LSLBS, LSLVBS, LSLVBZ, MC, NAME, NCSE, PH, PreferentialPolicyFlag,
+        PriceTaxFlag, QBZK, Quantity, QYSPBM, QYSPMC, SE, SE_2, SerialNumber, SKDW, SL, SL0,
+        SL_BZ, SLV, SPBH, SPBM, SPDJ, SPDM, SPDW, SPFLBM, SPGGXH, SPHSJBZ, SPHXZ, SPJE,
+        SPJLDW, SPMC, Spmlbm, SPSE, SPSL, SPSL_2, SPSLV, SPSM,
         spsmz, SPZDYBM, SPZKJE, SPZKLX, SPZT, TaxAmount, TaxInclusiveFlag, TaxRate, Unit, UnitPrice,
-        VatSpecialManagement, WSJG, XH, xmje, xmmc, XSSYHZC, XSYH, Xsyh, xsyh, YBHJE, YHSM, yhsm,
-        YHSMBS, YHZCBS, Yhzcbs, yhzcbs, YHZCBS_FL, YHZCLX, YHZCMC, yhzcmc, YHZCS, YHZCSCJ, yhzcsm,
+        VatSpecialManagement, WSJG, XH, xmje, xmmc, XSSYHZC, XSYH, YBHJE, YHSM,
+        YHSMBS, YHZCBS, YHZCBS_FL, YHZCLX, YHZCMC, YHZCS, YHZCSCJ, yhzcsm,
         YHZCSMC, YHZCSYHSM, ZDYLZW, ZeroRateFlag, ZKH, ZKHHJBZ, zxbm
     }
 }

@@ -633,7 +633,7 @@ namespace Alritec.Fwkp.Fptk
                         string secvalue = mx.SelectSingleNode(@"Se").InnerXml.Trim();
                         // Red orders mark every line "0". Blue orders give a line with a minus
                         // sign in its amount a different marker from the string table.
-                        mxxx.Add(InvoiceItemField.spje, je);
+                        mxxx.Add(InvoiceItemField.SPJE, je);
                         if (fpxx.isRed)
                         {
                             mxxx.Add(InvoiceItemField.FPHXZ, "0");
@@ -642,8 +642,8 @@ namespace Alritec.Fwkp.Fptk
                         {
                             mxxx.Add(InvoiceItemField.FPHXZ, je.Contains("-") ? ResourceStrings.StringTable.GetString(6246) : "0");
                         }
-                        mxxx.Add(InvoiceItemField.spsl, spslvalue);
-                        mxxx.Add(InvoiceItemField.spse, secvalue);
+                        mxxx.Add(InvoiceItemField.SPSL, spslvalue);
+                        mxxx.Add(InvoiceItemField.SPSE, secvalue);
                         mxxx.Add(InvoiceItemField.XH, "");
                         // XH is left empty and HSJBZ is a fixed string-table value for every line.
                         mxxx.Add(InvoiceItemField.HSJBZ, ResourceStrings.StringTable.GetString(9866));

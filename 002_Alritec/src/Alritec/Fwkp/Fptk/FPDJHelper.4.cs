@@ -351,7 +351,7 @@ namespace Alritec.Fwkp.Fptk
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
                             break;
                         }
-                        sp.Add(InvoiceItemField.jldw, spNode.SelectSingleNode("jldw").InnerXml);
+                        sp.Add(InvoiceItemField.JLDW, spNode.SelectSingleNode("jldw").InnerXml);
 
                         cNode = spNode.SelectSingleNode("ggxh");
                         if (cNode == null)
@@ -360,7 +360,7 @@ namespace Alritec.Fwkp.Fptk
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
                             break;
                         }
-                        sp.Add(InvoiceItemField.ggxh, spNode.SelectSingleNode("ggxh").InnerXml);
+                        sp.Add(InvoiceItemField.GGXH, spNode.SelectSingleNode("ggxh").InnerXml);
 
                         // With classification codes enabled, each line must carry a valid code,
                         // name, tax flag, goods remark, preference code and jshj. These values may
@@ -498,9 +498,9 @@ namespace Alritec.Fwkp.Fptk
                             ResolveTaxCodes(spNode.SelectSingleNode("jshj").InnerXml, ref zxbm, ref spbm, ref sl);
 
                             sp.Add(InvoiceItemField.fplx, flbm);
-                            sp.Add(InvoiceItemField.spmc, spmc);
-                            sp.Add(InvoiceItemField.sl, sl);
-                            sp.Add(InvoiceItemField.spbm, spbm);
+                            sp.Add(InvoiceItemField.SPMC, spmc);
+                            sp.Add(InvoiceItemField.SL, sl);
+                            sp.Add(InvoiceItemField.SPBM, spbm);
                             sp.Add(InvoiceItemField.zxbm, zxbm);
                         }
                         else
@@ -508,10 +508,10 @@ namespace Alritec.Fwkp.Fptk
                             // Without classification codes the same keys are filled with
                             // placeholders. Every line dictionary therefore has the same key set
                             // either way.
-                            sp.Add(InvoiceItemField.spmc, "");
+                            sp.Add(InvoiceItemField.SPMC, "");
                             sp.Add(InvoiceItemField.fplx, "");
-                            sp.Add(InvoiceItemField.sl, StringTable.GetString(2720));
-                            sp.Add(InvoiceItemField.spbm, "");
+                            sp.Add(InvoiceItemField.SL, StringTable.GetString(2720));
+                            sp.Add(InvoiceItemField.SPBM, "");
                             sp.Add(InvoiceItemField.zxbm, "");
                         }
 
@@ -555,7 +555,7 @@ namespace Alritec.Fwkp.Fptk
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
                             break;
                         }
-                        sp.Add(InvoiceItemField.se, spNode.SelectSingleNode("se").InnerXml.Trim() == StringTable.GetString(2720) ? "" : spNode.SelectSingleNode("se").InnerXml.Trim());
+                        sp.Add(InvoiceItemField.SE, spNode.SelectSingleNode("se").InnerXml.Trim() == StringTable.GetString(2720) ? "" : spNode.SelectSingleNode("se").InnerXml.Trim());
 
                         cNode = spNode.SelectSingleNode("dj");
                         // dj must pass CheckElement and also be non-blank, because it is later
@@ -666,21 +666,21 @@ namespace Alritec.Fwkp.Fptk
                             Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
                             break;
                         }
-                        sp.Add(InvoiceItemField.dj, dj);
+                        sp.Add(InvoiceItemField.DJ, dj);
                         // hsbz is resource 6246 when dj contains "%" and resource 2720 otherwise.
-                        sp.Add(InvoiceItemField.hsbz, dj.Contains("%") ? StringTable.GetString(6246) : StringTable.GetString(2720));
-                        sp.Add(InvoiceItemField.slv, jshjText);
+                        sp.Add(InvoiceItemField.HSBZ, dj.Contains("%") ? StringTable.GetString(6246) : StringTable.GetString(2720));
+                        sp.Add(InvoiceItemField.SLV, jshjText);
                       
                         // spsmz is dj times jshj, formatted with two decimals. For example, dj
                         // "100" and jshj "0.13" give "13.00".
                         string spsmz = (double.Parse(dj) * double.Parse(jshjText)).ToString("0.00");
                         sp.Add(InvoiceItemField.spsmz, spsmz);
 
-                        sp.Add(InvoiceItemField.kce, "");
-                        sp.Add(InvoiceItemField.lslvbs, StringTable.GetString(9866));
+                        sp.Add(InvoiceItemField.KCE, "");
+                        sp.Add(InvoiceItemField.LSLVBS, StringTable.GetString(9866));
                         // The trimmed slv text is stored under spje and is then compared against
                         // dj.
-                        sp.Add(InvoiceItemField.spje, strSlv);
+                        sp.Add(InvoiceItemField.SPJE, strSlv);
 
                         // |dj| must be strictly greater than |slv|. For example, dj 10 with slv 10
                         // is rejected, while dj 10 with slv -9 passes. On rejection the dictionary

@@ -853,7 +853,7 @@ namespace Alritec.Fwkp.Fptk
 
             hsbz = doc.CreateElement("hsbz");
             // hsbz and JE are copied as raw strings from the item, with no formatting.
-            hsbz.InnerText = sp[InvoiceItemField.hsbz];
+            hsbz.InnerText = sp[InvoiceItemField.HSBZ];
             hyxx.AppendChild(hsbz);
 
             jehsl = doc.CreateElement("jehsl");

@@ -79,9 +79,9 @@ namespace Alritec.Fwkp.Fptk.Form
                             if (qtbh.StartsWith(ResourceStrings.StringTable.KKhhxK0eFw(4960)))
                             {
                                 fpxx.Mxxx[i][InvoiceItemField.Fl] = ResourceStrings.StringTable.KKhhxK0eFw(2720);
-                                fpxx.Mxxx[i][InvoiceItemField.Spsm] = ResourceStrings.StringTable.KKhhxK0eFw(3416);
-                                fpxx.Mxxx[i][InvoiceItemField.Yhzcbs] = ResourceStrings.StringTable.KKhhxK0eFw(4916);
-                                fpxx.Mxxx[i][InvoiceItemField.Lslvbs] = ResourceStrings.StringTable.KKhhxK0eFw(6214);
+                                fpxx.Mxxx[i][InvoiceItemField.SPSM] = ResourceStrings.StringTable.KKhhxK0eFw(3416);
+                                fpxx.Mxxx[i][InvoiceItemField.YHZCBS] = ResourceStrings.StringTable.KKhhxK0eFw(4916);
+                                fpxx.Mxxx[i][InvoiceItemField.LSLVBS] = ResourceStrings.StringTable.KKhhxK0eFw(6214);
                             }
                             qtbh = string.Empty;
                         }
@@ -108,7 +108,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                 {
                                     // Any line whose Xsyh equals this value stops the load, and
                                     // the form is reset the same way as for too many lines.
-                                    if (spxxList[i][InvoiceItemField.Xsyh] == ResourceStrings.StringTable.KKhhxK0eFw(6246))
+                                    if (spxxList[i][InvoiceItemField.XSYH] == ResourceStrings.StringTable.KKhhxK0eFw(6246))
                                     {
                                         MessageManager.ShowMsgBox(ResourceStrings.StringTable.KKhhxK0eFw(6086), new string[] {ResourceStrings.StringTable.KKhhxK0eFw(6252) });
                                         this.isCancelled = false;
@@ -355,7 +355,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         i = i + 1;
                         continue;
                     }
-                    else if (SpxxList[i][InvoiceItemField.FLBM] == "")
+                    else if (SpxxList[i][InvoiceItemField.Spmlbm] == "")
                     {
                         MessageManager.ShowMsgBox(ResourceStrings.StringTable.KKhhxK0eFw(9382), new string[] { (i + 1).ToString() });
                         return;
@@ -374,15 +374,15 @@ namespace Alritec.Fwkp.Fptk.Form
                     MessageManager.ShowMsgBox(ResourceStrings.StringTable.KKhhxK0eFw(35898));
                     return;
                 }
-                // Yhsm is cleared when Spsm has this value, and Xsyh is reset when Yhsm is empty,
-                // so these fields stay consistent before GetFpData builds the data.
+                // Yhsm is cleared when Spsm has this value, and Xsyh is reset when Yhzcbs is
+                // empty, so these fields stay consistent before GetFpData builds the data.
                 if (spxxs[i][InvoiceItemField.SPSM] == ResourceStrings.StringTable.KKhhxK0eFw(2720))
                 {
                     _fpxx.SetYhsm(i, "");
                 }
 
 
-                if (spxxs[i][InvoiceItemField.YHSM] == "")
+                if (spxxs[i][InvoiceItemField.YHZCBS] == "")
                 {
                     _fpxx.SetXsyh(i, ResourceStrings.StringTable.KKhhxK0eFw(2720));
                 }

@@ -76,7 +76,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             // TrimEnd('0') only changes the StartsWith test when the code is all
                             // zeros: for example, "0000" becomes "", which does not start with
                             // "9". A code like "9000" trims to "9" and matches.
-                            str = fpxx.Mxxx[j][InvoiceItemField.flbm].TrimEnd('0');
+                            str = fpxx.Mxxx[j][InvoiceItemField.FLBM].TrimEnd('0');
                             // For ZYFP, a single line whose flbm starts with 9 rejects the whole
                             // invoice. The form is reset and Qdbz is cleared. For other types the
                             // matching line is rewritten in place instead.
@@ -94,11 +94,11 @@ namespace Alritec.Fwkp.Fptk.Form
                                 // The rewritten line gets SI_NULL for spsl and se and fixed
                                 // resource texts for xsyh, yhsm and lslvbs. The tax sum computed
                                 // below therefore counts such a line as SI_NULL.
-                                fpxx.Mxxx[j][InvoiceItemField.spsl] = SI_NULL;
-                                fpxx.Mxxx[j][InvoiceItemField.xsyh] = ResourceStrings.StringTable.KKhhxK0eFw(3416);
-                                fpxx.Mxxx[j][InvoiceItemField.yhsm] = ResourceStrings.StringTable.KKhhxK0eFw(4916);
-                                fpxx.Mxxx[j][InvoiceItemField.lslvbs] = ResourceStrings.StringTable.KKhhxK0eFw(6214);
-                                fpxx.Mxxx[j][InvoiceItemField.se] = SI_NULL;
+                                fpxx.Mxxx[j][InvoiceItemField.SPSL] = SI_NULL;
+                                fpxx.Mxxx[j][InvoiceItemField.XSYH] = ResourceStrings.StringTable.KKhhxK0eFw(3416);
+                                fpxx.Mxxx[j][InvoiceItemField.YHSM] = ResourceStrings.StringTable.KKhhxK0eFw(4916);
+                                fpxx.Mxxx[j][InvoiceItemField.LSLVBS] = ResourceStrings.StringTable.KKhhxK0eFw(6214);
+                                fpxx.Mxxx[j][InvoiceItemField.SE] = SI_NULL;
                             }
                             str = string.Empty;
                         }
@@ -111,7 +111,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         {
                             for (int j = 0; j < fpxx.Qdxx.Count; j++)
                             {
-                                str = fpxx.Qdxx[j][InvoiceItemField.flbm].TrimEnd('0');
+                                str = fpxx.Qdxx[j][InvoiceItemField.FLBM].TrimEnd('0');
                                 if (str.StartsWith("9") && (fpxx.fplx == InvoiceType2.ZYFP))
                                 {
                                     MessageManager.ShowMsgBox(INFO_CANTCHAE, new string[] { ResourceStrings.StringTable.KKhhxK0eFw(6156) });
@@ -122,22 +122,22 @@ namespace Alritec.Fwkp.Fptk.Form
                                 }
                                 else if (str.StartsWith("9"))
                                 {
-                                    fpxx.Qdxx[j][InvoiceItemField.spsl] = SI_NULL;
-                                    fpxx.Qdxx[j][InvoiceItemField.xsyh] = ResourceStrings.StringTable.KKhhxK0eFw(3416);
-                                    fpxx.Qdxx[j][InvoiceItemField.yhsm] = ResourceStrings.StringTable.KKhhxK0eFw(4916);
-                                    fpxx.Qdxx[j][InvoiceItemField.lslvbs] = ResourceStrings.StringTable.KKhhxK0eFw(6214);
-                                    fpxx.Qdxx[j][InvoiceItemField.se] = SI_NULL;
+                                    fpxx.Qdxx[j][InvoiceItemField.SPSL] = SI_NULL;
+                                    fpxx.Qdxx[j][InvoiceItemField.XSYH] = ResourceStrings.StringTable.KKhhxK0eFw(3416);
+                                    fpxx.Qdxx[j][InvoiceItemField.YHSM] = ResourceStrings.StringTable.KKhhxK0eFw(4916);
+                                    fpxx.Qdxx[j][InvoiceItemField.LSLVBS] = ResourceStrings.StringTable.KKhhxK0eFw(6214);
+                                    fpxx.Qdxx[j][InvoiceItemField.SE] = SI_NULL;
                                 }
                                 str = string.Empty;
                                 if (j == 0)
                                 {
                                     // sLv is read after the rewrite above, so a rewritten first
                                     // line contributes SI_NULL as the common rate.
-                                    fpxx.sLv = fpxx.Qdxx[0][InvoiceItemField.spsl];
+                                    fpxx.sLv = fpxx.Qdxx[0][InvoiceItemField.SPSL];
                                 }
                                 else
                                 {
-                                    fpxx.sLv = fpxx.sLv == fpxx.Qdxx[j][InvoiceItemField.spsl] ? fpxx.sLv : "";
+                                    fpxx.sLv = fpxx.sLv == fpxx.Qdxx[j][InvoiceItemField.SPSL] ? fpxx.sLv : "";
                                 }
                             }
                         }
@@ -153,9 +153,9 @@ namespace Alritec.Fwkp.Fptk.Form
                                 && quotevar[InvoiceItemField.djxh] != QuotedPrintable.NULL2)
                             {
                                 se +=
-                                    decimal.Parse(quotevar[InvoiceItemField.se] == ""
+                                    decimal.Parse(quotevar[InvoiceItemField.SE] == ""
                                                       ? SI_NULL
-                                                      : quotevar[InvoiceItemField.se]);
+                                                      : quotevar[InvoiceItemField.SE]);
                             }
                         }
                         fpxx.se = se.ToString();
@@ -199,7 +199,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                 {
                                     // Any line whose mc equals this fixed string cancels the load
                                     // before the coding dialog opens.
-                                    if (GoodsList[i][InvoiceItemField.mc] == "*£ºÐ¡¾Û")
+                                    if (GoodsList[i][InvoiceItemField.MC] == "*£ºÐ¡¾Û")
                                     {
                                         MessageManager.ShowMsgBox(INFO_CANTCHAE, new string[] { "ÕæÖÖÀàÉÌÆ·" });
                                         isAutoIssue = false;
