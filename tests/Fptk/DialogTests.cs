@@ -47,7 +47,7 @@ namespace Tests.Fptk
             File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), $"<TaxCard TaxCode=\"{TaxCode}\" Corporation=\"北京测试商贸有限公司\" TaxMode=\"tacmNormal\" "
                 + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" InvControlNum=\"499000152106\" QYLX=\"\">"
                 + string.Concat(new[] { 0, 2, 11, 12, 41, 51 }.Select(k => $"<InvType Code=\"{k}\" CSDate=\"2025-05-02\" LockDate=\"2025-05-15\" RepInfo=\"0\" "
-                    + $"CurCode=\"{(k < 12 ? "11002511" + k.ToString("00") : "0110025" + k.ToString("00000"))}\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"0.13;0.09;0.06\" />"))
+                    + $"CurCode=\"{(k < 12 ? "11002511" + k.ToString("00") : "0110025" + k.ToString("00000"))}\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"{(k == 12 ? "0.13" : "0.13,0.09,0.06")}\" />"))
                 + "</TaxCard>");
             Directory.CreateDirectory(Path.Combine(bureau.Data, "makeinv"));
             Directory.CreateDirectory(Path.Combine(bureau.Data, "fptk"));
@@ -277,7 +277,7 @@ namespace Tests.Fptk
             Assert.Equal(new[] { "3411000000000001", "3411000000000002" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value));
             grid.CurrentCell = grid[0, 1];
             string asked = Drive(() => Get<ToolStripButton>(query, "btnConfirm").PerformClick(), Yes);
-            Assert.Contains("3411000000000002", asked);
+            Assert.Contains("您选择的发票号码是3411000000000002，请核对！", asked);
             Assert.Equal(DialogResult.OK, query.DialogResult);
             Assert.Equal("800.00", query.selectedInvoice.fpxx.je);
             Assert.Equal("咨询服务", query.selectedInvoice.fpxx.Mxxx[0][InvoiceItemField.SPMC]);
@@ -324,7 +324,7 @@ namespace Tests.Fptk
             electronic.fpdm = "011002500051";
             electronic.yysbz = "0000000000";
             // the fields the mark file writes, as the store holds them
-            foreach (string field in new[] { "spbm", "SerialNumber=1", "ItemName=钢材", "Unit", "Quantity=2", "UnitPrice=50", "Amount=100.00", "TaxRate=0.13",
+            foreach (string field in new[] { "SPBM", "SerialNumber=1", "ItemName=钢材", "Unit", "Quantity=2", "UnitPrice=50", "Amount=100.00", "TaxRate=0.13",
                 "TaxAmount=13.00", "PriceTaxFlag=0", "TaxInclusiveFlag=0", "DeductionAmount", "PreferentialPolicyFlag=0", "ZeroRateFlag", "VatSpecialManagement" })
             {
                 electronic.Mxxx[0][(InvoiceItemField)Enum.Parse(typeof(InvoiceItemField), field.Split('=')[0])] = field.Contains("=") ? field.Split('=')[1] : "";
@@ -421,7 +421,7 @@ namespace Tests.Fptk
             AutoImport import = null;
             Drive(() =>
             {
-                import = new AutoImport(InvoiceType2.HYFP, "0.13;0.09;0.06", ZYFP_LX.ZYFP) { FPTKForm = form };
+                import = new AutoImport(InvoiceType2.HYFP, "0.13,0.09,0.06", ZYFP_LX.ZYFP) { FPTKForm = form };
                 import.Show();
                 Get<Button>(import, "btn_Start").PerformClick();
                 DateTime end = DateTime.Now.AddSeconds(60);
@@ -433,7 +433,7 @@ namespace Tests.Fptk
             PropertyUtil.SetValue("FLBM", "1");
             string log = File.ReadAllText(Path.Combine(dirs[1], "发票请求01.xml"), System.Text.Encoding.GetEncoding("GBK"));
             Assert.Contains("[D1]中[JE]节点的值无效", log);
-            Assert.Contains("单据号：D2 已保存", log);
+            Assert.Contains("单据号：D2 发票已写入金税卡，保存失败", log);
             Assert.True(File.Exists(Path.Combine(dirs[2], "发票请求01.txt")));
             Answering(import.Close);
             Answering(form.Close);
@@ -448,7 +448,7 @@ namespace Tests.Fptk
             MemoryStream log = new MemoryStream();
             AutoImport.writer = new StreamWriter(log);
             string error;
-            Assert.Empty(new Alritec.Fwkp.Fptk.FPDJHelper().ParseHYDjFile(file, out error, "0.13;0.09;0.06"));
+            Assert.Empty(new Alritec.Fwkp.Fptk.FPDJHelper().ParseHYDjFile(file, out error, "0.13,0.09,0.06"));
             AutoImport.writer.Flush();
             string written = System.Text.Encoding.UTF8.GetString(log.ToArray());
             Assert.Contains("[D1]找不到[BMBBH]节点对应的值", written);
@@ -465,7 +465,7 @@ namespace Tests.Fptk
             Dictionary<InvoiceItemField, string> line = invoice.Mxxx[0];
             line[InvoiceItemField.NAME] = "钢材";
             line[InvoiceItemField.CODE] = "";
-            line[InvoiceItemField.hsbz] = "0";
+            line[InvoiceItemField.HSBZ] = "0";
             line[InvoiceItemField.HSJBZ] = "0";
             line[InvoiceItemField.GGXH] = "Q235";
             line[InvoiceItemField.DW] = "吨";

@@ -39,7 +39,7 @@ namespace Tests.Fptk
         static void Card(string kinds)
         {
             string lines = string.Concat(kinds.Split(',').Select(k => $"<InvType Code=\"{k}\" CSDate=\"2025-05-02\" LockDate=\"2025-05-15\" RepInfo=\"0\" "
-                + $"CurCode=\"{Code(int.Parse(k))}\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"0.13;0.09;0.06\" />"));
+                + $"CurCode=\"{Code(int.Parse(k))}\" CurNum=\"00012001\" EndNum=\"00012100\" SQSL=\"{(k == "12" ? "0.13" : "0.13,0.09,0.06")}\" />"));
             File.WriteAllText(Path.Combine(Dir, "TaxCard.xml"), "<TaxCard TaxCode=\"110101201707010057\" Corporation=\"北京测试商贸有限公司\" TaxMode=\"tacmNormal\" "
                 + "ISTDQY=\"0\" Clock=\"2025-05-06 09:30:00\" ZGJGDMMC=\"11101010000,北京市东城区税务局\" Machine=\"0\" InvControlNum=\"499000152106\" "
                 + $"QYLX=\"NCPSG,NCPXS,SNY\">{lines}</TaxCard>");
@@ -70,16 +70,26 @@ namespace Tests.Fptk
         /// </summary>
         static string Shown(Func<Form> make)
         {
+            return Shown(make, out string cutOff);
+        }
+
+        /// <summary>As Shown; cutOff names the tool-strip items on the overflow and the strips and grids not inside the window.</summary>
+        static string Shown(Func<Form> make, out string cutOff)
+        {
             Form form = null;
-            string texts = "";
+            string texts = "", cut = "";
             string boxes = Answering(() =>
             {
                 form = make();
                 form.Show();
                 Application.DoEvents();
                 texts = form.Text + "\n" + Texts(form);
+                List<Control> shown = All(form).Where(c => c.Visible && (c is ToolStrip || c is DataGridView)).ToList();
+                cut = string.Join(" ", shown.OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Where(i => i.Available && i.IsOnOverflow).Select(i => i.Name)
+                    .Concat(shown.Where(c => !form.ClientRectangle.Contains(form.RectangleToClient(c.RectangleToScreen(c.ClientRectangle)))).Select(c => c.Name)));
             });
             Answering(form.Close);
+            cutOff = cut;
             return boxes + texts;
         }
 
@@ -88,16 +98,51 @@ namespace Tests.Fptk
             return string.Concat(parent.Controls.Cast<Control>().Select(c => c.Text + "\n" + Texts(c)));
         }
 
-        /// <summary>The start confirmation and then the form show the card's current code and number of the kind.</summary>
+        static IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        /// <summary>
+        /// The start confirmation and then the form show the card's current code and number of the
+        /// kind; the form opens showing its tool strips and grid whole.
+        /// </summary>
         static void OpensWithCardCode(InvoiceType2 kind, Func<string, string, Form> form)
         {
             InvCodeNum current = TaxCardFactory.CreateTaxCard().GetCurrentInvCode(kind);
             string confirm = Shown(() => new StartConfirmForm(kind, new[] { current.InvTypeCode, current.InvNum }));
             Assert.Contains(current.InvTypeCode, confirm);
             Assert.Contains(current.InvNum, confirm);
-            string shown = Shown(() => form(current.InvTypeCode, current.InvNum));
+            string shown = Shown(() => form(current.InvTypeCode, current.InvNum), out string cutOff);
             Assert.Contains(current.InvTypeCode, shown);
             Assert.Contains(current.InvNum, shown);
+            Assert.Equal("", cutOff);
+        }
+
+        /// <summary>The rates the form offers in its first goods line's rate cell.</summary>
+        static string Rates(InvoiceType2 kind, Func<string, string, Form> make)
+        {
+            InvCodeNum current = TaxCardFactory.CreateTaxCard().GetCurrentInvCode(kind);
+            Form form = null;
+            string rates = "";
+            Answering(() =>
+            {
+                form = make(current.InvTypeCode, current.InvNum);
+                form.Show();
+                DataGridView grid = Get<DataGridView>(form, "_DataGridView");
+                grid.CurrentCell = grid[6, 0];
+                rates = string.Join(" ", Get<ComboBox>(form, "comboBox_SLV").Items.Cast<object>());
+            });
+            Answering(form.Close);
+            return rates;
+        }
+
+        [Fact]
+        public void FormsOfferTheShippedCardsRates()
+        {
+            File.Copy(Path.Combine(Dir, "Shipped", "TaxCard.xml"), Path.Combine(Dir, "TaxCard.xml"), true);
+            Assert.Equal("13S5002 9S5002 6S5002", Rates(InvoiceType2.ZYFP, (code, number) => new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.ZYFP, code, number)));
+            Assert.Equal("13% 9% 6% 3%", Rates(InvoiceType2.DZFP, (code, number) => new InvoiceForm_DZ(InvoiceType2.DZFP, ZYFP_LX.ZYFP, code, number)));
         }
 
         [Fact]
