@@ -344,7 +344,7 @@ namespace Alritec.Fwkp.BusinessObject
             sp[InvoiceItemField.SL] = spxx.SL ?? "";
             sp[InvoiceItemField.JE] = spxx.Je ?? "";
             sp[InvoiceItemField.HSJBZ] = (spxx.Hsjbz || hsjbz) ? "true" : "false";
-            sp[InvoiceItemField.FLBM] = spxx.Flbm ?? "";
+            sp[InvoiceItemField.FLBM] = sp[InvoiceItemField.Spmlbm] = spxx.Flbm ?? "";
             sp[InvoiceItemField.SPBH] = spxx.Spbh ?? "";
             sp[InvoiceItemField.XSYH] = spxx.Xsyh ?? "0";
             sp[InvoiceItemField.YHSM] = spxx.Yhsm ?? "";
@@ -395,7 +395,8 @@ namespace Alritec.Fwkp.BusinessObject
 
         public bool SetJLdw(int index, string jldw) => SetText(index, InvoiceItemField.JLDW, jldw);
 
-        public bool SetFlbm(int index, string flbm) => SetText(index, InvoiceItemField.FLBM, flbm);
+        /// <summary>分类编码：卷票窗口按 Spmlbm 读取</summary>
+        public bool SetFlbm(int index, string flbm) => SetText(index, InvoiceItemField.FLBM, flbm) && SetText(index, InvoiceItemField.Spmlbm, flbm);
 
         public bool SetSpbh(int index, string spbh) => SetText(index, InvoiceItemField.SPBH, spbh);
 
