@@ -42,7 +42,7 @@ namespace Tests.misalia
             server.Dispose();
         }
 
-        /// <summary>The check as the login window starts it on opening: no taxpayer or password typed yet, a login under way.</summary>
+        /// <summary>The check as the login window starts it on opening, no taxpayer or password typed yet; a login started meanwhile, so it does not start the updater and end the program.</summary>
         internal static void CheckUpdate(FrmLogin login, string version)
         {
             ClsTaxpayer.Sh = "";

@@ -168,7 +168,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     {
                         // Passing false means the rate text is parsed and scaled by 100 before
                         // matching, so a rate of 0.5 becomes 50 followed by a fixed suffix.
-                        if (this.yhzc_contain_slv(strArray[j], FPXXlisttemp[i][InvoiceItemField.SL], false))
+                        if (this.yhzc_contain_slv(strArray[j], FPXXlisttemp[i][InvoiceItemField.SLV], false))
                         {
                             this.invoice.SetYhsm(i, strArray[j]);
                             flag = true;
