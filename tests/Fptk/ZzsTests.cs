@@ -115,6 +115,8 @@ namespace Tests.Fptk
             Line(form, 0, "钢材", "Q235", "吨", "2", "1000", "13S5002");
             Click(form, "AddRowButton");
             Line(form, 1, "小麦", "", "千克", "100", "3", "9S5002");
+            // the focus changes of the typing are handled before the next step, as between a user's actions
+            Application.DoEvents();
         }
 
         /// <summary>Runs an action while each dialog it opens with a text box gets the text typed into it and is confirmed.</summary>
