@@ -59,7 +59,7 @@ namespace MakeElectricalInvoice
                             {
                                 int separatorIndex = sourcePath.LastIndexOf(ResourceStrings.TextEntries.GetText(9230));
                                 string fileName = sourcePath.Substring(separatorIndex + 1, sourcePath.Length - separatorIndex - 1);
-                                sourcePath.Substring(sourcePath.LastIndexOf(ResourceStrings.TextEntries.GetText(9230)) + 1, sourcePath.LastIndexOf(ResourceStrings.TextEntries.GetText(6086)) - sourcePath.LastIndexOf(ResourceStrings.TextEntries.GetText(9230)) - 1);
+                                sourcePath.Substring(sourcePath.LastIndexOf(ResourceStrings.TextEntries.GetText(9230)) + 1, Math.Max(0, sourcePath.LastIndexOf(ResourceStrings.TextEntries.GetText(6086)) - sourcePath.LastIndexOf(ResourceStrings.TextEntries.GetText(9230)) - 1));
                                 int extensionIndex = sourcePath.LastIndexOf(ResourceStrings.TextEntries.GetText(6086));
                                 string extension = sourcePath.Substring(extensionIndex + 1, sourcePath.Length - extensionIndex - 1);
                                 this.logger.Info(ResourceStrings.TextEntries.GetText(9236) + fileName);
