@@ -100,10 +100,11 @@ namespace MakeElectricalInvoice
                 // CheckCardStatus itself threw, resultCode was not assigned during this call.
                 docOut = BuildBuyerDocument("9999", "接口调用失败！" + ex.Message);
                 logger.Error("发票下载查询ConnectKPQuery异常：" + ex.Message);
+                resultCode = -1;
             }
 
-            // On the exception path the returned value is resultCode as it stood before the throw,
-            // so the "9999" code in docOut is what marks that case.
+            // On the exception path the returned value is -1, and the "9999" code in docOut is
+            // what marks that case.
             nResult = resultCode;
 
             return nResult;
@@ -163,6 +164,7 @@ namespace MakeElectricalInvoice
                 // entries carry that name.
                 docOut = BuildSellerDocument("9999", "接口调用失败！" + ex.Message);
                 logger.Error("发票下载查询ConnectKPQuery异常：" + ex.Message);
+                resultCode = -1;
             }
 
             nResult = resultCode;
@@ -225,6 +227,7 @@ namespace MakeElectricalInvoice
             {
                 docOut = CreateXmlDocumentChecked("9999", "接口调用失败！" + ex.Message);
                 logger.Error("发票下载查询ConnectKPQuery异常：" + ex.Message);
+                resultCode = -1;
             }
 
             nResult = resultCode;
@@ -285,6 +288,7 @@ namespace MakeElectricalInvoice
             {
                 docOut = CreateXmlDocumentAlt("9999", "接口调用失败！" + ex.Message);
                 logger.Error("发票下载查询ConnectKPQuery异常：" + ex.Message);
+                resultCode = -1;
             }
 
             // Returns the value the field holds after the switch: the card status, or -3 after a
