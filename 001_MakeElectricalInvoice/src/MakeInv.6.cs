@@ -274,7 +274,7 @@ namespace MakeElectricalInvoice
                     while (enumerator.MoveNext())
                     {
                         XmlNode xmlNode = (XmlNode)enumerator.Current;
-                        xmlNode.ParentNode.ParentNode.RemoveChild(xmlNode.ParentNode);
+                        xmlNode.ParentNode.RemoveChild(xmlNode);
                     }
                 }
                 finally
