@@ -317,9 +317,9 @@ namespace MakeElectricalInvoice
 					// The same format text is used for the start number and the end number.
 					SetInnerText(startElement, invVolumes[index].HeadCode.ToString(ResourceStrings.TextEntries.Ushn1vyok(8068)));
 					AppendXmlChild(itemElement, startElement);
-					// The end number is HeadCode plus Number in uint arithmetic; for example,
-					// HeadCode 1000 with Number 50 gives 1050.
-					uint endNumber = invVolumes[index].HeadCode + invVolumes[index].Number;
+					// The end number is HeadCode plus Number minus one in uint arithmetic; for example,
+					// HeadCode 1000 with Number 50 gives 1049.
+					uint endNumber = invVolumes[index].HeadCode + invVolumes[index].Number - 1;
 					XmlElement endElement = (XmlElement)CreateXmlElement(outputDoc, ResourceStrings.TextEntries.Ushn1vyok(8088));
 					SetInnerText(endElement, endNumber.ToString(ResourceStrings.TextEntries.Ushn1vyok(8068)));
 					AppendXmlChild(itemElement, endElement);
