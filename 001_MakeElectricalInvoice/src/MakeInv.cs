@@ -443,8 +443,9 @@ namespace MakeElectricalInvoice
 			}
 			catch (Exception ex)
 			{
-				// resultCode is not changed here, so the returned code is whatever it held before
-				// the failing step; only the output document carries the exception text.
+				// resultCode is set to -1 here, so a failing step never returns a stale success
+				// code; the output document carries the exception text.
+				resultCode = -1;
 				docOut = CreateXmlDocument(ResourceStrings.TextEntries.Ushn1vyok(2520), (string)ConcatStrings(ResourceStrings.TextEntries.Ushn1vyok(2532), GetExceptionMessage(ex)));
 			}
 			return resultCode;
