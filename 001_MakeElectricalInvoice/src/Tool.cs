@@ -160,6 +160,8 @@ namespace MakeElectricalInvoice
                                 return (string) null;
                             decimal rounded = RoundDecimal(value, decimals < 0 ? 0 : decimals, MidpointRounding.AwayFromZero);
                             s = rounded.ToString();
+                            if (GetTextLength(s) > width)
+                                return (string) null;
                         }
                         else
                             return (string) null;
