@@ -124,7 +124,7 @@ namespace Alritec.Fwkp.Fptk.Entry
         [MethodImpl(MethodImplOptions.NoInlining)]
         public NCPXSInvEntry()
         {
-            this.logger = LogUtil.GetLogger<CommonInvEntry>();
+            this.logger = LogUtil.GetLogger<NCPXSInvEntry>();
         }
     }
 }
