@@ -356,7 +356,7 @@ namespace Alritec.Fwkp.Fptk
                             }
 
                             node = nodei.SelectSingleNode("HYLX");
-                            string hylx= nodei.SelectSingleNode("HYLX").InnerXml;
+                            string hylx= node == null ? "" : node.InnerXml;
                             // Check_CDATA's return value replaces errorTip; an empty result is
                             // treated as success, and only then does parsing continue.
                             errorTip = CheckNodeNoDot(billid, node, "HYLX");
@@ -595,7 +595,7 @@ namespace Alritec.Fwkp.Fptk
                     // Mixed rates, or no items at all, leave it empty.
                     if(sllist.Count == 1)
                     {
-                        fp.sLv = sllist[0].ToString("0");
+                        fp.sLv = sllist[0].ToString();
                     }
                     else
                     {
