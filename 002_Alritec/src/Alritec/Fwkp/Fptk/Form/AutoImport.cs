@@ -425,9 +425,9 @@ namespace Alritec.Fwkp.Fptk.Form
                         {
                             // Convert.ToDateTime parses with the current culture and throws on
                             // text it cannot read; the date is then rewritten in the compact
-                            // yyyyMMddhhmmss pattern.
+                            // yyyyMMddHHmmss pattern.
                             dt = Convert.ToDateTime(issueDate);
-                            issueDate = string.Format("{0:yyyyMMddhhmmss}", dt);
+                            issueDate = string.Format("{0:yyyyMMddHHmmss}", dt);
                             hjjesE.InnerText = issueDate;
                         }
                         root.AppendChild(hjjesE);
@@ -552,6 +552,7 @@ namespace Alritec.Fwkp.Fptk.Form
             else 
             {
                 retVal = "蓝字发票号码格式不正确";
+                return retVal;
             }
             string blueRet;
             if (blueFpxx != null)
@@ -770,7 +771,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// <summary>
         /// Decides whether the record just processed counts as issued. For DZZZS_ZYFP, that means
         /// resultStatus is still the "0" DoWork set before the record. For other types, it looks
-        /// for the marker text in resultMessage and needs a ']' at offset ind + 5. It returns false
+        /// for the marker text in resultMessage and needs a ']' at offset ind + 6. It returns false
         /// when the marker is missing or the message is too short.
         /// </summary>
         private bool SYRes()
@@ -789,9 +790,9 @@ namespace Alritec.Fwkp.Fptk.Form
             else
             {
                 int ind = resultMessage.IndexOf("包含错误信息");
-                if (ind > -1 && ind + 5 < resultMessage.Length)
+                if (ind > -1 && ind + 6 < resultMessage.Length)
                 {
-                    string xx = resultMessage.Substring(ind + 5, 1);
+                    string xx = resultMessage.Substring(ind + 6, 1);
                     if (xx == "]")
                     {
                         return true;
@@ -917,6 +918,15 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                this.logger.Error(e.Error);
+                if (fplx != InvoiceType2.DZZZS_ZYFP && writer != null)
+                {
+                    writer.Close();
+                    writer.Dispose();
+                }
+            }
             if (isCancelSubmit)
             {
                 tbControlRecord.Enabled = false;
