@@ -537,8 +537,8 @@ namespace Alritec.Fwkp.Fptk.Form
 		private void OnGoodsComboSelectValue(object sender, EventArgs e)
 		{
 			// Detaching Leave stops _SpmcBt_leave from running during this fill; the finally
-			// re-attaches it even when the fill throws, and the empty catch discards the
-			// exception, including KeyNotFoundException from a missing key.
+			// re-attaches it even when the fill throws, and the catch shows the exception's
+			// message, including KeyNotFoundException from a missing key.
 			this.goodsNameCombo.Leave -= new EventHandler(this._SpmcBt_leave);
 			try
 			{
@@ -567,8 +567,9 @@ namespace Alritec.Fwkp.Fptk.Form
                     this.ApplySelectedGoods(this.itemGrid, dictionary);
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				MessageBox.Show(ex.Message);
 			}
 			finally
 			{
