@@ -353,11 +353,14 @@ namespace Alritec.Fwkp.Fptk.Form
                     // This is skipped on an empty grid, where the index -1 would throw.
                     itemGrid.CurrentCell = itemGrid[itemGrid.ColumnCount - 1, itemGrid.RowCount - 1];
                 }
-                SubscribeTextEvents();
             }
             catch (Exception ex)
             {
                 log.Error(ex);
+            }
+            finally
+            {
+                SubscribeTextEvents();
             }
         }
 
