@@ -554,8 +554,10 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 #endregion
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                log.Error(ex);
+                MessageManager.ShowMsgBox(ex.Message);
             }
             finally
             {
@@ -713,6 +715,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // isImportRunning is cleared first and set again only after a red invoice number comes
             // back.
             isImportRunning = false;
+            isAutoImportPending = false;
             object[] result = ServiceFactory.InvokePubService(ResourceStrings.StringTable.GetString(16550), null);
             if (result != null && result.Length > 0)
             {
@@ -744,6 +747,7 @@ namespace Alritec.Fwkp.Fptk.Form
         private void OnLoadFromFileClick(object sender, EventArgs e)
         {
             isImportRunning = false;
+            isAutoImportPending = false;
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.Filter = ResourceStrings.StringTable.GetString(5634);
             if (dialog.ShowDialog() == DialogResult.OK)
