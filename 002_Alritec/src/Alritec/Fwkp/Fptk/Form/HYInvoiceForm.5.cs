@@ -84,6 +84,8 @@ namespace Alritec.Fwkp.Fptk.Form
 
         #region 全电红票整合
 
+        private ContextMenuStrip redMenuStrip;
+
 
         /// <summary>
         /// The leave handler of goodsNameCombo is detached while the dialog or menu takes focus, so
@@ -105,13 +107,17 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    ContextMenuStrip menuStrip = new ContextMenuStrip();
-                    menuStrip.Items.AddRange(new ToolStripItem[] { AddItemMenu, CopyItemMenu, DeleteItemMenu });
-                    menuStrip.Show(this, new Point(RedInvoiceButton.Bounds.X, RedInvoiceButton.Bounds.Bottom));
+                    if (redMenuStrip == null)
+                    {
+                        redMenuStrip = new ContextMenuStrip();
+                        redMenuStrip.Items.AddRange(new ToolStripItem[] { AddItemMenu, CopyItemMenu, DeleteItemMenu });
+                    }
+                    redMenuStrip.Show(this, new Point(RedInvoiceButton.Bounds.X, RedInvoiceButton.Bounds.Bottom));
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                log.Error(ex);
             }
             finally
             {
@@ -770,6 +776,7 @@ namespace Alritec.Fwkp.Fptk.Form
             editingControl = (DataGridViewTextBoxEditingControl)e.Control;
             // Stores the editing text box and attaches the key filter to it. The cast throws if a
             // column uses an editing control other than a text box.
+            editingControl.KeyPress -= new KeyPressEventHandler(OnEditingKeyPress);
             editingControl.KeyPress += new KeyPressEventHandler(OnEditingKeyPress);
 
         }
