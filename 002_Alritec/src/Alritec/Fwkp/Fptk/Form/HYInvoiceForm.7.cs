@@ -189,7 +189,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 else
                 {
                     // Rows that match no flag and no policy name end up with an empty note.
-                    this.invoice.SetYhsm(i, StringTable.KKhhxK0eFw(2720));
+                    this.invoice.SetXsyh(i, StringTable.KKhhxK0eFw(2720));
                     this.invoice.SetYhsm(i, "");
                 }
             }
