@@ -246,6 +246,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 {
                     errorTip = "";
                     result_fplsh = "";
+                    sLvList.Clear();
                     XmlNode node1 = itemNode.SelectSingleNode("parentData/field");
                     XmlNode node2 = node1.SelectSingleNode("Djh");
 
@@ -340,7 +341,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         {
                             errorTip = (String.Format("单号[{0}]数据的字段[Version]不存在,导入操作失败。", djh));
                             hx_Insert(djh, errorTip);
-                            break;
+                            continue;
                         }
                         fpxx.bmbbbh = node2.InnerXml;
                     }
@@ -498,7 +499,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         continue;
                     }
                     XmlNodeList mw_nodelist = itemNode.SelectNodes("mxxx/mxxxData");
-                    if (mw_nodelist == null)
+                    if (mw_nodelist == null || mw_nodelist.Count == 0)
                     {
                         errorTip = (String.Format("单号[{0}]请设置至少一条明细信息,导入操作失败。", djh));
                         hx_Insert(djh, errorTip);
