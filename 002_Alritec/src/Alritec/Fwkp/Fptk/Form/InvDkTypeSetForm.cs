@@ -145,8 +145,12 @@ namespace Alritec.Fwkp.Fptk.Form
                         log.Error("公钥上传异常-> " + ex.ToString());
                         MessageManager.ShowMsgBox("INP-242341",
                             new string[1] { ex.ToString() });
-                        return false;
+                        bReturn = false;
                     }
+                }
+                else
+                {
+                    bReturn = false;
                 }
                 DigitalEnvelopeApi.DigEnvClose();
             }
@@ -169,7 +173,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 return false;
             }
-            string secName, exeName, currentPath;
+            string secName, exeName, currentPath = null;
             Process process;
             FileStream fs;
             StreamReader sr;
@@ -202,17 +206,24 @@ namespace Alritec.Fwkp.Fptk.Form
                         if (File.Exists(AlritecConstant.DECRYPT_SM4RESULT))
                         {
                             fs = File.Open(AlritecConstant.DECRYPT_SM4RESULT, FileMode.Open);
-                            sr = new StreamReader(fs, ToolUtil.GetEncoding());
-                            s = "";
-                            while ((s = sr.ReadLine()) != null)
+                            try
                             {
-                                log.Info("生成秘钥：" + s);
-                                if (s.IndexOf(AlritecConstant.RESULTKEY) == -1)
+                                sr = new StreamReader(fs, ToolUtil.GetEncoding());
+                                s = "";
+                                while ((s = sr.ReadLine()) != null)
                                 {
-                                    bReturn = false;
+                                    log.Info("生成秘钥：" + s);
+                                    if (s.IndexOf(AlritecConstant.RESULTKEY) == -1)
+                                    {
+                                        bReturn = false;
+                                    }
                                 }
+                                sr.Close();
                             }
-                            sr.Close();
+                            finally
+                            {
+                                fs.Close();
+                            }
                         }
                         else
                         {
@@ -225,11 +236,20 @@ namespace Alritec.Fwkp.Fptk.Form
                         process.Kill();
                         bReturn = false;
                     }
+                    process.Dispose();
+                }
+                else
+                {
+                    bReturn = false;
                 }
                 Directory.SetCurrentDirectory(currentPath);
             }
             catch (Exception ex)
             {
+                if (currentPath != null)
+                {
+                    Directory.SetCurrentDirectory(currentPath);
+                }
                 log.Error("公钥生成异常-> " + ex.ToString());
                 MessageManager.ShowMsgBox("INP-242341",
                     new string[1] { ex.ToString() });
