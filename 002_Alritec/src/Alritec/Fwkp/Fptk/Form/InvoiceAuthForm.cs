@@ -325,6 +325,7 @@ namespace Alritec.Fwkp.Fptk.Form
             //输入信息
             InvoiceNumber = txtAdminPwKey.Text;
             InvoiceCode = txtPwKey.Text;
+            this.InvoiceInfo = null;
             int val2 = 0;
             // The query takes the number as an int, so leading zeros don't matter: 00001234 is
             // looked up as 1234. If parsing fails, no query is made.
