@@ -165,8 +165,9 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             finally
             {
@@ -290,13 +291,14 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             // This is the same detach and reattach pattern as the file import, with the reattach
             // in finally.
+            WSPZCXForm FM = null;
             _spmcBt.Leave -= new System.EventHandler(this._spmcBt_leave);
             try
             {
                 ClearCachedValues();
                 // The dialog receives the current invoice type and whether the invoice is red, so
                 // the invoice it returns matches what the form is issuing.
-                WSPZCXForm FM = new WSPZCXForm(invoiceType);
+                FM = new WSPZCXForm(invoiceType);
                 FM.IsRed = _fpxx.IsRed;
                 if (FM.ShowDialog() == DialogResult.OK)
                 {
@@ -448,12 +450,13 @@ namespace Alritec.Fwkp.Fptk.Form
                                 {
                                     _fpxx.SetQdbz(true);
                                 }
-                                // A failing rate mix shows message 7486 and resets the form, and
-                                // the steps below still run.
+                                // A failing rate mix shows message 7486, resets the form and
+                                // stops loading.
                                 if (!DKSlv_isvalid())
                                 {
                                     MessageBox.Show(StringTable.GetString(7486));
                                     RefreshData(false);
+                                    return;
                                 }
 
                                 FillPartyInfo();
@@ -515,12 +518,14 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             finally
             {
                 _spmcBt.Leave += new System.EventHandler(this._spmcBt_leave);
+                if (FM != null) FM.Dispose();
             }
         }
 
