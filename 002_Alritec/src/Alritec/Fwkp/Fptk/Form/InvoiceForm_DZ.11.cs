@@ -303,6 +303,7 @@ namespace Alritec.Fwkp.Fptk.Form
 						invoiceList.Add(invoiceRow);
 						InvoiceShowForm_DZ showForm = new InvoiceShowForm_DZ(false, 0, invoiceList);
 						showForm.ShowDialog();
+						showForm.Dispose();
 						if (_onlyShow == false)
 						{
 							if (invoiceService.CanIssue(_fpxx.Fplx))
