@@ -391,7 +391,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     // The rate fraction is multiplied by 100 and "%" is appended, to match
                     // currentSlv's text; the zero test compares text, so only "0.00" or the index
                     // 10 marker "1" triggers it.
-                    string stlv = (double.Parse(objSPXX[3].ToString()) * 100).ToString() + "%";
+                    string stlv = (objSPXX[3].ToString().Trim() == "" ? 0 : double.Parse(objSPXX[3].ToString()) * 100).ToString() + "%";
                     if (objSPXX[10].ToString().Trim() == "1" || objSPXX[3].ToString().Trim() == "0.00")
                     {
                         //差额征税的发票不能开具零税率的发票
@@ -495,7 +495,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
                     // This check runs after the rate is selected, so the fields written earlier
                     // stay in the row when a DZFP zero-rate special item is refused.
-                    if (_fpxx.Fplx == InvoiceType2.DZFP && decSLV.ToString() == "0" && strLslbs == "1")
+                    if (_fpxx.Fplx == InvoiceType2.DZFP && decSLV == 0 && strLslbs == "1")
                     {
                         MessageManager.ShowMsgBox("注意商品税率，普通发票不允许开具税率为零的特殊商品，请重新选择商品！");
                         return;
