@@ -356,7 +356,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 if (!this.invoiceService.IsOnline())
                 {
                     this.cmbGFYHZH.IsSelectAll = true;
-                    this.cmbGFYHZH.Columns.Add(new AlritecMultiCombox.AlritecComboxColumn (ResourceStrings.StringTable.GetString(2522), ResourceStrings.StringTable.GetString(2522), this.buyerAddressCombo.Width));
+                    this.cmbGFYHZH.Columns.Add(new AlritecMultiCombox.AlritecComboxColumn (ResourceStrings.StringTable.GetString(2522), ResourceStrings.StringTable.GetString(2522), this.cmbGFYHZH.Width));
                     this.cmbGFYHZH.DrawHead = false;
                 }
                 if (this.checkBuyerTaxId)
