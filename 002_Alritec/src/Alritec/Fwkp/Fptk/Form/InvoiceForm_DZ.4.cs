@@ -430,7 +430,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         protected override bool _CheckDelSPRow(CustomStyleDataGrid dataGrid)
         {
-            if (dataGrid != null && dataGrid.CurrentRow.Index > -1)
+            if (dataGrid != null && dataGrid.CurrentRow != null && dataGrid.CurrentRow.Index > -1)
             {
                 List<Dictionary<InvoiceItemField, string>> spxxList = null;
                 // This reduces to: use the goods list unless there is no list grid and `Qdbz` is
