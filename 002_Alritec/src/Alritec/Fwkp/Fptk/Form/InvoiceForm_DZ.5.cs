@@ -334,6 +334,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (listFillForm != null)
             {
                 listFillForm.ShowDialog();
+                listFillForm.Dispose();
                 listFillForm = null;
             }
         }
@@ -694,7 +695,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // reports it as not used. Both cases show a coded message with the number as its
             // parameter.
             string redNum = element_Fp.redNum.Trim();
-            if ((redNum.Substring(0, 6) == "000000"))
+            if ((redNum.StartsWith("000000", StringComparison.Ordinal)))
             {
                 MessageManager.ShowMsgBox("INP-432115", new string[]
                 {
