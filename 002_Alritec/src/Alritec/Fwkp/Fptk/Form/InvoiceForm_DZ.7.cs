@@ -50,6 +50,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 {
                     if (result[0].Equals(""))
                     {
+                        isImporting = false;
                         return;
                     }
                     // int.Parse throws on a non-numeric element 2, which lands in the catch and is
@@ -62,6 +63,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         if (this._ChaeButton.Checked && blueFpxx.yysbz[8] != '2')
                         {
                             MessageManager.ShowMsgBox("INP-2421200190", new string[] { "蓝字发票不作废，不能开具红字发票" });
+                            isImporting = false;
                             return;
                         }
 
@@ -296,6 +298,8 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             catch (Exception ex)
             {
+                logger.Error(ex.Message, ex);
+                MessageManager.ShowMsgBox(ex.Message);
             }
             finally
             {
@@ -620,8 +624,11 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                logger.Error(ex.Message, ex);
+                MessageManager.ShowMsgBox(ex.Message);
+            }
             finally
             {
                 this._spmcBt.Leave += new System.EventHandler(this._spmcBt_leave); 
