@@ -235,7 +235,10 @@ namespace Alritec.Fwkp.Fptk.Form
                         // other10 runs from 7 characters after the start of TT up to the start of
                         // EE. For example, TT at 30 and EE at 60 give Substring(37, 23). This
                         // value is later stored as dkqymc.
-                        other10 = text.Substring(num5 + 7, num6 - num5 - 7);
+                        if (num6 >= num5 + 7)
+                        {
+                            other10 = text.Substring(num5 + 7, num6 - num5 - 7);
+                        }
                     }
                     // Each marker is replaced only if it occurred. Replace swaps every occurrence:
                     // RR becomes the literal text <td, TT becomes <tr and EE becomes a line break.
@@ -342,9 +345,9 @@ namespace Alritec.Fwkp.Fptk.Form
             catch (Exception ex)
             {
                 // Any exception, such as an out-of-range Substring or a null input string, is
-                // logged and the current value of flag is returned.
+                // logged and false is returned.
                 this.logger.Error(ex);
-                return flag;
+                return false;
             }
             return flag;
         }
@@ -402,6 +405,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     // The trailing backslash makes path a folder path. It is passed both to
                     // CopyVerifiedFile and to the parsing overload of ImportInvoiceFile.
                     string path = PropertyUtil.GetValue("ALRITEC_FPT_TEMP") + "\\";
+                    string currentDirectory2 = null;
                     try
                     {
                         bool flag3 = openFileDialog.ShowDialog() == DialogResult.OK;
@@ -421,7 +425,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                 string text = "";
                                 // The previous working directory is saved so that every branch of
                                 // the copy and parse steps can put it back.
-                                string currentDirectory2 = Directory.GetCurrentDirectory();
+                                currentDirectory2 = Directory.GetCurrentDirectory();
                                 Directory.SetCurrentDirectory(PropertyUtil.GetValue("ALRITEC_FPT_TEMP") + "\\KPLSDR");
                                 // On failure, CopyVerifiedFile's out text is passed as the
                                 // argument of message INP-331214.
@@ -689,6 +693,10 @@ namespace Alritec.Fwkp.Fptk.Form
                         // the user. This includes a missing key or non-numeric amount thrown by
                         // FillInvoiceFromData.
                         this.logger.Error(ex);
+                        if (currentDirectory2 != null)
+                        {
+                            Directory.SetCurrentDirectory(currentDirectory2);
+                        }
                     }
                 }
             }
