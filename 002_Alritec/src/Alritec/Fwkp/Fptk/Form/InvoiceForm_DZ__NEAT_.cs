@@ -54,7 +54,7 @@ namespace Alritec.Fwkp.Fptk.Form
                
 
                 // Holds the current row's goods fields keyed by InvoiceItemField; it may be null,
-                // which the no-candidate branch checks before indexing it.
+                // which both branches below check before indexing it.
                 Dictionary<InvoiceItemField, string> dicSpxx = this._fpxx.GetSpxx(rowid);
                 // Empty cell text skips every lookup, so the row is left as it is.
                 if (this._spmcBt.Text != "")
@@ -93,7 +93,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             ApplyGoodsRow(dgv, obj2);
                         }
                     }
-                    else if ((dicSpxx[InvoiceItemField.FLBM] == null) || (dicSpxx[InvoiceItemField.FLBM] == ""))
+                    else if ((dicSpxx != null) && ((dicSpxx[InvoiceItemField.FLBM] == null) || (dicSpxx[InvoiceItemField.FLBM] == "")))
                     {
                         // Scans the candidates for a non-empty mc equal to the condition. The
                         // first exact match wins and ends the handler.
