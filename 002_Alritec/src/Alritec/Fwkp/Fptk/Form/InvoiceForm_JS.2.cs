@@ -303,7 +303,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				if (!BuyerInfo.IsOnline())
 				{
 					cmbSellerAddress.IsSelectAll = true;
-					cmbSellerAddress.Columns.Add(new Alritec.Framework.Plugin.Core.Controls.AlritecMultiCombox.AlritecComboxColumn("", ResourceStrings.StringTable.GetString(2522), BuyerAddressCombo.Width));
+					cmbSellerAddress.Columns.Add(new Alritec.Framework.Plugin.Core.Controls.AlritecMultiCombox.AlritecComboxColumn("", ResourceStrings.StringTable.GetString(2522), cmbSellerAddress.Width));
 					cmbSellerAddress.DrawHead = false;
 				}
 				cmbSellerAddress.ReadOnly = true;
