@@ -516,6 +516,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     // running _InvoiceForm_FormClosing.
                                     this.FormClosing -= new FormClosingEventHandler(this._InvoiceForm_FormClosing);
                                     this.Close();
+                                    return;
                                 };
                             }
                             InvoiceType2 fpLx = this._fpxx.Fplx;
