@@ -28,7 +28,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// Imports an invoice from a zip file the user chooses. Both settings read at the start
         /// must be non-empty and IsCertificateFileValid must pass; otherwise the same message is
         /// shown and no dialog opens. Every failure after the file is chosen shows a message and
-        /// returns. Any exception inside the try is only logged.
+        /// returns. Any exception inside the try is logged and shown with the load-failure message.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ImportInvoiceFile()
@@ -50,6 +50,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 // sf is the folder under UserPath that SignAndExportFile writes into and
                 // LoadInvoiceItemsFromFile reads from, so both calls must receive the same path.
                 string sf = PropertyUtil.GetValue("UserPath") + "\\DecompressFile\\";
+                string currentDirectory = null;
                 try
                 {
                     if (openFileDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
@@ -68,7 +69,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     // The working directory is switched to the COMP folder under UserPath for the
                     // export and load steps. Each branch below sets it back to the saved value
                     // before any form work.
-                    string currentDirectory = Directory.GetCurrentDirectory();
+                    currentDirectory = Directory.GetCurrentDirectory();
                     string path = PropertyUtil.GetValue("UserPath") + "\\COMP";
                     Directory.SetCurrentDirectory(path);
                     // On failure, msg carries the reason, which is shown as the argument of the
@@ -177,10 +178,10 @@ namespace Alritec.Fwkp.Fptk.Form
                                             // The notes are cut 32 characters after the start of
                                             // the marker, and the original-invoice reference is
                                             // inserted there, keeping the text on both sides. If
-                                            // the notes are shorter than that, they are replaced
-                                            // by the reference alone.
+                                            // the notes lack the marker or are shorter than that,
+                                            // they are replaced by the reference alone.
                                             int index = fpxx.bz.IndexOf("红字发票信息表编号：");
-                                            if (fpxx.bz.Length >= index + 32)
+                                            if (index >= 0 && fpxx.bz.Length >= index + 32)
                                             {
                                                 str = fpxx.bz.Substring(0, index + 32);
                                                 str2 = fpxx.bz.Substring(index + 32, fpxx.bz.Length - (index + 32));
@@ -322,6 +323,15 @@ namespace Alritec.Fwkp.Fptk.Form
                 catch (Exception ex)
                 {
                     logger.Error(ex);
+                    MessageManager.ShowMsgBox("INP-243139");
+                }
+                finally
+                {
+                    if (currentDirectory != null)
+                    {
+                        Directory.SetCurrentDirectory(currentDirectory);
+                    }
+                    openFileDialog.Dispose();
                 }
             }
         }
@@ -408,10 +418,11 @@ namespace Alritec.Fwkp.Fptk.Form
         private void OnSelectRedInvoiceClick(object sender, EventArgs e)
         {
             _spmcBt.Leave -= _spmcBt_leave;
+            WSPZCXForm wSPZCXForm = null;
             try
             {
                 ClearSavedInvoiceFields();
-                WSPZCXForm wSPZCXForm = new WSPZCXForm(invoiceType);
+                wSPZCXForm = new WSPZCXForm(invoiceType);
                 wSPZCXForm.IsRed = _fpxx.IsRed;
                 if (wSPZCXForm.ShowDialog() == DialogResult.OK)
                 {
@@ -422,11 +433,11 @@ namespace Alritec.Fwkp.Fptk.Form
                     string htbbbm = lastAmount;
                     ResetInvoiceForm(wSPZCXForm.IsRed);
                     TaxAgentInvoice selectedInvoice = wSPZCXForm.selectedInvoice;
-                    // buyerName and dkfpCode receive the selected invoice's code and number.
-                    buyerName = selectedInvoice.fpxx.fpdm;
-                    dkfpCode = selectedInvoice.fpxx.fphm;
                     if (selectedInvoice != null && selectedInvoice.fpxx != null)
                     {
+                        // buyerName and dkfpCode receive the selected invoice's code and number.
+                        buyerName = selectedInvoice.fpxx.fpdm;
+                        dkfpCode = selectedInvoice.fpxx.fphm;
                         if (invoiceType == InvoiceType2.PTFP)
                         {
                             // Ordinary invoices switch the grid to tax-inclusive amounts before
@@ -601,6 +612,10 @@ namespace Alritec.Fwkp.Fptk.Form
             finally
             {
                 _spmcBt.Leave += _spmcBt_leave;
+                if (wSPZCXForm != null)
+                {
+                    wSPZCXForm.Dispose();
+                }
             }
         }
 
