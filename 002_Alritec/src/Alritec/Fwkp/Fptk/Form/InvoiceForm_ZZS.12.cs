@@ -215,12 +215,12 @@ namespace Alritec.Fwkp.Fptk.Form
                                                     }
 
                                                     // When the tax field is empty, Amount*Taxrate is
-                                                    // stored unrounded as text and Tax itself stays 0.
-                                                    // The empty-tax fallback further down therefore no
-                                                    // longer applies on this path.
+                                                    // rounded half away from zero to cents and stored
+                                                    // both as text and in Tax.
                                                     if (strTax.Length == 0)
                                                     {
-                                                        strTax = (Amount*Taxrate).ToString();
+                                                        Tax = decimal.Round(Amount*Taxrate, 2, MidpointRounding.AwayFromZero);
+                                                        strTax = Tax.ToString();
                                                     }
                                                     else
                                                     {
@@ -229,9 +229,9 @@ namespace Alritec.Fwkp.Fptk.Form
                                                         // Tax/Taxrate, and checks it against the parsed
                                                         // amount when the card type is ECardType_Invalid.
                                                         // For example, Tax 13, rate 0.13 and Amount 100 give
-                                                        // a difference of 0, which passes. A zero tax rate
-                                                        // with a non-empty tax throws DivideByZeroException.
-                                                        decimal tempprice = decimal.Parse((Tax / Taxrate).ToString());
+                                                        // a difference of 0, which passes. With a zero tax
+                                                        // rate the parsed amount is used, so this check passes.
+                                                        decimal tempprice = Taxrate != 0 ? decimal.Parse((Tax / Taxrate).ToString()) : Amount;
                                                         if (decimal.Round(Math.Abs(tempprice - Amount), 3, MidpointRounding.AwayFromZero) -
                                                             decimal.Parse("0.001") >
                                                             decimal.Parse(ConstValue.SE_TOLERANCE) &&
@@ -310,17 +310,10 @@ namespace Alritec.Fwkp.Fptk.Form
                                                                     decimal.TryParse(strPrice, out Price);
                                                                 }
 
-                                                                // The zero-tax-rate flag is read only when a price
-                                                                // was given. It is found by removing every
-                                                                // occurrence of the price text from the remainder
-                                                                // and then stripping carets and tildes. For example,
-                                                                // "12.5^~1" becomes "1". If the flag's text also
-                                                                // occurs inside the price, it is removed as well,
-                                                                // and the flag falls back to "0".
-                                                                if (strPrice != "")
-                                                                {
-                                                                    ZeroTaxRateFlag = invoicedetailbuf.Replace(strPrice, "");
-                                                                }
+                                                                // The zero-tax-rate flag is the text after the
+                                                                // price's caret, with carets and tildes stripped.
+                                                                // For example, "12.5^~1" becomes "1".
+                                                                ZeroTaxRateFlag = invoicedetailbuf.Substring(length1 + 1);
 
                                                                 ZeroTaxRateFlag = ZeroTaxRateFlag.Replace("^", "").Replace("~", "");
                                                                 if (ZeroTaxRateFlag.Length == 0)
@@ -356,29 +349,26 @@ namespace Alritec.Fwkp.Fptk.Form
                                                 }
                                                 else
                                                 {
-                                                    Discountflag = invoicedetailbuf;
-                                                    if (Discountflag.Length == 0)
-                                                    {
-                                                        Discountflag = "0";
-                                                    }
+                                                    strTax = invoicedetailbuf;
+                                                    decimal.TryParse(strTax, out Tax);
                                                 }
                                             }
                                             else
                                             {
-                                                // When the tax rate is the last field, it is checked
-                                                // against a far lower bound than the -0.00001 used
-                                                // above. Non-numeric text makes decimal.Parse throw,
-                                                // and the line is rejected through the catch block.
-                                                strTaxrate = invoicedetailbuf;
-                                                if (strTaxrate.Length == 0)
+                                                // When the discount amount is the last field, it is
+                                                // checked only against a far lower bound. Non-numeric
+                                                // text makes decimal.Parse throw, and the line is
+                                                // rejected through the catch block.
+                                                strDiscountAmount = invoicedetailbuf;
+                                                if (strDiscountAmount.Length == 0)
                                                 {
                                                     return false;
                                                 }
-                                                if (decimal.Parse(strTaxrate) < decimal.Parse(@"-999999999999.99"))
+                                                if (decimal.Parse(strDiscountAmount) < decimal.Parse(@"-999999999999.99"))
                                                 {
                                                     return false;
                                                 }
-                                                decimal.TryParse(strTaxrate, out Taxrate);
+                                                decimal.TryParse(strDiscountAmount, out DiscountAmount);
                                             }
                                         }
                                     }
