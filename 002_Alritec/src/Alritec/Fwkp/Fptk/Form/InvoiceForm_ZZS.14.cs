@@ -569,8 +569,9 @@ namespace Alritec.Fwkp.Fptk.Form
             if (_fpxx.ZyfpLx == ZYFP_LX.HH && !buyerInfoProvider.IsOnline())
             {
                 int begin = _fpxx.Bz.IndexOf("<红票对应蓝票代码>");
-                int end = _fpxx.Bz.IndexOf("</红票对应蓝票代码>", begin);
-                _fpxx.Bz = _fpxx.Bz.Remove(begin, end - begin + 1);
+                int end = begin < 0 ? -1 : _fpxx.Bz.IndexOf("</红票对应蓝票代码>", begin);
+                if (end >= 0)
+                    _fpxx.Bz = _fpxx.Bz.Remove(begin, end - begin + "</红票对应蓝票代码>".Length);
             }
 
             this.FillPartyFields();
