@@ -108,7 +108,8 @@ namespace Alritec.Fwkp.Fptk.Form
                     // Builds the rate as a percent string, e.g. "0.5" gives "50%", to compare with
                     // `cachedResult`'s text; the mismatch is refused only when `_fpxx` already
                     // holds more than one line.
-                    string lsSLV = (double.Parse(item[3].ToString()) * 100).ToString() + "%";
+                    double ldSLV;
+                    string lsSLV = double.TryParse(item[3].ToString(), out ldSLV) ? (ldSLV * 100).ToString() + "%" : item[3].ToString().Trim();
                     if (item[10].ToString().Trim().Equals("即征即退100%") || item[3].ToString().Trim().Equals("出口零税率"))
                     {
                         this._spmcBt.Text = "";
@@ -461,7 +462,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             catch (Exception ex)
             { 
-            
+                MessageManager.ShowMsgBox(ex.Message);
             }
             finally
             {
