@@ -43,7 +43,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 int rowIndex = dataGridView.CurrentCell.RowIndex;
                 //此用变量暂存税收策略参数，在下面根据税收策略是否可以重写而进行重写
                 Dictionary<InvoiceItemField, string> commodityInfo;
-                // The current line's fields may be null; only the no-match path below checks for
+                // The current line's fields may be null; both lookup paths below check for
                 // that.
                 commodityInfo = this._fpxx.GetSpxx(rowIndex);
                 string yhzcmc = "";
@@ -95,7 +95,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             this.ApplyItemRow(dataGridView, objvalue);
                         }
                     }
-                    else if (commodityInfo[InvoiceItemField.XH] == null || commodityInfo[InvoiceItemField.XH] == "")
+                    else if (commodityInfo != null && (commodityInfo[InvoiceItemField.XH] == null || commodityInfo[InvoiceItemField.XH] == ""))
                     {
                         // The first row whose SPMC equals the typed name exactly and that has a
                         // non-empty YHZCMC wins, and the handler returns after it.
