@@ -176,6 +176,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 
 		{
 			InitializeFields();
+			this.initSucceeded = false;
 			if (fplx == InvoiceType2.ZYFP) {
 				if (zyfplx == ZYFP_LX.ZYFP && !TaxCardInstance.QYLX.ISZYFP) {
 					MessageManager.ShowMsgBox(ResourceStrings.StringTable.GetString(0xB42), new string[] {
@@ -233,6 +234,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 				this.currentZyfpLx = zyfplx;
 			}
 
+			this.initSucceeded = true;
 			this.logger.Info(ResourceStrings.StringTable.GetString(0xC36));
 			InitializeInvoice(fplx, fpdm, fphm);
 			this.logger.Info(ResourceStrings.StringTable.GetString(0xC90));
@@ -246,6 +248,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 
 		{
 			InitializeFields();
+			this.initSucceeded = false;
 			if (flag == 1) {
 				string text = ResourceStrings.StringTable.GetString(0xCE8) + fpdm + fphm;
 				byte[] bytes = Encoding.Unicode.GetBytes(MD5_Crypt.GetHashStr(text));
@@ -257,6 +260,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 				DateTime t = DateTime.Parse(Encoding.Unicode.GetString(bytes2));
 				DateTime now = DateTime.Now;
 				if (t.CompareTo(now) <= 0 && t.CompareTo(now.AddSeconds(-1.0)) >= 0) {
+					this.initSucceeded = true;
 					InitializeInvoice(fplx, fpdm, fphm);
 				}
 
