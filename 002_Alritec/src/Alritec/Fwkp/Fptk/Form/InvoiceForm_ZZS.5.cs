@@ -497,6 +497,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (listFillPanel != null)
             {
                 listFillPanel.ShowDialog();
+                listFillPanel.Dispose();
                 listFillPanel = null;
             }
         }
