@@ -487,11 +487,16 @@ namespace Alritec.Fwkp.Fptk.Form
                     string fphm = _fpxx.Fphm;
                     string kprq = _fpxx.Kprq;
                     BusinessObject.Invoice invObj = bluefpFPLX07.GetRedInvoice(_fpxx.Hsjbz);
-                    // A null result or any code other than the expected one shows the error, but
-                    // execution still continues into the assignment below.
+                    // A null result or any code other than the expected one shows the error; only
+                    // a non-null result continues into the assignment below.
                     if (invObj == null || bluefpFPLX07.GetCode() != ResourceStrings.StringTable.KKhhxK0eFw(4794))
                     {
                         MessageManager.ShowMsgBox(bluefpFPLX07.GetCode(), bluefpFPLX07.Params);
+                    }
+                    if (invObj == null)
+                    {
+                        fillRev_Invoice_form.Dispose();
+                        return;
                     }
 
                     _fpxx = invObj;
@@ -620,6 +625,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // rows.
             if (_DataGridView.RowCount>0)
             _DataGridView.CurrentCell = _DataGridView[_DataGridView.ColumnCount - 1, 0];
+            fillRev_Invoice_form.Dispose();
         }
         #endregion
     }
