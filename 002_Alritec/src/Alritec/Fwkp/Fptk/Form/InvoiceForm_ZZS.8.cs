@@ -55,7 +55,11 @@ namespace Alritec.Fwkp.Fptk.Form
 
                 if (querypara != null && querypara.Length == 3)
                 {
-                    if (querypara[0].Equals("")) return;
+                    if (querypara[0].Equals(""))
+                    {
+                        isAutoIssue = false;
+                        return;
+                    }
 
                     // If the third element is not numeric, int.Parse throws a FormatException,
                     // which the catch block logs.
@@ -67,6 +71,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         if (_ChaeButton.Checked && fpxx.yysbz[8] != '2') //³¬Â¼·¢Æ±£¬Óëµ¥È«ÏÔÔÚÊÖ¹¤È¨ÏÞÉÏÏà¼æÈÝ
                         {
                             MessageManager.ShowMsgBox(INFO_CANTCHAE, new string[] { ResourceStrings.StringTable.KKhhxK0eFw(6110) });
+                            isAutoIssue = false;
                             return;
                         }
                         String str= String.Empty;
@@ -387,8 +392,10 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
             }
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                logger.Error(err.Message, err);
+                MessageManager.ShowMsgBox(INFO_LOADDJFAIL, new string[] { err.Message });
             }
             finally
             {
@@ -517,8 +524,10 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                logger.Error(err.Message, err);
+                MessageManager.ShowMsgBox(INFO_LOADDJFAIL, new string[] { err.Message });
             }
             finally
             {
@@ -563,8 +572,9 @@ namespace Alritec.Fwkp.Fptk.Form
                     ResetInvoiceForm(false);
                 }
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                logger.Error(err.Message, err);
             }
             finally
             {
