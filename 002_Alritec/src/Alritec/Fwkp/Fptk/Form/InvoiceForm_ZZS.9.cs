@@ -227,7 +227,8 @@ namespace Alritec.Fwkp.Fptk.Form
                     return;
                 }
 
-                AutoImport autoImport = new AutoImport(_fpxx.Fplx, _fpxx.GetSqSLv(), _fpxx.ZyfpLx);
+                using (AutoImport autoImport = new AutoImport(_fpxx.Fplx, _fpxx.GetSqSLv(), _fpxx.ZyfpLx))
+                {
                 if (!AutoImport.hasConfigError)
                 {
                     string fpdm = _fpxx.Fpdm;
@@ -262,6 +263,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             _SetHsjxx(_DataGridView, _fpxx.Hsjbz);
                         }
                     }
+                }
                 }
             }
             catch (Exception)
