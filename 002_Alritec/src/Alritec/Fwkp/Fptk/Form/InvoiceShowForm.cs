@@ -731,6 +731,7 @@ namespace Alritec.Fwkp.Fptk.Form
             this.cmbJazs.Visible = false;
             this.lblZyfpLx.Visible = false;
             this.m_form_is_jazs = false;
+            this.m_form_is_zsfpjc = false;
             _fplx = fpxx.fplx;
             // The PTFP check reads yysbz's third character and the ZYFP checks read its sixth; a
             // non-empty yysbz shorter than that makes Substring throw.
@@ -836,16 +837,16 @@ namespace Alritec.Fwkp.Fptk.Form
             if (fpxx.fplx == InvoiceType2.ZYFP)
             {
                 this.lblJym.Visible = true;
-                this.lblJym.Text = "购方税号:" +fpxx.jym;
+                this.lblJym.Text = "校验码:" +fpxx.jym;
                 if (fpxx.zyfpLx == ZYFP_LX.JMZS)
                 {
                     this.lblZyfpLx.Visible = true;
-                    this.lblZyfpLx.Text = "【出口零税】";
+                    this.lblZyfpLx.Text = "【减按征收】";
                 }
                 else if (fpxx.zyfpLx == ZYFP_LX.HY)
                 {
                     this.lblZyfpLx.Visible = true;
-                    this.lblZyfpLx.Text = "【减征开票】";
+                    this.lblZyfpLx.Text = "【货运】";
                 }
                 else
                 {
@@ -1055,6 +1056,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 if (m_CQD_qdkj_Mx != null)
                 {
                     this.m_CQD_qdkj_Mx.ShowDialog();
+                    this.m_CQD_qdkj_Mx.Dispose();
                     this.m_CQD_qdkj_Mx = null;
                 }
                 this.qdDataGrid = null;
