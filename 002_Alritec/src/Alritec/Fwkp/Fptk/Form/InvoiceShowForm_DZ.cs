@@ -638,6 +638,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
             }
             this.SetBackground();
+            this.SetGridStyle(this.invoiceGrid);
             this.ShowTitle(info.fpdm, info.fplx, info.zyfpLx);
             // Reads a property, with a string-table default, and passes to the Invoice constructor
             // whether it equals a particular table entry.
