@@ -724,9 +724,10 @@ namespace Alritec.Fwkp.Fptk.Form
                     this.isShowSqdhzd = true;
                 }
             }
-            // Must follow the fplx assignment above, because UpdateBackground and SetFphmTitleText
-            // both read this.fplx.
+            // Must follow the fplx assignment above, because UpdateBackground, staticsShow and
+            // SetFphmTitleText read this.fplx.
             this.UpdateBackground();
+            this.staticsShow(this.sPGrid);
             this.SetFphmTitleText(fpxx.fpdm, fpxx.fplx, fpxx.zyfpLx);
             string type = "1";
             // Key and IV are the first 32 bytes and the next 16 bytes of Invoice.TypeByte, so it
@@ -1032,6 +1033,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 if (this.QingDanDY != null)
                 {
                     this.QingDanDY.ShowDialog();
+                    this.QingDanDY.Dispose();
                     this.QingDanDY = null;
                 }
                 this.sgchipGrid = null;
@@ -1088,11 +1090,11 @@ namespace Alritec.Fwkp.Fptk.Form
             grid.BorderStyle = BorderStyle.FixedSingle;
             if (this.fplx == InvoiceType2.JSFP)
             {
-                this.sPGrid.GridColor = Color.DodgerBlue;
+                grid.GridColor = Color.DodgerBlue;
             }
             else
             {
-                this.sPGrid.GridColor = Color.Black;
+                grid.GridColor = Color.Black;
             }
         }
 
