@@ -262,10 +262,16 @@ namespace Alritec.Fwkp.Fptk.Form
                     xmlDocument.XmlResolver = null;
                     xmlDocument.LoadXml(text);
                     XmlNode xmlNode = xmlDocument.SelectSingleNode("response");
-                    // Both nodes are read before any branch runs, so the response must contain
-                    // cspInv/hjje and cspInvQry/code under response.
-                    string innerText = xmlNode.SelectSingleNode("cspInv/hjje").InnerText;
-                    string text5 = xmlNode.SelectSingleNode("cspInvQry/code").InnerText;
+                    // Both nodes are read before any branch runs; a response missing response,
+                    // cspInv/hjje or cspInvQry/code is reported as a failed check.
+                    XmlNode hjjeNode = xmlNode == null ? null : xmlNode.SelectSingleNode("cspInv/hjje");
+                    XmlNode codeNode = xmlNode == null ? null : xmlNode.SelectSingleNode("cspInvQry/code");
+                    if (hjjeNode == null || codeNode == null)
+                    {
+                        return "核验失败";
+                    }
+                    string innerText = hjjeNode.InnerText;
+                    string text5 = codeNode.InnerText;
                     bool flag3 = text5.Trim().Equals("0");
                     if (flag3)
                     {
@@ -660,6 +666,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 // The viewer's result is not used; the call only blocks until the viewer is
                 // closed.
                 DialogResult dialogResult = aBaseForm.ShowDialog();
+                aBaseForm.Dispose();
             }
         }
 
