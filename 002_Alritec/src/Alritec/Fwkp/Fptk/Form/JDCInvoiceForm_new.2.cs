@@ -285,7 +285,6 @@ namespace Alritec.Fwkp.Fptk.Form
             ((System.Windows.Forms.Control)sellerBankText).Text = currentInvoice2.Khyh;      //开户银行
             ((System.Windows.Forms.Control)quantityText).Text = currentInvoice2.Xcrs;          //限乘人数
             ((System.Windows.Forms.Control)TotalAmountBox).Text = "0.00";   
-            ((System.Windows.Forms.Control)sellerBankText).Text = "0.00";   
         }
 
         /// <summary>
