@@ -134,7 +134,7 @@ namespace Alritec.Fwkp.Fptk.Form
             try
             {
                 GetXf = ServiceFactory.InvokePubService("BDNSRComb_DropDown2", new object[] { ComCL.Text, 0, "DEFAULT" });
-                if (!IsRestrictedMode() && GetXf != null && GetXf.Length >= 5)
+                if (!IsRestrictedMode() && GetXf != null && GetXf.Length > 5)
                 {
                     if (GetXf[5].ToString() == "")
                     {
@@ -214,7 +214,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // Tax numbers that begin with "91" are forced to FPLX_PTFP with "复合征收" in elements
                 // 7 and 9. Because element 9 is then non-empty, these rows never reach Update_CL.
-                if (o[5].ToString().StartsWith("91")) {
+                if (o.Length > 5 && o[5].ToString().StartsWith("91")) {
                     o[8] = Constants.FPLXName_Z;
                     o[7] = o[9] = "复合征收";
                     o[6] = Constants.FPLX_PTFP;
@@ -226,7 +226,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 // Only general-type rows with an empty element 9 are checked against the local
                 // record. Update_CL may change o[6] and o[9], and the lines below read those new
                 // values. A failure shows a message but the form is still filled.
-                if(!IsRestrictedMode() && o[6].ToString() == Constants.FPLX_PTFP && o[9].ToString() == "")
+                if(!IsRestrictedMode() && o.Length > 6 && o[6].ToString() == Constants.FPLX_PTFP && o[9].ToString() == "")
                 {
                     if (!Update_CL(o))
                     {
@@ -253,6 +253,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                 invoiceCode = "";
                                 MultiCombo3.Text = "";
                                 MessageManager.ShowMsgBox(MSG_CONSTS.NSRSB_NOTLEGAL, new string[] { "", "" });
+                                BindTextChanged();
                                 return;
                             }
                         }
@@ -265,7 +266,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             invoiceCode = invoiceCode.PadRight(19, '0');//将税号补齐到19位
                         }
                         invoiceDate = o[4].ToString();
-                        projectDescriptionDetail = o[9].ToString();
+                        projectDescriptionDetail = o.Length > 9 ? o[9].ToString() : "";
                         payeeSuffix = "";
                     }
                     else
