@@ -112,6 +112,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (!this.isListActive && (MessageManager.ShowMsgBox("INP-200309") != DialogResult.Yes))
             {
                 e.Cancel = true;
+                this.TotalAmountBox.LostFocus += new EventHandler(this.ValidateTotalAmountInput);
             }
         }
 
@@ -175,10 +176,10 @@ namespace Alritec.Fwkp.Fptk.Form
                         {
                             arrSlv[i] = "免抵退税";
                         }
-                        // Each entry drops its last character, and the rest is parsed as a double,
+                        // Each entry is parsed as a double,
                         // divided by 100 and added as a string. A part that does not parse throws
                         // FormatException out of this method.
-                        var tempSlv = (double.Parse(arrSlv[i].Remove(arrSlv[i].Length - 1))/100.0).ToString();
+                        var tempSlv = (double.Parse(arrSlv[i])/100.0).ToString();
                         slvList.Add(tempSlv);
                     }
                 }
@@ -189,12 +190,13 @@ namespace Alritec.Fwkp.Fptk.Form
         //判断优惠政策下是否含有某个税率
         public Boolean yhzc_contain_slv(string yhzc, string slv, Boolean flag)
         {
-            // Rates arrive in three forms. "0%0" or "0" become "0%", and the placeholder text
-            // becomes "免抵退税". When flag is false, a decimal such as "0.13" is scaled to "13%";
-            // with flag true, any other text is compared as given.
+            // Rates arrive in three forms. "0%0" or "0" become "0", and the placeholder text
+            // becomes "免抵退税". When flag is false, a decimal such as "0.13" is scaled to "13";
+            // with flag true, any other text is compared without its percent sign, so "13%" is
+            // compared as "13".
             if (slv == "0%0" || slv == "0")
             {
-                slv = "0%";
+                slv = "0";
             }
             else if (slv == "点击选择税率")
             {
@@ -203,7 +205,11 @@ namespace Alritec.Fwkp.Fptk.Form
             
             else if (!flag) //传来的listslv输入框可编辑，是小数
             {
-                slv = (((double.Parse(slv))*100).ToString()) + "%";
+                slv = ((double.Parse(slv))*100).ToString();
+            }
+            else
+            {
+                slv = slv.TrimEnd('%');
             }
             string sql = "SELECT * FROM fplxyhsl";
             IBaseDAO dao = FptkDb.Open();
