@@ -188,8 +188,10 @@ namespace Alritec.Fwkp.Fptk.Form
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				MessageManager.ShowMsgBox(ex.Message);
+				this.ResetFormState(false);
 			}
 			finally
 			{
@@ -308,7 +310,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				if (!this.toolButton5.Checked)
 				{
 					this.toolButton5.Checked = true;
-					InvoiceVerifyForm verifyForm = new InvoiceVerifyForm(InvoiceType2.JDCFP);
+					using (InvoiceVerifyForm verifyForm = new InvoiceVerifyForm(InvoiceType2.JDCFP))
 					if (verifyForm.ShowDialog() == DialogResult.OK)
 					{
 						this.ResetFormState(true);
@@ -410,8 +412,11 @@ namespace Alritec.Fwkp.Fptk.Form
 					this.SetInputEnabled(true);
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				MessageManager.ShowMsgBox(ex.Message);
+				this.ResetFormState(false);
+				this.SetInputEnabled(true);
 			}
 			finally
 			{
@@ -584,7 +589,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			List<string> list = new List<string>();
 			// Collects every value under the HKLM subkey named by entry 13194 and reports whether
 			// the given string is among them. A missing key or a key with no values gives false.
-			RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(ResourceStrings.StringTable.GetString(13194));
+			using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(ResourceStrings.StringTable.GetString(13194)))
 			if (registryKey != null)
 			{
 				string[] valueNames = registryKey.GetValueNames();
