@@ -73,7 +73,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // form is opened and kept in the VehicleInvEntry property.
             if (version1 == JDCVersion.NULL)
             {
-                MessageManager.ShowMsgBox("建议您继续录入票号为 {0} 的机动车销售统一发票，考虑到您之前已经录入了部分发票，所以您仍然可以继续作废操作。",tips);
+                MessageManager.ShowMsgBox("您已选择继续录入机动车销售统一发票{0}！", tips);
                 if (checkBox.Checked)
                     SavePath();
                 if (radioButton_old.Checked)
