@@ -39,7 +39,8 @@ namespace Alritec.Fwkp.Fptk.Form
         private void QiangSet_Load(object sender, EventArgs e)
         {
             //获取全部存储BeiyongStr的注册表中的子键 设置CMB
-            Microsoft.Win32.RegistryKey pSubKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Resources.SetReg_Connect);
+            using (Microsoft.Win32.RegistryKey pSubKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Resources.SetReg_Connect))
+            {
             // A missing key leaves the combo box with whatever items the layout gave it.
             if (pSubKey != null)
             {
@@ -52,6 +53,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     string str = (string)pSubKey.GetValue(valuename);
                     cmbBeiyongStr.Items.Add(str);
                 }
+            }
             }
 
             //获取配置参数的CMB中应当显示哪条记录
