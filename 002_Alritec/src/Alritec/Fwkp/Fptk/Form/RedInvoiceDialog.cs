@@ -629,6 +629,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			if (baseForm != null)
 			{
 				DialogResult dialogResult = baseForm.ShowDialog();
+				baseForm.Dispose();
 			}
 		}
 	}
