@@ -232,10 +232,10 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             byte[] numArray1 = new byte[0];
             string str1 = string.Empty;
-            // Cleared before validation, so a rejected query still drops the earlier results and
-            // selection, although the grid keeps showing its old rows until DisplayGrid runs
-            // again.
+            // Cleared before validation, together with the grid rows, so a rejected query still
+            // drops the earlier results and selection.
             this.swdkFpxxList.Clear();
+            this.dataGrid.Rows.Clear();
             this.selectedInvoice = null;
             try
             {
@@ -676,11 +676,13 @@ namespace Alritec.Fwkp.Fptk.Form
                                     // When the remark contains the 月份: marker, KCE becomes the
                                     // text that starts five characters after the marker and runs
                                     // up to the next CRLF; otherwise KCE stays "0". A marker with
-                                    // no CRLF after it makes Substring throw and aborts the parse.
+                                    // no CRLF after it takes the text up to the end of the remark.
                                     if (swdkFpxx.fpxx.bz.Contains("月份:"))
                                     {
                                         int startIndex1 = swdkFpxx.fpxx.bz.IndexOf("月份:");
                                         int startIndex2 = swdkFpxx.fpxx.bz.IndexOf("\r\n", startIndex1);
+                                        if (startIndex2 < 0)
+                                            startIndex2 = swdkFpxx.fpxx.bz.Length;
                                         string str9 = swdkFpxx.fpxx.bz.Substring(startIndex1 + 5, startIndex2 - startIndex1 - 5);
                                         dictionary[InvoiceItemField.KCE] = str9;
                                     }
@@ -852,6 +854,8 @@ namespace Alritec.Fwkp.Fptk.Form
                                     {
                                         int startIndex1 = swdkFpxx.fpxx.bz.IndexOf("月份:");
                                         int startIndex2 = swdkFpxx.fpxx.bz.IndexOf("\r\n", startIndex1);
+                                        if (startIndex2 < 0)
+                                            startIndex2 = swdkFpxx.fpxx.bz.Length;
                                         string str9 = swdkFpxx.fpxx.bz.Substring(startIndex1 + 5, startIndex2 - startIndex1 - 5);
                                         dictionary[InvoiceItemField.KCE] = str9;
                                     }
