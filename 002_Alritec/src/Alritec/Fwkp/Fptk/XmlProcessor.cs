@@ -4,8 +4,8 @@
  * CreateDKFPXml overloads pick a layout by fp.fplx: ZYFP gets one element order, and every other
  * type gets another order with extra always-empty elements. The second overload writes the same
  * content plus cxfphm, cxfpdm and djskflag. Each hyxx comes from Createmxxx, and the kplx number
- * comes from FormatFpLx. Any exception while building is logged and swallowed, so callers get back
- * whatever part of the document was built.
+ * comes from FormatFpLx. Any exception while building is logged and the call returns null, so
+ * callers never get back a partly built document.
  */
 #region Using directives
 using System;
@@ -37,8 +37,8 @@ namespace Alritec.Fwkp.Fptk
         /// <returns>Xml字符串。</returns>
         public XmlDocument CreateDKFPXml(InvoiceInfo fp)
         {
-            // A null invoice returns null before any document exists. This is the only case where
-            // the result is null, because failures later on still return a document.
+            // A null invoice returns null before any document exists. A failure later on also
+            // returns null.
             if (fp == null)
             {
                 return null;
@@ -54,7 +54,7 @@ namespace Alritec.Fwkp.Fptk
             doc.AppendChild(xmldecl);
             XmlNode root;
             // Everything after the declaration runs inside this try. If any step throws, the steps
-            // after it are skipped and the document keeps only the nodes appended so far.
+            // after it are skipped and the partly built document is discarded.
             try
             {
                 // Only ZYFP takes this layout. JSFP, JDCPFP, PTFP and any other value of fplx all
@@ -417,12 +417,12 @@ namespace Alritec.Fwkp.Fptk
             }
             catch (Exception e)
             {
-                // Only the exception message is logged. Execution then falls through to return the
-                // partial document, so the caller sees no exception.
+                // Only the exception message is logged. The partial document is discarded and
+                // null is returned, so the caller can tell the build failed.
                 log.Error("XML参数生成失败" + e.Message);
+                return null;
             }
-            // For a non-null invoice the result is always a document, complete or partial. To tell
-            // them apart, a caller would have to inspect its contents.
+            // A document is returned only when every step succeeded.
             return doc;
         }
 
@@ -820,9 +820,10 @@ namespace Alritec.Fwkp.Fptk
             }
             catch (Exception e)
             {
-                // The failure is logged and swallowed, as in the first overload, and the partial
-                // document is returned.
+                // The failure is logged, as in the first overload, and null is returned instead
+                // of the partial document.
                 log.Error("XML参数生成失败" + e.Message);
+                return null;
             }
             return doc;
         }
