@@ -112,7 +112,7 @@ namespace App.Invoicing
                     headerNode.AppendChild(sellerBankElement);
 
                     System.Xml.XmlElement buyerTaxNoElement = doc.CreateElement("gfsh");
-                    if (invoice.gfsh != "")
+                    if (invoice.xfsh != "")
                     {
                         buyerTaxNoElement.InnerText = invoice.xfsh;
                     }
@@ -265,6 +265,7 @@ namespace App.Invoicing
             { checkCodeElement.InnerText = invoice.jym; }
             headerNode.AppendChild(checkCodeElement);
             System.Xml.XmlElement itemCountElement = doc.CreateElement("spxxsl");
+            itemCountElement.InnerText = Math.Min(invoice.Mxxx.Count, 0x64).ToString();
             headerNode.AppendChild(itemCountElement);
             System.Xml.XmlNode itemsNode = doc.CreateElement("spxxmx");
             dataElement.AppendChild(itemsNode);
@@ -372,7 +373,7 @@ namespace App.Invoicing
                 System.IO.Directory.CreateDirectory(directory);
             }
             string fileName = invoice.fpdm + "_" + invoice.fphm + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".ofd";
-            string filePath = directory + fileName;
+            string filePath = System.IO.Path.Combine(directory, fileName);
             doc.Save(filePath);
             UInt32 checksum = MJOg1rKRdOTQrUQtA2.Crc32.OYoNZ92ynJ(filePath);
             string checksumText = Convert.ToString((long)checksum, 16).ToUpper();
@@ -384,7 +385,7 @@ namespace App.Invoicing
         {
             Decimal parsed = Decimal.Parse(value);
             Decimal rounded = Decimal.Round(parsed, decimals, MidpointRounding.AwayFromZero);
-            return rounded.ToString("0." + decimals);
+            return rounded.ToString("0." + new string('0', decimals));
         }
         private static Double Identity(Double value)
         { return value; }
