@@ -65,6 +65,10 @@ namespace App.Invoicing
                 fpxx.xfsh = invoiceNode.SelectSingleNode("xfsh").InnerXml;
                 fpxx.je = invoiceNode.SelectSingleNode("je").InnerXml;
                 fpxx.sLv = invoiceNode.SelectSingleNode("sLv").InnerXml;
+                if (Taxpayer == "true")
+                {
+                    fpxx.sLv = "";
+                }
                 fpxx.se = invoiceNode.SelectSingleNode("se").InnerXml;
                 // The type is YNDLBSFP when ZeroTaxRateCode is absent or "true", Taxpayer is not
                 // "true", and sLv parses to 0.05. For example, Taxpayer "false", no
@@ -231,7 +235,7 @@ namespace App.Invoicing
                 fpxx.se = invoiceNode.SelectSingleNode("se").InnerXml;
 
                 List<Dictionary<InvoiceItemField, string>> Mxxx = new List<Dictionary<InvoiceItemField, string>>();
-                XmlNodeList InvoiceItem = retailXML.SelectNodes("listOfInvoiceItem//invoiceItem");
+                XmlNodeList InvoiceItem = invoiceNode.SelectNodes("listOfInvoiceItem//invoiceItem");
                 foreach (XmlNode item in InvoiceItem)
                 {
                     Dictionary<InvoiceItemField, string> mx = new Dictionary<InvoiceItemField, string>();
