@@ -121,10 +121,10 @@ namespace App.Invoicing
                     ret = ToolUtil.GetString(outData);
                 }
                 // The last match of the closing request tag is found without regard to case. The
-                // text is then cut at that position plus 7 characters, and everything after it is
-                // dropped.
+                // text is then cut at the end of that tag, and everything after it is dropped.
+                // Without the tag the result is empty.
                 int count = ret.LastIndexOf("</REQUEST_COMMON_MAKEBILL>", StringComparison.CurrentCultureIgnoreCase);
-                ret = ret.Substring(0, count + 7);
+                ret = count < 0 ? "" : ret.Substring(0, count + "</REQUEST_COMMON_MAKEBILL>".Length);
             }
             catch
             {
@@ -246,7 +246,7 @@ namespace App.Invoicing
                                 else
                                 {
                                     int zklx = 0;
-                                    if (spMC.Substring(0, 4) == "折扣行" && int.TryParse(spMC.Substring(4, 1), out zklx) && zklx > 0)
+                                    if (spMC.Substring(0, 3) == "折扣行" && int.TryParse(spMC.Substring(3, 1), out zklx) && zklx > 0)
                                     {
 
                                     }
@@ -354,13 +354,17 @@ namespace App.Invoicing
                                     bool temp = fpEdit.Hsjbz;
                                     fpEdit.Hsjbz = false;
                                     // The results of SetSpmc and SetDjHsjbz are overwritten. Only
-                                    // the result of SetJe decides whether the loop stops.
+                                    // the result of SetJe decides whether the import stops.
                                     ret = fpEdit.SetSpmc(i, dic[InvoiceItemField.SPMC].ToString());
                                     ret = fpEdit.SetDjHsjbz(i, isLimitPriceFlag);
                                     ret = fpEdit.SetJe(i, dic[InvoiceItemField.JE]);
                                     if (!ret)
                                     {
-                                        break;
+                                        lastError = fpEdit.GetCode();
+                                        lastErrorParams = fpEdit.Params;
+                                        fpEdit.Hsjbz = temp;
+                                        fpEdit.DelSpxx(ret_detail);
+                                        return false;
                                     }
                                     Dictionary<InvoiceItemField, string> ret_temp = fpEdit.GetSpxx(ret_detail);
                                     String se = ret_temp[InvoiceItemField.SE];
@@ -456,12 +460,15 @@ namespace App.Invoicing
 
                                     if (ret_detail >= 0)
                                     {
-                                        ret = fpEdit.SetSpmc(i, dic[InvoiceItemField.SPMC].ToString());
-                                        ret = fpEdit.SetDjHsjbz(i, isLimitPriceFlag);
-                                        ret = fpEdit.SetJe(i, dic[InvoiceItemField.JE]);
+                                        ret = fpEdit.SetSpmc(ret_detail, dic[InvoiceItemField.SPMC].ToString());
+                                        ret = fpEdit.SetDjHsjbz(ret_detail, isLimitPriceFlag);
+                                        ret = fpEdit.SetJe(ret_detail, dic[InvoiceItemField.JE]);
                                         if (!ret)
                                         {
-                                            break;
+                                            lastError = fpEdit.GetCode();
+                                            lastErrorParams = fpEdit.Params;
+                                            fpEdit.DelSpxx(ret_detail);
+                                            return false;
                                         }
                                         Dictionary<InvoiceItemField, string> ret_temp = fpEdit.GetSpxx(ret_detail);
                                         String se = ret_temp[InvoiceItemField.SE];
