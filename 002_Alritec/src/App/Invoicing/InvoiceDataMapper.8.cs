@@ -620,9 +620,8 @@ namespace App.Invoicing
             }
             if (removeFlbm)
             {
-                // List.Remove drops only the first 0.015. Deduplication runs afterwards, so if
-                // 0.015 appeared twice, one copy would still remain.
-                list.Remove(0.015);
+                // RemoveAll drops every 0.015 before deduplication runs, so no copy remains.
+                list.RemoveAll(x => x == 0.015);
             }
             // Grouping removes duplicate values and keeps them in the order they were first seen.
             list = (from p in list
