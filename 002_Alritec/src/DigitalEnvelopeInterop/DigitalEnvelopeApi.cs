@@ -25,7 +25,11 @@ namespace DigitalEnvelopeInterop
         [DllImport("DigitalEnvelop.dll", EntryPoint="SetPrivateKeyAndCertByPfx", CallingConvention=CallingConvention.Cdecl)]
         public static extern int SetPrivateKeyAndCertByPfx(string szPfxPath, string szPasswd);
         [DllImport("DigitalEnvelop.dll", EntryPoint="Pack", CallingConvention=CallingConvention.Cdecl)]
-        public static extern int Pack(ref byte[] pInData, int nInLen, ref byte[] pServerUid, int nServerUidLen, ref byte[] pOutData, ref int pOutLen);
+        private static extern int PackNative(byte[] pInData, int nInLen, byte[] pServerUid, int nServerUidLen, [Out] byte[] pOutData, ref int pOutLen);
+        public static int Pack(ref byte[] pInData, int nInLen, ref byte[] pServerUid, int nServerUidLen, ref byte[] pOutData, ref int pOutLen)
+        {
+            return PackNative(pInData, nInLen, pServerUid, nServerUidLen, pOutData, ref pOutLen);
+        }
         /// <summary>
         /// The arrays marked Out must be allocated by the caller before the call. The two length
         /// arguments are passed by reference so the native side can write lengths back.
