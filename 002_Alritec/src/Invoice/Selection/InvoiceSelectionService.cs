@@ -40,10 +40,12 @@ namespace Invoice.Selection
                     return arrObj;
                 }
 
-                JSFPJSelect form = new JSFPJSelect(fplx);
-                if (form.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                using (JSFPJSelect form = new JSFPJSelect(fplx))
                 {
-                    arrObj[0] = true;
+                    if (form.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    {
+                        arrObj[0] = true;
+                    }
                 }
             }
             return arrObj;
