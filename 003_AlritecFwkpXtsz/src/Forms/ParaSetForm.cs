@@ -216,15 +216,18 @@ namespace Alritec.Fwkp.Xtsz.Forms
             // the handlers the later steps rely on.
             InitializeForm();
 
-            // Any failure here is swallowed. info then keeps the empty CorporationInfo from its
-            // initializer and m_bInitial stays false, so the form opens on the password tab.
+            // Any failure here is logged. If the lookup fails, info is left null so the company
+            // record is neither filled nor saved, and m_bInitial stays false, so the form opens on
+            // the password tab.
             try
             {
+                info = null;
                 info = bll.GetCorporationInfo();
                 m_bInitial = IsPasswordSet();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                log.Error(ex.Message);
             }
         }
 
