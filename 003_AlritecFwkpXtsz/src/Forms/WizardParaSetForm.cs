@@ -135,8 +135,8 @@ namespace Alritec.Fwkp.Xtsz.Forms
         /// </summary>
         private DZDZInfoModel webInfoM = new DZDZInfoModel();
         /// <summary>
-        /// Corporation info read in the constructor; if that read throws, this keeps its
-        /// field-initializer instance, and its m_strSignCode is the key IfCorpInfoIsEmpty looks up.
+        /// Corporation info read in the constructor; if that read throws, this is set to null, and
+        /// otherwise its m_strSignCode is the key IfCorpInfoIsEmpty looks up.
         /// </summary>
         private CorporationInfo m_pcorpinfo = new CorporationInfo();
         private ILog log = LogUtil.GetLogger<WizardParaSetForm>();
@@ -167,13 +167,16 @@ namespace Alritec.Fwkp.Xtsz.Forms
             InitializeUI();
             try
             {
-                // Any exception from these two calls is swallowed, leaving m_pcorpinfo as its
-                // initial instance and m_bInitial false.
+                // Any exception from these two calls is logged and shown, setting m_pcorpinfo to
+                // null and leaving m_bInitial false.
                 m_pcorpinfo = m_Api.GetCorporationInfo();
                 m_bInitial = ReadReInit();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                m_pcorpinfo = null;
+                log.Error(ex.Message);
+                MessageManager.ShowMsgBox("INP-253101", "提示", new string[] { ex.Message });
             }
         }
 
@@ -833,6 +836,7 @@ namespace Alritec.Fwkp.Xtsz.Forms
         internal bool IfCorpInfoIsEmpty()
         {
             SysTaxInfoModel readm = new SysTaxInfoModel();
+            if (m_pcorpinfo == null) return true;
             m_Api.GetCorporationInfoFromDB(m_pcorpinfo.m_strSignCode, ref readm);
             if (string.IsNullOrEmpty(readm.DHHM)) return true;
             if (string.IsNullOrEmpty(readm.YYDZ)) return true;
@@ -1330,8 +1334,9 @@ namespace Alritec.Fwkp.Xtsz.Forms
             }
             catch (Exception ex)
             {
-                // Exceptions from the test are logged only; the user gets no message in that case.
+                // Exceptions from the test are logged and shown to the user.
                 log.Error(ex.Message);
+                MessageBoxHelper.Show("连接测试失败，错误信息：" + ex.Message, "提示", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
 
@@ -1575,7 +1580,7 @@ namespace Alritec.Fwkp.Xtsz.Forms
             if (bfind)
             {
                 // After a cut the caret is moved back by one from its earlier position.
-                this.D_n_rtbmulword.SelectionStart = index - 1;
+                this.D_n_rtbmulword.SelectionStart = index > 0 ? index - 1 : 0;
             }
             else
             {
