@@ -370,7 +370,7 @@ public string Fpkj(string nsrsbh, string skpbh, string skpmm, string zsmm, strin
                 retMsg.Append("<FPZLDM></FPZLDM>\r\n");
                 retMsg.Append("<FPZLMC></FPZLMC>\r\n");
                 retMsg.Append("<RTN_CODE>E1001</RTN_CODE>\r\n");
-                retMsg.Append("<RTN_MSG>" + ex.Message + "</RTN_MSG>\r\n");
+                retMsg.Append("<RTN_MSG>" + System.Security.SecurityElement.Escape(ex.Message) + "</RTN_MSG>\r\n");
                 retMsg.Append("<KPRQ></KPRQ>\r\n");
                 retMsg.Append("</ATD-01-C01-newInvoiceTaxCardInf-102>\r\n");
                 result = retMsg.ToString();
@@ -488,7 +488,7 @@ public string Fphc(string nsrsbh, string skpbh, string skpmm, string zsmm, strin
                 retMsg.Append("<FPZLDM></FPZLDM>\r\n");
                 retMsg.Append("<FPZLMC></FPZLMC>\r\n");
                 retMsg.Append("<RTN_CODE>E1001</RTN_CODE>\r\n");
-                retMsg.Append("<RTN_MSG>" + ex.Message + "</RTN_MSG>\r\n");
+                retMsg.Append("<RTN_MSG>" + System.Security.SecurityElement.Escape(ex.Message) + "</RTN_MSG>\r\n");
                 retMsg.Append("<KPRQ></KPRQ>\r\n");
                 retMsg.Append("</ATD-01-C01-newInvoiceTaxCardInf-102>\r\n");
                 result = retMsg.ToString();
