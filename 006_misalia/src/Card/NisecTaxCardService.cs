@@ -198,12 +198,12 @@ namespace misalia.Card
 
                 if (a == null)
                 {
-                    // When no /Fpxx/Fpsj/Inv exists either, root is null and AppendChild throws
-                    // NullReferenceException, so the whole call returns "".
+                    // When no /Fpxx/Fpsj/Inv exists either, root is null and no Sjh is added, so
+                    // the library's output is returned as it stands.
                     System.Xml.XmlNode root = (System.Xml.XmlNode)xmlDoc.SelectSingleNode("/Fpxx/Fpsj/Inv[1]");
                     System.Xml.XmlNode a2 = (System.Xml.XmlNode)xmlDoc.CreateElement("Sjh");
                     a2.InnerText = fpqqlsh;
-                    root.AppendChild(a2);
+                    if (root != null) root.AppendChild(a2);
                 }
                 else if (String.IsNullOrEmpty(a.InnerText))
                 {
@@ -261,7 +261,7 @@ namespace misalia.Card
                     System.Xml.XmlNode root = (System.Xml.XmlNode)xmlDoc.SelectSingleNode("/Fpxx/Fpsj/Inv[1]");
                     System.Xml.XmlNode a2 = (System.Xml.XmlNode)xmlDoc.CreateElement("Sjh");
                     a2.InnerText = fpqqlsh;
-                    root.AppendChild(a2);
+                    if (root != null) root.AppendChild(a2);
                 }
                 else if (String.IsNullOrEmpty(a.InnerText))
                 {
