@@ -155,7 +155,15 @@ namespace misalia
             int millisecondsTimeout = 120;
             // The 120 ms timeout limits how long this call blocks, and a slower reply counts as a
             // failure.
-            PingReply reply = pingSender.Send((string)(object)strIP, millisecondsTimeout, buffer, options);
+            PingReply reply;
+            try
+            {
+                reply = pingSender.Send((string)(object)strIP, millisecondsTimeout, buffer, options);
+            }
+            finally
+            {
+                pingSender.Dispose();
+            }
             if (reply.Status == IPStatus.Success)
                 return true;
             else
@@ -176,9 +184,9 @@ namespace misalia
             {
                 // A null or non-string host, port 0 or a port outside the TCP range all make this
                 // line fail. Each failure ends in the catch and returns false.
-                TcpClient tcpClient = new TcpClient((string)strIp, (int)nPort);
-                NetworkStream stream = tcpClient.GetStream();
-                return true;
+                using (TcpClient tcpClient = new TcpClient((string)strIp, (int)nPort))
+                using (NetworkStream stream = tcpClient.GetStream())
+                    return true;
             }
             catch (Exception ex)
             {
