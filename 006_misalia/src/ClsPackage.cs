@@ -126,6 +126,7 @@ namespace misalia
             }
             catch (Exception e)
             {
+                log.Info("获取地址标识异常：" + e.Message);
                 return "";
             }
         }
