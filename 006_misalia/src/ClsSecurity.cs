@@ -92,9 +92,9 @@ namespace misalia
                 return ToHexString(ret); 
 
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                throw new CryptographicException("数据加密失败", ex);
             }
         }
 
