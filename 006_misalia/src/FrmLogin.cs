@@ -393,6 +393,11 @@ namespace misalia
                 // fire again.
                 timerLogin.Stop();
                 timerLogin.Enabled = false;
+                if (this.InvokeRequired)
+                {
+                    this.BeginInvoke(new ElapsedEventHandler(LoginElapsed), sender, e);
+                    return;
+                }
                 this.cProgress.Visible = false;
                 MessageBox.Show("服务器处理超时，请稍后再试！", ClsPublic.CPMSG0004, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
