@@ -84,8 +84,8 @@ namespace misalia
                 ip_uip = u_ip_array[0];
                 port_uport = u_ip_array[1];
 
-                // IPs are stored before ports, and each setter catches and shows its own errors,
-                // so control returns here either way.
+                // IPs are stored before ports, and each setter shows its own errors and then
+                // rethrows them, so no success is reported after a failure.
                 SetIp(ip_zip, ip_bip, ip_uip);
                 SetPort(port_zport, port_bport, port_uport);
 
@@ -225,6 +225,7 @@ namespace misalia
             {
                 // Shows the full exception text; any IP written before the failure stays saved.
                 MessageBox.Show(null, ex.ToString(), "");
+                throw;
             }
         }
 
@@ -265,6 +266,7 @@ namespace misalia
             catch (Exception ex)
             {
                 MessageBox.Show(null, ex.ToString(), "");
+                throw;
             }
         }
 
