@@ -281,7 +281,12 @@ namespace misalia.Util
                 // The next pass starts 19 characters on from where <payeelength> begins.
                 // Everything before that point is dropped, so IndexOf then finds the following
                 // group's tags first.
-                i_payeelength_start = s_rest.IndexOf("<payeelength>") + 19;
+                i_payeelength_start = s_rest.IndexOf("<payeelength>");
+                if (-1 == i_payeelength_start)
+                {
+                    return false;
+                }
+                i_payeelength_start += 19;
                 s_rest = s_rest.Substring(i_payeelength_start, s_rest.Length - i_payeelength_start);
                 // After the first pass, the loop ends with success as soon as no further <param2>
                 // is found.
