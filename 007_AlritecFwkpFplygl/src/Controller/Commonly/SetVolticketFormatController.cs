@@ -42,9 +42,11 @@ namespace Alritec.Fwkp.Fplygl.Controller.Commonly
                 List<InvVolumeApp> list = new List<InvVolumeApp>();
                 List<string> invTypes = new List<string>();
                 this.setVolticket.GetVolumeFormats(out list, out invTypes);
-                Alritec.Fwkp.Fplygl.Form.Commonly.SetVolticketFormat setVolTicketForm = new Alritec.Fwkp.Fplygl.Form.Commonly.SetVolticketFormat(list, invTypes);
-                // This blocks until the user closes the dialog.
-                setVolTicketForm.ShowDialog();
+                using (Alritec.Fwkp.Fplygl.Form.Commonly.SetVolticketFormat setVolTicketForm = new Alritec.Fwkp.Fplygl.Form.Commonly.SetVolticketFormat(list, invTypes))
+                {
+                    // This blocks until the user closes the dialog.
+                    setVolTicketForm.ShowDialog();
+                }
             }
             catch(Alritec.Framework.Plugin.Core.BaseException ex)
             {
