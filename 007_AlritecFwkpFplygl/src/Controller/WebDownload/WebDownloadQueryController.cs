@@ -28,10 +28,12 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
         {
             try
             {
-                WebDownloadQueryInput webDownloadQueryInput = new WebDownloadQueryInput();
+                using (WebDownloadQueryInput webDownloadQueryInput = new WebDownloadQueryInput())
+                {
                 // The dialog result is not examined; the method ends the same way however the
                 // dialog is closed.
                 webDownloadQueryInput.ShowDialog();
+                }
             }
             #region 异常处理
             catch (BaseException biz)//业务异常
