@@ -81,9 +81,11 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebExtension
                         model.HeadCode = Convert.ToUInt32(unInv.Number);
                         model.Number = Convert.ToUInt16(unInv.Count);
                         listModel.Add(model);
-                        InvInfoMsg m_InvInfoMsg = new InvInfoMsg(OperationType.webExtensionAllocate);
-                        m_InvInfoMsg.InsertInvVolume(listModel);
-                        m_InvInfoMsg.ShowDialog();
+                        using (InvInfoMsg m_InvInfoMsg = new InvInfoMsg(OperationType.webExtensionAllocate))
+                        {
+                            m_InvInfoMsg.InsertInvVolume(listModel);
+                            m_InvInfoMsg.ShowDialog();
+                        }
                     }
                     else
                     {
