@@ -809,6 +809,11 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebExtension
                     // unlock data left by the volume just written, and it is sent without a new
                     // volume.
                     unlockInvoice = taxCard.NInvGetUnlockInvoice((int)ticketInvVolume.InvType);
+                    if (0 != taxCard.RetCode)
+                    {
+                        MessageManager.ShowMsgBox(taxCard.ErrCode);
+                        return;
+                    }
                     localInvVolume = new InvVolumeApp();
                     localInvVolume.InvType = Convert.ToByte(unlockInvoice.Kind);
                     localInvVolume.TypeCode = unlockInvoice.TypeCode;
