@@ -546,6 +546,12 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebExtension
                     // while curr < Count.
                     nowInvMain = taxCard.NRetInvGetMainUnlocks();
 
+                    if (0 != taxCard.RetCode)
+                    {
+                        MessageManager.ShowMsgBox(taxCard.ErrCode);
+                        return;
+                    }
+
                     // volTemp is rebuilt from the data just read and reqinfo is null, so this
                     // package holds only reqNo.
                     volTemp = new InvVolumeApp();
