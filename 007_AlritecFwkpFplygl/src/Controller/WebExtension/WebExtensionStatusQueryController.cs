@@ -32,7 +32,8 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebExtension
         {
             try
             {
-                WebExtensionStatusQueryInput webExtensionStatusQueryRetMedium = new WebExtensionStatusQueryInput();
+                using (WebExtensionStatusQueryInput webExtensionStatusQueryRetMedium = new WebExtensionStatusQueryInput())
+                {
                 // ShowDialog blocks until the window closes, so Execute returns only after the
                 // user has finished with the query.
                 DialogResult result = webExtensionStatusQueryRetMedium.ShowDialog();
@@ -40,6 +41,7 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebExtension
                 if (DialogResult.OK != result)
                 {
                     return;
+                }
                 }
             }
             #region 异常处理
