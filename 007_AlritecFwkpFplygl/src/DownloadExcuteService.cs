@@ -690,6 +690,11 @@ namespace Alritec.Fwkp.Fplygl
                     // The card is read again so the follow-up carries the volume the card now
                     // holds for this type, sent alone as FpMonthReq.
                     unlockInvoice = this.m_taxCard.NInvGetUnlockInvoice(reqApp.InvType);
+                    if (0 != this.m_taxCard.RetCode)
+                    {
+                        MessageManager.ShowMsgBox(this.m_taxCard.ErrCode);
+                        return;
+                    }
                     localApp = new InvVolumeApp
                     {
                         InvType = Convert.ToByte(unlockInvoice.Kind),
