@@ -319,7 +319,7 @@ namespace Alritec.Fwkp.Fplygl.Form.Commonly
         /// <param name="e"></param>
         private void save_Click(object sender, EventArgs e)
         {
-            bool flag;
+            bool flag = true;
             //操作卷票临时票样
             if (this.ok.Text.Equals("保存并打印"))
             {
@@ -332,8 +332,14 @@ namespace Alritec.Fwkp.Fplygl.Form.Commonly
                 flag = UpdateRepaidInvVolume();
             }
 
-            // The form closes in every case, whatever the save returned, and even when the caption
-            // matches neither branch.
+            if (!flag)
+            {
+                MessageBox.Show("保存失败");
+                return;
+            }
+
+            // The form closes after a successful save, and also when the caption matches neither
+            // branch.
             this.Close();
         }
         #endregion
@@ -352,6 +358,10 @@ namespace Alritec.Fwkp.Fplygl.Form.Commonly
             //获得员工提交的格式
             foreach (DataGridViewRow dr in dataGridView1.Rows)
             {
+                if (dr.IsNewRow)
+                {
+                    continue;
+                }
                 cur = new InvVolumeApp();
                 cur.TypeCode = dr.Cells["发票种类"].Value.ToString();
                 // Parses the zero-padded text back, e.g. "00000123" gives 123.
@@ -383,6 +393,10 @@ namespace Alritec.Fwkp.Fplygl.Form.Commonly
             //获得员工提交的格式
             foreach (DataGridViewRow dr in dataGridView1.Rows)
             {
+                if (dr.IsNewRow)
+                {
+                    continue;
+                }
                 cur = new InvVolumeApp();
                 cur.TypeCode = dr.Cells["发票种类"].Value.ToString();
                 cur.HeadCode = Convert.ToUInt32(dr.Cells["起始代码"].Value);
