@@ -157,8 +157,7 @@ namespace Alritec.Fwkp.Fplygl.Form.Medium
                 {
                     return;
                 }
-                // If the user declines here, control falls through to the end and the dialog
-                // closes with OK.
+                // If the user declines here, the handler returns with the dialog still open.
                 if (DialogResult.OK == MessageManager.ShowMsgBox(StringTable.GetString(14676)))
                 {
                     string deviceType = string.Empty;
@@ -167,9 +166,11 @@ namespace Alritec.Fwkp.Fplygl.Form.Medium
                     if (DialogResult.OK == chooseMedium.ShowDialog())
                     {
                         deviceType = chooseMedium.GetDeviceType();
+                        chooseMedium.Dispose();
                     }
                     else
                     {
+                        chooseMedium.Dispose();
                         return;
                     }
 
@@ -178,6 +179,7 @@ namespace Alritec.Fwkp.Fplygl.Form.Medium
                     {
                         MediumAllocateSuccess allocateSuccess = new MediumAllocateSuccess(this.oSelectedItems[4].ToString(), txtCount.Text.Trim());
                         allocateSuccess.ShowDialog();
+                        allocateSuccess.Dispose();
 
                         // Only invoice type code 41 keeps a format row in the local store, so only
                         // that type gets it rewritten.
@@ -232,6 +234,10 @@ namespace Alritec.Fwkp.Fplygl.Form.Medium
                         return;
                     }
                 }
+                else
+                {
+                    return;
+                }
             }
             catch (BaseException ex)
             {
@@ -243,8 +249,8 @@ namespace Alritec.Fwkp.Fplygl.Form.Medium
                 this.logger.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
             }
-            // Reached after a successful handover, after a declined confirmation, or after a
-            // caught exception; all of these close the dialog with OK.
+            // Reached after a successful handover or after a caught exception; both of these
+            // close the dialog with OK.
             this.DialogResult = DialogResult.OK;
         }
 
