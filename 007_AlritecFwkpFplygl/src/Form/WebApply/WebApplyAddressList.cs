@@ -238,22 +238,23 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
             byte[] bytes = Encoding.Default.GetBytes(this.txt_address.Text);
             if (bytes.Length > 200)
             {
-                // i counts bytes and j counts characters. Characters from 0x4E00 to 0x9FCB are
-                // counted as two bytes and all others as one.
+                // i counts bytes and j counts characters. Each character counts the bytes it takes
+                // in the default code page.
                 int j = 0;
                 int i = 0;
                 for (; i < 200; j++)
                 {
-                    if (this.txt_address.Text[j] >= 0x4e00 && this.txt_address.Text[j] <= 0x9fcb)
+                    int charBytes = Encoding.Default.GetByteCount(this.txt_address.Text.Substring(j, 1));
+                    if (charBytes > 1)
                     {
-                        // A two-byte character starting at byte 199 would end at byte 201, so the
-                        // scan stops before it. For example, "a" followed by 100 such characters
+                        // A character that would end past byte 200 stops the scan before it. For
+                        // example, with two-byte characters, "a" followed by 100 such characters
                         // gives 201 bytes: after "a" and 99 characters i is 199, the next
                         // character breaks, and length is 199. With "ab" followed by 100
                         // characters, i reaches exactly 200 and length is 200.
-                        if (i == 199)
+                        if (i + charBytes > 200)
                             break;
-                        i += 2;
+                        i += charBytes;
                     }
                     else
                     {
@@ -290,11 +291,12 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
                 int i = 0;
                 for (; i < 50; j++)
                 {
-                    if (this.txt_receiverName.Text[j] >= 0x4e00 && this.txt_receiverName.Text[j] <= 0x9fcb)
+                    int charBytes = Encoding.Default.GetByteCount(this.txt_receiverName.Text.Substring(j, 1));
+                    if (charBytes > 1)
                     {
-                        if (i == 49)
+                        if (i + charBytes > 50)
                             break;
-                        i += 2;
+                        i += charBytes;
                     }
                     else
                     {
@@ -328,11 +330,12 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
                 int i = 0;
                 for (; i < 10; j++)
                 {
-                    if (this.txt_postcode.Text[j] >= 0x4e00 && this.txt_postcode.Text[j] <= 0x9fcb)
+                    int charBytes = Encoding.Default.GetByteCount(this.txt_postcode.Text.Substring(j, 1));
+                    if (charBytes > 1)
                     {
-                        if (i == 9)
+                        if (i + charBytes > 10)
                             break;
-                        i += 2;
+                        i += charBytes;
                     }
                     else
                     {
@@ -366,11 +369,12 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
                 int i = 0;
                 for (; i < 20; j++)
                 {
-                    if (this.txt_landline.Text[j] >= 0x4e00 && this.txt_landline.Text[j] <= 0x9fcb)
+                    int charBytes = Encoding.Default.GetByteCount(this.txt_landline.Text.Substring(j, 1));
+                    if (charBytes > 1)
                     {
-                        if (i == 19)
+                        if (i + charBytes > 20)
                             break;
-                        i += 2;
+                        i += charBytes;
                     }
                     else
                     {
@@ -404,11 +408,12 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
                 int i = 0;
                 for (; i < 20; j++)
                 {
-                    if (this.txt_cellphone.Text[j] >= 0x4e00 && this.txt_cellphone.Text[j] <= 0x9fcb)
+                    int charBytes = Encoding.Default.GetByteCount(this.txt_cellphone.Text.Substring(j, 1));
+                    if (charBytes > 1)
                     {
-                        if (i == 19)
+                        if (i + charBytes > 20)
                             break;
-                        i += 2;
+                        i += charBytes;
                     }
                     else
                     {
@@ -445,11 +450,12 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
                 int i = 0;
                 for (; i < 200; j++)
                 {
-                    if (this.rtx_memo.Text[j] >= 0x4e00 && this.rtx_memo.Text[j] <= 0x9fcb)
+                    int charBytes = Encoding.Default.GetByteCount(this.rtx_memo.Text.Substring(j, 1));
+                    if (charBytes > 1)
                     {
-                        if (i == 199)
+                        if (i + charBytes > 200)
                             break;
-                        i += 2;
+                        i += charBytes;
                     }
                     else
                     {
