@@ -185,11 +185,12 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply {
             if (bytes.Length > 20) {
                 int charIndex = 0, byteCount = 0;
                 while (byteCount < 20) {
-                    if (txtLXDH.Text[charIndex] >= 0x4e00 && txtLXDH.Text[charIndex] <= 0x9c7b) {
-                        if (byteCount == 19) {
+                    int charBytes = Encoding.Default.GetByteCount(txtLXDH.Text[charIndex].ToString());
+                    if (charBytes > 1) {
+                        if (byteCount + charBytes > 20) {
                             break;
                         }
-                        byteCount += 2;
+                        byteCount += charBytes;
                     }
                     else {
                         byteCount++;
@@ -224,12 +225,13 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply {
             if (bytes.Length > 20) {
                 int charIndex = 0, byteCount = 0;
                 while (byteCount < 20) {
-                    if (txtLXR.Text[charIndex] >= 0x4e00 && txtLXR.Text[charIndex] <= 0x9c7b) {
+                    int charBytes = Encoding.Default.GetByteCount(txtLXR.Text[charIndex].ToString());
+                    if (charBytes > 1) {
 
-                        if (byteCount == 19) {
+                        if (byteCount + charBytes > 20) {
                             break;
                         }
-                        byteCount += 2;
+                        byteCount += charBytes;
                     }
                     else {
                         byteCount++;
@@ -294,11 +296,12 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply {
             if (bytes.Length > 400) {
                 int charIndex = 0, byteCount = 0;
                 while (byteCount < 400) {
-                    if (txtFPNR.Text[charIndex] >= 0x4e00 && txtFPNR.Text[charIndex] <= 0x9c7b) {
-                        if (byteCount == 399) {
+                    int charBytes = Encoding.Default.GetByteCount(txtFPNR.Text[charIndex].ToString());
+                    if (charBytes > 1) {
+                        if (byteCount + charBytes > 400) {
                             break;
                         }
-                        byteCount += 2;
+                        byteCount += charBytes;
                     }
                     else {
                         byteCount += 1;
