@@ -194,6 +194,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
         {
             if (this.cmbInvType.SelectedValue != null)
             {
+                this.btnOK.Enabled = true;
                 bool fQYLZQ;
                 long num;
                 // In roll mode no code or head is entered; the head box is reused to show how many
@@ -211,8 +212,8 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
                     fQYLZQ = this.QueryRollCount(out num);
                     if (!fQYLZQ)
                     {
-                        // OK is disabled because the count limit is unknown; neither branch of
-                        // this handler enables it again.
+                        // OK is disabled because the count limit is unknown; it is enabled again
+                        // when the type changes.
                         this.btnOK.Enabled = false;
                         MessageManager.ShowMsgBox("INP-432319");
                         this.txtInvHead.Text = string.Empty;
@@ -261,6 +262,10 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
         /// </summary>
         private void btnOK_Click(object sender, EventArgs e)
         {
+            if (this.cmbInvType.SelectedValue == null)
+            {
+                return;
+            }
             /*纸质专票等需要判断起始发票代码批*/
             if (this.cmbInvType.SelectedValue.ToString() != 51.ToString())
             {
