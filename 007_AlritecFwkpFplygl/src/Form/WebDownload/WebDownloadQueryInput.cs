@@ -47,6 +47,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
         {
             // Only managed components are released when disposing is true; the base form always
             // gets the call so its own handles are freed.
+            Application.RemoveMessageFilter(this);
             if (disposing && (components != null))
             {
                 components.Dispose();
@@ -412,6 +413,10 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
             // and the result dialog, appears without this form.
             this.Close();//关闭界面
             XmlDocument xmlDocument = CreateXmlDocument();
+            if (xmlDocument == null)
+            {
+                return;
+            }
             if (isWriteLog)//用于创建自动测试的测试数据
             {
                 // The saved file name is path followed by "Input.xml"; the response below uses
@@ -481,7 +486,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
             }
             else
             {
-                // Every character must be '0' to '9', which guarantees that Convert.ToInt32 below
+                // Every character must be '0' to '9', which guarantees that the parse below
                 // sees only digits.
                 for (int i = 0; i < taxCode.Length; i++)
                 {
@@ -494,7 +499,11 @@ namespace Alritec.Fwkp.Fplygl.Form.WebDownload
 
                 // Leading zeros are accepted here; for example, "00123" gives 123 and passes,
                 // while "30000" fails the range check.
-                int qcrs = Convert.ToInt32(this.comboBoxCode.Text);
+                int qcrs;
+                if (!int.TryParse(this.comboBoxCode.Text, out qcrs))
+                {
+                    qcrs = -1;
+                }
                 if ((qcrs < 0) || (qcrs > 29999))
                 {
                     this.comboBoxCode.Focus();
