@@ -177,13 +177,14 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
                         return false;
                     }
 
-                    WebExtensionAllocateInput frmInput = new WebExtensionAllocateInput(SelectedItems);
-
-                    if (System.Windows.Forms.DialogResult.OK == frmInput.ShowDialog())
+                    using (WebExtensionAllocateInput frmInput = new WebExtensionAllocateInput(SelectedItems))
                     {
-                        // Calls the inherited query handler directly, with null sender and
-                        // arguments, so the grid shows stock after the allocation.
-                        this.QueryIndexChanged(null, null);//3.刷新窗体数据
+                        if (System.Windows.Forms.DialogResult.OK == frmInput.ShowDialog())
+                        {
+                            // Calls the inherited query handler directly, with null sender and
+                            // arguments, so the grid shows stock after the allocation.
+                            this.QueryIndexChanged(null, null);//3.刷新窗体数据
+                        }
                     }
                 }
                 else
