@@ -477,8 +477,8 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
             }
             else
             {
-                // Shows the return code joined to the return message; the list stays empty.
-                MessageManager.ShowMsgBox(returnCodeNode.InnerText + "，错误编码：" + returnMsgNode.InnerText);
+                // Shows the return message followed by the return code; the list stays empty.
+                MessageManager.ShowMsgBox(returnMsgNode.InnerText + "，错误编码：" + returnCodeNode.InnerText);
             }
             return qtyList;
         }
