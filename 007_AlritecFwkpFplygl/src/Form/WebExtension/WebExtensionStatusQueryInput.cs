@@ -509,8 +509,10 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
                 return;
             }
             // The result dialog is modal, so this form waits until the user closes it.
-            WebExtensionStatusQueryResult webExtensionStatusQueryResult = new WebExtensionStatusQueryResult(this.result);
-            webExtensionStatusQueryResult.ShowDialog();
+            using (WebExtensionStatusQueryResult webExtensionStatusQueryResult = new WebExtensionStatusQueryResult(this.result))
+            {
+                webExtensionStatusQueryResult.ShowDialog();
+            }
         }
 
         /// <summary>
