@@ -88,14 +88,16 @@ namespace ReclaimCommands
             {
                 log.Error(ee.Message);
                 ExceptionHandler.HandleError(ee);
+                return false;
             }
             catch (Exception ee)
             {
                 log.Error(ee.Message);
                 ExceptionHandler.HandleError(ee);
+                return false;
             }
-            // An exception in any check is handled and then falls through to true, so a check that
-            // throws leaves the command valid.
+            // An exception in any check is handled and makes the command invalid; only passing
+            // all checks leaves the command valid.
             return true;
         }
     }
