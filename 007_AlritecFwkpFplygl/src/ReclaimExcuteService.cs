@@ -583,6 +583,11 @@ namespace Alritec.Fwkp.Fplygl
                         // nth is 1 and equals Count, so a second request carrying only the card's
                         // new main unlock buffer is sent.
                         curInvoice = tc.NRetInvGetMainUnlocks();
+                        if (0 != tc.RetCode)
+                        {
+                            MessageManager.ShowMsgBox(tc.ErrCode);
+                            return;
+                        }
                         curInfo = new InvVolumeApp();
                         curInfo.InvType = Convert.ToByte(curInvoice.Kind);
                         curInfo.TypeCode = curInvoice.TypeCode;
