@@ -86,9 +86,9 @@ namespace MakeElectricalInvoice
             }
             catch (Exception ex)
             {
-                // An exception leaves resultCode at whatever it held when thrown, so if
-                // CheckCardStatus itself throws, the method returns the value left from the
-                // previous call while the document carries ex.Message.
+                // An exception sets resultCode to -1, so a failing step never returns the value
+                // left from the previous call; the document carries ex.Message.
+                resultCode = -1;
                 xmlDocument = BuildTaxDocument(ResourceStrings.TextEntries.Ushn1vyok(2520), ResourceStrings.TextEntries.Ushn1vyok(2532) + ex.Message);
                 // Only the failure path logs, and its prefix entry differs from the one in
                 // MakeInvoiceRetry, so log lines show which method failed.
@@ -156,6 +156,7 @@ namespace MakeElectricalInvoice
             }
             catch (Exception ex)
             {
+                resultCode = -1;
                 xmlDocument = BuildTaxDocument(ResourceStrings.TextEntries.Ushn1vyok(2520), ResourceStrings.TextEntries.Ushn1vyok(2532) + ex.Message);
                 // Uses entry 2710 as its prefix, where MakeInvoice uses 2660.
                 logger.Error(ResourceStrings.TextEntries.Ushn1vyok(2710) + ex.Message);
