@@ -1348,8 +1348,9 @@ namespace Alritec.Fwkp.Xtsz.Forms
             }
             catch (Exception ex)
             {
-                // Exceptions from the test are only logged; the user sees no message.
+                // Exceptions from the test are logged and shown to the user.
                 log.Error(ex.Message);
+                MessageBoxHelper.Show("网络连接测试失败！reason:" + ex.Message, "提示", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
 
