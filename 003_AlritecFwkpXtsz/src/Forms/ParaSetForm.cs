@@ -1410,7 +1410,7 @@ namespace Alritec.Fwkp.Xtsz.Forms
             RTXAddress.Lines = strs;
             // After a cut the caret goes back one position from where it was; otherwise it returns
             // to the same position.
-            if (isLengthError) RTXAddress.SelectionStart = iRowsPos - 1;
+            if (isLengthError) RTXAddress.SelectionStart = iRowsPos > 0 ? iRowsPos - 1 : 0;
             else RTXAddress.SelectionStart = iRowsPos;
             if (lis.Count == 1)
             {
