@@ -310,6 +310,19 @@ namespace Tests.Xtsz
         }
 
         [Fact]
+        public void WizardCutsALongBankLineFromTheCardAndStillStoresTheCorporation()
+        {
+            string card = Path.Combine(Dir, "TaxCard.xml");
+            File.WriteAllText(card, File.ReadAllText(card).Replace(" />", " BankAccount=\"" + new string('1', 120) + "\" />"));
+            Form wizard = null;
+            string shown = Answering(() => wizard = Host.Program.FirstRun());
+            Assert.Contains("开户银行及账号最大100字节", shown);
+            Assert.DoesNotContain("INP-253102", shown);
+            Assert.NotNull(Saved());
+            wizard.Dispose();
+        }
+
+        [Fact]
         public void WizardCompleteSetsTheAdministratorThenStopsAtTheHiddenCleanup()
         {
             WizardParaSetForm wizard = (WizardParaSetForm)Host.Program.FirstRun();
