@@ -128,6 +128,7 @@ namespace Tests.misalia
         {
             Ready();
             Assert.Contains("开票请求报文格式错误", Main.MakeBlueInv("<business><body/></business>"));
+            Assert.Contains("开票请求报文格式错误", Main.MakeBlueInv(Invoice("LSH0001").Replace("<payeelength></payeelength>", "")));
             Assert.Contains("开票请求报文解析失败", Main.MakeBlueInv(Invoice("LSH0001").Replace("<kpr>张三</kpr>", "")));
             Assert.Contains("税控设备密码有误", Main.MakeBlueInv(Invoice("LSH0001").Replace("<sksbmm>" + Pw, "<sksbmm>00000000")));
             Assert.Contains("请求报文有误!", Main.MakeRedInv("<business/>"));
