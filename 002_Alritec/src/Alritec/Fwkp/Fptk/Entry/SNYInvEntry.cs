@@ -34,7 +34,7 @@ namespace Alritec.Fwkp.Fptk.Entry
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public SNYInvEntry()
 		{
-			this.logger = LogUtil.GetLogger<SpecialInvEntry>();
+			this.logger = LogUtil.GetLogger<SNYInvEntry>();
 		}
 
         /// <summary>
