@@ -311,8 +311,8 @@ namespace Alritec.Fwkp.Fptk.Form
 
 		/// <summary>
 		/// Adds one headerless column bound to BZXXXS. The alt combo gets its column only when
-		/// offline, because the online path binds that combo through _SetXfxxControl instead. The
-		/// alt column takes its width from the primary combo, not from itself.
+		/// offline, because the online path binds that combo through _SetXfxxControl instead. Each
+		/// combo's column takes that combo's own width.
 		/// </summary>
 		private void SetupPrimaryComboColumns()
 		{
@@ -324,7 +324,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				if (!this.buyerInfoProvider.IsOnline())
 				{
 					this.ProductUnitAltCombo.IsSelectAll = true;
-					this.ProductUnitAltCombo.Columns.Add(new AlritecMultiCombox.AlritecComboxColumn("", "BZXXXS", this.ProductUnitCombo.Width));
+					this.ProductUnitAltCombo.Columns.Add(new AlritecMultiCombox.AlritecComboxColumn("", "BZXXXS", this.ProductUnitAltCombo.Width));
 					this.ProductUnitAltCombo.DrawHead = false;
 				}
 				// Mirrors the editability split in InitializeControls: all-zero-rate makes the
