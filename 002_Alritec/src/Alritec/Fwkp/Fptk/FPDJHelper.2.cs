@@ -309,10 +309,10 @@ namespace Alritec.Fwkp.Fptk
                     {
                         continue;
                     }
-                    // Goods lines are the MXGROUP children of MXXX; if there are none the loop
-                    // below does nothing and the document is accepted with an empty line list.
+                    // Goods lines are the MXGROUP children of MXXX; a document without any is
+                    // refused.
                     XmlNodeList xnlDJspmxs = xn.SelectNodes("MXXX/MXGROUP");
-                    if (xnlDJspmxs == null)
+                    if (xnlDJspmxs == null || xnlDJspmxs.Count == 0)
                     {
                         errorTip = string.Format("找不到[DJH]为{0}对应的单据商品", djh);
                         AutoImport.writer.WriteLine(string.Format("[{0}][{1}]{2}", taxCard.TaxClock.ToString("HH:mm:ss"), DjhHex, errorTip));
