@@ -303,11 +303,9 @@ namespace Alritec.Fwkp.Fptk
                             fpxx.zyfpLx = ZYFP_LX.PTSJ_JR;
                     }
 
-                    // When the bill has no Line elements the loop below does not run. The bill is
-                    // then accepted with an empty Mxxx and an empty sLv, because djslList stays
-                    // empty.
+                    // A bill without Line elements is refused.
                     XmlNodeList spNodeList = djNode.SelectNodes("Lines/Line");
-                    if (spNodeList == null)
+                    if (spNodeList == null || spNodeList.Count == 0)
                     {
                         errorTip = string.Format("{0}单据xml文件没有包括谊素<Lines><Line>", djh);
                         Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
