@@ -442,7 +442,7 @@ namespace Alritec.Fwkp.Fptk
                     }
 
                     XmlNodeList wareList = xmlNode.SelectNodes(StringTable.GetString(47380));
-                    if (wareList == null)
+                    if (wareList == null || wareList.Count == 0)
                     {
                         errorTip = string.Format(StringTable.GetString(47452), djh);//货物明细不存在，不符合接口文件格式
                         hx_Insert(djh, errorTip);
