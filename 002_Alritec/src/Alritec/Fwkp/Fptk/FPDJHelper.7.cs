@@ -294,9 +294,9 @@ namespace Alritec.Fwkp.Fptk
 
                     //清单
                     XmlNodeList nodeList = djNode.SelectNodes("qdmx");
-                    // SelectNodes gives an empty list when nothing matches, so a voucher with no
-                    // qdmx elements is accepted with an empty Mxxx.
-                    if (nodeList == null)
+                    // SelectNodes gives an empty list when nothing matches, so the count refuses
+                    // a voucher with no qdmx elements.
+                    if (nodeList == null || nodeList.Count == 0)
                     {
                         errorTip = string.Format("单据【{0}】的清单不存在", xsdjbh);
                         break;
