@@ -233,9 +233,9 @@ namespace Alritec.Fwkp.Fptk
 
 
                     // When a document has no XSDJMX children, SelectNodes returns an empty list
-                    // rather than null, so such a document passes with no item lines.
+                    // rather than null, so the count refuses such a document.
                     XmlNodeList nodeList1 = dataNode.SelectNodes("DGXX/XSDJMX");
-                    if (nodeList1 == null)
+                    if (nodeList1 == null || nodeList1.Count == 0)
                     {
                         errorTip = string.Format("发票【{0}】不存在清单详细信息", billid);
                         break;
