@@ -213,10 +213,9 @@ namespace Alritec.Fwkp.Fptk
 						}
 						fpxx_XML.zyfpLx = ZYFP_LX.CEZS;
 					}
-					// An entry with zero item nodes passes this check. Its Mxxx stays empty and
-					// list3 stays empty, so its sLv becomes "".
+					// An entry with zero item nodes is refused here like one without the node.
 					XmlNodeList xmlNodeList2 = xmlNode.SelectNodes(StringTable.KKhhxK0eFw(43596));
-					if(xmlNodeList2 == null)
+					if(xmlNodeList2 == null || xmlNodeList2.Count == 0)
 					{
 						errorTip = string.Format(StringTable.KKhhxK0eFw(49834), new object[0]);
 						break;
