@@ -363,10 +363,10 @@ namespace Alritec.Fwkp.Fptk
                     }
 
                     #region 明细校验
-                    // An order with no Mxxx children gets an empty list, so the loop is skipped
-                    // and hjje stays 0 for the total check.
+                    // An order with no Mxxx children gets an empty list and is refused as having
+                    // no details.
                     XmlNodeList mxNodeList = fpNode.SelectNodes(@"Mxxx");
-                    if (mxNodeList == null)
+                    if (mxNodeList == null || mxNodeList.Count == 0)
                     {
                         errorTip = String.Format(@"编号{0}的订单信息中，订单明细为空！", djlsh);
                         break;
