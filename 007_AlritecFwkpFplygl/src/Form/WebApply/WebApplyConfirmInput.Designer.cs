@@ -95,6 +95,7 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply
         private void dataGridView_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
         {
             TextBoxRegex textBoxRegex = (TextBoxRegex)e.Control;
+            textBoxRegex.KeyPress -= new KeyPressEventHandler(dataGridView_KeyPress);
             textBoxRegex.KeyPress += new KeyPressEventHandler(dataGridView_KeyPress);
             textBoxRegex.RegexText = "^[0-9]{1,15}$";
         }
