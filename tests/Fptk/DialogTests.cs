@@ -509,9 +509,13 @@ namespace Tests.Fptk
             File.WriteAllText(Path.Combine(Dir, "new.cer"), "new");
             PropertyUtil.SetValue("LockInfoPath", lockFolder);
             PropertyUtil.SetValue("BMB_EXEPath", "Certificate.cer");
+            PropertyUtil.SetValue("CertificatePassword", "");
+            string tool = lockFolder + "Alritec.Fwkp.Fptk.Tool.GenRSAKey.exe";
+            File.Delete(tool);
             ToolStripItem item = Plugin.Owner.Items.Cast<ToolStripItem>().Single(i => i.Text == "数字证书设置");
             string label = null;
             string boxes = "";
+            string refused = null;
             Drive(() => item.PerformClick(), form =>
             {
                 label = Get<Label>(form, "lblName").Text;
@@ -521,6 +525,10 @@ namespace Tests.Fptk
                 Get<TextBox>(form, "txtAport1").Text = "654321";
                 boxes += Drive(() => Get<Button>(form, "btnSure").PerformClick());
                 Get<TextBox>(form, "txtAport1").Text = "123456";
+                // without the key-pair tool in that folder no key is made: refused, the password not kept
+                refused = Drive(() => Get<Button>(form, "btnSure").PerformClick()) + "[" + PropertyUtil.GetValue("CertificatePassword") + "]";
+                File.WriteAllText(tool, "#!/bin/sh\necho RESULT > DecryptResult.txt\n");
+                System.Diagnostics.Process.Start("chmod", "+x " + tool).WaitForExit();
                 boxes += Drive(() => Get<Button>(form, "btnSure").PerformClick());
                 if (form.Visible)
                 {
@@ -530,6 +538,8 @@ namespace Tests.Fptk
             Assert.Equal("Certificate.cer", label);
             Assert.Contains("INP-242437", boxes);
             Assert.Contains("INP-242438", boxes);
+            Assert.Contains("INP-242355", refused);
+            Assert.EndsWith("[]", refused);
             Assert.Contains("INP-242440", boxes);
             Assert.Equal("123456", PropertyUtil.GetValue("CertificatePassword"));
             Assert.Equal("new", File.ReadAllText(lockFolder + "Certificate.cer"));
