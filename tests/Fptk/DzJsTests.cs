@@ -382,6 +382,8 @@ namespace Tests.Fptk
             // behind it: the seller, the statement, the card write; the save's SQL is hidden (S30342)
             InvCodeNum current = Current(InvoiceType2.DZFP);
             Assert.Null(Call(statements, "FwxxCheck", InvoiceType2.DZFP, current.InvTypeCode, current.InvNum));
+            Model seller = Get<Model>(statements, "invoice");
+            Assert.Equal("110101201707010057 北京测试商贸有限公司", seller.Xfsh + " " + seller.Xfmc);
             object[] parse = { InvoiceType2.DZFP, statement, null };
             List<DeclarationRecord> records = (List<DeclarationRecord>)statements.GetType().GetMethod("ParseDZDjFile").Invoke(statements, parse);
             Assert.Equal("", parse[2]);
@@ -389,6 +391,13 @@ namespace Tests.Fptk
             Assert.False((bool)Call(statements, "ImportDZInvoice", records));
             Assert.Equal("00012002", CurNum(51));
             Assert.Contains("<Cljg>开具PDF稅票文件失败！</Cljg>", Get<XmlDocument>(statements, "xmldoc").InnerXml);
+
+            // several statements in one message: one lacking its code version is reported and the next ones are still read, each with its own rate
+            string bill = statement.Replace("<business><body>", "").Replace("</body></business>", "");
+            parse[1] = "<business><body>" + bill.Replace("DZD001", "DZD000").Replace("<Version>33.0</Version>", "") + bill.Replace("DZD001", "DZD002")
+                + bill.Replace("DZD001", "DZD003").Replace("<Sl>0.13</Sl>", "<Sl>0.09</Sl>") + "</body></business>";
+            records = (List<DeclarationRecord>)statements.GetType().GetMethod("ParseDZDjFile").Invoke(statements, parse);
+            Assert.Equal("DZD002 0.13 DZD003 0.09", string.Join(" ", records.Select(r => r.Djh + " " + r.Fpxx.sLv)));
         }
 
         [Fact]
