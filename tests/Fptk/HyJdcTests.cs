@@ -378,6 +378,23 @@ namespace Tests.Fptk
         }
 
         [Fact]
+        public void RatesOfATaxReliefCodeAreOfferedAndItsListedRateIsTakenAsCovered()
+        {
+            IBaseDAO db = BaseDAOFactory.GetBaseDAOSQLite();
+            db.updateSQL(File.ReadAllText(Path.Combine(Dir, "lib", "Fptk", "Fptk.sql")) + "DELETE FROM fplxyhsl; INSERT INTO fplxyhsl (yhzc_code, yhzc_mc, slvs) VALUES ('JM01', '减免', '9%,5%');", null);
+            JDCInvoiceForm_new form = Vehicle("");
+            // The relief code as a chosen row gives it (its element 9); the rate list is then rebuilt.
+            Set(form, "projectDescriptionDetail", "JM01");
+            Call(form, "LoadRateItems", false);
+            ComboBox rate = Get<ComboBox>(form, "RateCombo");
+            Assert.Equal("9% 5%", string.Join(" ", rate.Items.Cast<object>()));
+            rate.SelectedIndex = 0;
+            Assert.Equal("0", Get<string>(form, "payeeName"));
+            db.updateSQL("DELETE FROM fplxyhsl", null);
+            Close(form);
+        }
+
+        [Fact]
         public void IdCardReaderFillsTheBuyerOrSaysWhyItCannot()
         {
             JDCInvoiceForm_new form = Shown(() => new JDCInvoiceForm_new(InvoiceType2.JDCFP, JdcCode, Number));
