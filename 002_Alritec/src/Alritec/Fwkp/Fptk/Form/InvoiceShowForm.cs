@@ -1098,9 +1098,8 @@ namespace Alritec.Fwkp.Fptk.Form
         }
 
         /// <summary>
-        /// Makes the grid non-sortable, read-only and without a new-row line. The grid colour, blue
-        /// for ZYFP and black otherwise, is always applied to spxxGrid, whichever grid is passed
-        /// in.
+        /// Makes the grid non-sortable, read-only and without a new-row line. The grid colour is
+        /// blue for ZYFP and black otherwise.
         /// </summary>
         private void InitInvoiceShow(CustomStyleDataGrid grid)
         {
@@ -1113,11 +1112,11 @@ namespace Alritec.Fwkp.Fptk.Form
             grid.BorderStyle = BorderStyle.FixedSingle;
             if (_fplx == InvoiceType2.ZYFP)
             {
-                this.spxxGrid.GridColor = Color.DodgerBlue;
+                grid.GridColor = Color.DodgerBlue;
             }
             else
             {
-                this.spxxGrid.GridColor = Color.Black;
+                grid.GridColor = Color.Black;
             }
         }
 
