@@ -365,8 +365,8 @@ namespace Alritec.Fwkp.Fptk.Form
             this.m_Print.Enabled = true;
             this.m_Save.Visible = flag;
             this.m_XiuGai_SJFFSQD.Visible = false;
-            // This runs before ShowFpxx has set _fplx, so the grid colour chosen here depends on
-            // _fplx's initial value, not on this record's type.
+            // This runs before ShowFpxx has set _fplx; ShowFpxx styles the grid again for each
+            // record's type.
             InitInvoiceShow(spxxGrid);
             LoadFontName();
             // The service is created only after the controls and fonts are ready, because ShowFpxx
@@ -753,6 +753,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
             }
             SetTitleStyle();
+            InitInvoiceShow(spxxGrid);
             ShowTitle(fpxx.fpdm, fpxx.fplx, fpxx.zyfpLx);
 
             //加密
