@@ -1015,8 +1015,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
         /// <summary>
         /// Makes a grid read-only, unsortable, without the new-row line and with the invoice style.
-        /// The grid-line colour set at the end is applied to invoiceGrid: DodgerBlue for DZFP,
-        /// black otherwise.
+        /// The grid-line colour set at the end is DodgerBlue for DZFP, black otherwise.
         /// </summary>
         private void SetGridStyle(CustomStyleDataGrid custom)
         {
@@ -1031,11 +1030,11 @@ namespace Alritec.Fwkp.Fptk.Form
             custom.BorderStyle = BorderStyle.FixedSingle;
             if (this.invoiceType == InvoiceType2.DZFP)
             {
-                this.invoiceGrid.GridColor = Color.DodgerBlue;
+                custom.GridColor = Color.DodgerBlue;
             }
             else
             {
-                this.invoiceGrid.GridColor = Color.Black;
+                custom.GridColor = Color.Black;
             }
         }
 
