@@ -973,6 +973,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     // ShowDialog blocks until the list closes. Clearing listForm and listGrid
                     // afterwards makes the tax toggle and statistics act on the main grid again.
                     this.listForm.ShowDialog();
+                    this.listForm.Dispose();
                     this.listForm = null;
                 }
                 this.listGrid = null;
