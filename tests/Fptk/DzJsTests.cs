@@ -182,7 +182,25 @@ namespace Tests.Fptk
             string boxes = Drive(() => Click(form, "btnImport"));
             Assert.Contains("S7192", boxes);
             Assert.DoesNotContain("INP-331121", boxes);
+            // behind it: the file's invoice goes onto the form's, amounts in cents, the tax of lines
+            // without one worked out, the list lines after the item lines
+            InvoiceInfo file = new InvoiceInfo(InvoiceType2.DZFP, "", "") { gfmc = "上海购方贸易有限公司", gfsh = "91310115000000000X", sLv = "0.13", zyfpLx = ZYFP_LX.ZYFP };
+            file.Mxxx.Add(FileLine("办公用品", "100.456"));
+            file.Qdxx.Add(FileLine("打印纸", "50.00"));
+            Model invoice = Get<Model>(form, "_fpxx");
+            Assert.True(new App.Invoicing.InvoiceDataMapper().CheckInvoice(file, invoice));
+            Assert.Equal("办公用品 100.46 13.06 | 打印纸 50.00 6.50", string.Join(" | ", invoice.GetSpxxs().Select(sp => sp[InvoiceItemField.SPMC] + " " + sp[InvoiceItemField.JE] + " " + sp[InvoiceItemField.SE])));
             form.Close();
+        }
+
+        /// <summary>A goods line of an import file at 13% without its tax.</summary>
+        static Dictionary<InvoiceItemField, string> FileLine(string name, string amount)
+        {
+            Dictionary<InvoiceItemField, string> line = Enum.GetValues(typeof(InvoiceItemField)).Cast<InvoiceItemField>().Distinct().ToDictionary(f => f, f => "");
+            line[InvoiceItemField.SPMC] = name;
+            line[InvoiceItemField.JE] = amount;
+            line[InvoiceItemField.SLV] = "0.13";
+            return line;
         }
 
         [Fact]
