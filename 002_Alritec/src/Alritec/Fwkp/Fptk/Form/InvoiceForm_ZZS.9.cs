@@ -266,9 +266,10 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                logger.Error(ex.Message, ex);
+                MessageManager.ShowMsgBox(ex.Message);
             }
             finally
             {
