@@ -27,7 +27,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         protected override bool _CheckDelSPRow(CustomStyleDataGrid dataGrid)
         {
-            if (dataGrid != null && dataGrid.CurrentRow.Index > -1)
+            if (dataGrid != null && dataGrid.CurrentRow != null && dataGrid.CurrentRow.Index > -1)
             {
                 List<Dictionary<InvoiceItemField, string>> spxxs = null;
                 // The lines come from GetSpxxs when a goods-list grid exists, or when none exists
