@@ -38,7 +38,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         protected override bool _CheckDelSPRow(CustomStyleDataGrid dataGrid)
         {
-            if (dataGrid != null && dataGrid.CurrentRow.Index > -1)
+            if (dataGrid != null && dataGrid.CurrentRow != null && dataGrid.CurrentRow.Index > -1)
             {
                 List<Dictionary<InvoiceItemField, string>> spxxs = null;
                 // Because && binds tighter than ||, this takes the goods lines in every case
