@@ -560,12 +560,11 @@ namespace Alritec.Fwkp.Fptk.Form
                                                                 // notes 32 characters after the start of the marker
                                                                 // text. Example: the marker at 10 in a 60-character
                                                                 // note gives a 42-character head, then the generated
-                                                                // notes, then the remaining 18 characters. If the
-                                                                // marker is absent, IndexOf gives -1 and the split
-                                                                // point becomes 31. Notes shorter than the split
-                                                                // point are replaced entirely by the generated text.
+                                                                // notes, then the remaining 18 characters. Notes
+                                                                // without the marker, or shorter than the split
+                                                                // point, are replaced entirely by the generated text.
                                                                 num = fpxx.bz.IndexOf("对应正数蓝字发票代码");
-                                                                bool flag13 = fpxx.bz.Length >= num + 32;
+                                                                bool flag13 = num >= 0 && fpxx.bz.Length >= num + 32;
                                                                 if (flag13)
                                                                 {
                                                                     empty = fpxx.bz.Substring(0, num + 32);
