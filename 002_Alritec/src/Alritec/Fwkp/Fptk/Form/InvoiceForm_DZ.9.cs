@@ -688,14 +688,19 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                     catch (Exception ex)
                     {
-                        // Any exception from the file dialog onward is logged without a message to
-                        // the user. This includes a missing key or non-numeric amount thrown by
-                        // FillInvoiceFromData.
+                        // Any exception from the file dialog onward is logged and shown with the
+                        // load-failure message. This includes a missing key or non-numeric amount
+                        // thrown by FillInvoiceFromData.
                         this.logger.Error(ex);
+                        MessageManager.ShowMsgBox("INP-331216");
                         if (currentDirectory2 != null)
                         {
                             Directory.SetCurrentDirectory(currentDirectory2);
                         }
+                    }
+                    finally
+                    {
+                        openFileDialog.Dispose();
                     }
                 }
             }
