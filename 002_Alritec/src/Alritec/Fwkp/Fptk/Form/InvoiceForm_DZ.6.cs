@@ -82,10 +82,14 @@ namespace Alritec.Fwkp.Fptk.Form
                     // flag as the current form.
                     BusinessObject.Invoice redInv = invoice.GetRedInvoice(_fpxx.Hsjbz);
                     // A null result or any code other than "0" shows the code and its parameters
-                    // to the user.
+                    // to the user; a null result then ends the handler.
                     if ((redInv == null) || (invoice.GetCode() != "0"))
                     {
                         Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(invoice.GetCode(), invoice.Params);
+                    }
+                    if (redInv == null)
+                    {
+                        return;
                     }
                     // The form's working invoice becomes the red one, and the saved code, number
                     // and date are then written back onto it.
@@ -507,6 +511,10 @@ namespace Alritec.Fwkp.Fptk.Form
                             if ((redInv == null) || (invoice.GetCode() != "0"))
                             {
                                 Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(invoice.GetCode(), invoice.Params);
+                            }
+                            if (redInv == null)
+                            {
+                                return;
                             }
                             _fpxx = redInv;
                             _fpxx.Fpdm = fpdm;
