@@ -477,6 +477,10 @@ namespace Alritec.Fwkp.Fptk.Form
                                 {
                                     MessageManager.ShowMsgBox(invoice.GetCode(), invoice.Params);
                                 }
+                                if (redInvoice == null)
+                                {
+                                    return;
+                                }
                                 this._fpxx = redInvoice;
                                 this._fpxx.Fpdm = fpdm;
                                 this._fpxx.Fphm = fphm;
