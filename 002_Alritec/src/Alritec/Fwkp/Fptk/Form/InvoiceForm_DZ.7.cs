@@ -567,6 +567,7 @@ namespace Alritec.Fwkp.Fptk.Form
         private void OnAutoImportClick(object sender, EventArgs e)
         {
             this._spmcBt.Leave -= new System.EventHandler(this._spmcBt_leave);
+            AutoImport frmFPDRAutoEx = null;
             try
             {
                 // In detail mode, having no chaeTypeCombo selection stops the import with a message
@@ -576,7 +577,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox("绑定的票库已经全部使用，请重新选择票库");
                     return;
                 }
-                AutoImport frmFPDRAutoEx = new AutoImport(this._fpxx.Fplx, this._fpxx.GetSqSLv(), this._fpxx.ZyfpLx);
+                frmFPDRAutoEx = new AutoImport(this._fpxx.Fplx, this._fpxx.GetSqSLv(), this._fpxx.ZyfpLx);
                 // hasConfigError is static and is read right after construction; when it is set,
                 // no dialog is shown.
                 if (!AutoImport.hasConfigError)
@@ -632,6 +633,10 @@ namespace Alritec.Fwkp.Fptk.Form
             finally
             {
                 this._spmcBt.Leave += new System.EventHandler(this._spmcBt_leave); 
+                if (frmFPDRAutoEx != null)
+                {
+                    frmFPDRAutoEx.Dispose();
+                }
             }
         }
         #endregion
