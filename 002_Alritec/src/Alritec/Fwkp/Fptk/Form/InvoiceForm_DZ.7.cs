@@ -316,7 +316,7 @@ namespace Alritec.Fwkp.Fptk.Form
         internal void LoadImportedDjfp(DeclarationRecord manDjfp)
         {
             // _spmcBt is hidden while the controls and grid are rebuilt, and finally shows it
-            // again even when an exception is swallowed.
+            // again even when an exception is caught and logged.
             _spmcBt.Visible = false;
             try
             {
@@ -347,6 +347,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             catch (Exception ex)
             {
+                logger.Error(ex.Message, ex);
             }
             finally
             {
