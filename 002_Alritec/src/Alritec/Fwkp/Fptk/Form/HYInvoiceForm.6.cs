@@ -472,9 +472,10 @@ namespace Alritec.Fwkp.Fptk.Form
             isAutoImportPending = false;
             isImportRunning = false;
             goodsNameCombo.Leave -= new EventHandler(this._SpmcBt_leave);
+            AutoImport impForm = null;
             try
             {
-                AutoImport impForm = new AutoImport(InvoiceType2.HYFP
+                impForm = new AutoImport(InvoiceType2.HYFP
                     , invoice.GetSqSLv(), invoice.ZyfpLx
                     );
                 if (!AutoImport.hasConfigError)
@@ -511,12 +512,18 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                log.Error(ex.Message, ex);
+                MessageManager.ShowMsgBox(ex.Message);
             }
             finally
             {
                 goodsNameCombo.Leave += new EventHandler(this._SpmcBt_leave);
+                if (impForm != null)
+                {
+                    impForm.Dispose();
+                }
             }
         }
         #endregion
