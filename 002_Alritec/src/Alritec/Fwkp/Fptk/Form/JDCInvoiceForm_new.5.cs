@@ -375,9 +375,10 @@ namespace Alritec.Fwkp.Fptk.Form
         private void OnAutoImportClick(object sender, EventArgs e)
         {
             MultiCombo3.Leave -= new EventHandler(ComCL_leave);
+            AutoImport auto = null;
             try
             {
-                AutoImport auto = new AutoImport(InvoiceType2.JDCFP, currentInvoice2.GetSqSLv(), currentInvoice2.ZyfpLx);
+                auto = new AutoImport(InvoiceType2.JDCFP, currentInvoice2.GetSqSLv(), currentInvoice2.ZyfpLx);
                 if (!AutoImport.hasConfigError)
                 {
                     string fpdm = currentInvoice2.Fpdm;
@@ -411,13 +412,18 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                logger.Error(ex.Message, ex);
+                MessageManager.ShowMsgBox(ex.Message);
             }
             finally
             {
                 MultiCombo3.Leave += new EventHandler(ComCL_leave);
+                if (auto != null)
+                {
+                    auto.Dispose();
+                }
             }
         }
 
