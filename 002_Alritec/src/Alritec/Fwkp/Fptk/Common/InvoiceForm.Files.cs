@@ -616,11 +616,12 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
                                                     }
 
                                                     // An empty tax field is filled with Amount times
-                                                    // rate without rounding, e.g. 100 × 0.13 gives
-                                                    // 13.00.
+                                                    // rate rounded half away from zero to cents, e.g.
+                                                    // 100.05 × 0.13 gives 13.01, kept as text and amount.
                                                     if (TaxTate.Length == 0)
                                                     {
-                                                        TaxTate = (dBody_Amount * dBody_Good_TaxRate).ToString();
+                                                        dBody_Good_TaxAmount = Decimal.Round(dBody_Amount * dBody_Good_TaxRate, 2, MidpointRounding.AwayFromZero);
+                                                        TaxTate = dBody_Good_TaxAmount.ToString();
                                                     }
                                                     else
                                                     {
@@ -634,8 +635,9 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
                                                         // difference rounded to three places, reduced by
                                                         // entry 8942, must not exceed entry 8954. Example:
                                                         // tax 13.02 at rate 0.13 gives 100.1538..., a
-                                                        // difference of 0.154 from an Amount of 100.
-                                                        decimal res = decimal.Parse((dBody_Good_TaxAmount / dBody_Good_TaxRate).ToString());
+                                                        // difference of 0.154 from an Amount of 100. With a
+                                                        // zero rate Amount itself is used, so this check passes.
+                                                        decimal res = dBody_Good_TaxRate != 0 ? decimal.Parse((dBody_Good_TaxAmount / dBody_Good_TaxRate).ToString()) : dBody_Amount;
 
 
 
@@ -717,10 +719,10 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
                                                                 {
                                                                     dHW_ConvertRate = decimal.Parse(HW_ConvertRate);
                                                                 }
-                                                                // The customs code is the remaining text with the
-                                                                // convert rate text, the separators and entry 8974
-                                                                // removed.
-                                                                HW_CustomsCode = (HW_ConvertRate.Length > 0 ? sLine.Replace(HW_ConvertRate, "") : sLine).Replace(StringTable.GetString(8928), "").Replace(StringTable.GetString(8974), "");
+                                                                // The customs code is the text from the separator
+                                                                // after the convert rate on, with the separators and
+                                                                // entry 8974 removed.
+                                                                HW_CustomsCode = sLine.Substring(IndexOf_Split).Replace(StringTable.GetString(8928), "").Replace(StringTable.GetString(8974), "");
 
                                                                 // Only entries 2720 and 3416 survive; an empty or
                                                                 // any other code becomes 2720.
@@ -759,22 +761,19 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
                                                 }
                                                 else
                                                 {
-                                                    GoodsAmount = sLine;
-                                                    if (GoodsAmount.Length == 0)
-                                                    {
-                                                        GoodsAmount = StringTable.GetString(8916);
-                                                    }
+                                                    TaxTate = sLine;
+                                                    decimal.TryParse(TaxTate, out dBody_Good_TaxAmount);
                                                 }
                                             }
                                             else
                                             {
-                                                GoodTaxTate = sLine;
-                                                if (GoodTaxTate.Length == 0) return false;
-                                                if (decimal.Parse(GoodTaxTate) < decimal.Parse(StringTable.GetString(8980)))
+                                                sGoodsPrice = sLine;
+                                                if (sGoodsPrice.Length == 0) return false;
+                                                if (decimal.Parse(sGoodsPrice) < decimal.Parse(StringTable.GetString(8980)))
                                                 {
                                                     return false;
                                                 }
-                                                dBody_Good_TaxRate = decimal.Parse(GoodTaxTate);
+                                                dBody_Good_GoodsPrice = decimal.Parse(sGoodsPrice);
                                             }
                                         }
                                     }
