@@ -874,10 +874,10 @@ namespace Alritec.Fwkp.Fptk.Common.Forms
             }
             catch (Exception ex)
             {
-                // Errors from the double, decimal or division steps are logged here, and the row
-                // is not appended.
+                // Errors from the double, decimal or division steps are logged here, the row is
+                // not appended and false is returned.
                 logger.Error(ex);
-                return blnReturn;
+                return false;
             }
 
             return blnReturn;
