@@ -31,8 +31,7 @@ namespace Alritec.Fwkp.Fptk.Form
     {
         /// <summary>
         /// Replaces the form's contents with an invoice chosen through the public service.
-        /// isCancelled is true while loading and set back to false on every exit except an empty
-        /// first service value.
+        /// isCancelled is true while loading and set back to false on every exit.
         /// </summary>
         private void FetchInvoiceDetails(object sender, EventArgs e)
         {
@@ -51,7 +50,11 @@ namespace Alritec.Fwkp.Fptk.Form
                 {
                     // An empty first value means nothing was chosen, so the form is left
                     // unchanged.
-                    if (objs[0].Equals("")) return;
+                    if (objs[0].Equals(""))
+                    {
+                        this.isCancelled = false;
+                        return;
+                    }
                     // objs[1] is the invoice code and objs[2] its number. int.Parse throws on a
                     // non-numeric number, and the catch below logs it.
                     InvoiceInfo fpxx = this.BuyerInfo.QueryInvoice(this._fpxx.Fplx, objs[1] as string, int.Parse(objs[2] as string));
