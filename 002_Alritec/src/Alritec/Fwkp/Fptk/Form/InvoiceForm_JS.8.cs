@@ -77,7 +77,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             CommitGoodsRow(parenDGV, ret);
                         }
                     }
-                    else if (spxx[InvoiceItemField.FPHXZ] != null && spxx[InvoiceItemField.FPHXZ] != "")
+                    else if (spxx == null || (spxx[InvoiceItemField.FPHXZ] != null && spxx[InvoiceItemField.FPHXZ] != ""))
                     {
                     }
                     else
