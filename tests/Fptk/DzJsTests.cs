@@ -176,6 +176,18 @@ namespace Tests.Fptk
         }
 
         [Fact]
+        public void DeleteWithNoCurrentLineLeavesTheElectronicFormsLines()
+        {
+            InvoiceForm_DZ form = Dz(ZYFP_LX.ZYFP);
+            CustomStyleDataGrid grid = Get<CustomStyleDataGrid>(form, "_DataGridView");
+            int lines = grid.Rows.Count;
+            grid.CurrentCell = null;
+            Assert.Null(Record.Exception(() => Drive(() => Click(form, "_DelRowButton"))));
+            Assert.Equal(lines, grid.Rows.Count);
+            form.Close();
+        }
+
+        [Fact]
         public void ElectronicFormsImportIsRefusedByTheRegistrationCheck()
         {
             InvoiceForm_DZ form = Dz(ZYFP_LX.ZYFP);
