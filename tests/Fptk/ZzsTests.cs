@@ -275,6 +275,27 @@ namespace Tests.Fptk
         }
 
         [Fact]
+        public void QueryClosedWithoutAnInvoiceLeavesTheGoodsNamesTypeable()
+        {
+            InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            Timer close = new Timer { Interval = 50 };
+            close.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
+            close.Start();
+            try
+            {
+                form.Controls.Find("toolStrip1", true).Concat(form.Controls.Find("toolStrip2", true)).SelectMany(s => ((ToolStrip)s).Items.Find("RedButton", true)).Single().PerformClick();
+            }
+            finally
+            {
+                close.Stop();
+            }
+            Grid(form).CurrentCell = Grid(form)[0, 0];
+            Get<AlritecMultiCombox>(form, "_spmcBt").Text = "钢材";
+            Assert.Equal("钢材", Grid(form)[0, 0].Value);
+            Answering(form.Close);
+        }
+
+        [Fact]
         public void CloseButtonConfirmsAndClosesTheForm()
         {
             InvoiceForm_ZZS form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
