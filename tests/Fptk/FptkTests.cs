@@ -168,6 +168,13 @@ namespace Tests.Fptk
         {
             Assert.Contains(CodesFailed, Run("SNYInvEntry"));
             OpensWithCardCode(InvoiceType2.ZYFP, (code, number) => new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.SNY, code, number));
+            // a card without the SNY kind: the form refuses and reports that it did not start
+            string card = Path.Combine(Dir, "TaxCard.xml");
+            File.WriteAllText(card, File.ReadAllText(card).Replace(",SNY\"", "\""));
+            InvoiceForm_ZZS refused = null;
+            Answering(() => refused = new InvoiceForm_ZZS(InvoiceType2.ZYFP, ZYFP_LX.SNY, Code(0), "00012001"));
+            Assert.False(refused.InitSuccess);
+            refused.Dispose();
         }
 
         [Fact]
