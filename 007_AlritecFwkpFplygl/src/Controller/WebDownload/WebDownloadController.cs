@@ -459,6 +459,11 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 				if (!tmpCze && (num == reqList.Count || (num != reqList.Count && !IsInvTypeIdentify(reqList[num - 1].InvType, reqList[num].InvType))))
 				{
 					unlockInvoice = taxCard.NInvGetUnlockInvoice(tmpReq.InvType);
+					if (0 != taxCard.RetCode)
+					{
+						MessageManager.ShowMsgBox(taxCard.ErrCode);
+						break;
+					}
 					int invType = Convert.ToByte(unlockInvoice.Kind);
 					invVolumeApp = new InvVolumeApp();
 					invVolumeApp.InvType = Convert.ToByte(unlockInvoice.Kind);
