@@ -114,8 +114,8 @@ namespace Alritec.Fwkp.Fplygl.Entry.Medium
                 ExceptionHandler.HandleError(exc);
             }
             // Reached only after an exception has been logged and reported, and the command then
-            // stays enabled.
-            return true;
+            // stays disabled.
+            return false;
         }
     }
 }
