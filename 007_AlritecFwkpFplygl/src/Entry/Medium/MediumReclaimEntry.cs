@@ -2,8 +2,8 @@
  * Command entry for media reclaim. RunCommand just creates a MediumReclaimController and runs it,
  * logging and handling any exception. SetValid decides validity from the tax card: it returns
  * false outside special tax mode or when PopUpBox.CheckMainMachine fails. When
- * PopUpBox.NoHaveFen_KaiPiaoJi returns false, the result depends on the card's SQInfo.DHYBZ; every
- * other case ends in true.
+ * PopUpBox.NoHaveFen_KaiPiaoJi returns false, the result depends on the card's SQInfo.DHYBZ; a
+ * check that throws gives false, and every other case ends in true.
  */
 using System;
 using Alritec.Framework.Plugin.Core;
@@ -61,7 +61,7 @@ namespace Alritec.Fwkp.Fplygl.Entry.Medium
                 {
                     // Only "0" and "2" give true; for example, "1" or an empty string gives false.
                     // A null DHYBZ makes Equals throw, which is caught below and then ends in
-                    // true.
+                    // false.
                     string dhybz = TaxCardProvider.GetTaxCard().SQInfo.DHYBZ;
                     if (dhybz.Equals("0")
                         || dhybz.Equals("2"))
@@ -75,13 +75,15 @@ namespace Alritec.Fwkp.Fplygl.Entry.Medium
             {
                 logger.Error(Baseexc.Message);
                 ExceptionHandler.HandleError(Baseexc);
+                return false;
             }
             catch (Exception ExcepExc)
             {
                 logger.Error(ExcepExc.Message);
                 ExceptionHandler.HandleError(ExcepExc);
+                return false;
             }
-            // Reached when NoHaveFen_KaiPiaoJi returns true, and also after any handled exception.
+            // Reached when NoHaveFen_KaiPiaoJi returns true.
             return true;
         }
     }
