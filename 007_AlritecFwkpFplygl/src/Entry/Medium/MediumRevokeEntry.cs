@@ -83,15 +83,16 @@ namespace Alritec.Fwkp.Fplygl.Entry.Medium
             {
                 log4netAdp.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
+                return false;
             }
             catch (Exception ex)
             {
                 log4netAdp.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
+                return false;
             }
 
-            // Reached when every check passes and also after a caught exception, so an error
-            // during the checks leaves the entry enabled.
+            // Reached when every check passes; an error during the checks disables the entry.
             return true;
         }
     }
