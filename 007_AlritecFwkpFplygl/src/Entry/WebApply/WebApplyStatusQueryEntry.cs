@@ -3,8 +3,8 @@
  * InvoiceHelper.CheckTaxClockAllowed with two string-table entries. If that check refuses, it
  * shows a message instead of opening anything; otherwise a fresh WebApplyStatusQueryController
  * runs. SetValid returns false outside special tax mode, on a machine that fails
- * PopUpBox.CheckMainMachine, or when the card's QYLX.ISTDQY is set, and returns true in every
- * other case.
+ * PopUpBox.CheckMainMachine, when the card's QYLX.ISTDQY is set or when a check throws, and
+ * returns true in every other case.
  */
 using System;
 using Alritec.Framework.Plugin.Core;
@@ -79,14 +79,16 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebApply
             {
                 logger.Error(Baseexc.Message);
                 ExceptionHandler.HandleError(Baseexc);
+                return false;
             }
             catch (Exception ExcepExc)
             {
                 logger.Error(ExcepExc.Message);
                 ExceptionHandler.HandleError(ExcepExc);
+                return false;
             }
-            // This line is also reached after a caught exception, so a check that throws is logged
-            // and handled and the method still returns true.
+            // A check that throws is logged and handled and makes the command invalid, so only
+            // passing all checks reaches this line.
             return true;
         }
     }
