@@ -82,13 +82,15 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebApply
             {
                 log.Error(ee.Message);
                 ExceptionHandler.HandleError(ee);
+                return false;
             }
             catch (Exception ee)
             {
                 log.Error(ee.Message);
                 ExceptionHandler.HandleError(ee);
+                return false;
             }
-            // Reaching this point through a caught exception also returns true.
+            // A caught exception returns false above, so only passing all checks returns true.
             return true;
         }
     }
