@@ -101,15 +101,16 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebDownload
             {
                 log4netAdp.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
+                return false;
             }
             catch (Exception ex)
             {
                 log4netAdp.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
+                return false;
             }
 
-            // Also reached after a caught exception, so a failure in the checks leaves the entry
-            // enabled.
+            // A failure in the checks returns false above and disables the entry.
             return true;
         }
     }
@@ -166,14 +167,16 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebDownload
             {
                 log4netAdp.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
+                return false;
             }
             catch (Exception ex)
             {
                 log4netAdp.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
+                return false;
             }
 
-            // As above, a caught exception ends here and returns true.
+            // As above, a caught exception returns false.
             return true;
         }
     }
