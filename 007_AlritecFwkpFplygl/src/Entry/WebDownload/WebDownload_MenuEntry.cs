@@ -3,7 +3,7 @@
  * disabled outside the special tax mode. On a machine that fails the main-machine check it is
  * enabled only when InvoiceHelper reports an unsupported invoice type. On a main machine it is
  * disabled when the card's ISTDQY flag is set. Any exception is logged and passed to
- * ExceptionHandler, after which the method falls through and returns true.
+ * ExceptionHandler, after which the method returns false.
  */
 using System;
 
@@ -71,11 +71,13 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebDownload
             {
                 logger.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
+                return false;
             }
             catch (Exception ex)
             {
                 logger.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
+                return false;
             }
 
             return true;
