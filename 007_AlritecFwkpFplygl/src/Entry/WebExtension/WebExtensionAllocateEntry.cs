@@ -86,7 +86,7 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebExtension
         protected override bool SetValid()
         {
             // Returns false as soon as one of the three conditions fails. If a check throws, the
-            // error is reported and the method falls through to return true.
+            // error is reported and the method returns false.
             try
             {
                 //Φλ≤ι…ΧΤς “≈δ÷Ο
@@ -110,11 +110,13 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebExtension
             {
                 LOG.Error(ee.Message);
                 ExceptionHandler.HandleError(ee);
+                return false;
             }
             catch (Exception ee)//ΉήΜί≤ΩΆ≥≥ΐ―”
             {
                 LOG.Error(ee.Message);
                 ExceptionHandler.HandleError(ee);
+                return false;
             }
             return true;
         }
