@@ -88,15 +88,15 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebExtension
 			{
 				this.log.Error(e.Message);
 				ExceptionHandler.HandleError(e);
-				// A failure during these checks leaves the command enabled, because true is
+				// A failure during these checks leaves the command disabled, because false is
 				// returned after the error is handled.
-				return true;
+				return false;
 			}
 			catch (Exception e2)
 			{
 				this.log.Error(e2.Message);
 				ExceptionHandler.HandleError(e2);
-				return true;
+				return false;
 			}
 			result = true;
 			return result;
