@@ -99,15 +99,15 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebExtension
             {
                 log4netAdp.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
-                // Both catch blocks return true, so an error while reading the card leaves the
-                // entry enabled.
-                return true;
+                // Both catch blocks return false, so an error while reading the card leaves the
+                // entry disabled.
+                return false;
             }
             catch (Exception ex)
             {
                 log4netAdp.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
-                return true;
+                return false;
             }
         }
     }
