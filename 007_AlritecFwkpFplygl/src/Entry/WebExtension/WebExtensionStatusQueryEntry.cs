@@ -60,14 +60,15 @@ namespace Alritec.Fwkp.Fplygl.Entry.WebExtension
             {
                 log.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
+                return false;
             }
             catch (Exception ex)
             {
                 log.Error(ex.Message);
                 ExceptionHandler.HandleError(ex);
+                return false;
             }
-            // Also reached after a caught exception, so a check that throws leaves the command
-            // enabled.
+            // A check that throws returns false above and leaves the command disabled.
             return true;
         }
 
