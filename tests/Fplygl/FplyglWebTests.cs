@@ -47,6 +47,10 @@ namespace Tests.Fplygl
         static void Press(Form form, string name) => form.Controls.OfType<ToolStrip>().Concat(form.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<ToolStrip>()))
             .SelectMany(t => t.Items.Cast<ToolStripItem>()).Single(i => i.Name == name).PerformClick();
 
+        /// <summary>The longest start of the text within the limit of bytes in the default code page.</summary>
+        static string Fits(string text, int limit) =>
+            Enumerable.Range(0, text.Length + 1).Select(n => text.Substring(0, n)).Last(t => System.Text.Encoding.Default.GetByteCount(t) <= limit);
+
         static void Choose(ComboBox box, string text) =>
             box.SelectedIndex = box.Items.Cast<DataRowView>().Select(r => r[box.DisplayMember].ToString()).ToList().IndexOf(text);
 
@@ -72,6 +76,8 @@ namespace Tests.Fplygl
                 Assert.Equal(kind == "JDC" ? "100" : "70", Named<Label>(window, "lbFPKSHM").Text);
                 Choose(Named<ComboBox>(window, "cmbSelectFP"), kind);
                 Set("txtFPQSHM", kind == "JDC" ? "30" : "20")(window);
+                Set("txtLXR", "张三，张三，张三，张三，")(window);
+                Assert.Equal(Fits("张三，张三，张三，张三，", 20), Named<Control>(window, "txtLXR").Text);
                 Set("txtLXR", "张三")(window);
                 Set("txtLXDH", "13800000000")(window);
                 if (kind == "JDC")
@@ -82,6 +88,9 @@ namespace Tests.Fplygl
                         Press(form, "tsbAdd");
                         Set("txt_receiverName", "李四")(form);
                         Set("txt_cellphone", "13900000000")(form);
+                        string longAddress = string.Concat(Enumerable.Repeat("东城区，", 60));
+                        Set("txt_address", longAddress)(form);
+                        Assert.Equal(Fits(longAddress, 200), Named<Control>(form, "txt_address").Text);
                         Set("txt_address", "北京市东城区1号")(form);
                         Named<Button>(form, "btn_state").PerformClick();
                         DataGridView grid = Named<DataGridView>(form, "dgv_addressInfo");
