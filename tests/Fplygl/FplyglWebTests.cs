@@ -211,6 +211,7 @@ namespace Tests.Fplygl
             {
                 Assert.Equal("手动分发发票卷", manual.Text);
                 kinds = Named<ComboBox>(manual, "cmbFpHZYS").Items.Count;
+                Named<Button>(manual, "btnOK").PerformClick();
                 Named<Button>(manual, "btnCancel").PerformClick();
             });
             Assert.Contains("\nTrue H3046 1100251130 H7016 50\n", listed);
