@@ -1,6 +1,6 @@
 /*
  * The helper-layer members the other pieces call and none held: each takes untyped arguments,
- * casts them and forwards them to one call, as those of MakeInv.15.cs do. The card's members are
+ * casts them and forwards them to one call, as those of MakeInv.Helpers.cs do. The card's members are
  * those the invoice-volume plug-in (007) calls for the same steps, and so are its checks of a
  * waiting volume (InvoiceHelper.IsEmptyBuffer, DownloadCommon.CheckRepeat); the card factory, its
  * state and the two invoice-kind rules are Tool's.
