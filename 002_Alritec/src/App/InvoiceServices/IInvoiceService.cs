@@ -15,19 +15,19 @@ namespace App.InvoiceServices
 
 		string[] GetInvoiceCodes(InvoiceType2 fplx);
 
-		string GetSellerName();
+		string GetTaxCode();
 
-		string GetTaxNumber();
+		string GetCorporation();
 
 		string GetAddress();
 
+		string GetTelephone();
+
+		string GetAddressAndPhone();
+
 		string GetBankAccount();
 
-		string GetPhone();
-
-		string GetServerAddress();
-
-		string GetDeviceNumber();
+		string GetCardDate();
 
 		string GetMachineCode();
 
@@ -49,7 +49,7 @@ namespace App.InvoiceServices
 
 		string GetErrorCode();
 
-		string[] GetInvoiceNumbers();
+		string[] GetErrorParams();
 
 		bool IsNumberUsed(string fplx);
 

@@ -3,7 +3,7 @@
  * and saves issued invoices. The check methods return a bool or an array and leave a string-table
  * key in lastError; the caller reads it afterwards through GetErrorCode, because a false result
  * alone does not say whether the check failed or threw. A failed notice-number format check also
- * leaves the rejected number for GetInvoiceNumbers. Card reads create a fresh TaxCard on each call
+ * leaves the rejected number for GetErrorParams. Card reads create a fresh TaxCard on each call
  * and turn any exception into a log entry plus an empty or default value. ValidateInvoice builds a
  * list of SQL statements with a parallel list of parameter sets, header first and item lines
  * after, and runs them as one transaction through the DAO created in the constructor.
@@ -439,7 +439,7 @@ namespace App.Invoicing
             this.errorMessage = value;
         }
 
-        public string[] GetInvoiceNumbers()
+        public string[] GetErrorParams()
         {
             return this.lastErrorParams;
         }
@@ -447,7 +447,7 @@ namespace App.Invoicing
         /// <summary>
         /// Returns the card's TaxCode, or an empty string when it is null or the card read throws.
         /// </summary>
-        public string GetSellerName()//获取纳税人识别号
+        public string GetTaxCode()//获取纳税人识别号
         {
             try
             {
@@ -466,7 +466,7 @@ namespace App.Invoicing
         /// Returns the card's Corporation value, or an empty string when it is null or the read
         /// fails.
         /// </summary>
-        public string GetTaxNumber()//获取名称
+        public string GetCorporation()//获取名称
         {
             try
             {
@@ -485,7 +485,7 @@ namespace App.Invoicing
         /// Joins Address and Telephone with a string-table separator; a null part adds nothing to
         /// the result, so the separator appears even when both parts are missing.
         /// </summary>
-        public string GetPhone()//获取地址及电话
+        public string GetAddressAndPhone()//获取地址及电话
         {
             try
             {
@@ -523,7 +523,7 @@ namespace App.Invoicing
         /// Returns the card's Telephone value, or an empty string when it is null or the read
         /// fails.
         /// </summary>
-        public string GetBankAccount()
+        public string GetTelephone()
         {
             try
             {
@@ -542,7 +542,7 @@ namespace App.Invoicing
         /// Returns the card's BankAccount value, or an empty string when it is null or the read
         /// fails.
         /// </summary>
-        public string GetServerAddress()
+        public string GetBankAccount()
         {
             try
             {
@@ -560,7 +560,7 @@ namespace App.Invoicing
         /// <summary>
         /// Returns the date part of the card clock, formatted with a string-table pattern.
         /// </summary>
-        public string GetDeviceNumber()
+        public string GetCardDate()
         {
             try
             {

@@ -593,7 +593,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 // The blue number is sent as its parsed integer value.
                 int len = int.Parse(blueFphm);
                 InvoiceDataMapper ti = new InvoiceDataMapper();
-                string ser = ti.GetSellerName();
+                string ser = ti.GetTaxCode();
                 string req = new StringBuilder().Append("<REQUEST_COMMON_BLUE_NUM class=\"REQUEST_COMMON_BLUE_NUM\">")
                         .Append("<TAXATION class=\"TAXATION\">")
                         .Append(ser)

@@ -39,14 +39,14 @@ namespace Alritec.Fwkp.Fptk.Form
                 // index 1. A null array or any other length gets fixed placeholder values instead.
                 if ((strArray != null) && (strArray.Length == 2))
                 {
-                    string str = this.errorHelper.GetSellerName();
-                    string str2 = this.errorHelper.GetTaxNumber();
+                    string str = this.errorHelper.GetTaxCode();
+                    string str2 = this.errorHelper.GetCorporation();
                     // These fields are read before CreateInvoice and written back onto
                     // this.invoice after it, so the invoice ends up with the values it had before
                     // the call.
                     string kprq = this.invoice.Kprq;
-                    string str4 = this.errorHelper.GetPhone();
-                    string str5 = this.errorHelper.GetServerAddress();
+                    string str4 = this.errorHelper.GetAddressAndPhone();
+                    string str5 = this.errorHelper.GetBankAccount();
                     string zgswjg_dm = this.invoice.Zgswjg_dm;
                     string zgswjg_mc = this.invoice.Zgswjg_mc;
                     string jqbh = this.invoice.Jqbh;
@@ -60,8 +60,8 @@ namespace Alritec.Fwkp.Fptk.Form
                     this.invoice.Jqbh = jqbh;
                     this.invoice.Zgswjg_mc = zgswjg_mc;
                     this.invoice.Zgswjg_dm = zgswjg_dm;
-                    this.invoice.Xfsh = this.errorHelper.GetSellerName();
-                    this.invoice.Xfmc = this.errorHelper.GetTaxNumber();
+                    this.invoice.Xfsh = this.errorHelper.GetTaxCode();
+                    this.invoice.Xfmc = this.errorHelper.GetCorporation();
                     // Issuer is the logged-in user's name. Payee and reviewer take whatever text
                     // the two combo boxes show right now, so an empty combo gives an empty name.
                     this.invoice.Kpr = UserInfo.Yhmc;

@@ -307,7 +307,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(errorHelper.GetErrorCode(), errorHelper.GetInvoiceNumbers());
+                    MessageManager.ShowMsgBox(errorHelper.GetErrorCode(), errorHelper.GetErrorParams());
 
                     // Error code "2403018" is shown but leaves the form open; any other error
                     // closes it.
@@ -319,7 +319,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             else
             {
-                MessageManager.ShowMsgBox(errorHelper.GetErrorCode(), errorHelper.GetInvoiceNumbers());
+                MessageManager.ShowMsgBox(errorHelper.GetErrorCode(), errorHelper.GetErrorParams());
                 CloseForm();
             }
         }
@@ -366,8 +366,8 @@ namespace Alritec.Fwkp.Fptk.Form
             invoice.Kprq = kprq;
 
             //默认常用数据
-            invoice.Xfsh = errorHelper.GetSellerName();
-            invoice.Xfmc = errorHelper.GetTaxNumber();
+            invoice.Xfsh = errorHelper.GetTaxCode();
+            invoice.Xfmc = errorHelper.GetCorporation();
             invoice.Kpr = UserInfo.Yhmc;
             invoice.Skr = categoryCombo.Text;
             invoice.Fhr = cmbReviewer.Text;
@@ -621,8 +621,8 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             if (invoice != null)
             {
-                invoice.Xfmc = errorHelper.GetTaxNumber();
-                invoice.Xfsh = errorHelper.GetSellerName();
+                invoice.Xfmc = errorHelper.GetCorporation();
+                invoice.Xfsh = errorHelper.GetTaxCode();
                 string[] swjg = errorHelper.GetAllInvoiceTypes();
                 // The tax office code and name are taken from indexes 0 and 1 only when the helper
                 // returns an array.
@@ -826,7 +826,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (fpxx == null)
             {
                 isValid = false;
-                MessageManager.ShowMsgBox(errorHelper.GetErrorCode(), errorHelper.GetInvoiceNumbers());
+                MessageManager.ShowMsgBox(errorHelper.GetErrorCode(), errorHelper.GetErrorParams());
             }
             else if (!ValidateRedNum(fpxx.redNum))
             {

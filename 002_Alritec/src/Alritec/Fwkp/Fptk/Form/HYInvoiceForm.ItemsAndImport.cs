@@ -497,7 +497,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         if (impForm.CurFpdm == HYFPConst.INVOICE_CODE_INIT || impForm.CurFphm == HYFPConst.INVOICE_NO_INIT)
                         {
                             string pp = errorHelper.GetErrorCode();
-                            MessageManager.ShowMsgBox(pp, errorHelper.GetInvoiceNumbers());
+                            MessageManager.ShowMsgBox(pp, errorHelper.GetErrorParams());
                             if (pp != "0711")
                             {
                                 OnInvoiceNumberUnavailable();

@@ -54,9 +54,9 @@ namespace Alritec.Fwkp.Fptk.Form
             CreateInvoice(false, disableHLAdd, fplx);
             this.invoice.Fpdm = fpdm;
             this.invoice.Fphm = fphm;
-            this.invoice.Xfsh = this.errorHelper.GetSellerName();
-            this.invoice.Xfmc = this.errorHelper.GetTaxNumber();
-            this.invoice.Kprq = this.errorHelper.GetDeviceNumber();
+            this.invoice.Xfsh = this.errorHelper.GetTaxCode();
+            this.invoice.Xfmc = this.errorHelper.GetCorporation();
+            this.invoice.Kprq = this.errorHelper.GetCardDate();
             this.invoice.Kpr = Alritec.Framework.Startup.Login.UserInfo.Yhmc;
             // Payee and reviewer are copied from the pickers' current text at this moment; later
             // picks raise the OnSelectValue handlers wired in InitInvoiceHelper instead.

@@ -195,14 +195,14 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 return "获取授权失败";
             }
-            string xhsh = invoiceService.GetSellerName();
-            string xhmc = invoiceService.GetTaxNumber();
-            string serverAddress = invoiceService.GetServerAddress();
-            string xhdzdh = invoiceService.GetPhone();
-            string kplx = invoiceService.GetDeviceNumber();
+            string xhsh = invoiceService.GetTaxCode();
+            string xhmc = invoiceService.GetCorporation();
+            string bankAccount = invoiceService.GetBankAccount();
+            string xhdzdh = invoiceService.GetAddressAndPhone();
+            string cardDate = invoiceService.GetCardDate();
             invoice.Fpdm = taxCode;
             invoice.Fphm = areaCodes;
-            invoice.Kprq = kplx;
+            invoice.Kprq = cardDate;
             invoice.Kpr = Alritec.Framework.Startup.Login.UserInfo.Yhmc;
             invoice.Jqbh = invoiceService.GetMachineCode();
             invoice.Xfsh = xhsh;
@@ -962,7 +962,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (!codeOk)
             {
                 djfp.Fpxx = null;
-                string msg = FPDJHelper.GetErrorMessage(invoiceService.GetErrorCode(), invoiceService.GetInvoiceNumbers());
+                string msg = FPDJHelper.GetErrorMessage(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                 return msg;
             }
             if (invoice.IsRed)
@@ -1100,8 +1100,8 @@ namespace Alritec.Fwkp.Fptk.Form
             string stock = "";
             int tmp = int.Parse(fphm);
             InvoiceDataMapper mapper = new InvoiceDataMapper();
-            string sellerName = mapper.GetSellerName();
-            string TCPNUMBER = new StringBuilder().Append("HALFBLUE|").Append(sellerName).Append("|-1|").Append(_taxCard.Machine).Append("|").Append(mapper.GetMachineCode()).Append("|0|").Append(fpdm).Append("|").Append(string.Format("{0:D8}", tmp)).ToString();
+            string sellerTaxCode = mapper.GetTaxCode();
+            string TCPNUMBER = new StringBuilder().Append("HALFBLUE|").Append(sellerTaxCode).Append("|-1|").Append(_taxCard.Machine).Append("|").Append(mapper.GetMachineCode()).Append("|0|").Append(fpdm).Append("|").Append(string.Format("{0:D8}", tmp)).ToString();
             int state = HttpsSender.SendMsg("https://invoice-service.example/halfblue", TCPNUMBER, ref stock);
             if (state == 0)
             {

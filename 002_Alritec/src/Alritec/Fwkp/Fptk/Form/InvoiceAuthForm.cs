@@ -384,7 +384,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 // dropped.
                 int monval = int.Parse(InvoiceNumber);
                 InvoiceDataMapper query2 = new InvoiceDataMapper();
-                string subKey = query2.GetSellerName();
+                string subKey = query2.GetTaxCode();
                 // The request carries the seller name, two machine values, the code, the number
                 // and a marker that differs between PTFP and DZFP.
                 string sendData = "<REQUEST_COMMON_FP>"

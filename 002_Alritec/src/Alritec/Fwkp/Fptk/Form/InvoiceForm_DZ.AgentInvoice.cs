@@ -152,7 +152,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     }
                                     else
                                     {
-                                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetInvoiceNumbers());
+                                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                                     }
                                 }
                             }
@@ -511,7 +511,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             {
                                 // On failure, invoiceService's node name and invoice numbers are
                                 // shown and the form is reset.
-                                MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetInvoiceNumbers());
+                                MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                                 RefreshData(false);
                             }
                         }

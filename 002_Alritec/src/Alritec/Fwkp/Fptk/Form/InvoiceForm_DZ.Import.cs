@@ -274,7 +274,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     {
                                         // On failure the form resets to blue and shows
                                         // invoiceService's last error. If that is empty, it shows
-                                        // the message built from GetErrorCode and GetInvoiceNumbers.
+                                        // the message built from GetErrorCode and GetErrorParams.
                                         RefreshData(false);
                                         if (invoiceService.GetLastError() != "")
                                         {
@@ -282,7 +282,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                         }
                                         else
                                         {
-                                            MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetInvoiceNumbers());
+                                            MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                                         }
                                         
                                     }
@@ -506,7 +506,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     manDjfp.Fpxx = null;
                     // A failed code request builds its error text with GetErrorMessage and fills
                     // the same static result fields as a processing failure.
-                    string resultString = FPDJHelper.GetErrorMessage(invoiceService.GetErrorCode(), invoiceService.GetInvoiceNumbers());
+                    string resultString = FPDJHelper.GetErrorMessage(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                     AutoImport.resultMessage = string.Format("金税卡时间:{0},单据号{1}申请防伪码状态:{2},返回错误:{3}", TaxCardInstance.TaxClock.ToString("yyyyMMdd HH:mm"), manDjfp.Djh, 0, resultString); ;
                     AutoImport.resultStatus = "INP-442243[45347]";
                     AutoImport.resultDetail = resultString;

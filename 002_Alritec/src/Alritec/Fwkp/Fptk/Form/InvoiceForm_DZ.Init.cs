@@ -374,11 +374,11 @@ namespace Alritec.Fwkp.Fptk.Form
 			// The company identity goes to the buyer fields when checkBuyerTaxId is set and to the
 			// seller fields otherwise. The bank-account value is used only for the seller bank
 			// options further down.
-			string id = invoiceService.GetSellerName();
-			string companyName = invoiceService.GetTaxNumber();
-			string address = invoiceService.GetBankAccount();
-			string telePhone = invoiceService.GetPhone();
-			string str = invoiceService.GetDeviceNumber();
+			string id = invoiceService.GetTaxCode();
+			string companyName = invoiceService.GetCorporation();
+			string telephone = invoiceService.GetTelephone();
+			string addressPhone = invoiceService.GetAddressAndPhone();
+			string str = invoiceService.GetCardDate();
 			_fpxx.Fpdm = fpdm;
 			_fpxx.Fphm = fphm;
 			_fpxx.Kprq = str;
@@ -390,13 +390,13 @@ namespace Alritec.Fwkp.Fptk.Form
 			{
 				_fpxx.Gfsh = id;
 				_fpxx.Gfmc = companyName;
-				_fpxx.Gfdzdh = telePhone;
+				_fpxx.Gfdzdh = addressPhone;
 			}
 			else
 			{
 				_fpxx.Xfsh = id;
 				_fpxx.Xfmc = companyName;
-				_fpxx.Xfdzdh = telePhone;
+				_fpxx.Xfdzdh = addressPhone;
 			}
 			LoadAllControls();
 			// Editable seller details start blank; otherwise the bank and address combos get their
@@ -408,8 +408,8 @@ namespace Alritec.Fwkp.Fptk.Form
 			}
 			else
 			{
-				LoadSellerBankOptions(address);
-				LoadSellerAddressOptions(telePhone);
+				LoadSellerBankOptions(telephone);
+				LoadSellerAddressOptions(addressPhone);
 			}
 			_SetHsjxx(base._DataGridView, _fpxx.Hsjbz);
 			// Puts the cursor on the last column of the first goods row. The guard matters because

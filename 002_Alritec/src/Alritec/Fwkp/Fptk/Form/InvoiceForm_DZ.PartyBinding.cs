@@ -435,13 +435,13 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 if (this.zyfpType == ZYFP_LX.fpLX_ZYFP_B2B_OTHER)
                 {
-                    _fpxx.Gfmc = this.invoiceService.GetTaxNumber();
-                    _fpxx.Gfsh = this.invoiceService.GetSellerName();
+                    _fpxx.Gfmc = this.invoiceService.GetCorporation();
+                    _fpxx.Gfsh = this.invoiceService.GetTaxCode();
                 }
                 else
                 {
-                    _fpxx.Xfmc = this.invoiceService.GetTaxNumber();
-                    _fpxx.Xfsh = this.invoiceService.GetSellerName();
+                    _fpxx.Xfmc = this.invoiceService.GetCorporation();
+                    _fpxx.Xfsh = this.invoiceService.GetTaxCode();
                 }
                
                 _fpxx.Jqbh = this.invoiceService.GetMachineCode();

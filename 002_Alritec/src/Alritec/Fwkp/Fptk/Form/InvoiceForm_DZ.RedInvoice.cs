@@ -246,7 +246,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // own message.
             if (redInvoice == null)
             {
-                Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(this.invoiceService.GetErrorCode(), this.invoiceService.GetInvoiceNumbers());
+                Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(this.invoiceService.GetErrorCode(), this.invoiceService.GetErrorParams());
                 ok = false;
             }
             else if (!this.VerifyRedNumber(redInvoice.redNum, redInvoice.fplx, false))
@@ -315,7 +315,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(this.invoiceService.GetErrorCode(), this.invoiceService.GetInvoiceNumbers());
+                    Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(this.invoiceService.GetErrorCode(), this.invoiceService.GetErrorParams());
                     this.RefreshData(false);
                 }
 

@@ -128,8 +128,8 @@ namespace Alritec.Fwkp.Fptk.Form
             // address and phone values.
             if (!invoiceService.IsOnline())
             {
-                this.LoadSellerBankOptions(invoiceService.GetServerAddress());
-                this.LoadSellerAddressOptions(invoiceService.GetPhone());
+                this.LoadSellerBankOptions(invoiceService.GetBankAccount());
+                this.LoadSellerAddressOptions(invoiceService.GetAddressAndPhone());
             }
             this._DataGridView.ReadOnly = false;
             base._SetDataGridReadOnlyColumns(_DataGridView);
@@ -190,14 +190,14 @@ namespace Alritec.Fwkp.Fptk.Form
 
         /// <summary>
         /// Writes the service's values into the buyer fields when checkBuyerTaxId is set, and into
-        /// the seller fields otherwise; the seller address-phone field is set from GetPhone only
+        /// the seller fields otherwise; the seller address-phone field is set from GetAddressAndPhone only
         /// when offline.
         /// </summary>
         private void FillPartyInfo2()
         {
-            string gfsh = invoiceService.GetSellerName();
-            string gfmc = invoiceService.GetTaxNumber();
-            string gfdz = invoiceService.GetPhone();
+            string gfsh = invoiceService.GetTaxCode();
+            string gfmc = invoiceService.GetCorporation();
+            string gfdz = invoiceService.GetAddressAndPhone();
             if (this.checkBuyerTaxId)
             {
                 _fpxx.Gfsh = gfsh;

@@ -676,7 +676,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                                     // On a failed service check, the service's message
                                                     // and invoice numbers are shown and the form is
                                                     // reset with RefreshData(false).
-                                                    MessageManager.ShowMsgBox(this.invoiceService.GetErrorCode(), this.invoiceService.GetInvoiceNumbers());
+                                                    MessageManager.ShowMsgBox(this.invoiceService.GetErrorCode(), this.invoiceService.GetErrorParams());
                                                     this.RefreshData(false);
                                                 }
                                             }

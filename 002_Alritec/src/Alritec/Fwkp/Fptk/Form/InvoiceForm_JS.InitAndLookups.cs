@@ -201,11 +201,11 @@ namespace Alritec.Fwkp.Fptk.Form
 					// their combos below.
 					LoadPayeeAndReviewerLists();
 					BindTextChangedHandlers();
-					string text2 = BuyerInfo.GetSellerName();
-					string text3 = BuyerInfo.GetTaxNumber();
-					string text4 = BuyerInfo.GetServerAddress();
-					string text5 = BuyerInfo.GetPhone();
-					string text6 = BuyerInfo.GetDeviceNumber();
+					string text2 = BuyerInfo.GetTaxCode();
+					string text3 = BuyerInfo.GetCorporation();
+					string text4 = BuyerInfo.GetBankAccount();
+					string text5 = BuyerInfo.GetAddressAndPhone();
+					string text6 = BuyerInfo.GetCardDate();
 					// Copies the invoice number, issue date, user and seller details into _fpxx
 					// before LoadAllFields, which comes after these assignments.
 					_fpxx.Fpdm = b;

@@ -424,8 +424,8 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             if (this._fpxx != null)
             {
-                this._fpxx.Xfmc = this.BuyerInfo.GetTaxNumber();
-                this._fpxx.Xfsh = this.BuyerInfo.GetSellerName();
+                this._fpxx.Xfmc = this.BuyerInfo.GetCorporation();
+                this._fpxx.Xfsh = this.BuyerInfo.GetTaxCode();
                 this._fpxx.Jqbh = this.BuyerInfo.GetMachineCode();
             }
         }

@@ -84,8 +84,8 @@ namespace Alritec.Fwkp.Fptk.Form
 			// refilled from its server address and phone.
 			if (!BuyerInfo.IsOnline())
 			{
-				FillBankAccountList(BuyerInfo.GetServerAddress());
-				FillSellerAddresses(BuyerInfo.GetPhone());
+				FillBankAccountList(BuyerInfo.GetBankAccount());
+				FillSellerAddresses(BuyerInfo.GetAddressAndPhone());
 			}
 			_DataGridView.ReadOnly = false;
 			_SetDataGridReadOnlyColumns(_DataGridView);
@@ -127,18 +127,18 @@ namespace Alritec.Fwkp.Fptk.Form
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void FillPartyInfo()
 		{
-			string fhdzdh = BuyerInfo.GetSellerName();
-			string fhmc = BuyerInfo.GetTaxNumber();
-			string xfdzdh = BuyerInfo.GetPhone();
+			string xfsh = BuyerInfo.GetTaxCode();
+			string fhmc = BuyerInfo.GetCorporation();
+			string xfdzdh = BuyerInfo.GetAddressAndPhone();
 			if (IsBuyerMode)
 			{
-				_fpxx.Gfsh = fhdzdh;
+				_fpxx.Gfsh = xfsh;
 				_fpxx.Gfmc = fhmc;
 				_fpxx.Gfdzdh = xfdzdh;
 			}
 			else
 			{
-				_fpxx.Xfsh = fhdzdh;
+				_fpxx.Xfsh = xfsh;
 				_fpxx.Xfmc = fhmc;
 				if (!BuyerInfo.IsOnline())
 				{

@@ -313,7 +313,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     // A rejected invoice shows the provider's hint message with
                                     // its invoice numbers, and the form is reset as a blue
                                     // invoice.
-                                    MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
+                                    MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
                                     ResetInvoiceForm(false);
                                 }
                             }
@@ -599,7 +599,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         }
                         else
                         {
-                            MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
+                            MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
                             ResetInvoiceForm(false);
                         }
                     }

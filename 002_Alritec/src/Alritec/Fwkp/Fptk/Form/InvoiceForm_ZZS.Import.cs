@@ -371,7 +371,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         {
                                 // A failed save resets the form. If buyerInfoProvider has a last
                                 // error text, that text is shown. Otherwise its error number is
-                                // shown with GetInvoiceNumbers().
+                                // shown with GetErrorParams().
                                 ResetInvoiceForm(false);
                             if (buyerInfoProvider.GetLastError() != string.Empty)
                             {
@@ -379,7 +379,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             }
                             else
                             {
-                                    MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
+                                    MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
                             }
                         }
                         }
@@ -512,7 +512,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     }
                                     else
                                     {
-                                        MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
+                                        MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
                                     }
                                 }
                             }

@@ -401,11 +401,11 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 
 					this.LoadPayeeAndReviewerOptions();
 					this.SubscribeTextChanged();
-					string gfnsrsbh = buyerInfoProvider.GetSellerName();
-					string gfmc = buyerInfoProvider.GetTaxNumber();
-					string gfdz = buyerInfoProvider.GetServerAddress();
-					string gfdzdh = buyerInfoProvider.GetPhone();
-					string kprq = buyerInfoProvider.GetDeviceNumber();
+					string gfnsrsbh = buyerInfoProvider.GetTaxCode();
+					string gfmc = buyerInfoProvider.GetCorporation();
+					string gfyhzh = buyerInfoProvider.GetBankAccount();
+					string gfdzdh = buyerInfoProvider.GetAddressAndPhone();
+					string kprq = buyerInfoProvider.GetCardDate();
 					this._fpxx.Fpdm = fpdm;
 					this._fpxx.Fphm = fphm;
 					this._fpxx.Kprq = kprq;
@@ -433,7 +433,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 					}
 
 					else {
-						this.LoadBankAccountOptions(gfdz);
+						this.LoadBankAccountOptions(gfyhzh);
 						this.LoadAddressOptions(gfdzdh);
 					}
 

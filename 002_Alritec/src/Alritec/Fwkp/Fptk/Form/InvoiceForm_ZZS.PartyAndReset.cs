@@ -306,8 +306,8 @@ namespace Alritec.Fwkp.Fptk.Form
 			// written back into Xf* or Gf* fields depending on isAllZeroRate.
 			if (!buyerInfoProvider.IsOnline())
 			{
-				LoadBankAccountOptions(buyerInfoProvider.GetServerAddress());
-				LoadAddressOptions(buyerInfoProvider.GetPhone());
+				LoadBankAccountOptions(buyerInfoProvider.GetBankAccount());
+				LoadAddressOptions(buyerInfoProvider.GetAddressAndPhone());
 			}
 			_DataGridView.ReadOnly = false;
 			_SetDataGridReadOnlyColumns(_DataGridView);
@@ -370,19 +370,19 @@ namespace Alritec.Fwkp.Fptk.Form
 		/// </summary>
 		private void ApplyPartyInfo()
 		{
-			string sellerName = buyerInfoProvider.GetSellerName();
-			string taxNumber = buyerInfoProvider.GetTaxNumber();
-			string phone = buyerInfoProvider.GetPhone();
+			string taxCode = buyerInfoProvider.GetTaxCode();
+			string corporation = buyerInfoProvider.GetCorporation();
+			string phone = buyerInfoProvider.GetAddressAndPhone();
 			if (isAllZeroRate)
 			{
-				_fpxx.Gfsh = sellerName;
-				_fpxx.Gfmc = taxNumber;
+				_fpxx.Gfsh = taxCode;
+				_fpxx.Gfmc = corporation;
 				_fpxx.Gfdzdh = phone;
 			}
 			else
 			{
-				_fpxx.Xfsh = sellerName;
-				_fpxx.Xfmc = taxNumber;
+				_fpxx.Xfsh = taxCode;
+				_fpxx.Xfmc = corporation;
 				if (!buyerInfoProvider.IsOnline())
 				{
 					_fpxx.Xfdzdh = phone;

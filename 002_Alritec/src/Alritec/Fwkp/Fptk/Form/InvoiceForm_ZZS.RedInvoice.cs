@@ -101,7 +101,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // A null invoice means the provider could not read one, so the message comes from
                 // its last error code and invoice numbers.
-                MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
+                MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
                 flag = false;
             }
             else
@@ -196,7 +196,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     this._spmcBt.Visible = false;
                     return;
                 }
-                MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
+                MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
                 this.ResetInvoiceForm(false);
             }
         }

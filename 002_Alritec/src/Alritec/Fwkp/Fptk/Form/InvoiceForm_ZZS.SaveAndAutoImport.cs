@@ -174,7 +174,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (!result)
             {
                 djfp.Fpxx = null;
-                string errInfo = FPDJHelper.GetErrorMessage(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetInvoiceNumbers());
+                string errInfo = FPDJHelper.GetErrorMessage(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
                 string stringFormat = ResourceStrings.StringTable.GetString(6658);
                 object[] formatArgs = new object[4];
                 formatArgs[0] = TaxCardInstance.TaxClock.ToString("yyyyMMdd");
@@ -290,10 +290,10 @@ namespace Alritec.Fwkp.Fptk.Form
                 if (getFpInfo != null)
                 {
                     string kprq = _fpxx.Kprq;
-                    string xfsh = buyerInfoProvider.GetSellerName();
-                    string xfmc = buyerInfoProvider.GetTaxNumber();
-                    string xfdzdh = buyerInfoProvider.GetPhone();
-                    string xfyhzh = buyerInfoProvider.GetServerAddress();
+                    string xfsh = buyerInfoProvider.GetTaxCode();
+                    string xfmc = buyerInfoProvider.GetCorporation();
+                    string xfdzdh = buyerInfoProvider.GetAddressAndPhone();
+                    string xfyhzh = buyerInfoProvider.GetBankAccount();
                     string txlj = PropertyUtil.GetValue("FPXMXX", "DaemonPath");
                     byte[] TypeByte = BusinessObject.Invoice.TypeByte;
                     byte[] Key = new byte[32];

@@ -654,7 +654,7 @@ namespace Alritec.Fwkp.Fptk.Form
         
         /// <summary>
         /// Fills the name and tax fields from buyerInfoProvider: for HHtjylfp, Gfmc gets
-        /// GetTaxNumber and Gfsh gets GetSellerName, and otherwise Xfmc and Xfsh receive them; a
+        /// GetCorporation and Gfsh gets GetTaxCode, and otherwise Xfmc and Xfsh receive them; a
         /// null _fpxx is skipped.
         /// </summary>
         private void SyncPartyInfoFromTaxCard()
@@ -663,13 +663,13 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 if (currentZyfpLx == ZYFP_LX.HHtjylfp)
                 {
-                    this._fpxx.Gfmc = buyerInfoProvider.GetTaxNumber();
-                    this._fpxx.Gfsh = buyerInfoProvider.GetSellerName();
+                    this._fpxx.Gfmc = buyerInfoProvider.GetCorporation();
+                    this._fpxx.Gfsh = buyerInfoProvider.GetTaxCode();
                 }
                 else
                 {
-                    this._fpxx.Xfmc = buyerInfoProvider.GetTaxNumber();
-                    this._fpxx.Xfsh = buyerInfoProvider.GetSellerName();
+                    this._fpxx.Xfmc = buyerInfoProvider.GetCorporation();
+                    this._fpxx.Xfsh = buyerInfoProvider.GetTaxCode();
                 }
             }
         }

@@ -235,7 +235,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 // leading zeros, so a typed 00012345 is sent as 12345.
                 int num = int.Parse(this.invoiceNumber);
                 InvoiceDataMapper invoiceDataMapper = new InvoiceDataMapper();
-                string text2 = invoiceDataMapper.GetSellerName();
+                string text2 = invoiceDataMapper.GetTaxCode();
                 // The request is built as one XML string: a head with the seller name, machine
                 // number and machine code, then the code and number under invoiceCheck, then the
                 // type code chosen just below.

@@ -398,7 +398,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         if (auto.CurFpdm == "00000000" || auto.CurFphm == "00000000")//未自动添加空白票成功
                         {
                             string rtnmessage = invoiceRules.GetErrorCode();
-                            MessageManager.ShowMsgBox(rtnmessage, invoiceRules.GetInvoiceNumbers());
+                            MessageManager.ShowMsgBox(rtnmessage, invoiceRules.GetErrorParams());
                             if (rtnmessage != INVOICEEVENTID.INVOICE_S_30010)
                             {
                                 DetachAndClose();

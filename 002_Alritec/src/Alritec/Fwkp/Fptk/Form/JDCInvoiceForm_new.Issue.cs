@@ -420,7 +420,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(invoiceRules.GetErrorCode(), invoiceRules.GetInvoiceNumbers());
+                    MessageManager.ShowMsgBox(invoiceRules.GetErrorCode(), invoiceRules.GetErrorParams());
                     // For that one error code the form stays open after the message; every other
                     // error closes it.
                     if (invoiceRules.GetErrorCode() != "NEW_READ_EXCEPTION_91500004")
@@ -432,7 +432,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             else
             {
-                MessageManager.ShowMsgBox(invoiceRules.GetErrorCode(), invoiceRules.GetInvoiceNumbers());
+                MessageManager.ShowMsgBox(invoiceRules.GetErrorCode(), invoiceRules.GetErrorParams());
                 DetachAndClose();
             }
         }

@@ -76,9 +76,9 @@ namespace Alritec.Fwkp.Fptk.Form
             // invoice starts with the seller's own data in place.
             currentInvoice2.Jqbh = invoiceRules.GetMachineCode();
             currentInvoice2.Dz = invoiceRules.GetAddress();
-            currentInvoice2.Dh = invoiceRules.GetBankAccount();
-            currentInvoice2.Zh = invoiceRules.GetServerAddress();
-            currentInvoice2.Khyh = invoiceRules.GetServerAddress();
+            currentInvoice2.Dh = invoiceRules.GetTelephone();
+            currentInvoice2.Zh = invoiceRules.GetBankAccount();
+            currentInvoice2.Khyh = invoiceRules.GetBankAccount();
 
             // CurStaxorgCode may return null, and then the tax-office code and name stay as the
             // new Invoice left them. A non-null array must hold at least two entries or the
@@ -96,7 +96,7 @@ namespace Alritec.Fwkp.Fptk.Form
             currentInvoice2.Fphm = fphm;
             // The issue date comes from invoiceRules.GetSystemTime rather than DateTime.Now. The
             // issuer is the logged-in user's name from UserInfo.
-            currentInvoice2.Kprq = invoiceRules.GetDeviceNumber();
+            currentInvoice2.Kprq = invoiceRules.GetCardDate();
             currentInvoice2.Kpr = UserInfo.Yhmc;
             // An empty RateCombo after loading counts as having no usable device. In that case
             // initialized is cleared, an error is shown and Tax_device_on_Check_Changed is
@@ -199,8 +199,8 @@ namespace Alritec.Fwkp.Fptk.Form
             // The code version comes from GetMaxCodeVersion, and the seller tax code and name come
             // from invoiceRules.
             currentInvoice2.Bmbbbh = GetMaxCodeVersion();
-            currentInvoice2.Xfsh = invoiceRules.GetSellerName();
-            currentInvoice2.Xfmc = invoiceRules.GetTaxNumber();
+            currentInvoice2.Xfsh = invoiceRules.GetTaxCode();
+            currentInvoice2.Xfmc = invoiceRules.GetCorporation();
         }
 
         /// <summary>

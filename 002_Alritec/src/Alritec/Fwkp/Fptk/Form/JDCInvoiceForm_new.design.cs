@@ -241,8 +241,8 @@ namespace Alritec.Fwkp.Fptk.Form
 			// With a null currentInvoice2 nothing is written.
 			if (this.currentInvoice2 != null)
 			{
-				this.currentInvoice2.Xfmc = this.invoiceRules.GetTaxNumber();
-				this.currentInvoice2.Xfsh = this.invoiceRules.GetSellerName();
+				this.currentInvoice2.Xfmc = this.invoiceRules.GetCorporation();
+				this.currentInvoice2.Xfsh = this.invoiceRules.GetTaxCode();
 				string[] array = this.invoiceRules.GetAllInvoiceTypes();
 				// A null tax-authority array leaves the existing code and name; a non-null one
 				// must hold at least two items.
@@ -454,7 +454,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				this.currentInvoice2.Khyh = this.sellerBankText.Text;
 				this.currentInvoice2.Zh = this.sellerAccountText.Text;
 				this.currentInvoice2.Dz = this.invoiceRules.GetAddress();
-				this.currentInvoice2.Dh = this.invoiceRules.GetBankAccount();
+				this.currentInvoice2.Dh = this.invoiceRules.GetTelephone();
 			}
 			// The rate is read from RateCombo's current text before the combo becomes a drop-down
 			// list and the inputs are cleared.
