@@ -10,10 +10,10 @@ namespace Alritec.Fwkp.Fptk
 {
     public partial class FPDJHelper
     {
-        private string CheckNodeNoDot(string nodeName, XmlNode node, string line)
+        private string CheckNodeNoDot(string billId, XmlNode node, string itemName)
         {
             if (node == null)
-                return string.Format("开票明细第{0}行{1}项代码为空。",nodeName,line);
+                return string.Format("开票明细第{0}行{1}项代码为空。",billId,itemName);
 
             // n is thrown away; TryParse only decides whether the text is a number, using the
             // current culture, so "1,5" passes or fails depending on locale.
@@ -23,16 +23,16 @@ namespace Alritec.Fwkp.Fptk
             if (val != "") {
                 bool isNum = Decimal.TryParse(val, out n);
                 if (!isNum)
-                    return string.Format("开票明细第{0}行{1}项代码为非法值。", nodeName, line);
+                    return string.Format("开票明细第{0}行{1}项代码为非法值。", billId, itemName);
             }
             return "";
         }
 
 
-        private string ValidateDecimalNodeRequired(string nodeName, XmlNode node, string line)
+        private string ValidateDecimalNodeRequired(string billId, XmlNode node, string itemName)
         {
             if (node == null)
-                return string.Format("开票明细第{0}行{1}项代码为空。", nodeName, line);
+                return string.Format("开票明细第{0}行{1}项代码为空。", billId, itemName);
 
             decimal n;
             // InnerXml keeps child markup and escaped characters, which make TryParse fail.
@@ -40,7 +40,7 @@ namespace Alritec.Fwkp.Fptk
             if (val != "") { 
                 bool isNum = Decimal.TryParse(val, out n);
                 if (!isNum)
-                    return string.Format("开票明细第{0}行{1}项代码为非法值。", nodeName, line);
+                    return string.Format("开票明细第{0}行{1}项代码为非法值。", billId, itemName);
             }
             return "";
         }
