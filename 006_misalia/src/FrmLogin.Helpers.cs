@@ -1,5 +1,5 @@
 /*
- * Hosts the login window's constructor and a set of internal static one-line helpers. Each helper
+ * Hosts the login window's internal static one-line helpers. Each helper
  * casts its loosely typed object arguments to a concrete type and forwards them to a single
  * framework or application member. The helpers cover the shared static state in ClsTaxpayer and
  * ClsAddress, controls, timers and threads, text, encoding and Base64 conversion, message boxes,

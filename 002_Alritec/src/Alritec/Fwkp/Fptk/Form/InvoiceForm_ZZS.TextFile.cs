@@ -1,10 +1,5 @@
 /*
- * Unpacks a signed invoice envelope, checks the tax code carried in its header, and writes the
- * body to a target file. It also validates a tax-code file by its name, loads invoice lines from a
- * text file, and inserts negative per-rate subtotal rows. IsTaxCodeFileValid matches the file
- * name's middle segment against the code that ReadTaxCodeFromDevice reads from a companion file,
- * then stores that segment in expectedTaxCode. SignAndExportFile later compares the envelope's
- * extension value against expectedTaxCode, so the validation must run first.
+ * Loads invoice lines from a text file and inserts negative per-rate subtotal rows.
  * LoadInvoiceItemsFromFile parses title, header and item lines through ParseInvoiceHeader and
  * ParseInvoiceItemLine. It then hands the items to MergeInvoiceItemsByRate, which uses
  * CopyInvoiceItem and FormatRateLine to build the subtotal rows.
