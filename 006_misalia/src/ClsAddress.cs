@@ -25,11 +25,11 @@ namespace misalia
         {
         }
         // 服务IP
-        private static object zip;
+        private static string zip;
         /// <summary>
         /// 服务IP
         /// </summary>
-        public static string Zip { get=>((System.String)zip); set=>zip=((object)(value)); }
+        public static string Zip { get=>zip; set=>zip=value; }
         // 服务端口号
         private static long zport;
         /// <summary>
@@ -37,11 +37,11 @@ namespace misalia
         /// </summary>
         public static long Zport { get=>((System.Int64)zport); set=>zport=((long)(value)); }
         // 报表IP
-        private static object bip;
+        private static string bip;
         /// <summary>
         /// 报表IP
         /// </summary>
-        public static string Bip { get=>((System.String)bip); set=>bip=((object)(value)); }
+        public static string Bip { get=>bip; set=>bip=value; }
         // 报表端口号
         private static long bport;
         /// <summary>
@@ -49,11 +49,11 @@ namespace misalia
         /// </summary>
         public static long Bport { get=>((System.Int64)bport); set=>bport=((long)(value)); }
         // 升级IP
-        private static object uip;
+        private static string uip;
         /// <summary>
         /// 升级IP
         /// </summary>
-        public static string Uip { get=>((System.String)uip); set=>uip=((object)(value)); }
+        public static string Uip { get=>uip; set=>uip=value; }
         // 升级端口号
         private static long uport;
         /// <summary>
@@ -61,47 +61,47 @@ namespace misalia
         /// </summary>
         public static long Uport { get=>((System.Int64)uport); set=>uport=((long)(value)); }
         // 清除卡控URL
-        private static object forgetUrl;
+        private static string forgetUrl;
         /// <summary>
         /// 清除卡控URL
         /// </summary>
-        public static string ForgetUrl { get=>((System.String)forgetUrl); set=>forgetUrl=((object)(value)); }
+        public static string ForgetUrl { get=>forgetUrl; set=>forgetUrl=value; }
         // 申请URL
-        private static object applyUrl;
+        private static string applyUrl;
         /// <summary>
         /// 申请URL
         /// </summary>
-        public static string ApplyUrl { get=>((System.String)applyUrl); set=>applyUrl=((object)(value)); }
+        public static string ApplyUrl { get=>applyUrl; set=>applyUrl=value; }
         // 演示URL
-        private static object fundemoUrl;
+        private static string fundemoUrl;
         /// <summary>
         /// 演示URL
         /// </summary>
-        public static string FundemoUrl { get=>((System.String)fundemoUrl); set=>fundemoUrl=((object)(value)); }
+        public static string FundemoUrl { get=>fundemoUrl; set=>fundemoUrl=value; }
         // 浏览URL
-        private static object funviewUrl;
+        private static string funviewUrl;
         /// <summary>
         /// 浏览URL
         /// </summary>
-        public static string FunviewUrl { get=>((System.String)funviewUrl); set=>funviewUrl=((object)(value)); }
+        public static string FunviewUrl { get=>funviewUrl; set=>funviewUrl=value; }
         // 打开网络URL
-        private static object onlineUrl;
+        private static string onlineUrl;
         /// <summary>
         /// 打开网络URL
         /// </summary>
-        public static string OnlineUrl { get=>((System.String)onlineUrl); set=>onlineUrl=((object)(value)); }
+        public static string OnlineUrl { get=>onlineUrl; set=>onlineUrl=value; }
         // 涉税问题咨询URL
-        private static object questUrl;
+        private static string questUrl;
         /// <summary>
         /// 涉税问题咨询URL
         /// </summary>
-        public static string QuestUrl { get=>((System.String)questUrl); set=>questUrl=((object)(value)); }
+        public static string QuestUrl { get=>questUrl; set=>questUrl=value; }
         // 涉税问题答疑URL
-        private static object answerUrl;
+        private static string answerUrl;
         /// <summary>
         /// 涉税问题答疑URL
         /// </summary>
-        public static string AnswerUrl { get=>((System.String)answerUrl); set=>answerUrl=((object)(value)); }
+        public static string AnswerUrl { get=>answerUrl; set=>answerUrl=value; }
         /// <summary>
         /// 生产配置
         /// </summary>
@@ -158,7 +158,7 @@ namespace misalia
             PingReply reply;
             try
             {
-                reply = pingSender.Send((string)(object)strIP, millisecondsTimeout, buffer, options);
+                reply = pingSender.Send((string)strIP, millisecondsTimeout, buffer, options);
             }
             finally
             {
@@ -217,7 +217,7 @@ namespace misalia
                 // Only a literal IPv4 or IPv6 address goes on to the connect test. A host name
                 // such as the default Zip fails TryParse and leaves the result false, and no
                 // lookup is made.
-                if (System.Net.IPAddress.TryParse((string)zip, out ip))
+                if (System.Net.IPAddress.TryParse(zip, out ip))
                 {
                     // The TCP connect, not a ping, decides the result. zip is passed as an object
                     // and cast back to a string inside the overload.

@@ -43,7 +43,7 @@ namespace misalia
             }
             catch (System.Exception e)
             {
-                ((log4net.ILog)log).Error((object)("主窗体加载出现异常:" + e.Message));
+                log.Error("主窗体加载出现异常:" + e.Message);
                 MessageBox.Show(e.Message);
             }
         }

@@ -12,41 +12,41 @@ namespace misalia.Bean
     class ClsCommon
     {
         // 纳税人识别号
-        protected object nsrsbh;
+        protected string nsrsbh;
         // 税控盘编号
-        protected object skpbh;
+        protected string skpbh;
         // 税控盘口令
-        protected object skpkl;
+        protected string skpkl;
         // 数字证书密码
-        protected object keypwd;
+        protected string keypwd;
         // 税务服务器IP
-        protected object svrIp;
+        protected string svrIp;
         // 税务服务器端口
-        protected object svrPort;
+        protected string svrPort;
         /// <summary>
         /// 纳税人识别号
         /// </summary>
-        public string Nsrsbh { get=>((System.String)nsrsbh);set=>nsrsbh=((object)(value)); }
+        public string Nsrsbh { get=>nsrsbh; set=>nsrsbh=value; }
         /// <summary>
         /// 税控盘编号
         /// </summary>
-        public string Skpbh { get=>((System.String)skpbh);set=>skpbh=((object)(value)); }
+        public string Skpbh { get=>skpbh; set=>skpbh=value; }
         /// <summary>
         /// 税控盘口令
         /// </summary>
-        public string Skpkl { get=>((System.String)skpkl);set=>skpkl=((object)(value)); }
+        public string Skpkl { get=>skpkl; set=>skpkl=value; }
         /// <summary>
         /// 数字证书密码
         /// </summary>
-        public string Keypwd { get=>((System.String)keypwd);set=>keypwd=((object)(value)); }
+        public string Keypwd { get=>keypwd; set=>keypwd=value; }
         /// <summary>
         /// 税务服务器IP
         /// </summary>
-        public string SvrIp { get=>((System.String)svrIp);set=>svrIp=((object)(value)); }
+        public string SvrIp { get=>svrIp; set=>svrIp=value; }
         /// <summary>
         /// 税务服务器端口
         /// </summary>
-        public string SvrPort { get=>((System.String)svrPort);set=>svrPort=((object)(value)); }
+        public string SvrPort { get=>svrPort; set=>svrPort=value; }
 
         /// <summary>
         /// The fields are protected, so derived classes can read or set them directly without the

@@ -8,65 +8,64 @@ using System;
 namespace misalia.Bean
 {
     /// <summary>
-    /// Each value is kept in an object field and cast to string when read. Since the setters accept
-    /// only strings, those casts always succeed.
+    /// Holds the tax device's details, each as a string.
     /// </summary>
     class ClsTaxCard
     {
         // 纳税人识别号
-        private object nsrsbh;
+        private string nsrsbh;
         // 纳税人名称
-        private object nsrmc;
+        private string nsrmc;
         // 设备编号
-        private object sbbh;
+        private string sbbh;
         // 设备类型
-        private object sblx;
+        private string sblx;
         // 设备密码
-        private object sbmm;
+        private string sbmm;
         // 证书密码
-        private object zsmm;
+        private string zsmm;
         // 注册码 
-        private object zcm;
+        private string zcm;
         // 税务服务器IP
-        private object svrIp;
+        private string svrIp;
         // 税务服务器端口
-        private object svrPort;
+        private string svrPort;
         /// <summary>
         /// 纳税人识别号
         /// </summary>
-        public string Nsrsbh { get=>((System.String)nsrsbh); set=>nsrsbh =((object ) (value)); }
+        public string Nsrsbh { get=>nsrsbh; set=>nsrsbh=value; }
         /// <summary>
         /// 纳税人名称
         /// </summary>
-        public string Nsrmc { get=>((System.String)nsrmc); set=>nsrmc =((object ) (value)); }
+        public string Nsrmc { get=>nsrmc; set=>nsrmc=value; }
         /// <summary>
         /// 设备编号
         /// </summary>
-        public string Sbbh { get=>((System.String)sbbh); set=>sbbh=((object ) (value)); }
+        public string Sbbh { get=>sbbh; set=>sbbh=value; }
         /// <summary>
         /// 设备类型
         /// </summary>
-        public string Sblx { get=>((System.String)sblx); set=>sblx=((object ) (value)); }
+        public string Sblx { get=>sblx; set=>sblx=value; }
         /// <summary>
         /// 设备密码
         /// </summary>
-        public string Sbmm { get=>((System.String)sbmm); set=>sbmm=((object ) (value)); }
+        public string Sbmm { get=>sbmm; set=>sbmm=value; }
         /// <summary>
         /// 证书密码
         /// </summary>
-        public string Zsmm { get=>((System.String)zsmm); set=>zsmm=((object ) (value)); }
+        public string Zsmm { get=>zsmm; set=>zsmm=value; }
         /// <summary>
         /// 注册码
         /// </summary>
-        public string Zcm { get=>((System.String)zcm); set=>zcm=((object ) (value)); }
+        public string Zcm { get=>zcm; set=>zcm=value; }
         /// <summary>
         /// 税务服务器IP
         /// </summary>
-        public string SvrIp { get=>((System.String)svrIp); set=>svrIp=((object ) (value)); }
+        public string SvrIp { get=>svrIp; set=>svrIp=value; }
         /// <summary>
         /// 税务服务器端口
         /// </summary>
-        public string SvrPort { get=>((System.String)svrPort); set=>svrPort=((object ) (value)); }
+        public string SvrPort { get=>svrPort; set=>svrPort=value; }
 
         /// <summary>
         /// Every field starts as the empty string, so a new instance returns "" rather than null

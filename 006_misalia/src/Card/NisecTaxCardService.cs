@@ -194,14 +194,14 @@ namespace misalia.Card
                 // If /Fpxx/Zsxx/Sjh is absent, a new Sjh holding fpqqlsh is appended to the first
                 // Inv under /Fpxx/Fpsj; if it exists but is empty it is filled; a non-empty Sjh is
                 // left as it is.
-                System.Xml.XmlNode a = (System.Xml.XmlNode)xmlDoc.SelectSingleNode("/Fpxx/Zsxx/Sjh");
+                System.Xml.XmlNode a = xmlDoc.SelectSingleNode("/Fpxx/Zsxx/Sjh");
 
                 if (a == null)
                 {
                     // When no /Fpxx/Fpsj/Inv exists either, root is null and no Sjh is added, so
                     // the library's output is returned as it stands.
-                    System.Xml.XmlNode root = (System.Xml.XmlNode)xmlDoc.SelectSingleNode("/Fpxx/Fpsj/Inv[1]");
-                    System.Xml.XmlNode a2 = (System.Xml.XmlNode)xmlDoc.CreateElement("Sjh");
+                    System.Xml.XmlNode root = xmlDoc.SelectSingleNode("/Fpxx/Fpsj/Inv[1]");
+                    System.Xml.XmlNode a2 = xmlDoc.CreateElement("Sjh");
                     a2.InnerText = fpqqlsh;
                     if (root != null) root.AppendChild(a2);
                 }
@@ -254,12 +254,12 @@ namespace misalia.Card
                 System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(strInv);
-                System.Xml.XmlNode a = (System.Xml.XmlNode)xmlDoc.SelectSingleNode("/Fpxx/Zsxx/Sjh");
+                System.Xml.XmlNode a = xmlDoc.SelectSingleNode("/Fpxx/Zsxx/Sjh");
 
                 if (a == null)
                 {
-                    System.Xml.XmlNode root = (System.Xml.XmlNode)xmlDoc.SelectSingleNode("/Fpxx/Fpsj/Inv[1]");
-                    System.Xml.XmlNode a2 = (System.Xml.XmlNode)xmlDoc.CreateElement("Sjh");
+                    System.Xml.XmlNode root = xmlDoc.SelectSingleNode("/Fpxx/Fpsj/Inv[1]");
+                    System.Xml.XmlNode a2 = xmlDoc.CreateElement("Sjh");
                     a2.InnerText = fpqqlsh;
                     if (root != null) root.AppendChild(a2);
                 }

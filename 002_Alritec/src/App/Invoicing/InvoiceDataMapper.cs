@@ -106,7 +106,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(5846) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(5846) + ex.ToString());
                 this.lastError = ResourceStrings.StringTable.GetString(5870);
                 return false;
             }
@@ -130,7 +130,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(29384) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(29384) + ex.ToString());
                 this.lastError = ResourceStrings.StringTable.GetString(5870);
                 return false;
             }
@@ -165,7 +165,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(29468) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(29468) + ex.ToString());
                 this.lastError = ResourceStrings.StringTable.GetString(5870);
                 return false;
             }
@@ -280,7 +280,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(29538) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(29538) + ex.ToString());
                 this.lastError = ResourceStrings.StringTable.GetString(5870);
                 return false;
             }
@@ -317,7 +317,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(29790) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(29790) + ex.ToString());
                 errInfo = ResourceStrings.StringTable.GetString(5870);
                 return false;
             }
@@ -374,7 +374,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(29842) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(29842) + ex.ToString());
                 this.lastError = ResourceStrings.StringTable.GetString(5870);
                 result = null;
             }
@@ -457,7 +457,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(30038) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(30038) + ex.ToString());
                 return string.Empty;
             }
         }
@@ -476,7 +476,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(30068) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(30068) + ex.ToString());
                 return string.Empty;
             }
         }
@@ -496,7 +496,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(30098) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(30098) + ex.ToString());
                 return string.Empty;
             }
         }
@@ -514,7 +514,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(30132) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(30132) + ex.ToString());
                 return string.Empty;
             }
         }
@@ -533,7 +533,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(30162) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(30162) + ex.ToString());
                 return string.Empty;
             }
         }
@@ -552,7 +552,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(30192) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(30192) + ex.ToString());
                 return string.Empty;
             }
         }
@@ -570,7 +570,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(30226) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(30226) + ex.ToString());
                 // On failure the same pattern is applied to default(DateTime), so callers get 1
                 // January of year 1 in that format rather than an empty string.
                 return default(DateTime).Date.ToString(ResourceStrings.StringTable.GetString(21234));
@@ -596,7 +596,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(30252) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(30252) + ex.ToString());
                 return string.Empty;
             }
         }
@@ -628,7 +628,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(30276) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(30276) + ex.ToString());
                 return null;
             }
         }
@@ -701,7 +701,7 @@ namespace App.Invoicing
             }
             catch (Exception ex)
             {
-                logger.Error((object)(ResourceStrings.StringTable.GetString(30608) + ex.ToString()));
+                logger.Error(ResourceStrings.StringTable.GetString(30608) + ex.ToString());
                 return false;
             }
             finally
