@@ -31,22 +31,22 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             // When the type cannot be issued nothing changes, and the invoice keeps its current
             // code and number.
-            if (this.errorHelper.CanIssue(this.invoice.Fplx))
+            if (this.invoiceService.CanIssue(this.invoice.Fplx))
             {
                 InvoiceType2 fplx = this.invoice.Fplx;
-                string[] strArray = this.errorHelper.GetInvoiceCodes(fplx);
+                string[] strArray = this.invoiceService.GetInvoiceCodes(fplx);
                 // A usable result holds exactly two entries, the code at index 0 and the number at
                 // index 1. A null array or any other length gets fixed placeholder values instead.
                 if ((strArray != null) && (strArray.Length == 2))
                 {
-                    string str = this.errorHelper.GetTaxCode();
-                    string str2 = this.errorHelper.GetCorporation();
+                    string str = this.invoiceService.GetTaxCode();
+                    string str2 = this.invoiceService.GetCorporation();
                     // These fields are read before CreateInvoice and written back onto
                     // this.invoice after it, so the invoice ends up with the values it had before
                     // the call.
                     string kprq = this.invoice.Kprq;
-                    string str4 = this.errorHelper.GetAddressAndPhone();
-                    string str5 = this.errorHelper.GetBankAccount();
+                    string str4 = this.invoiceService.GetAddressAndPhone();
+                    string str5 = this.invoiceService.GetBankAccount();
                     string zgswjg_dm = this.invoice.Zgswjg_dm;
                     string zgswjg_mc = this.invoice.Zgswjg_mc;
                     string jqbh = this.invoice.Jqbh;
@@ -60,8 +60,8 @@ namespace Alritec.Fwkp.Fptk.Form
                     this.invoice.Jqbh = jqbh;
                     this.invoice.Zgswjg_mc = zgswjg_mc;
                     this.invoice.Zgswjg_dm = zgswjg_dm;
-                    this.invoice.Xfsh = this.errorHelper.GetTaxCode();
-                    this.invoice.Xfmc = this.errorHelper.GetCorporation();
+                    this.invoice.Xfsh = this.invoiceService.GetTaxCode();
+                    this.invoice.Xfmc = this.invoiceService.GetCorporation();
                     // Issuer is the logged-in user's name. Payee and reviewer take whatever text
                     // the two combo boxes show right now, so an empty combo gives an empty name.
                     this.invoice.Kpr = UserInfo.Yhmc;

@@ -161,7 +161,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (TryMakeCardInvoice(fpxx))
             {
                 #region 存储界面值
-                if (errorHelper.ValidateInvoice(fpxx))
+                if (invoiceService.ValidateInvoice(fpxx))
                 {
                     // When r1WcVCEReg is non-empty, it is recorded against the invoice's xsdjbh.
                     if (r1WcVCEReg != "")
@@ -282,10 +282,10 @@ namespace Alritec.Fwkp.Fptk.Form
 
             isImportRunning = false; 
 
-            if (errorHelper.CanIssue(invoice.Fplx))
+            if (invoiceService.CanIssue(invoice.Fplx))
             {
                 InvoiceType2 fplx = invoice.Fplx;
-                string[] sa = errorHelper.GetInvoiceCodes(fplx);
+                string[] sa = invoiceService.GetInvoiceCodes(fplx);
                 // A usable next code and number come back as a two-element array: code at index 0,
                 // number at 1.
                 if (sa != null && sa.Length == 2)
@@ -307,11 +307,11 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(errorHelper.GetErrorCode(), errorHelper.GetErrorParams());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
 
                     // Error code "2403018" is shown but leaves the form open; any other error
                     // closes it.
-                    if (errorHelper.GetErrorCode() != "2403018")
+                    if (invoiceService.GetErrorCode() != "2403018")
                     {
                         CloseForm();
                     }
@@ -319,7 +319,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             else
             {
-                MessageManager.ShowMsgBox(errorHelper.GetErrorCode(), errorHelper.GetErrorParams());
+                MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                 CloseForm();
             }
         }
@@ -366,8 +366,8 @@ namespace Alritec.Fwkp.Fptk.Form
             invoice.Kprq = kprq;
 
             //默认常用数据
-            invoice.Xfsh = errorHelper.GetTaxCode();
-            invoice.Xfmc = errorHelper.GetCorporation();
+            invoice.Xfsh = invoiceService.GetTaxCode();
+            invoice.Xfmc = invoiceService.GetCorporation();
             invoice.Kpr = UserInfo.Yhmc;
             invoice.Skr = categoryCombo.Text;
             invoice.Fhr = cmbReviewer.Text;
@@ -510,7 +510,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         && returnVaule[2] != null
                         && int.TryParse(returnVaule[2].ToString(), out number))
                     {
-                        InvoiceInfo item = errorHelper.QueryInvoice(invoice.Fplx, returnVaule[1] as string, int.Parse(returnVaule[2] as string));
+                        InvoiceInfo item = invoiceService.QueryInvoice(invoice.Fplx, returnVaule[1] as string, int.Parse(returnVaule[2] as string));
 
                         if (item != null)
                         {
@@ -621,9 +621,9 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             if (invoice != null)
             {
-                invoice.Xfmc = errorHelper.GetCorporation();
-                invoice.Xfsh = errorHelper.GetTaxCode();
-                string[] swjg = errorHelper.GetAllInvoiceTypes();
+                invoice.Xfmc = invoiceService.GetCorporation();
+                invoice.Xfsh = invoiceService.GetTaxCode();
+                string[] swjg = invoiceService.GetAllInvoiceTypes();
                 // The tax office code and name are taken from indexes 0 and 1 only when the helper
                 // returns an array.
                 if (swjg != null)
@@ -631,7 +631,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     invoice.Zgswjg_dm = swjg[0];
                     invoice.Zgswjg_mc = swjg[1];
                 }
-                invoice.Jqbh = errorHelper.GetMachineCode();
+                invoice.Jqbh = invoiceService.GetMachineCode();
             }
         }
 
@@ -725,7 +725,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 {
                     return;
                 }
-                InvoiceInfo fpxx = errorHelper.LoadRedInvoice(redNum);
+                InvoiceInfo fpxx = invoiceService.LoadRedInvoice(redNum);
                 // An empty Bmbbbh marks the import as pending, so OnSubmitClick later clears the
                 // classification fields.
                 if (fpxx != null && fpxx.bmbbbh == "")
@@ -754,7 +754,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // The chosen file is loaded the same way as the service import, including the
                 // Bmbbbh check.
-                InvoiceInfo fpxx = errorHelper.LoadInvoiceByCode(dialog.FileName);
+                InvoiceInfo fpxx = invoiceService.LoadInvoiceByCode(dialog.FileName);
                 if (fpxx != null && fpxx.bmbbbh == "")
                 {
                     isAutoImportPending = true;
@@ -798,9 +798,9 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // The number must be accepted for this freight invoice type; otherwise the
                 // helper's error is shown with the number and false returned.
-                if (!errorHelper.IsInvoiceIssued(redNum, InvoiceType2.HYFP))
+                if (!invoiceService.IsInvoiceIssued(redNum, InvoiceType2.HYFP))
                 {
-                    MessageManager.ShowMsgBox(errorHelper.GetErrorCode(), new string[] { redNum });
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), new string[] { redNum });
                     return false;
                 }
             }
@@ -826,7 +826,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (fpxx == null)
             {
                 isValid = false;
-                MessageManager.ShowMsgBox(errorHelper.GetErrorCode(), errorHelper.GetErrorParams());
+                MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
             }
             else if (!ValidateRedNum(fpxx.redNum))
             {
@@ -848,7 +848,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 PrepareNewInvoice(true);
                 invoice.Hsjbz = false;
                 SetModeHsjbz(false);
-                if (errorHelper.IfLegalInvoice(fpxx, invoice))
+                if (invoiceService.IfLegalInvoice(fpxx, invoice))
                 {
                     reset_fpxx();
                     RefreshSellerInfo();
@@ -866,7 +866,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 {
                     // If the fill fails, the helper's error is shown and a blank blue invoice
                     // replaces it.
-                    MessageManager.ShowMsgBox(errorHelper.GetErrorCode());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     PrepareNewInvoice(false);
                 }
             }

@@ -496,8 +496,8 @@ namespace Alritec.Fwkp.Fptk.Form
                         }
                         if (impForm.CurFpdm == HYFPConst.INVOICE_CODE_INIT || impForm.CurFphm == HYFPConst.INVOICE_NO_INIT)
                         {
-                            string pp = errorHelper.GetErrorCode();
-                            MessageManager.ShowMsgBox(pp, errorHelper.GetErrorParams());
+                            string pp = invoiceService.GetErrorCode();
+                            MessageManager.ShowMsgBox(pp, invoiceService.GetErrorParams());
                             if (pp != "0711")
                             {
                                 OnInvoiceNumberUnavailable();
@@ -556,7 +556,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         fpxx.gfmc = Convert.ToBase64String(AES_Crypt.Encrypt(Encoding.Unicode.GetBytes(Convert.ToBase64String(stamp) + "|" + invoice.Gfmc), key, iv));
                         if (invoice.MakeCardInvoice(fpxx, false))
                         {
-                            if (errorHelper.ValidateInvoice(fpxx))
+                            if (invoiceService.ValidateInvoice(fpxx))
                             {
                                 Thread.Sleep(100);//避免两次开具在同一秒
                                 if (mImportPath != "")
@@ -596,7 +596,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 else
                 {
                     AutoImport.success = false;
-                    string error = FPDJHelper.GetErrorMessage(errorHelper.GetErrorCode(), invoice.Params);
+                    string error = FPDJHelper.GetErrorMessage(invoiceService.GetErrorCode(), invoice.Params);
                     AutoImport.resultMessage = string.Format(HYFPConst.MUILT_AUTO_IMPORT_RESULT, TaxCardInstance.TaxClock.ToString(DotMatrixPrintModelConstDef.MODEL_BDSC), djfp.Djh, 0, error);//错误讯息
 
                 }

@@ -528,7 +528,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     InvoiceType2 fPLX = BusinessObject.Invoice.ParseFPLX(array[0]);
                     if (fPLX == InvoiceType2.XHHZD)
                     {
-                        invoiceDetail = errorHelper.QueryInvoice(fPLX, array[1], int.Parse(array[2]));
+                        invoiceDetail = invoiceService.QueryInvoice(fPLX, array[1], int.Parse(array[2]));
                         // Rows are cleared first so that items of the previous invoice do not
                         // remain under the new header.
                         itemGrid.Rows.Clear();

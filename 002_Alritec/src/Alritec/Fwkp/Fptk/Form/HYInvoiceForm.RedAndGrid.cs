@@ -46,7 +46,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
             if (int.TryParse(hm, out _hm))
             {
-                InvoiceInfo fpxx = errorHelper.QueryInvoice(fplx, dm, _hm);
+                InvoiceInfo fpxx = invoiceService.QueryInvoice(fplx, dm, _hm);
 
                 if ((fpxx != null))
                 {

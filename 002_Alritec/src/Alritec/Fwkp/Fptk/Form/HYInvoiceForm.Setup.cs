@@ -35,7 +35,7 @@ namespace Alritec.Fwkp.Fptk.Form
         [MethodImpl(MethodImplOptions.NoInlining)]
 		private void AddInvoiceItem(InvoiceType2 fplx, string fpdm, string fphm)
 		{
-			// InitInvoiceHelper must run first because it creates errorHelper and invoiceHelper,
+			// InitInvoiceHelper must run first because it creates invoiceService and invoiceHelper,
 			// which every later step of this method uses.
 			this.InitInvoiceHelper();
 			if (TaxCardInstance.QYLX.ISTDQY)
@@ -54,19 +54,19 @@ namespace Alritec.Fwkp.Fptk.Form
             CreateInvoice(false, disableHLAdd, fplx);
             this.invoice.Fpdm = fpdm;
             this.invoice.Fphm = fphm;
-            this.invoice.Xfsh = this.errorHelper.GetTaxCode();
-            this.invoice.Xfmc = this.errorHelper.GetCorporation();
-            this.invoice.Kprq = this.errorHelper.GetCardDate();
+            this.invoice.Xfsh = this.invoiceService.GetTaxCode();
+            this.invoice.Xfmc = this.invoiceService.GetCorporation();
+            this.invoice.Kprq = this.invoiceService.GetCardDate();
             this.invoice.Kpr = Alritec.Framework.Startup.Login.UserInfo.Yhmc;
             // Payee and reviewer are copied from the pickers' current text at this moment; later
             // picks raise the OnSelectValue handlers wired in InitInvoiceHelper instead.
             this.invoice.Skr = this.categoryCombo.Text;
             this.invoice.Fhr = this.cmbReviewer.Text;
-            this.invoice.Jqbh = this.errorHelper.GetMachineCode();
+            this.invoice.Jqbh = this.invoiceService.GetMachineCode();
             // The result is read by position, element 0 to Zgswjg_dm and element 1 to Zgswjg_mc,
             // so a non-null array needs at least two elements or an IndexOutOfRangeException
             // follows.
-            string[] swjg = errorHelper.GetAllInvoiceTypes();
+            string[] swjg = invoiceService.GetAllInvoiceTypes();
             if (swjg != null)
             {
                 this.invoice.Zgswjg_dm = swjg[0];
@@ -206,7 +206,7 @@ namespace Alritec.Fwkp.Fptk.Form
         [MethodImpl(MethodImplOptions.NoInlining)]
 		private void ApplyInvoiceCode(InvoiceType2 fplx, string fpdm)
 		{
-            string str1 = this.errorHelper.FormatNumber(fpdm);
+            string str1 = this.invoiceService.FormatNumber(fpdm);
 			// Only HYFP changes the title and code label; any other type leaves both as they were.
 			if (fplx == InvoiceType2.HYFP)
 			{
@@ -227,7 +227,7 @@ namespace Alritec.Fwkp.Fptk.Form
 		{
             // Helpers are created fresh on each call; the goods combo is built before BindControls
             // and before it is placed in the grid below.
-            errorHelper = new InvoiceDataMapper();
+            invoiceService = new InvoiceDataMapper();
             invoiceHelper = new InvoiceHelper();
 			this.CreateGoodsCombo();
 			this.BindControls();

@@ -85,7 +85,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// Queried by the read-only constructor to fetch the stored invoice; InitInvoiceHelper
         /// assigns it.
         /// </summary>
-        private IInvoiceService errorHelper;
+        private IInvoiceService invoiceService;
         private InvoiceHelper invoiceHelper;
         private BusinessObject.Invoice invoice;
         /// <summary>
@@ -344,7 +344,7 @@ this.SelectedIndex = index;
 string[] strArray = data[index];
 // Field 0 is parsed as the invoice type and field 1 is passed as the code. Field 2 must be an
 // integer string: "00012" parses to 12, while "12a" throws FormatException before any query runs.
-this.invoiceDetail = this.errorHelper.QueryInvoice(BusinessObject.Invoice.ParseFPLX(strArray[0]), strArray[1], int.Parse(strArray[2]));
+this.invoiceDetail = this.invoiceService.QueryInvoice(BusinessObject.Invoice.ParseFPLX(strArray[0]), strArray[1], int.Parse(strArray[2]));
 // The invoice is loaded only after all controls are locked, so the form shows the record without
 // any editable input.
 this.LoadInvoice(this.invoiceDetail, strArray[3]);

@@ -5,7 +5,7 @@
  * from a hash and passes it to Initialize. It then looks up every named control through
  * _xmlComponentLoader, adds single-column layouts to the lookup combos, styles the item grid and
  * attaches the toolbar handlers. Two flags steer most of the wiring: _onlyShow skips all
- * editable-lookup setup, and BuyerInfo.IsOnline() chooses between _SetXfxxControl loaders and
+ * editable-lookup setup, and invoiceService.IsOnline() chooses between _SetXfxxControl loaders and
  * local save handlers for seller address and bank lists.
  */
 using Alritec.Fwkp.BusinessObject;
@@ -37,9 +37,9 @@ namespace Alritec.Fwkp.Fptk.Form
 			// XmlComponentFile is assigned first because it is part of the key material hashed a
 			// few lines below.
 			XmlComponentFile = ResourceStrings.StringTable.GetString(24634);
-			// BuyerInfo must exist before the IsOnline checks later in this method and in the two
+			// invoiceService must exist before the IsOnline checks later in this method and in the two
 			// combo-setup helpers it calls.
-			BuyerInfo = new InvoiceDataMapper();
+			invoiceService = new InvoiceDataMapper();
 			// The current date and time, formatted with a table format string and encoded as
 			// UTF-16, is the plaintext that Initialize receives in encrypted form.
 			byte[] bytes = Encoding.Unicode.GetBytes(DateTime.Now.ToString(ResourceStrings.StringTable.GetString(1040)));
@@ -222,7 +222,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				// Online, the seller address list is filled through _SetXfxxControl. Offline,
 				// selections in the two bank-account combos are saved through local handlers
 				// instead.
-				if (BuyerInfo.IsOnline())
+				if (invoiceService.IsOnline())
 				{
 					_SetXfxxControl(cmbSellerAddress, ResourceStrings.StringTable.GetString(2522));
 				}
@@ -250,8 +250,8 @@ namespace Alritec.Fwkp.Fptk.Form
 			// toolButton9 appears only when online and this registration check passes. toolButton8
 			// needs only the online state, and toolButton4 shows when isExitFile reports true.
 			bool value = RegisterManager.CheckRegFile(ResourceStrings.StringTable.GetString(2656));
-			toolButton9.Visible = (BuyerInfo.IsOnline() && value);
-			toolButton8.Visible = BuyerInfo.IsOnline();
+			toolButton9.Visible = (invoiceService.IsOnline() && value);
+			toolButton8.Visible = invoiceService.IsOnline();
 			toolButton4.Visible = isExitFile();
 		}
 
@@ -300,7 +300,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				BuyerAddressCombo.IsSelectAll = true;
 				BuyerAddressCombo.Columns.Add(new Alritec.Framework.Plugin.Core.Controls.AlritecMultiCombox.AlritecComboxColumn("", ResourceStrings.StringTable.GetString(2522), BuyerAddressCombo.Width));
 				BuyerAddressCombo.DrawHead = false;
-				if (!BuyerInfo.IsOnline())
+				if (!invoiceService.IsOnline())
 				{
 					cmbSellerAddress.IsSelectAll = true;
 					cmbSellerAddress.Columns.Add(new Alritec.Framework.Plugin.Core.Controls.AlritecMultiCombox.AlritecComboxColumn("", ResourceStrings.StringTable.GetString(2522), cmbSellerAddress.Width));
@@ -324,7 +324,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				BuyerBankCombo.IsSelectAll = true;
 				BuyerBankCombo.Columns.Add(new Alritec.Framework.Plugin.Core.Controls.AlritecMultiCombox.AlritecComboxColumn("", ResourceStrings.StringTable.GetString(2676), BuyerBankCombo.Width));
 				BuyerBankCombo.DrawHead = false;
-				if (!BuyerInfo.IsOnline())
+				if (!invoiceService.IsOnline())
 				{
 					cmbSellerBankAccount.IsSelectAll = true;
 					cmbSellerBankAccount.Columns.Add(new Alritec.Framework.Plugin.Core.Controls.AlritecMultiCombox.AlritecComboxColumn("", ResourceStrings.StringTable.GetString(2676), cmbSellerBankAccount.Width));

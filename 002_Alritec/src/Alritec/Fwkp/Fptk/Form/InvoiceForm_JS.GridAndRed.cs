@@ -153,9 +153,9 @@ namespace Alritec.Fwkp.Fptk.Form
             Dictionary<InvoiceItemField, string> sp = spxxs[rowIndex];
             string ybhje = sp[InvoiceItemField.YBHJE];
             string xssyhzc = sp[InvoiceItemField.XSSYHZC];
-            // When BuyerInfo.IsOnline() is true, the line's own YBHJE and XSSYHZC values are
+            // When invoiceService.IsOnline() is true, the line's own YBHJE and XSSYHZC values are
             // ignored, so the list rests only on the authorized rates.
-            if (BuyerInfo.IsOnline())
+            if (invoiceService.IsOnline())
             {
                 ybhje = "";
                 xssyhzc = "";

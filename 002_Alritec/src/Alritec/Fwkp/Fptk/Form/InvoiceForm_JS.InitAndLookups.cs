@@ -188,7 +188,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					fieldLabel7.Visible = false;
 					categoryCombo.Visible = false;
 					// Agent issue hides dropDownButton3; otherwise toolButton8 is hidden.
-					if (BuyerInfo.IsOnline())
+					if (invoiceService.IsOnline())
 					{
 						dropDownButton3.Visible = false;
 					}
@@ -201,11 +201,11 @@ namespace Alritec.Fwkp.Fptk.Form
 					// their combos below.
 					LoadPayeeAndReviewerLists();
 					BindTextChangedHandlers();
-					string text2 = BuyerInfo.GetTaxCode();
-					string text3 = BuyerInfo.GetCorporation();
-					string text4 = BuyerInfo.GetBankAccount();
-					string text5 = BuyerInfo.GetAddressAndPhone();
-					string text6 = BuyerInfo.GetCardDate();
+					string text2 = invoiceService.GetTaxCode();
+					string text3 = invoiceService.GetCorporation();
+					string text4 = invoiceService.GetBankAccount();
+					string text5 = invoiceService.GetAddressAndPhone();
+					string text6 = invoiceService.GetCardDate();
 					// Copies the invoice number, issue date, user and seller details into _fpxx
 					// before LoadAllFields, which comes after these assignments.
 					_fpxx.Fpdm = b;
@@ -214,7 +214,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					_fpxx.Kpr = Alritec.Framework.Startup.Login.UserInfo.Yhmc;
 					_fpxx.Skr = PayeeCombo.Text;
 					_fpxx.Fhr = ReviewerCombo.Text;
-					_fpxx.Jqbh = BuyerInfo.GetMachineCode();
+					_fpxx.Jqbh = invoiceService.GetMachineCode();
 					_fpxx.Xfsh = text2;
 					_fpxx.Xfmc = text3;
 					_fpxx.Xfdzdh = text5;
@@ -222,7 +222,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					// For agent issue the seller address and bank account are left blank, to be
 					// filled by the seller lookup. Otherwise the lists are prefilled with the
 					// device's own values.
-					if (BuyerInfo.IsOnline())
+					if (invoiceService.IsOnline())
 					{
 						cmbSellerAddress.Text = "";
 						cmbSellerBankAccount.Text = "";
@@ -254,7 +254,7 @@ namespace Alritec.Fwkp.Fptk.Form
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void ShowInvoiceCode(string a, Alritec.Fwkp.BusinessObject.InvoiceType2 b)
 		{
-			string text = BuyerInfo.FormatNumber(a);
+			string text = invoiceService.FormatNumber(a);
 			string text2 = GetInvoiceTypeName(b);
 			Text = string.Format("{0}开票机", text2);
 			fieldLabel1.Text = text;
@@ -317,7 +317,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					else if (BuyerNameCombo.Focused && BuyerNameCombo.Text == "")
 						_GfxxSelect(BuyerNameCombo.Text, 1);
 				}
-				if (BuyerInfo.IsOnline() && cmbSellerAddress.Focused && cmbSellerAddress.Text == "")
+				if (invoiceService.IsOnline() && cmbSellerAddress.Focused && cmbSellerAddress.Text == "")
 					_XfxxSelect(cmbSellerAddress.Text, 1);
 			}
 		}

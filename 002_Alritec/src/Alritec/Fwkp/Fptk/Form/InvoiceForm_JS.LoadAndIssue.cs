@@ -57,7 +57,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                     // objs[1] is the invoice code and objs[2] its number. int.Parse throws on a
                     // non-numeric number, and the catch below logs it.
-                    InvoiceInfo fpxx = this.BuyerInfo.QueryInvoice(this._fpxx.Fplx, objs[1] as string, int.Parse(objs[2] as string));
+                    InvoiceInfo fpxx = this.invoiceService.QueryInvoice(this._fpxx.Fplx, objs[1] as string, int.Parse(objs[2] as string));
                     if (fpxx != null)
                     {
                         string qtbh = string.Empty;
@@ -103,7 +103,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             // made in the loop above.
                             if (fpxx.bmbbbh == "" || fpxx.bmbbbh == null)
                             {
-                                fpxx = this.BuyerInfo.QueryInvoice(this._fpxx.Fplx, objs[1] as string, int.Parse(objs[2] as string));
+                                fpxx = this.invoiceService.QueryInvoice(this._fpxx.Fplx, objs[1] as string, int.Parse(objs[2] as string));
                                 this._fpxx.DelSpxxAll();
                                 this._fpxx.CopyFpxx(fpxx);
                                 List<Dictionary<InvoiceItemField, string>> spxxList = this._fpxx.GetSpxxs();
@@ -298,9 +298,9 @@ namespace Alritec.Fwkp.Fptk.Form
             DateTime taxtime = card.TaxClock;
             // The tax card's clock is read first. It becomes the billing date only when Can_print
             // is false and IsUploadDue accepts it.
-            if (Can_print == false && this.BuyerInfo.IsUploadDue(taxtime))
+            if (Can_print == false && this.invoiceService.IsUploadDue(taxtime))
             {
-                this.BuyerInfo.SetBillingDate(taxtime);
+                this.invoiceService.SetBillingDate(taxtime);
             }
             if (_fpxx.GetSpxxs().Count == 0)
             {
@@ -471,7 +471,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     this.log.Error(ResourceStrings.StringTable.KKhhxK0eFw(9582) + fpdata.retCode);
                     // Printing and the steps after it run only when ValidateInvoice accepts the
                     // issued data.
-                    if (_onlyShow || this.BuyerInfo.ValidateInvoice(fpdata))
+                    if (_onlyShow || this.invoiceService.ValidateInvoice(fpdata))
                     {
                         this.PrintInvoice(fpdata);
 
@@ -486,7 +486,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         }
                         // Posting happens only when online. PostInvoiceToServer shows its own
                         // result message.
-                        if (!_onlyShow && this.BuyerInfo.IsOnline())
+                        if (!_onlyShow && this.invoiceService.IsOnline())
                         {
                             this.PostInvoiceToServer(fpdata);
                         }
@@ -506,7 +506,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     // and moves to the next number or closes the form.
                     if (!_onlyShow)
                     {
-                        if ( this.BuyerInfo.CanIssue(this._fpxx.Fplx))
+                        if ( this.invoiceService.CanIssue(this._fpxx.Fplx))
                         {
                             // When the number just used equals JSFPJSelect.endnum, a new roll is
                             // chosen. Cancelling closes the form.
@@ -525,7 +525,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             InvoiceType2 fpLx = this._fpxx.Fplx;
                             // A two-element result holds the next code and number, and the user
                             // confirms them before they are applied.
-                            string[] startInfo = this.BuyerInfo.GetInvoiceCodes(fpLx);
+                            string[] startInfo = this.invoiceService.GetInvoiceCodes(fpLx);
                             if (startInfo != null && startInfo.Length == 2)
                             {
                                 StartConfirmForm frm = new StartConfirmForm(this._fpxx.Fplx, startInfo);
@@ -543,7 +543,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             {
                                 // With no next number, the form stays open only when the message
                                 // equals this value.
-                                string result = this.BuyerInfo.GetErrorCode();
+                                string result = this.invoiceService.GetErrorCode();
                                 MessageManager.ShowMsgBox(result);
                                 if (result != ResourceStrings.StringTable.KKhhxK0eFw(5570))
                                 {
@@ -557,7 +557,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         {
                             // CanIssue refused further issuing, so the message is shown and the
                             // form always closes.
-                            MessageManager.ShowMsgBox(this.BuyerInfo.GetErrorCode());
+                            MessageManager.ShowMsgBox(this.invoiceService.GetErrorCode());
                             this.FormClosing -= new FormClosingEventHandler(this._InvoiceForm_FormClosing);
                             this.Close();
                         }

@@ -27,7 +27,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// <summary>
         /// Returns true when the credit amount may be issued. The amount excluding tax is compared
         /// by absolute value, so -300 is checked as 300. If PendingNote holds a number, remaining
-        /// is that number plus BuyerInfo.CalculateTax for the original invoice code and number,
+        /// is that number plus invoiceService.CalculateTax for the original invoice code and number,
         /// e.g. 500 + (-200) = 300. A remaining of zero or less, or an amount above it (350 &gt;
         /// 300), shows a message and fails. Otherwise the check is skipped in the QYLX.ISTDQY or
         /// IsHeaderChanged case, and an online query decides.
@@ -45,7 +45,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // path rather than failing here.
             if ((this.PendingNote != "") && decimal.TryParse(this.PendingNote, out pendingAmount))
             {
-                decimal issuedAmount = this.BuyerInfo.CalculateTax(this._fpxx.BlueFpdm, this._fpxx.BlueFphm);
+                decimal issuedAmount = this.invoiceService.CalculateTax(this._fpxx.BlueFpdm, this._fpxx.BlueFphm);
                 decimal remaining = pendingAmount + issuedAmount;
                 if ((remaining <= 0M) || (absAmount.CompareTo(Math.Abs(remaining)) > 0))
                 {
@@ -72,7 +72,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // The request joins fixed string-table pieces with the seller tax ID, the tax card
             // Machine value, the machine code, the original invoice code and number, and one piece
             // chosen by whether Fplx is ZYFP_hw.
-            string request = new StringBuilder().Append(StringTable.GetString(9992)).Append(StringTable.GetString(10068)).Append(StringTable.GetString(10098)).Append(this._fpxx.Xfsh).Append(StringTable.GetString(10118)).Append(StringTable.GetString(10140)).Append(TaxCardInstance.Machine).Append(StringTable.GetString(10156)).Append(StringTable.GetString(10174)).Append(this.BuyerInfo.GetMachineCode()).Append(StringTable.GetString(10190)).Append(StringTable.GetString(10208)).Append(this._fpxx.BlueFpdm).Append(StringTable.GetString(10228)).Append(StringTable.GetString(10250)).Append(string.Format(StringTable.GetString(10270), blueNumber)).Append(StringTable.GetString(10298)).Append(StringTable.GetString(10320)).Append((this._fpxx.Fplx == InvoiceType2.ZYFP_hw) ? StringTable.GetString(10342) : StringTable.GetString(35962)).Append(StringTable.GetString(10348)).Append(StringTable.GetString(10366)).ToString();
+            string request = new StringBuilder().Append(StringTable.GetString(9992)).Append(StringTable.GetString(10068)).Append(StringTable.GetString(10098)).Append(this._fpxx.Xfsh).Append(StringTable.GetString(10118)).Append(StringTable.GetString(10140)).Append(TaxCardInstance.Machine).Append(StringTable.GetString(10156)).Append(StringTable.GetString(10174)).Append(this.invoiceService.GetMachineCode()).Append(StringTable.GetString(10190)).Append(StringTable.GetString(10208)).Append(this._fpxx.BlueFpdm).Append(StringTable.GetString(10228)).Append(StringTable.GetString(10250)).Append(string.Format(StringTable.GetString(10270), blueNumber)).Append(StringTable.GetString(10298)).Append(StringTable.GetString(10320)).Append((this._fpxx.Fplx == InvoiceType2.ZYFP_hw) ? StringTable.GetString(10342) : StringTable.GetString(35962)).Append(StringTable.GetString(10348)).Append(StringTable.GetString(10366)).ToString();
             // Any non-zero return from SendMsg counts as a failed query and shows a message. The
             // reply is parsed only when SendMsg returns zero.
             if (HttpsSender.SendMsg(StringTable.GetString(10400), request, ref response) != 0)
@@ -391,13 +391,13 @@ namespace Alritec.Fwkp.Fptk.Form
         }
 
         /// <summary>
-        /// Changes _fpxx.Xfdzdh only while BuyerInfo.IsOnline() is true; offline the call leaves it
+        /// Changes _fpxx.Xfdzdh only while invoiceService.IsOnline() is true; offline the call leaves it
         /// as it was.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetSellerAddress(string a)
         {
-            if (this.BuyerInfo.IsOnline())
+            if (this.invoiceService.IsOnline())
             {
                 this._fpxx.Xfdzdh = a;
             }
@@ -409,14 +409,14 @@ namespace Alritec.Fwkp.Fptk.Form
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ClearSellerAddress()
         {
-            if (this.BuyerInfo.IsOnline())
+            if (this.invoiceService.IsOnline())
             {
                 this._fpxx.Xfdzdh = "";
             }
         }
 
         /// <summary>
-        /// Overwrites Xfmc, Xfsh and Jqbh on _fpxx from BuyerInfo, and does nothing when no invoice
+        /// Overwrites Xfmc, Xfsh and Jqbh on _fpxx from invoiceService, and does nothing when no invoice
         /// object exists.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -424,9 +424,9 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             if (this._fpxx != null)
             {
-                this._fpxx.Xfmc = this.BuyerInfo.GetCorporation();
-                this._fpxx.Xfsh = this.BuyerInfo.GetTaxCode();
-                this._fpxx.Jqbh = this.BuyerInfo.GetMachineCode();
+                this._fpxx.Xfmc = this.invoiceService.GetCorporation();
+                this._fpxx.Xfsh = this.invoiceService.GetTaxCode();
+                this._fpxx.Jqbh = this.invoiceService.GetMachineCode();
             }
         }
 
@@ -444,7 +444,7 @@ namespace Alritec.Fwkp.Fptk.Form
             this.BuyerBankCombo.Text = this._fpxx.Gfyhzh;
             this.BuyerAddressCombo.Text = this._fpxx.Gfdzdh;
             this.cmbSellerBankAccount.Text = this._fpxx.Xfyhzh;
-            if (this.BuyerInfo.IsOnline())
+            if (this.invoiceService.IsOnline())
             {
                 this.cmbSellerAddress.Text = this._fpxx.Xfdzdh;
             }

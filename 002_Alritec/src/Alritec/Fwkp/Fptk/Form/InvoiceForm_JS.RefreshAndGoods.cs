@@ -1,7 +1,7 @@
 /*
  * Resets the invoice form to a new invoice and writes a picked goods item into the line grid after
  * checking it. RefreshData builds a new Invoice in _fpxx and carries over the old Kprq, Fpdm, Fphm
- * and Jqbh. It seeds one default goods row, fills party, payee and reviewer fields from BuyerInfo
+ * and Jqbh. It seeds one default goods row, fills party, payee and reviewer fields from invoiceService
  * and the combos, then sets grid and button state for red or blue mode. When a goods name is
  * selected, _spmcBt_OnSelectValue either looks the item up through a public service and passes it
  * to CommitGoodsRow, or hands off to _SpmcOnSelectValue. CommitGoodsRow checks the item's
@@ -80,12 +80,12 @@ namespace Alritec.Fwkp.Fptk.Form
 			PendingNote = string.Empty;
 			IsHeaderChanged = false;
 			LoadAllFields();
-			// When BuyerInfo reports offline, the bank account and seller address lists are
+			// When invoiceService reports offline, the bank account and seller address lists are
 			// refilled from its server address and phone.
-			if (!BuyerInfo.IsOnline())
+			if (!invoiceService.IsOnline())
 			{
-				FillBankAccountList(BuyerInfo.GetBankAccount());
-				FillSellerAddresses(BuyerInfo.GetAddressAndPhone());
+				FillBankAccountList(invoiceService.GetBankAccount());
+				FillSellerAddresses(invoiceService.GetAddressAndPhone());
 			}
 			_DataGridView.ReadOnly = false;
 			_SetDataGridReadOnlyColumns(_DataGridView);
@@ -120,16 +120,16 @@ namespace Alritec.Fwkp.Fptk.Form
 		}
 
 		/// <summary>
-		/// In buyer mode the three BuyerInfo values go into the Gf fields, otherwise into the Xf
-		/// fields. In the seller branch Xfdzdh is set only when BuyerInfo reports offline, leaving
+		/// In buyer mode the three invoiceService values go into the Gf fields, otherwise into the Xf
+		/// fields. In the seller branch Xfdzdh is set only when invoiceService reports offline, leaving
 		/// the new Invoice's value otherwise.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void FillPartyInfo()
 		{
-			string xfsh = BuyerInfo.GetTaxCode();
-			string fhmc = BuyerInfo.GetCorporation();
-			string xfdzdh = BuyerInfo.GetAddressAndPhone();
+			string xfsh = invoiceService.GetTaxCode();
+			string fhmc = invoiceService.GetCorporation();
+			string xfdzdh = invoiceService.GetAddressAndPhone();
 			if (IsBuyerMode)
 			{
 				_fpxx.Gfsh = xfsh;
@@ -140,7 +140,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			{
 				_fpxx.Xfsh = xfsh;
 				_fpxx.Xfmc = fhmc;
-				if (!BuyerInfo.IsOnline())
+				if (!invoiceService.IsOnline())
 				{
 					_fpxx.Xfdzdh = xfdzdh;
 				}

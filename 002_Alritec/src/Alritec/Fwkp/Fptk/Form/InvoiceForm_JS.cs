@@ -39,7 +39,7 @@ namespace Alritec.Fwkp.Fptk.Form
         private bool HasPendingEdit;
         private ToolTip toolTip;
         private bool WmForced;
-        private IInvoiceService BuyerInfo;
+        private IInvoiceService invoiceService;
         private AlritecPNL mainPanel;
         private string PendingNote;
         private string ExecutablePath;

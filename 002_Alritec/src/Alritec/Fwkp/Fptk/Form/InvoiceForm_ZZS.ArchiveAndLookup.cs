@@ -2,7 +2,7 @@
  * Fills the invoice entry form from one of two sources: a zip archive that is checked, unpacked
  * and parsed into header and detail dictionaries, or an invoice the user picks in a lookup dialog.
  * Both paths pass the detail rows through ProcessDiscountLines and then split. Red invoices get
- * their original-invoice reference from the notes and must pass buyerInfoProvider's check. Blue
+ * their original-invoice reference from the notes and must pass invoiceService's check. Blue
  * ones are rebuilt as a new Invoice whose GetCode must return "0000". On success, both paths stamp
  * the issuer, switch to list mode above eight items, sync party data and rebind the grid, mutating
  * or replacing the shared _fpxx field.
@@ -151,10 +151,10 @@ namespace Alritec.Fwkp.Fptk.Form
                                     fpxx.xfsh = this._fpxx.Xfsh;
                                     // The buyer check's result becomes flag, which decides between
                                     // the success block and the hint message further down.
-                                    flag = this.buyerInfoProvider.CheckInvoice(fpxx, this._fpxx);
+                                    flag = this.invoiceService.CheckInvoice(fpxx, this._fpxx);
                                     // Agent, bank and notes fields are copied onto the form only
                                     // when the provider reports that it is online.
-                                    if (this.buyerInfoProvider.IsOnline())
+                                    if (this.invoiceService.IsOnline())
                                     {
                                         this._fpxx.Dk_qysh = fpxx.dkqysh;
                                         this._fpxx.Dk_qymc = fpxx.dkqymc;
@@ -203,7 +203,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                             // The buyer check runs again with the original
                                             // reference now filled in, and its result replaces the
                                             // earlier flag.
-                                            flag = this.buyerInfoProvider.CheckInvoice(fpxx, this._fpxx);
+                                            flag = this.invoiceService.CheckInvoice(fpxx, this._fpxx);
                                             _fpxx.Gfdzdh = fpxx.gfdzdh;
                                             _fpxx.Gfyhzh = fpxx.gfyhzh;
                                             this._fpxx.Dk_qysh = fpxx.dkqysh;
@@ -313,7 +313,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                     // A rejected invoice shows the provider's hint message with
                                     // its invoice numbers, and the form is reset as a blue
                                     // invoice.
-                                    MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
+                                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                                     ResetInvoiceForm(false);
                                 }
                             }
@@ -451,7 +451,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         MarkDetailFlagIfNeeded(fpxx);
                         // If the provider's CanCancel check fails, the user is told red invoices
                         // need tax-inclusive items and the form is reset.
-                        if (!buyerInfoProvider.CanCancel(fpxx))
+                        if (!invoiceService.CanCancel(fpxx))
                         {
                             MessageBox.Show("红字发票限制必须开具含税金额类商品");
                             ResetInvoiceForm(false);
@@ -508,7 +508,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             // The buyer check's result decides success. Unlike the import path,
                             // buyer, agent and bank fields are copied here whatever the provider's
                             // online state.
-                            flag = this.buyerInfoProvider.CheckInvoice(fpxx, this._fpxx);
+                            flag = this.invoiceService.CheckInvoice(fpxx, this._fpxx);
                             this._fpxx.Gfdzdh = fpxx.gfdzdh;
                             this._fpxx.Gfyhzh = fpxx.gfyhzh;
                             this._fpxx.Dk_qysh = fpxx.dkqysh;
@@ -599,7 +599,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         }
                         else
                         {
-                            MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
+                            MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                             ResetInvoiceForm(false);
                         }
                     }

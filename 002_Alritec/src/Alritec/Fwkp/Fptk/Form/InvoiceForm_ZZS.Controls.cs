@@ -3,7 +3,7 @@
  * layout, copies each named control into a field, then styles fonts, pick-list columns and the
  * item grid before wiring toolbar and menu handlers. The isAllZeroRate flag decides which of the
  * paired combo sets stays editable. The _onlyShow flag skips column setup and every selection
- * handler. The online status reported by buyerInfoProvider decides which seller-side controls are
+ * handler. The online status reported by invoiceService decides which seller-side controls are
  * bound and which buttons stay visible. The helper methods read fields assigned earlier in
  * InitializeControls, so they must run after the control lookups.
  */
@@ -38,7 +38,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			this.XmlComponentFile = "ComponentFile";
 			// The provider is created before Initialize and is queried for IsOnline several times
 			// below, so it must exist before any of those checks run.
-			this.buyerInfoProvider = new InvoiceDataMapper();
+			this.invoiceService = new InvoiceDataMapper();
 			// Initialize receives today's date, formatted yyyy-MM-dd and UTF-16 encoded, then
 			// AES-encrypted. The key is the first 32 bytes of the UTF-16 bytes of the hash string
 			// of "S" plus XmlComponentFile, and the IV is the 16 bytes after those.
@@ -227,7 +227,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				// The online and offline paths both hide confirmCheckBox. Online binds the alt
 				// unit combo through _SetXfxxControl. Offline hides helpButton and instead keeps
 				// bank-related properties in sync on selection.
-				if (this.buyerInfoProvider.IsOnline())
+				if (this.invoiceService.IsOnline())
 				{
 					this.confirmCheckBox.Visible = false;
 					this._SetXfxxControl(this.ProductUnitAltCombo, "BZXXXS");
@@ -259,8 +259,8 @@ namespace Alritec.Fwkp.Fptk.Form
 			// check for IsSingleFormPrintPreview passes. This assignment overrides the
 			// unconditional true set earlier.
 			bool flag = RegisterManager.CheckRegFile("IsSingleFormPrintPreview");
-			this.smartBillButton.Visible = (this.buyerInfoProvider.IsOnline() && flag);
-			this.undoButton.Visible = this.buyerInfoProvider.IsOnline();
+			this.smartBillButton.Visible = (this.invoiceService.IsOnline() && flag);
+			this.undoButton.Visible = this.invoiceService.IsOnline();
 			// The check button keeps its layout visibility only when all three hold: not
 			// all-zero-rate, clearUnitOnNameChange off, and FLBM_lock.isCes returning true.
 			if (this.isAllZeroRate || this.clearUnitOnNameChange || !FLBM_lock.isCes())
@@ -321,7 +321,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				this.ProductUnitCombo.IsSelectAll = true;
 				this.ProductUnitCombo.Columns.Add(new AlritecMultiCombox.AlritecComboxColumn("", "BZXXXS", this.ProductUnitCombo.Width));
 				this.ProductUnitCombo.DrawHead = false;
-				if (!this.buyerInfoProvider.IsOnline())
+				if (!this.invoiceService.IsOnline())
 				{
 					this.ProductUnitAltCombo.IsSelectAll = true;
 					this.ProductUnitAltCombo.Columns.Add(new AlritecMultiCombox.AlritecComboxColumn("", "BZXXXS", this.ProductUnitAltCombo.Width));
@@ -353,7 +353,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				this.ProductQuantityCombo.DrawHead = false;
 				// Offline only, since only offline mode attaches SyncSellerBankToProperty to this
 				// alt combo.
-				if (!this.buyerInfoProvider.IsOnline())
+				if (!this.invoiceService.IsOnline())
 				{
 					this.ProductQuantityAltCombo.IsSelectAll = true;
 					this.ProductQuantityAltCombo.Columns.Add(new AlritecMultiCombox.AlritecComboxColumn("", "KHMCSM", this.ProductQuantityAltCombo.Width));

@@ -199,9 +199,9 @@ namespace Alritec.Fwkp.Fptk.Form
 			DateTime taxTime = taxCard.TaxClock;
 			if (!Can_print)
 			{
-				if (buyerInfoProvider.IsUploadDue(taxTime))
+				if (invoiceService.IsUploadDue(taxTime))
 				{
-					buyerInfoProvider.SetBillingDate(taxTime);
+					invoiceService.SetBillingDate(taxTime);
 				}
 			}
 			if (_fpxx.GetSpxxs().Count == 0)
@@ -351,9 +351,9 @@ namespace Alritec.Fwkp.Fptk.Form
 					}
 				}
 
-				if (!_onlyShow && _fpxx.IsRed && invoiceread.fplx == InvoiceType2.ZYFP && !buyerInfoProvider.IsInvoiceIssued(invoiceread.redNum, invoiceread.fplx))
+				if (!_onlyShow && _fpxx.IsRed && invoiceread.fplx == InvoiceType2.ZYFP && !invoiceService.IsInvoiceIssued(invoiceread.redNum, invoiceread.fplx))
                 {
-					string err = buyerInfoProvider.GetErrorCode();
+					string err = invoiceService.GetErrorCode();
 					MessageManager.ShowMsgBox(err, new string[] { invoiceread.redNum });
 					return;
                 }
@@ -372,7 +372,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				{
 					logger.Error("InvoiceForm.Print===" + invoiceread.retCode);
 
-					if (_onlyShow || buyerInfoProvider.ValidateInvoice(invoiceread))
+					if (_onlyShow || invoiceService.ValidateInvoice(invoiceread))
 					{
 						PrintInvoice(invoiceread);
 
@@ -385,7 +385,7 @@ namespace Alritec.Fwkp.Fptk.Form
 							fpdj.InsertYkdj(sellerTaxNo, invoiceread.xsdjbh);
 						}
 
-						if (!_onlyShow && buyerInfoProvider.IsOnline())
+						if (!_onlyShow && invoiceService.IsOnline())
 						{
 							try
 							{
@@ -430,10 +430,10 @@ namespace Alritec.Fwkp.Fptk.Form
 
 					if (!_onlyShow)
 					{
-						if (buyerInfoProvider.CanIssue(_fpxx.Fplx))
+						if (invoiceService.CanIssue(_fpxx.Fplx))
 						{
 							InvoiceType2 fplx = _fpxx.Fplx;
-							string[] param = buyerInfoProvider.GetInvoiceCodes(fplx);
+							string[] param = invoiceService.GetInvoiceCodes(fplx);
 							if (param != null && param.Length == 2)
 							{
 								if (new StartConfirmForm(_fpxx.Fplx, param).ShowDialog() == DialogResult.OK)
@@ -448,7 +448,7 @@ namespace Alritec.Fwkp.Fptk.Form
 							}
 							else
 							{
-								string code = buyerInfoProvider.GetErrorCode();
+								string code = invoiceService.GetErrorCode();
 								MessageManager.ShowMsgBox(code);
 								if (code != "0")
 								{
@@ -459,7 +459,7 @@ namespace Alritec.Fwkp.Fptk.Form
 						}
 						else
 						{
-							MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode());
+							MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
 							this.FormClosing -= new FormClosingEventHandler(base._InvoiceForm_FormClosing);
 							this.Close();
 						}

@@ -35,11 +35,11 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             if (item != null)
             {
-                // Rate rewriting runs only when `buyerInfoProvider` is initialized and
+                // Rate rewriting runs only when `invoiceService` is initialized and
                 // `isAllZeroRate` is false. For example, a PTFP row with `item[3]` "0.13" becomes
                 // "免税", with `item[13]`/`item[15]` emptied and `item[12]` set to "不含税税率"; ZYFP
                 // does the same but also keeps "0.03".
-                if (buyerInfoProvider.IsInitialized() && !isAllZeroRate)
+                if (invoiceService.IsInitialized() && !isAllZeroRate)
                 {
                     if ((_fpxx.Fplx == InvoiceType2.PTFP) && !item[3].ToString().Equals("免税") && !item[3].ToString().Equals("不征税") && !item[3].ToString().Equals("出口零税率"))
                     {

@@ -181,7 +181,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // classification code are kept only if the code, with trailing zeros trimmed, starts
             // with the checked prefix. Otherwise both are blanked, so the later policy and code
             // lookups run on empty values.
-            if (buyerInfoProvider.IsOnline() || buyerInfoProvider.IsInitialized())
+            if (invoiceService.IsOnline() || invoiceService.IsInitialized())
             {
                 if (!FLBM.TrimEnd(new[] { '0' }).StartsWith("30401010303"))
                 {
@@ -308,11 +308,11 @@ namespace Alritec.Fwkp.Fptk.Form
                         {
                             slvList.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.MFMZWT, "УтЫЈ", "УтЫЈ", "УтЫЈ"));
                         }
-                        if (text.Contains("ВЛЙщДЋ") || (buyerInfoProvider.IsInitialized() && dictionary[InvoiceItemField.YHSM].Contains("ВЛЙщДЋ")))
+                        if (text.Contains("ВЛЙщДЋ") || (invoiceService.IsInitialized() && dictionary[InvoiceItemField.YHSM].Contains("ВЛЙщДЋ")))
                         {
                             slvList.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.TDYH, "УтЫЈ", "ВЛЙщДЋ", "ВЛЙщДЋ"));
                         }
-                        if (text.Contains("СуЫЈТЪ") || (buyerInfoProvider.IsInitialized() && dictionary[InvoiceItemField.YHSM].Contains("СуЫЈТЪ")))
+                        if (text.Contains("СуЫЈТЪ") || (invoiceService.IsInitialized() && dictionary[InvoiceItemField.YHSM].Contains("СуЫЈТЪ")))
                         {
                             slvList.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.TDYH, "УтЫЈ", "СуЫЈТЪ", "СуЫЈТЪ"));
                         }
@@ -340,7 +340,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             // false or the provider is initialised, as long as the code lacks the
                             // checked prefix. Otherwise it gives up to three entries, chosen by
                             // flag and by the labels found in the policy text.
-                            if ((!FLBM_lock.isFlbm() || buyerInfoProvider.IsInitialized()) && !FLBM.StartsWith("30401010303"))
+                            if ((!FLBM_lock.isFlbm() || invoiceService.IsInitialized()) && !FLBM.StartsWith("30401010303"))
                             {
                                 slvList.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.TDYH, "УтЫЈ", "ВЛЙщДЋ", "ВЛЙщДЋ"));
                             }

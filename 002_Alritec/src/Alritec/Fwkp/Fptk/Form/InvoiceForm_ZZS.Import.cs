@@ -63,7 +63,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
                     // If the third element is not numeric, int.Parse throws a FormatException,
                     // which the catch block logs.
-                    InvoiceInfo fpxx = this.buyerInfoProvider.QueryInvoice(_fpxx.Fplx, querypara[1] as string, int.Parse(querypara[2] as string));
+                    InvoiceInfo fpxx = this.invoiceService.QueryInvoice(_fpxx.Fplx, querypara[1] as string, int.Parse(querypara[2] as string));
                     if (fpxx != null)
                     {
                         // When _ChaeButton is checked, the found invoice must have '2' at index 8
@@ -190,7 +190,7 @@ namespace Alritec.Fwkp.Fptk.Form
                                 // The invoice is queried again with the same arguments, and that
                                 // result replaces what was copied above. The ZYSPFP rule is then
                                 // applied again to it.
-                                fpxx = buyerInfoProvider.QueryInvoice(_fpxx.Fplx, querypara[1] as string, int.Parse(querypara[2] as string));
+                                fpxx = invoiceService.QueryInvoice(_fpxx.Fplx, querypara[1] as string, int.Parse(querypara[2] as string));
                                 _fpxx.DelSpxxAll();
                                 _fpxx.CopyFpxx(fpxx);
                                 if (_fpxx.ZyfpLx == ZYFP_LX.ZYSPFP || ((_fpxx.SLv == "0" && _fpxx.Fplx == InvoiceType2.ZYFP && fpxx.yysbz[8] == '0')))
@@ -369,17 +369,17 @@ namespace Alritec.Fwkp.Fptk.Form
                         }
                         else
                         {
-                                // A failed save resets the form. If buyerInfoProvider has a last
+                                // A failed save resets the form. If invoiceService has a last
                                 // error text, that text is shown. Otherwise its error number is
                                 // shown with GetErrorParams().
                                 ResetInvoiceForm(false);
-                            if (buyerInfoProvider.GetLastError() != string.Empty)
+                            if (invoiceService.GetLastError() != string.Empty)
                             {
-                                    MessageManager.ShowMsgBox(INFO_DECLARE_FORMAT, new string[] { buyerInfoProvider.GetLastError() });
+                                    MessageManager.ShowMsgBox(INFO_DECLARE_FORMAT, new string[] { invoiceService.GetLastError() });
                             }
                             else
                             {
-                                    MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
+                                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                             }
                         }
                         }
@@ -506,13 +506,13 @@ namespace Alritec.Fwkp.Fptk.Form
                                 else
                                 {
                                     ResetInvoiceForm(false);
-                                    if (buyerInfoProvider.GetLastError() != string.Empty)
+                                    if (invoiceService.GetLastError() != string.Empty)
                                     {
-                                        MessageManager.ShowMsgBox(INFO_DECLARE_FORMAT, new string[] { buyerInfoProvider.GetLastError() });
+                                        MessageManager.ShowMsgBox(INFO_DECLARE_FORMAT, new string[] { invoiceService.GetLastError() });
                                     }
                                     else
                                     {
-                                        MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
+                                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                                     }
                                 }
                             }

@@ -376,7 +376,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 						this.button5.Visible = true;
 					}
 
-					if (buyerInfoProvider.IsOnline()) {
+					if (invoiceService.IsOnline()) {
 						this.optionsDropDown.Visible = false;
 					}
 
@@ -401,11 +401,11 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 
 					this.LoadPayeeAndReviewerOptions();
 					this.SubscribeTextChanged();
-					string gfnsrsbh = buyerInfoProvider.GetTaxCode();
-					string gfmc = buyerInfoProvider.GetCorporation();
-					string gfyhzh = buyerInfoProvider.GetBankAccount();
-					string gfdzdh = buyerInfoProvider.GetAddressAndPhone();
-					string kprq = buyerInfoProvider.GetCardDate();
+					string gfnsrsbh = invoiceService.GetTaxCode();
+					string gfmc = invoiceService.GetCorporation();
+					string gfyhzh = invoiceService.GetBankAccount();
+					string gfdzdh = invoiceService.GetAddressAndPhone();
+					string kprq = invoiceService.GetCardDate();
 					this._fpxx.Fpdm = fpdm;
 					this._fpxx.Fphm = fphm;
 					this._fpxx.Kprq = kprq;
@@ -427,7 +427,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 					this.logger.Info(ResourceStrings.StringTable.GetString(0xE58));
 					this.BindInvoiceToControls();
 					this.logger.Info(ResourceStrings.StringTable.GetString(0xE58));
-					if (buyerInfoProvider.IsOnline()) {
+					if (invoiceService.IsOnline()) {
 						this.ProductUnitAltCombo.Text = "";
 						this.ProductQuantityAltCombo.Text = "";
 					}
@@ -478,7 +478,7 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 		/// <param name="fpdm">发票代码</param>
 		/// <param name="fplx">发票类型</param>
 		private void UpdateFormHeader(string fpdm, InvoiceType2 fplx) {
-			string text = buyerInfoProvider.FormatNumber(fpdm);
+			string text = invoiceService.FormatNumber(fpdm);
 			string text2 = this.GetInvoiceTypeText(fplx);
 			if (fplx == InvoiceType2.ZYFP && this.clearUnitOnNameChange) {
 				this.Text = string.Format(ResourceStrings.StringTable.GetString(0xED2), text2);

@@ -90,9 +90,9 @@ namespace Alritec.Fwkp.Fptk.Form
                                 _GfxxSelect(ProductNameCombo.Text, 1);
                         }
                     }
-                    // The seller lookup on Return also requires buyerInfoProvider.IsOnline() to be
+                    // The seller lookup on Return also requires invoiceService.IsOnline() to be
                     // true, and likewise runs only when the combo is empty.
-                    if (buyerInfoProvider.IsOnline() && ProductUnitAltCombo.Focused)
+                    if (invoiceService.IsOnline() && ProductUnitAltCombo.Focused)
                     {
                         if (ProductUnitAltCombo.Text == "")
                             _XfxxSelect(ProductUnitAltCombo.Text, 1);

@@ -33,9 +33,9 @@ namespace Alritec.Fwkp.Fptk.Form
 				ProductQuantityCombo.Text = _fpxx.Gfyhzh;
 				ProductUnitCombo.Text = _fpxx.Gfdzdh;
 				ProductQuantityAltCombo.Text = _fpxx.Xfyhzh;
-				// When buyerInfoProvider reports offline, ProductUnitAltCombo keeps whatever it
+				// When invoiceService reports offline, ProductUnitAltCombo keeps whatever it
 				// already shows instead of taking Xfdzdh.
-				if (buyerInfoProvider.IsOnline())
+				if (invoiceService.IsOnline())
 				{
 					ProductUnitAltCombo.Text = _fpxx.Xfdzdh;
 				}
@@ -304,10 +304,10 @@ namespace Alritec.Fwkp.Fptk.Form
 			BindInvoiceToControls();
 			// Offline only: the provider's values become option lists, and the chosen entries are
 			// written back into Xf* or Gf* fields depending on isAllZeroRate.
-			if (!buyerInfoProvider.IsOnline())
+			if (!invoiceService.IsOnline())
 			{
-				LoadBankAccountOptions(buyerInfoProvider.GetBankAccount());
-				LoadAddressOptions(buyerInfoProvider.GetAddressAndPhone());
+				LoadBankAccountOptions(invoiceService.GetBankAccount());
+				LoadAddressOptions(invoiceService.GetAddressAndPhone());
 			}
 			_DataGridView.ReadOnly = false;
 			_SetDataGridReadOnlyColumns(_DataGridView);
@@ -370,9 +370,9 @@ namespace Alritec.Fwkp.Fptk.Form
 		/// </summary>
 		private void ApplyPartyInfo()
 		{
-			string taxCode = buyerInfoProvider.GetTaxCode();
-			string corporation = buyerInfoProvider.GetCorporation();
-			string phone = buyerInfoProvider.GetAddressAndPhone();
+			string taxCode = invoiceService.GetTaxCode();
+			string corporation = invoiceService.GetCorporation();
+			string phone = invoiceService.GetAddressAndPhone();
 			if (isAllZeroRate)
 			{
 				_fpxx.Gfsh = taxCode;
@@ -383,7 +383,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			{
 				_fpxx.Xfsh = taxCode;
 				_fpxx.Xfmc = corporation;
-				if (!buyerInfoProvider.IsOnline())
+				if (!invoiceService.IsOnline())
 				{
 					_fpxx.Xfdzdh = phone;
 				}

@@ -334,7 +334,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     ResetInvoiceForm(false);
                     _fpxx.Hsjbz = false;
                     _SetHsjxx(_DataGridView, false);
-                    if (buyerInfoProvider.CopyInvoiceData(newfp, _fpxx))
+                    if (invoiceService.CopyInvoiceData(newfp, _fpxx))
                     {
                         BindInvoiceToControls();
                         _ShowDataGridMxxx(_DataGridView);
@@ -351,7 +351,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode());
+                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     }
                 }
 
@@ -360,7 +360,7 @@ namespace Alritec.Fwkp.Fptk.Form
         }
 
         /// <summary>
-        /// Gets the file's XML text through buyerInfoProvider.PadNumber(filepath, 0) and returns
+        /// Gets the file's XML text through invoiceService.PadNumber(filepath, 0) and returns
         /// null when that text is empty. Setting XmlResolver to null stops LoadXml resolving
         /// external resources. Any expected node that is missing raises a NullReferenceException,
         /// and a non-numeric kpjh raises a FormatException. Both are caught, logged and turned into
@@ -370,7 +370,7 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             try
             {
-                string string_result = buyerInfoProvider.PadNumber(filepath, 0);
+                string string_result = invoiceService.PadNumber(filepath, 0);
                 if (string.IsNullOrEmpty(string_result))
                 {
                     return null;
@@ -414,7 +414,7 @@ namespace Alritec.Fwkp.Fptk.Form
         private bool ValidateRedNum(InvoiceInfo redfp)
         {
             // Trims the number and rejects it when its first six characters match a fixed prefix.
-            // It also rejects it when buyerInfoProvider.IsNumberUsed returns false. Each rejection
+            // It also rejects it when invoiceService.IsNumberUsed returns false. Each rejection
             // shows a message carrying the number, and the caller then stops the import. A null
             // redNum would throw here, but ParseFpxxFromXml always sets it from InnerText.
             string redNumStr = redfp.redNum.Trim();
@@ -423,7 +423,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 MessageManager.ShowMsgBox(ResourceStrings.StringTable.KKhhxK0eFw(5586), new string[] { redNumStr });
                 return false;
             }
-            if (!buyerInfoProvider.IsNumberUsed(redNumStr))
+            if (!invoiceService.IsNumberUsed(redNumStr))
             {
                 MessageManager.ShowMsgBox(ResourceStrings.StringTable.KKhhxK0eFw(5610), new string[] { redNumStr });
                 return false;

@@ -1,7 +1,7 @@
 /*
  * Builds a red (credit) invoice from a blue invoice chosen from a file, from a history list or,
  * for non-JSP types, from a verification dialog. The file and history handlers load an InvoiceInfo
- * through buyerInfoProvider and give it the form's special subtype. They pass it to ApplyInvoice,
+ * through invoiceService and give it the form's special subtype. They pass it to ApplyInvoice,
  * which runs ValidateRedNumber and then ValidateRedInvoice, fills _fpxx, binds the controls and
  * locks the grid. OnRedButtonClick takes the dialog path instead and builds the red invoice with
  * Invoice.GetRedInvoice. The handlers share state in the fields _fpxx, flbmOverride,
@@ -46,7 +46,7 @@ namespace Alritec.Fwkp.Fptk.Form
             ClearSavedInvoiceFields();
             if (DialogResult.OK == openFileDialog.ShowDialog())
             {
-                InvoiceInfo fpxx = buyerInfoProvider.FindInvoice(openFileDialog.FileName);
+                InvoiceInfo fpxx = invoiceService.FindInvoice(openFileDialog.FileName);
                 // A loaded invoice with an empty bmbbbh sets flbmOverride; a null result skips
                 // this, and ApplyInvoice reports the error.
                 bool flag = fpxx != null && fpxx.bmbbbh == "";
@@ -101,7 +101,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // A null invoice means the provider could not read one, so the message comes from
                 // its last error code and invoice numbers.
-                MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
+                MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                 flag = false;
             }
             else
@@ -141,7 +141,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 this.ResetInvoiceForm(true);
                 this._fpxx.Hsjbz = false;
                 base._SetHsjxx(this._DataGridView, false);
-                bool flag7 = buyerInfoProvider.IsOnline();
+                bool flag7 = invoiceService.IsOnline();
                 if (flag7)
                 {
                     // Only when online, notes built from redNum are put in front of the invoice's
@@ -150,7 +150,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 // TryFillInvoice writes fpxx into _fpxx; on false the provider's error is shown
                 // and the form is reset below.
-                bool flag8 = buyerInfoProvider.YN_TCFP_RedInvoice(fpxx, this._fpxx);
+                bool flag8 = invoiceService.YN_TCFP_RedInvoice(fpxx, this._fpxx);
                 if (flag8)
                 {
                     this.SyncPartyInfoFromTaxCard();
@@ -196,7 +196,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     this._spmcBt.Visible = false;
                     return;
                 }
-                MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
+                MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                 this.ResetInvoiceForm(false);
             }
         }
@@ -262,7 +262,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             else
             {
-                InvoiceInfo fpxx = this.buyerInfoProvider.QueryInvoice(invoiceType, blueCode, num);
+                InvoiceInfo fpxx = this.invoiceService.QueryInvoice(invoiceType, blueCode, num);
                 bool flag2 = fpxx != null;
                 if (flag2)
                 {
@@ -324,7 +324,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 {
                     return;
                 }
-                InvoiceInfo fpxx = buyerInfoProvider.LoadInvoice(text);
+                InvoiceInfo fpxx = invoiceService.LoadInvoice(text);
                 bool flag3 = fpxx != null && fpxx.bmbbbh == "";
                 if (flag3)
                 {
@@ -366,10 +366,10 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 try
                 {
-                    bool flag2 = !this.buyerInfoProvider.IsInvoiceIssued(redNumber, invoiceType);
+                    bool flag2 = !this.invoiceService.IsInvoiceIssued(redNumber, invoiceType);
                     if (flag2)
                     {
-                        MessageManager.ShowMsgBox(buyerInfoProvider.GetErrorCode(), new string[]
+                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), new string[]
                         {
                             redNumber
                         });

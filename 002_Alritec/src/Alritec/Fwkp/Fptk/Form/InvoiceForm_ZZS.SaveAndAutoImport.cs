@@ -51,7 +51,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                 }
             }
-            else if (buyerInfoProvider.IsInitialized() && !IsRestrictedMode())
+            else if (invoiceService.IsInitialized() && !IsRestrictedMode())
             {
                 List<Dictionary<InvoiceItemField, string>> mxxx = fpxx.Mxxx;
                 foreach (Dictionary<InvoiceItemField, string> spxx in mxxx)
@@ -63,7 +63,7 @@ namespace Alritec.Fwkp.Fptk.Form
                             djfp.Fpxx = null;
                             string errInfo;
                             errInfo = ResourceStrings.StringTable.GetString(6618);
-                            buyerInfoProvider.ShowMessage(errInfo);
+                            invoiceService.ShowMessage(errInfo);
                             string stringFormat = ResourceStrings.StringTable.GetString(6658);
                             object[] formatArgs = new object[4];
                             formatArgs[0] = TaxCardInstance.TaxClock.ToString("yyyyMMdd");
@@ -89,7 +89,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 fpxx.xfmc = _fpxx.Xfmc;
                 fpxx.xfsh = _fpxx.Xfsh;
-                if (!buyerInfoProvider.IsOnline())
+                if (!invoiceService.IsOnline())
                 {
                     fpxx.xfdzdh = _fpxx.Xfdzdh;
                     fpxx.xfyhzh = _fpxx.Xfyhzh;
@@ -127,11 +127,11 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
             }
 
-            if (!buyerInfoProvider.ProcessInvoice(fpxx, IsRestrictedMode(),false,false))
+            if (!invoiceService.ProcessInvoice(fpxx, IsRestrictedMode(),false,false))
             {
                 djfp.Fpxx = null;
                 string errInfo;
-                errInfo = buyerInfoProvider.GetLastError();
+                errInfo = invoiceService.GetLastError();
                 string stringFormat = ResourceStrings.StringTable.GetString(6658);
                 object[] formatArgs = new object[4];
                 formatArgs[0] = TaxCardInstance.TaxClock.ToString("yyyyMMdd");
@@ -149,7 +149,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     djfp.Fpxx = null;
                     string errInfo;
                     errInfo = "不能在专票机器上开具9行以上明细的普票";
-                    buyerInfoProvider.ShowMessage(errInfo);
+                    invoiceService.ShowMessage(errInfo);
                     string stringFormat = ResourceStrings.StringTable.GetString(6658);
                     object[] formatArgs = new object[4];
                     formatArgs[0] = TaxCardInstance.TaxClock.ToString("yyyyMMdd");
@@ -174,7 +174,7 @@ namespace Alritec.Fwkp.Fptk.Form
             if (!result)
             {
                 djfp.Fpxx = null;
-                string errInfo = FPDJHelper.GetErrorMessage(buyerInfoProvider.GetErrorCode(), buyerInfoProvider.GetErrorParams());
+                string errInfo = FPDJHelper.GetErrorMessage(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                 string stringFormat = ResourceStrings.StringTable.GetString(6658);
                 object[] formatArgs = new object[4];
                 formatArgs[0] = TaxCardInstance.TaxClock.ToString("yyyyMMdd");
@@ -244,7 +244,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         }
                         else if (autoImport.CurFpdm == "00000000000" || autoImport.CurFphm == "00000000")
                         {
-                            string errorCode = buyerInfoProvider.GetErrorCode();
+                            string errorCode = invoiceService.GetErrorCode();
                             MessageManager.ShowMsgBox(errorCode);
                             if (errorCode != ResourceStrings.StringTable.GetString(5570))
                             {
@@ -282,18 +282,18 @@ namespace Alritec.Fwkp.Fptk.Form
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreateInvoiceForType()
         {
-            if (buyerInfoProvider.CanIssue(_fpxx.Fplx))
+            if (invoiceService.CanIssue(_fpxx.Fplx))
             {
                 InvoiceType2 fplx = _fpxx.Fplx;
-                string[] getFpInfo = buyerInfoProvider.GetInvoiceCodes(fplx);
+                string[] getFpInfo = invoiceService.GetInvoiceCodes(fplx);
 
                 if (getFpInfo != null)
                 {
                     string kprq = _fpxx.Kprq;
-                    string xfsh = buyerInfoProvider.GetTaxCode();
-                    string xfmc = buyerInfoProvider.GetCorporation();
-                    string xfdzdh = buyerInfoProvider.GetAddressAndPhone();
-                    string xfyhzh = buyerInfoProvider.GetBankAccount();
+                    string xfsh = invoiceService.GetTaxCode();
+                    string xfmc = invoiceService.GetCorporation();
+                    string xfdzdh = invoiceService.GetAddressAndPhone();
+                    string xfyhzh = invoiceService.GetBankAccount();
                     string txlj = PropertyUtil.GetValue("FPXMXX", "DaemonPath");
                     byte[] TypeByte = BusinessObject.Invoice.TypeByte;
                     byte[] Key = new byte[32];
@@ -362,7 +362,7 @@ namespace Alritec.Fwkp.Fptk.Form
                         if (_fpxx.MakeCardInvoice(fp, false))
                         {
                             System.Threading.Thread.Sleep(100);
-                            if (buyerInfoProvider.ValidateInvoice(fp))
+                            if (invoiceService.ValidateInvoice(fp))
                             {
                                 System.Threading.Thread.Sleep(100);
                                 if (sellerTaxNo != "")
@@ -421,7 +421,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 else
                 {
                     AutoImport.success = false;
-                    string errInfo = FPDJHelper.GetErrorMessage(buyerInfoProvider.GetErrorCode(), _fpxx.Params);
+                    string errInfo = FPDJHelper.GetErrorMessage(invoiceService.GetErrorCode(), _fpxx.Params);
                     string stringFormat = ResourceStrings.StringTable.GetString(6658);
                     object[] formatArgs = new object[4];
                     formatArgs[0] = TaxCardInstance.TaxClock.ToString("yyyyMMdd");

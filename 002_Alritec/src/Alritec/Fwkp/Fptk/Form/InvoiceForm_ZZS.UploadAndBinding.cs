@@ -193,7 +193,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // as currency, while -500 passes; a remainder of 0 or less always fails.
             if (lastAmount != "" && decimal.TryParse(lastAmount, out szYfphjje))
             {
-                decimal yjcje = buyerInfoProvider.CalculateTax(_fpxx.BlueFpdm, _fpxx.BlueFphm);
+                decimal yjcje = invoiceService.CalculateTax(_fpxx.BlueFpdm, _fpxx.BlueFphm);
                 decimal syje = decimal.Add(szYfphjje, yjcje);
                 if (syje <= 0 || jeAbs.CompareTo(Math.Abs(syje)) > 0)
                 {
@@ -219,7 +219,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 sb.Append("<REQUEST_CXYFPJE class=\"REQUEST_CXYFPJE\">")
                     .Append("<XHF_NSRSBH>").Append(_fpxx.Xfsh)
                     .Append("</XHF_NSRSBH><SKPH>").Append(TaxCardInstance.Machine)
-                    .Append("</SKPH><JQBH>").Append(buyerInfoProvider.GetMachineCode())
+                    .Append("</SKPH><JQBH>").Append(invoiceService.GetMachineCode())
                     .Append("</JQBH><FP_DM>").Append(_fpxx.BlueFpdm)
                     .Append("</FP_DM>").Append(string.Format("<FP_HM>{0}</FP_HM>", i_hm))
                     .Append("<FPLB>").Append(_fpxx.Fplx == InvoiceType2.PTFP ? "10" : "0")
@@ -536,7 +536,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 return;
             }
 
-            // Party values are overwritten from buyerInfoProvider before FillPartyFields runs
+            // Party values are overwritten from invoiceService before FillPartyFields runs
             // further down.
             this.SyncPartyInfoFromTaxCard();
 
@@ -566,7 +566,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
             // For HH invoices while offline, the tagged blue invoice code is cut out of Bz
             // starting at the opening tag, with the closing tag searched from that position.
-            if (_fpxx.ZyfpLx == ZYFP_LX.HH && !buyerInfoProvider.IsOnline())
+            if (_fpxx.ZyfpLx == ZYFP_LX.HH && !invoiceService.IsOnline())
             {
                 int begin = _fpxx.Bz.IndexOf("<红票对应蓝票代码>");
                 int end = begin < 0 ? -1 : _fpxx.Bz.IndexOf("</红票对应蓝票代码>", begin);
@@ -624,13 +624,13 @@ namespace Alritec.Fwkp.Fptk.Form
         }
         
         /// <summary>
-        /// Writes the seller address into _fpxx only when buyerInfoProvider reports online;
+        /// Writes the seller address into _fpxx only when invoiceService reports online;
         /// offline, the call does nothing.
         /// </summary>
         private void SetSellerAddress(string addr)
         {
 
-            if (buyerInfoProvider.IsOnline())
+            if (invoiceService.IsOnline())
             {
                 _fpxx.Xfdzdh = addr;
             }
@@ -644,7 +644,7 @@ namespace Alritec.Fwkp.Fptk.Form
         private void ClearSellerAddress()
         {
 
-            if (buyerInfoProvider.IsOnline())
+            if (invoiceService.IsOnline())
             {
                 _fpxx.Xfdzdh = "";
             }
@@ -653,7 +653,7 @@ namespace Alritec.Fwkp.Fptk.Form
         }
         
         /// <summary>
-        /// Fills the name and tax fields from buyerInfoProvider: for HHtjylfp, Gfmc gets
+        /// Fills the name and tax fields from invoiceService: for HHtjylfp, Gfmc gets
         /// GetCorporation and Gfsh gets GetTaxCode, and otherwise Xfmc and Xfsh receive them; a
         /// null _fpxx is skipped.
         /// </summary>
@@ -663,13 +663,13 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 if (currentZyfpLx == ZYFP_LX.HHtjylfp)
                 {
-                    this._fpxx.Gfmc = buyerInfoProvider.GetCorporation();
-                    this._fpxx.Gfsh = buyerInfoProvider.GetTaxCode();
+                    this._fpxx.Gfmc = invoiceService.GetCorporation();
+                    this._fpxx.Gfsh = invoiceService.GetTaxCode();
                 }
                 else
                 {
-                    this._fpxx.Xfmc = buyerInfoProvider.GetCorporation();
-                    this._fpxx.Xfsh = buyerInfoProvider.GetTaxCode();
+                    this._fpxx.Xfmc = invoiceService.GetCorporation();
+                    this._fpxx.Xfsh = invoiceService.GetTaxCode();
                 }
             }
         }

@@ -53,7 +53,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// Typed as the IInvoiceService interface, so any implementation can be assigned; it stays
         /// null until then.
         /// </summary>
-        private IInvoiceService buyerInfoProvider;
+        private IInvoiceService invoiceService;
         private AlritecPNL mainPanel;
         private string lastAmount;
         /// <summary>
