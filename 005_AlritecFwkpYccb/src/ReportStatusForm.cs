@@ -29,7 +29,7 @@ namespace Alritec.Fwkp.Yccb
         /// <summary>
         /// 日志
         /// </summary>
-        ILog des= LogUtil.GetLogger<ReportStatusForm>();
+        ILog log= LogUtil.GetLogger<ReportStatusForm>();
 
         /// <summary>
         /// 用于报道远程接口设备操作的类

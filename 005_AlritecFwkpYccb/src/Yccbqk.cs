@@ -42,7 +42,7 @@ namespace Alritec.Fwkp.Yccb
                 // When this is false, no area is processed and PropertyUtil.Save is not called.
                 if (remoteReport.CheckStatus())
                 {
-                    //真票片区
+                    //增票片区
                     if (remoteReport.ISZP)
                     {
                         // ISQKZP and dtZPLastCSDate are read only after ProcessMsg has run for
@@ -55,7 +55,7 @@ namespace Alritec.Fwkp.Yccb
                         }
 
                     }
-                    //化石片区
+                    //货运片区
                     if (remoteReport.ISHY)
                     {
                         remoteReport.ProcessMsg("HY", "货运");
@@ -103,7 +103,7 @@ namespace Alritec.Fwkp.Yccb
                         string error = "";
                         if (taxCard.QYLX.ISPTFP || taxCard.QYLX.ISZYFP)//只适用于增值税普通发票 and 增值税专用发票
                         {
-                            //真票处理//
+                            //增票处理//
                             if (!remoteReport.ISQKZP)
                             {
                                 // The first sentence depends on ISPTFPDZ and InvEleKindCode. With
@@ -152,9 +152,9 @@ namespace Alritec.Fwkp.Yccb
                         }
                         // For any HY card the appended text is the HY date, QKHYMESS and the
                         // insert prompt, whatever the value of ISQKHY.
-                        if (taxCard.QYLX.ISHY)//适用于小规模化石
+                        if (taxCard.QYLX.ISHY)//适用于小规模货运
                         {
-                            //化石处理//
+                            //货运处理//
                             if (!remoteReport.ISQKHY)
                             {
                                 error += "系统最近报税日期是" + remoteReport.dtHYLastCSDate.ToString("yyyy年MM月dd日") + ";";
@@ -271,16 +271,16 @@ namespace Alritec.Fwkp.Yccb
         /// Assigned in the constructor with RemoteClearingRunner as the logger type, and used only
         /// to log before and after the run.
         /// </summary>
-        private log4net.ILog m_LogUtil = null;
+        private log4net.ILog m_Log = null;
         /// <summary>
         /// Passes false, so a failed check shows no failure dialog. Dates are still saved, the
         /// success dialog still appears when all areas finished, and the status refresh still runs.
         /// </summary>
         sealed protected override void RunCommand()
         {
-            m_LogUtil.Error("自动抄报");
+            m_Log.Error("自动抄报");
             RemoteClearingRunner.Execute(false);
-            m_LogUtil.Error("自动抄报完成");
+            m_Log.Error("自动抄报完成");
         }
         /// <summary>
         /// The command is valid only for a card in BigTax mode whose ISTDQY flag is false. The card
@@ -295,7 +295,7 @@ namespace Alritec.Fwkp.Yccb
 
         public AuotQkCommand()
         {
-            m_LogUtil = LogUtil.GetLogger<RemoteClearingRunner>();
+            m_Log = LogUtil.GetLogger<RemoteClearingRunner>();
         }
     }
 
@@ -340,7 +340,7 @@ namespace Alritec.Fwkp.Yccb
             // the status refresh at the end.
             if (remoteReport.CheckStatus())
             {
-                //真票
+                //增票
                 if (remoteReport.ISZP)
                 {
                     remoteReport.ProcessMsg("ZP", "增值税");
@@ -349,7 +349,7 @@ namespace Alritec.Fwkp.Yccb
                         PropertyUtil.SetValue(Alritec.Framework.MainForm.UpDown.AttributeName.ZPQKDateName, remoteReport.dtZPLastCSDate.ToString("yyyyMMdd"));
                     }
                 }
-                //化石
+                //货运
                 if (remoteReport.ISHY)
                 {
                     remoteReport.ProcessMsg("HY", "货运");
@@ -398,7 +398,7 @@ namespace Alritec.Fwkp.Yccb
                         // them alike.
                         if (taxCard.QYLX.ISPTFP || taxCard.QYLX.ISZYFP)
                         {
-                            //真票处理//
+                            //增票处理//
                             if (!remoteReport.ISQKZP)
                             {
                                 // Same choice as in QKService: ISPTFPDZ with code 61 gives the
@@ -445,8 +445,8 @@ namespace Alritec.Fwkp.Yccb
                         // true.
                         if (taxCard.QYLX.ISHY)
                         {
-                            //化石处理////
-                            if (!remoteReport.ISQKHY)//小规模化石
+                            //货运处理////
+                            if (!remoteReport.ISQKHY)//小规模货运
                             {
                                 error += "系统最近报税日期是" + remoteReport.dtHYLastCSDate.ToString("yyyy年MM月dd日") + ";";
                                 error += remoteReport.QKHYMESS;
