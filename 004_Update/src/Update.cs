@@ -31,14 +31,14 @@ namespace Update
         List<string> msgList = new List<string>();
         int curMsg = -1;
        
-        bool flag = false;
+        bool finished = false;
 
         private void updateFiles()
         {
-            string tmp_filesmd5 = "";
+            string updateList = "";
             StreamReader sr = null;
-            tmp_filesmd5 = "";
-            // 取得要上传的数据：文件列表、版本文件名
+            updateList = "";
+            // 取得要下载的数据：版本号、文件列表
             try
             {
                 msgList.Add("正在获取版本及文件列表...\r\n");
@@ -46,7 +46,7 @@ namespace Update
                 //更新包地址
                 Interaction.MsgBox("FilePath=" + v_filepath, MsgBoxStyle.OkOnly, null);
                 sr = new StreamReader(v_filepath, System.Text.Encoding.GetEncoding("gb2312"));
-                tmp_filesmd5 = sr.ReadToEnd();
+                updateList = sr.ReadToEnd();
             }
             catch (Exception ex)
             {
@@ -61,18 +61,16 @@ namespace Update
                     sr.Close();
                 }
             }
-            msgList.Add(tmp_filesmd5 + "\r\n");
+            msgList.Add(updateList + "\r\n");
             //// 下载文件
             try
             {
                 string v_workpath = Application.StartupPath + "\\";
                 string v_tempdir = v_workpath + "tmp";
                 //处理临时文件夹
-                string temp;
                 if (Directory.Exists(v_tempdir))
                 {
-                    temp = v_tempdir;
-                    string[] filelist = Directory.GetFiles(temp);
+                    string[] filelist = Directory.GetFiles(v_tempdir);
                     foreach (string f in filelist)
                     {
                         File.Delete(f);
@@ -83,13 +81,13 @@ namespace Update
                     Directory.CreateDirectory(v_tempdir);
                 }
 
-                string[] files = tmp_filesmd5.Split('@');
-                //以文件的数量判断是否为最新版本,无更新文件时，filename.length=0
+                string[] files = updateList.Split('@');
+                //以文件的数量判断是否为最新版本,无更新文件时，files.Length<2
               
                 if (files.Length < 2)
                 {
                     msgList.Add("无可更新文件！\r\n");
-                    flag = true;
+                    finished = true;
                     return;
                 }
              
@@ -109,7 +107,7 @@ namespace Update
                             string url_file = fi.Split('#')[0];
                             string name_file = fi.Split('#')[1];
                             msgList.Add("开始下载文件：" + url_file + "...\r\n");
-                            // path_file 完整的文件名
+                            // name_file 保存到 tmp 下的文件名
                             string flag_down = PublicModule.DownLoad(url_file, name_file);
                             if (flag_down == "OK")
                             {
@@ -135,8 +133,7 @@ namespace Update
                 {
                     System.Windows.Forms.Application.DoEvents();
                     msgList.Add("正在终止线程 PID:" + proc.Id + " ...\r\n");
-                    Process tmpproc = System.Diagnostics.Process.GetProcessById(proc.Id);
-                    tmpproc.Kill();
+                    System.Diagnostics.Process.GetProcessById(proc.Id).Kill();
                 }
 
                 System.Threading.Thread.Sleep(500);
@@ -152,7 +149,7 @@ namespace Update
                 //更新本地系统配置文件版本信息
                 SaveCfg(v_ver_new);
                 msgList.Add("更新完成...");
-                flag = true;
+                finished = true;
             }
             catch (Exception ex)
             {
@@ -177,7 +174,7 @@ namespace Update
                 }
             }
 
-            if (flag)
+            if (finished)
             {
                 Timer1.Stop();
                 Interaction.MsgBox("更新完成，即将启动主程序...", MsgBoxStyle.OkOnly, "提示");

@@ -58,7 +58,7 @@ namespace Tests.misalia
             {
                 Call(updater, "ReadCfg");
                 Assert.Contains("FilePath=", Answering(() => Call(updater, "updateFiles")));
-                Assert.True(Get<bool>(updater, "flag"));
+                Assert.True(Get<bool>(updater, "finished"));
             }
             XmlDocument doc = new XmlDocument();
             doc.Load(config);
