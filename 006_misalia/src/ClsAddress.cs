@@ -35,7 +35,7 @@ namespace misalia
         /// <summary>
         /// 服务端口号
         /// </summary>
-        public static long Zport { get=>((System.Int64)zport); set=>zport=((long)(value)); }
+        public static long Zport { get=>zport; set=>zport=value; }
         // 报表IP
         private static string bip;
         /// <summary>
@@ -47,7 +47,7 @@ namespace misalia
         /// <summary>
         /// 报表端口号
         /// </summary>
-        public static long Bport { get=>((System.Int64)bport); set=>bport=((long)(value)); }
+        public static long Bport { get=>bport; set=>bport=value; }
         // 升级IP
         private static string uip;
         /// <summary>
@@ -59,7 +59,7 @@ namespace misalia
         /// <summary>
         /// 升级端口号
         /// </summary>
-        public static long Uport { get=>((System.Int64)uport); set=>uport=((long)(value)); }
+        public static long Uport { get=>uport; set=>uport=value; }
         // 清除卡控URL
         private static string forgetUrl;
         /// <summary>
@@ -208,7 +208,7 @@ namespace misalia
             try
             {
                 // A null zip throws here, and the catch below turns that into false as well.
-                if (((string)(zip)).Length <= 0)
+                if (zip.Length <= 0)
                     return result;
                 // With the default port of 0 the method returns here.
                 if (zport <= 0)

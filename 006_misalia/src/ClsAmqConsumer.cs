@@ -62,7 +62,7 @@ namespace misalia
             }
             catch(System.Exception e)
             {
-                ((ILog)log).Error(e.Message);
+                log.Error(e.Message);
             }
         }
 
@@ -92,7 +92,7 @@ namespace misalia
 				 }
 				 catch (System.Exception e)
 				 {
-                     ((ILog)log).Error(e.Message);
+                     log.Error(e.Message);
 				 }
         }
 
@@ -109,7 +109,7 @@ namespace misalia
                 }
                 catch(System.Exception e)
                 {
-                    ((ILog)log).Error(e.Message);
+                    log.Error(e.Message);
                 }
         }
 
@@ -124,7 +124,7 @@ namespace misalia
                 // A message that is not text gives null here, so reading Text throws and the catch
                 // logs the error without enqueuing anything.
                 Apache.NMS.ITextMessage text = message as Apache.NMS.ITextMessage;
-                ((ILog)log).Info("接收到的消息为：" + text.Text);
+                log.Info("接收到的消息为：" + text.Text);
                 // Queue<T> is not thread-safe, so this lock keeps the delivery thread and readers
                 // of the same queue from touching it at once.
                 lock (msgQueue)
@@ -134,7 +134,7 @@ namespace misalia
 			}
 			 catch(System.Exception e)
 			{
-                ((ILog)log).Error(e.Message);
+                log.Error(e.Message);
 			}
 		}
     }

@@ -139,7 +139,7 @@ namespace misalia
         {
             try
             {
-                return (ClsResPara)ClsJsonTools.JsonToObject(resStr);
+                return ClsJsonTools.JsonToObject(resStr);
             }
             catch (Exception su)
             {
@@ -155,7 +155,7 @@ namespace misalia
         {
             try
             {
-                return (ClsResUpdatePara)ClsJsonTools.JsonToUpdateObject(resStr);
+                return ClsJsonTools.JsonToUpdateObject(resStr);
             }
             catch (Exception su)
             {
@@ -166,7 +166,7 @@ namespace misalia
         {
             try
             {
-                return (ClsResFilePara)ClsJsonTools.JsonToFileObject(resStr);
+                return ClsJsonTools.JsonToFileObject(resStr);
             }
             catch (Exception su)
             {

@@ -27,7 +27,7 @@ namespace misalia
                 string rememberPassword;
                 ClsIniUtil clsIniUtil = new ClsIniUtil(Application.StartupPath + @"\config.ini");
 
-                rememberPassword = (string)clsIniUtil.IniReadValue("登录配置", "记住密码");
+                rememberPassword = clsIniUtil.IniReadValue("登录配置", "记住密码");
                 if (rememberPassword == "是")
                 {
                     chkJzmm.Checked = true;
@@ -40,7 +40,7 @@ namespace misalia
                 {
                     txtSh.Text = clsIniUtil.IniReadValue("登录配置", "单位代码");
                     txtMm.Text = DecodeBase64(clsIniUtil.IniReadValue("登录配置", "密码"));
-                    txtDm.Text = (string)clsIniUtil.IniReadValue("登录配置", "URL");
+                    txtDm.Text = clsIniUtil.IniReadValue("登录配置", "URL");
                 }
 
                 version = System.Xml.Linq.XDocument.Load(Application.StartupPath + @"\AppConfig.xml").Root.Element("SysVersion").Value;

@@ -170,7 +170,7 @@ namespace misalia
                 String fileRes = PostNet(reqUrl, updateReq);
                 log.Info("fileRes:" + fileRes);
                 ClsResFilePara fileResPara = FormatFileRes(fileRes);
-                List<ClsFileData> fileList = ((ClsFileResult)fileResPara.PackageInfo).Data;
+                List<ClsFileData> fileList = fileResPara.PackageInfo.Data;
                 //构建文件组
                 Dictionary<String, String> updateFileList = new Dictionary<String, String>();
                 for (int i = 0; i < fileList.Count; i++)

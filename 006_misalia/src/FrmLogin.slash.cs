@@ -22,7 +22,7 @@ namespace misalia
         private void txtDm_TextChanged(object sender, EventArgs e)
         {
             Regex reg = new Regex("^[0-9a-zA-Z]");
-            string content = (string)txtDm.Text;
+            string content = txtDm.Text;
             StringBuilder sb = new StringBuilder();
             if (reg.IsMatch(content)) return;
             for (int i = 0; i < content.Length; i++)
@@ -46,7 +46,7 @@ namespace misalia
                 if (ClsPublic.Pub_Protocol_Flag == true) return true;
                 X509Store store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
                 store.Open(OpenFlags.ReadWrite);
-                X509Certificate2Collection collection = (X509Certificate2Collection)store.Certificates.Find(X509FindType.FindBySubjectName, SitXml.GetVerifyPeerDefault(), false);
+                X509Certificate2Collection collection = store.Certificates.Find(X509FindType.FindBySubjectName, SitXml.GetVerifyPeerDefault(), false);
                 if (collection.Count == 0 || collection[0].NotAfter < DateTime.Now)
                 {
                     X509Certificate2 x509 = new X509Certificate2((X509Certificate)cert);

@@ -316,7 +316,7 @@ namespace misalia
                 // required to match them.
                 // The original request text is passed on unchanged, together with the parsed
                 // serial number.
-                xmlOut = (string)cardService.Fpkj(ClsPublic.Global_Tax_Card.Nsrsbh, ClsPublic.Global_Tax_Card.Sbbh, ClsPublic.Global_Tax_Card.Sbmm, ClsPublic.Global_Tax_Card.Zsmm, invoice.Fpqqlsh, xmlIn);
+                xmlOut = cardService.Fpkj(ClsPublic.Global_Tax_Card.Nsrsbh, ClsPublic.Global_Tax_Card.Sbbh, ClsPublic.Global_Tax_Card.Sbmm, ClsPublic.Global_Tax_Card.Zsmm, invoice.Fpqqlsh, xmlIn);
                 IsNeedSuspend = false;
 
                 // autoEvent is signalled only after the device call has returned.

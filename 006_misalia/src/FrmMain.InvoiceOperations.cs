@@ -83,7 +83,7 @@ namespace misalia
 
                 // The service receives the untouched request XML, with the request serial number
                 // from the parsed invoice as a separate argument.
-                returnXml = (string)cardService.Fphc(
+                returnXml = cardService.Fphc(
                     ClsPublic.Global_Tax_Card.Nsrsbh,
                     ClsPublic.Global_Tax_Card.Sbbh,
                     ClsPublic.Global_Tax_Card.Sbmm,
@@ -123,7 +123,7 @@ namespace misalia
 
                 // The status query takes no request input and passes an empty string as its final
                 // argument.
-                returnXml = (string)cardService.Sbztcx(
+                returnXml = cardService.Sbztcx(
                     ClsPublic.Global_Tax_Card.Nsrsbh,
                     ClsPublic.Global_Tax_Card.Sbbh,
                     ClsPublic.Global_Tax_Card.Sbmm,
@@ -155,7 +155,7 @@ namespace misalia
                 }
 
                 // xmlIn is not forwarded, and the service receives an empty string in its place.
-                returnXml = (string)cardService.Fpkccx(
+                returnXml = cardService.Fpkccx(
                     ClsPublic.Global_Tax_Card.Nsrsbh,
                     ClsPublic.Global_Tax_Card.Sbbh,
                     ClsPublic.Global_Tax_Card.Sbmm,
@@ -224,7 +224,7 @@ namespace misalia
 
                 // The service receives the original xmlIn rather than the parsed list, along with
                 // the card's server IP and port.
-                returnXml = (string)cardService.Wlgp(
+                returnXml = cardService.Wlgp(
                     ClsPublic.Global_Tax_Card.Nsrsbh,
                     ClsPublic.Global_Tax_Card.Sbbh,
                     ClsPublic.Global_Tax_Card.Sbmm,
@@ -316,7 +316,7 @@ namespace misalia
                 // afterwards, in the same order as in MakeRedInv.
                 IsNeedSuspend = true;
 
-                returnXml = (string)cardService.Fpsc(
+                returnXml = cardService.Fpsc(
                     ClsPublic.Global_Tax_Card.Nsrsbh,
                     ClsPublic.Global_Tax_Card.Sbbh,
                     ClsPublic.Global_Tax_Card.Sbmm,

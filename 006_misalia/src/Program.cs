@@ -31,7 +31,7 @@ namespace misalia
                     MessageBox.Show("软件已运行");
                     return;
                 }
-                ((XmlControlAdaptor)ClsPublic.xmlAdaptor).XmlPath = Application.StartupPath + @"\XmlFile\ContentModel.xml";
+                ClsPublic.xmlAdaptor.XmlPath = Application.StartupPath + @"\XmlFile\ContentModel.xml";
                 GetIpPortPair();
                 ClsPublic.Pub_Protocol = GetProtocol();
                 Application.EnableVisualStyles();
@@ -39,7 +39,7 @@ namespace misalia
                 // The form is kept in a static field typed as object and cast back here;
                 // Application.Run blocks until the form closes.
                 frmLogin = new FrmLogin();
-                Application.Run((FrmLogin)frmLogin);
+                Application.Run(frmLogin);
             }
             catch (System.Exception e)
             {
@@ -73,7 +73,7 @@ namespace misalia
             string strIp = "";
             try
             {
-                strIp = ((XmlControlAdaptor)ClsPublic.xmlAdaptor).GetElementValue("配置Pub_Address", "配置IP" + (string)flag).Trim();
+                strIp = ClsPublic.xmlAdaptor.GetElementValue("配置Pub_Address", "配置IP" + (string)flag).Trim();
             }
             catch (System.Exception)
             {
@@ -87,7 +87,7 @@ namespace misalia
             {
                 string strPort = "";
                 // The key is built with the same prefix GetIp uses, plus the flag.
-                strPort = ((XmlControlAdaptor)ClsPublic.xmlAdaptor).GetElementValue("配置Pub_Address", "配置IP" + (string)flag).Trim();
+                strPort = ClsPublic.xmlAdaptor.GetElementValue("配置Pub_Address", "配置IP" + (string)flag).Trim();
                 // An empty value skips the conversion and returns -1. Text that fails to convert
                 // throws, is caught and also gives -1. For example, "80a" gives -1, while "8080"
                 // gives 8080.
@@ -108,7 +108,7 @@ namespace misalia
             string strPro = "0";
             try
             {
-                strPro = ((XmlControlAdaptor)ClsPublic.xmlAdaptor).GetElementValue("配置Pub_Address", "配置协议").Trim();
+                strPro = ClsPublic.xmlAdaptor.GetElementValue("配置Pub_Address", "配置协议").Trim();
             }
             catch (System.Exception)
             {

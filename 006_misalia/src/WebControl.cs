@@ -53,7 +53,7 @@ namespace misalia
             gb = gb2312.GetBytes((String)text);
             gb = Encoding.Convert(gb2312, utf8, gb);
             //转换成目标字符集，并返回转换后的字符串   
-            return (string)utf8.GetString(gb);
+            return utf8.GetString(gb);
         }
         public static string UTF88ToGB2312(object text)
         {
@@ -63,7 +63,7 @@ namespace misalia
 
             utf = utf8.GetBytes((String)text);
             utf = Encoding.Convert(utf8, gb2312, utf);//在UTF-8中转换为GB2312   
-            return (string)gb2312.GetString(utf);
+            return gb2312.GetString(utf);
         }
         /// <summary>
         /// 导航出错时以空白页遮住出错页面

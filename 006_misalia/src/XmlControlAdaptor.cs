@@ -99,7 +99,7 @@ namespace misalia
             {
                 if (XmlPathNode != null)
                 {
-                    if (((string)XmlPathNode).Length > 0)
+                    if (XmlPathNode.Length > 0)
                     {
                         if (xmlControl == null)
                         {
