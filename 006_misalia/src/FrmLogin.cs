@@ -63,7 +63,7 @@ namespace misalia
         //登录超时处理
         System.Timers.Timer timerLogin = new System.Timers.Timer(15000);        
         /// <summary>
-        /// Set and read only outside the code shown here.
+        /// Set when the left button goes down on picTop and read while the mouse moves, to drag the window.
         /// </summary>
         private Point mouseOff;//鼠标移动位置变量
         private bool leftFlag;//标签是否为左键
@@ -429,8 +429,8 @@ namespace misalia
         {
             try
             {
-                // The path is built from Application.StartupPath, so the file is always in the
-                // Config folder beside the executable.
+                // The path is built from Application.StartupPath, so config.ini is always beside
+                // the executable.
                 ClsIniUtil iniUtil = new ClsIniUtil(Application.StartupPath + @"\config.ini");
                 // Both branches save the code and the unit code where GetXmlConfig reads them.
                 // The checkbox decides whether the password is kept, and what goes under

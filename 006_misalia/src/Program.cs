@@ -36,8 +36,8 @@ namespace misalia
                 ClsPublic.Pub_Protocol = GetProtocol();
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
-                // The form is kept in a static field typed as object and cast back here;
-                // Application.Run blocks until the form closes.
+                // The form is kept in a static field; Application.Run blocks until the form
+                // closes.
                 frmLogin = new FrmLogin();
                 Application.Run(frmLogin);
             }
@@ -68,12 +68,12 @@ namespace misalia
             return true;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string GetIp(object flag)
+        private static string GetIp(object settingName)
         {
             string strIp = "";
             try
             {
-                strIp = ClsPublic.xmlAdaptor.GetElementValue("配置Pub_Address", "配置IP" + (string)flag).Trim();
+                strIp = ClsPublic.xmlAdaptor.GetElementValue("配置Pub_Address", "配置IP" + (string)settingName).Trim();
             }
             catch (System.Exception)
             {
@@ -81,13 +81,13 @@ namespace misalia
             return strIp;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static int GetPort(object flag)
+        private static int GetPort(object settingName)
         {
             try
             {
                 string strPort = "";
-                // The key is built with the same prefix GetIp uses, plus the flag.
-                strPort = ClsPublic.xmlAdaptor.GetElementValue("配置Pub_Address", "配置IP" + (string)flag).Trim();
+                // The key is built with the same prefix GetIp uses, plus the setting's name.
+                strPort = ClsPublic.xmlAdaptor.GetElementValue("配置Pub_Address", "配置IP" + (string)settingName).Trim();
                 // An empty value skips the conversion and returns -1. Text that fails to convert
                 // throws, is caught and also gives -1. For example, "80a" gives -1, while "8080"
                 // gives 8080.
