@@ -132,14 +132,14 @@ namespace misalia
             {
                 timerLogin.Stop();//关闭登录超时判断
                 timerLogin.Enabled = false;
-                string encodeEvarEn;
+                string encodedText;
                 ClsResPara retObject;
                 
                 
-                encodeEvarEn = webBrowser1.DocumentText; //提取网络返回字符串
-                log.Info("zdmURL" + encodeEvarEn);
+                encodedText = webBrowser1.DocumentText; //提取网络返回字符串
+                log.Info("zdmURL" + encodedText);
                 
-                string reData = DecodeBase64(encodeEvarEn); //将提取字符解码base64得到需要的JSon数据
+                string reData = DecodeBase64(encodedText); //将提取字符解码base64得到需要的JSon数据
                 reData = reData.Replace( ClsPublic.Pub_ResHeader, "" );
                 reData = reData.Replace( ClsPublic.Pub_ResFooter, "" );  // 2022年9月 报文尾经化成换行  此处去掉报文尾
                 reData = reData.Replace( "\n", "" );                    // 去掉ff报文外的换行等空行

@@ -35,13 +35,13 @@ namespace misalia
                 // The signed string joins tax number, card number, card type, slxlh and fpxx with
                 // no separators. fpzs goes into the URL but not into the signed string, so the
                 // receiver must rebuild this exact order to check the sign.
-                StringBuilder bankStr = new StringBuilder();
-                bankStr.Append(ClsPublic.Global_Tax_Card.Nsrsbh);
-                bankStr.Append(ClsPublic.Global_Tax_Card.Sbbh);
-                bankStr.Append(ClsPublic.Global_Tax_Card.Sblx);
-                bankStr.Append(slxlh);
-                bankStr.Append(fpxx);
-                string sign = SignUtil.Sign("SIGN_KEY_PLACEHOLDER", "SIGN_SECRET_PLACEHOLDER", bankStr.ToString(), "SIGN_SALT_PLACEHOLDER");
+                StringBuilder signSource = new StringBuilder();
+                signSource.Append(ClsPublic.Global_Tax_Card.Nsrsbh);
+                signSource.Append(ClsPublic.Global_Tax_Card.Sbbh);
+                signSource.Append(ClsPublic.Global_Tax_Card.Sblx);
+                signSource.Append(slxlh);
+                signSource.Append(fpxx);
+                string sign = SignUtil.Sign("SIGN_KEY_PLACEHOLDER", "SIGN_SECRET_PLACEHOLDER", signSource.ToString(), "SIGN_SALT_PLACEHOLDER");
                 StringBuilder urlStr = new StringBuilder();
                 // Values are appended as they are, so the query carries the same fields that were
                 // signed, plus fpzsbh and the sign itself.

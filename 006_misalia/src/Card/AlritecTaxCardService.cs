@@ -77,7 +77,7 @@ public static object GetPropertyValue(object info, object field)
         [MethodImpl(MethodImplOptions.NoInlining)]
 public string Aqmdr(string xmlIn)
         {
-            string gfmc = string.Empty;
+            string result = string.Empty;
             // One slot: PQGH receives only xmlIn, in contrast to the four to seven values passed
             // to LzyhokStp1 elsewhere.
             object[] parameterInfo = new object[1];
@@ -94,15 +94,15 @@ public string Aqmdr(string xmlIn)
                 // same instance afterwards, so the property read must follow this call and use
                 // this object.
                 stp.InvokeMember("PQGH", BindingFlags.InvokeMethod, null, zsStp, parameterInfo);
-                gfmc = (string)GetPropertyValue(zsStp, "ZzMwName");
+                result = (string)GetPropertyValue(zsStp, "ZzMwName");
             }
             catch (Exception er)
             {
                 // The prefix uses a full-width colon and no RTN_CODE is present. Callers can only
                 // spot a failure by this text prefix.
-                gfmc = "Exception：" + er.Message;
+                result = "Exception：" + er.Message;
             }
-            return gfmc;
+            return result;
         }
 
         #endregion
