@@ -49,9 +49,9 @@ namespace MakeElectricalInvoice
                 else if (!TryInitializeCard())
                 {
                     logger.Info("TryInitializeCard failed");
-                    configSection = "CardInitSection";
-                    configKey = "CardInitKey";
-                    resultMessage = CreateXmlDocumentAlt(configSection, configKey).InnerXml;
+                    errorCode = "CardInitSection";
+                    errorMessage = "CardInitKey";
+                    resultMessage = CreateXmlDocumentAlt(errorCode, errorMessage).InnerXml;
                     // Returns directly, so the elapsed-time log at the end is not written on this
                     // path.
                     return this.resultCode = -100;

@@ -1,7 +1,7 @@
 /*
  * The members the other pieces call and none held, and the two calls IMakeInv declares that no
  * piece wrote. CheckCardStatus opens the card before each job and DisonnectKP lets it go after;
- * TryInitialize opens the database before a query. method_12 answers GetElectronicInvoiceInfo from
+ * TryInitialize opens the database before a query. BuildInvoiceInfoXml answers GetElectronicInvoiceInfo from
  * the tax bureau's record of the invoice (QueryInvoiceTable) and BuildCardStatusXml answers
  * getCardStatus from the card. QueryDeviceInfo reports or clears the card's invoice areas with the
  * tax bureau through the remote-reporting plug-in's RemoteReport: ReportInvoiceData reports them
@@ -95,7 +95,7 @@ namespace MakeElectricalInvoice
         /// when it is 0 or more): a buyer document "0000" whose section holds an FPXX element per
         /// record, a child per field; -1 and a message when there is none.
         /// </summary>
-        private string method_12()
+        private string BuildInvoiceInfoXml()
         {
             DataTable table = QueryInvoiceTable();
             List<DataRow> rows = table.Rows.Cast<DataRow>()

@@ -78,9 +78,9 @@ namespace MakeElectricalInvoice
                 if (!TryInitializeCard())
                 {
                     logger.Info(ResourceStrings.TextEntries.GetString(3760));
-                    this.configSection = ResourceStrings.TextEntries.GetString(3782);
-                    this.configKey = ResourceStrings.TextEntries.GetString(3794);
-                    this.resultMessage = BuildSellerDocument(this.configSection, this.configKey).InnerXml;
+                    this.errorCode = ResourceStrings.TextEntries.GetString(3782);
+                    this.errorMessage = ResourceStrings.TextEntries.GetString(3794);
+                    this.resultMessage = BuildSellerDocument(this.errorCode, this.errorMessage).InnerXml;
                     // This early return bypasses the duration log at the end; resultCode and
                     // the caller both get -100.
                     return this.resultCode = -100;
@@ -156,9 +156,9 @@ namespace MakeElectricalInvoice
                 this.resultCode = ConnectKCCXQuery(out xmlDocument);
                 if (!TryInitializeCard())
                 {
-                    this.configSection = ResourceStrings.TextEntries.GetString(3782);
-                    this.configKey = ResourceStrings.TextEntries.GetString(3794);
-                    this.resultMessage = CreateXmlDocumentChecked(this.configSection, this.configKey).InnerXml;
+                    this.errorCode = ResourceStrings.TextEntries.GetString(3782);
+                    this.errorMessage = ResourceStrings.TextEntries.GetString(3794);
+                    this.resultMessage = CreateXmlDocumentChecked(this.errorCode, this.errorMessage).InnerXml;
                     return this.resultCode = -100;
                 }
                 if (this.resultCode != 0)

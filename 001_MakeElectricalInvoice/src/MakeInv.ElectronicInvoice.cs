@@ -6,7 +6,7 @@
  * log how long the call took. Failures at any stage are caught and turned into a result code with
  * a matching returncode/userinfo XML reply, so callers read resultMessage rather than handling
  * exceptions. The private query helpers wrap a body in a business envelope and hand it to
- * ForwardToClass1, returning an empty DataTable when that fails.
+ * QueryDataTable, returning an empty DataTable when that fails.
  */
 using System;
 using log4net;
@@ -54,8 +54,7 @@ namespace MakeElectricalInvoice
         {
             this.logger.Info("FPKJ_DZFP开始");
             DateTime now = DateTime.Now;
-            string str5 = "";
-            this.resultMessage = str5;
+            this.resultMessage = "";
             this.taxpayerId = nsrsbh1;
             taxDeviceNo = skpbh1;
             devicePin = skppin1;
@@ -66,13 +65,13 @@ namespace MakeElectricalInvoice
             {
                 this.inputXml = input1;
             }
-            XmlDocument xmlDocument_ = new XmlDocument();
+            XmlDocument requestDocument = new XmlDocument();
             XmlDocument xmlDocument = new XmlDocument();
             try
             {
                 // Malformed request XML throws here and is reported through the catch as -99.
-                xmlDocument_.LoadXml(this.inputXml);
-                this.SubmitInvoiceRequest(xmlDocument_, out xmlDocument);
+                requestDocument.LoadXml(this.inputXml);
+                this.SubmitInvoiceRequest(requestDocument, out xmlDocument);
                 this.resultMessage = xmlDocument.InnerXml;
             }
             catch (Exception ex)
@@ -93,28 +92,28 @@ namespace MakeElectricalInvoice
         /// document it produced. On zero, the returncode of the issued-invoice document decides the
         /// result: "0000" gives 0, any other value or a missing node gives -99.
         /// </summary>
-        private void SubmitInvoiceRequest(XmlDocument xmlDocument_0, out XmlDocument xmlDocument_1)
+        private void SubmitInvoiceRequest(XmlDocument request, out XmlDocument reply)
         {
-            xmlDocument_1 = new XmlDocument();
+            reply = new XmlDocument();
             try
             {
-                int num = ConnectKPMake(xmlDocument_0, out xmlDocument_1);
+                int num = ConnectKPMake(request, out reply);
                 this.resultCode = num;
                 if (num == 0)
                 {
                     if (!TryInitializeCard())
                     {
                         this.logger.Info("连接税控服务器不可用[web接口客户端异常]");
-                        this.configSection = "-99";
-                        this.configKey = "【-99】连接税控服务器不可用，请稍后再试...";
-                        xmlDocument_1 = this.CreateXmlDocument(this.configSection, this.configKey);
+                        this.errorCode = "-99";
+                        this.errorMessage = "【-99】连接税控服务器不可用，请稍后再试...";
+                        reply = this.CreateXmlDocument(this.errorCode, this.errorMessage);
                         this.resultCode = -100;
                         return;
                     }
                     // The document returned by MakeInvoive becomes the output, and its returncode
                     // is checked below.
-                    xmlDocument_1 = MakeInv.MakeInvoive(xmlDocument_0);
-                    XmlNode xmlNode = xmlDocument_1.SelectSingleNode("business/returncode");
+                    reply = MakeInv.MakeInvoive(request);
+                    XmlNode xmlNode = reply.SelectSingleNode("business/returncode");
                     if (xmlNode != null)
                     {
                         if (xmlNode.InnerText == "0000")
@@ -140,7 +139,7 @@ namespace MakeElectricalInvoice
             {
                 this.logger.Error(ex);
                 this.resultCode = -99;
-                xmlDocument_1 = this.CreateXmlDocument("-99", "【-99】税盘调用异常，详细信息:" + ex.Message);
+                reply = this.CreateXmlDocument("-99", "【-99】税盘调用异常，详细信息:" + ex.Message);
             }
             finally
             {
@@ -191,9 +190,9 @@ namespace MakeElectricalInvoice
                     if (!this.TryInitializeCard())
                     {
                         this.logger.Info("连接税控服务器不可用[web接口客户端异常]");
-                        configSection = "-99";
-                        configKey = "【-99】连接税控服务器不可用，请稍后再试...";
-                        this.resultMessage = this.BuildBuyerDocument(configSection, configKey).InnerXml;
+                        errorCode = "-99";
+                        errorMessage = "【-99】连接税控服务器不可用，请稍后再试...";
+                        this.resultMessage = this.BuildBuyerDocument(errorCode, errorMessage).InnerXml;
                         return this.resultCode = -100;
                     }
                     else
@@ -202,9 +201,9 @@ namespace MakeElectricalInvoice
                         // fpdm1, for example, returns -1 without querying.
                         if (this.authCode.Length != 0 && this.invoiceCode.Length != 0 && this.invoiceNumber.Length != 0)
                         {
-                            // resultMessage is set before parsing. If method_12's text is not
+                            // resultMessage is set before parsing. If BuildInvoiceInfoXml's text is not
                             // well-formed XML, the catch overwrites it and the call returns -1.
-                            this.resultMessage = this.method_12();
+                            this.resultMessage = this.BuildInvoiceInfoXml();
                             XmlDocument resultDocument = new XmlDocument();
                             resultDocument.LoadXml(this.resultMessage);
                             resultDocument.Save("GetInvoiceInfo.xml");
@@ -255,7 +254,7 @@ namespace MakeElectricalInvoice
                 parts[4] = "</skpbhs></fpcx_kpfwq></body></business>";
                 str = string.Concat(parts);
                 this.logger.Info(str);
-                dataTable = (DataTable)ForwardToClass1(str);
+                dataTable = (DataTable)QueryDataTable(str);
             }
             catch (Exception ex)
             {
@@ -286,7 +285,7 @@ namespace MakeElectricalInvoice
                 parts[5] = body;
                 parts[6] = "</body></business>";
                 str = string.Concat(parts);
-                dataTable = (DataTable)ForwardToClass1(str);
+                dataTable = (DataTable)QueryDataTable(str);
             }
             catch (Exception ex)
             {
@@ -314,7 +313,7 @@ namespace MakeElectricalInvoice
                 parts[5] = body;
                 parts[6] = "</body></business>";
                 str = string.Concat(parts);
-                dataTable = (DataTable)ForwardToClass1(str);
+                dataTable = (DataTable)QueryDataTable(str);
             }
             catch (Exception ex)
             {

@@ -506,7 +506,7 @@ namespace MakeElectricalInvoice
 
         internal static void RunSetup()
         {
-            ObjectHelper.smethod_13();
+            ObjectHelper.OpenDatabase();
         }
 
         /// <summary>
@@ -517,9 +517,9 @@ namespace MakeElectricalInvoice
             return string.Concat((string[])parts);
         }
 
-        internal static object ForwardToClass1(object value)
+        internal static object QueryDataTable(object value)
         {
-            return ObjectHelper.smethod_11(value);
+            return ObjectHelper.QueryDataTable(value);
         }
     }
 }

@@ -90,9 +90,9 @@ namespace MakeElectricalInvoice
                 if (!TryInitializeCard())
                 {
                     this.logger.Info(ResourceStrings.TextEntries.Ushn1vyok(3760));
-                    this.configSection = ResourceStrings.TextEntries.Ushn1vyok(3782);
-                    this.configKey = ResourceStrings.TextEntries.Ushn1vyok(3794);
-                    this.resultMessage = BuildPaymentDocument(this.configSection, this.configKey).InnerXml;
+                    this.errorCode = ResourceStrings.TextEntries.Ushn1vyok(3782);
+                    this.errorMessage = ResourceStrings.TextEntries.Ushn1vyok(3794);
+                    this.resultMessage = BuildPaymentDocument(this.errorCode, this.errorMessage).InnerXml;
                     return this.resultCode = -100;
                 }
                 this.logger.Debug(ResourceStrings.TextEntries.Ushn1vyok(13964));
@@ -185,7 +185,7 @@ namespace MakeElectricalInvoice
                     this.logger.ErrorFormat(ResourceStrings.TextEntries.Ushn1vyok(12404), ((bool)tmpInfo[0]).ToString(), (string)tmpInfo[1], (string)tmpInfo[2]);
 
                     //口令解锁重试
-                    operType = (short)8051;
+                    operType = 8051;
                     // The follow-up call is made only for this one status entry; its outcome is
                     // only logged and does not change the returned array.
                     if (string.Equals((string)tmpInfo[1], ResourceStrings.TextEntries.Ushn1vyok(12470)))
@@ -243,7 +243,7 @@ namespace MakeElectricalInvoice
                 if (TryInitialize())
                 {
                     string sql = ResourceStrings.TextEntries.Ushn1vyok(12782) + token.ToString() + ResourceStrings.TextEntries.Ushn1vyok(13224);
-                    dataTable = (DataTable)ForwardToClass1(sql);
+                    dataTable = (DataTable)QueryDataTable(sql);
                 }
                 else
                 {
@@ -279,7 +279,7 @@ namespace MakeElectricalInvoice
                     sqlParts[3] = token.ToString();
                     sqlParts[4] = ResourceStrings.TextEntries.Ushn1vyok(13764);
                     string sql = string.Concat(sqlParts);
-                    dataTable = (DataTable)ForwardToClass1(sql);
+                    dataTable = (DataTable)QueryDataTable(sql);
                 }
                 else
                 {

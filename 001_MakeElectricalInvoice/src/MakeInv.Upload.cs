@@ -101,9 +101,9 @@ namespace MakeElectricalInvoice
                     if (!this.TryInitializeCard())
                     {
                         this.logger.Info("ConnectKPServer 连接HP服务器失败");
-                        this.configSection = "2231";
-                        this.configKey = "ConnectSrv 连接HP服务器失败";
-                        this.resultMessage = this.BuildTaxDocument(this.configSection, this.configKey).InnerXml;
+                        this.errorCode = "2231";
+                        this.errorMessage = "ConnectSrv 连接HP服务器失败";
+                        this.resultMessage = this.BuildTaxDocument(this.errorCode, this.errorMessage).InnerXml;
                         num = this.resultCode = -100;
                         return num;
                     }
@@ -385,7 +385,7 @@ namespace MakeElectricalInvoice
                     // The flag "0" is spliced between two resource fragments, and the row limit is
                     // appended last.
                     string sql = ResourceStrings.TextEntries.Ushn1vyok(11164) + flag + ResourceStrings.TextEntries.Ushn1vyok(11570) + num.ToString();
-                    dataTable2 = (DataTable)ForwardToClass1(sql);
+                    dataTable2 = (DataTable)QueryDataTable(sql);
                 }
                 else
                 {

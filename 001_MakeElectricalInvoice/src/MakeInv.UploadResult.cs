@@ -74,13 +74,13 @@ namespace MakeElectricalInvoice
                 string fphm="";
                 string mw = "";
                 // If invoice issuing is not set up, the call returns -100 with a two-part message
-                // built from configSection and configKey, which are overwritten here.
+                // built from errorCode and errorMessage, which are overwritten here.
                 if (!TryInitializeCard())
                 {
                     this.logger.Info("【发票领取】未设置发票领取！");
-                    configSection = "未设置发票领取！";
-                    configKey = "请检查设置-发票管理-发票领用！";
-                    this.resultMessage = BuildSummaryDocument(configSection, configKey).InnerXml;
+                    errorCode = "未设置发票领取！";
+                    errorMessage = "请检查设置-发票管理-发票领用！";
+                    this.resultMessage = BuildSummaryDocument(errorCode, errorMessage).InnerXml;
                     return this.resultCode = -100;
                 }
                 DataTable dt = new DataTable();
@@ -108,7 +108,7 @@ namespace MakeElectricalInvoice
                             // The reply is read as an object array: element 0 is the result text
                             // compared with 成功, element 1 is the error text, and element 2, when
                             // not null, is an array whose first item is retNsrsbh.
-                            object[] ranget = (object[])this.CallPubService(fpdm, fphm, mw);
+                            object[] ranget = this.CallPubService(fpdm, fphm, mw);
                             string result = ranget[0].ToString();
                             string strerrinfo = ranget[1].ToString();
                             string retNsrsbh = "";

@@ -2,7 +2,7 @@
  * Reads an XML reply about invoice volumes and loads the volume data it carries onto the tax card
  * held in taxCard. The reply's status is checked first. After that, an unlock section is
  * Base64-decoded and written with WriteInvData, and a read section is Base64-decoded and passed to
- * ReadInvData. On failure, configSection and configKey receive the card's error code and the
+ * ReadInvData. On failure, errorCode and errorMessage receive the card's error code and the
  * message for it, and the flags set depend on the invoice kind. DecodeText turns Base64 into text
  * in an encoding named in the resource table, and returns its input unchanged if that fails.
  */
@@ -22,8 +22,8 @@ namespace MakeElectricalInvoice
             XmlNode statusNode = Doc.SelectSingleNode(ResourceStrings.TextEntries.GetString(8614));
             XmlNode messageNode = Doc.SelectSingleNode(ResourceStrings.TextEntries.GetString(8630));
             // Any status other than the expected value is a failure. The volumes node is emptied,
-            // both flags are set, the reply's status goes into configSection and its message into
-            // configKey, and nothing reaches the card.
+            // both flags are set, the reply's status goes into errorCode and its message into
+            // errorMessage, and nothing reaches the card.
             if (statusNode.InnerText != ResourceStrings.TextEntries.GetString(2386))
             {
                 this.logger.Error(string.Concat(ResourceStrings.TextEntries.GetString(9010), statusNode.InnerText, messageNode.InnerText));
@@ -31,8 +31,8 @@ namespace MakeElectricalInvoice
                 clearNode.RemoveAll();
                 this.hasInvoiceVolumes = true;
                 this.hasTypeCode = true;
-                this.configSection = statusNode.InnerText;
-                this.configKey = messageNode.InnerText;
+                this.errorCode = statusNode.InnerText;
+                this.errorMessage = messageNode.InnerText;
                 return;
             }
 
@@ -52,7 +52,7 @@ namespace MakeElectricalInvoice
             {
                 // Every child is cast to XmlElement, so the volumes node is expected to hold only
                 // element nodes.
-                XmlElement element = (XmlElement)(object)node;
+                XmlElement element = (XmlElement)node;
                 if (element.Name == ResourceStrings.TextEntries.GetString(8846))
                 {
                     hasUnlockSection = true;
@@ -108,11 +108,11 @@ namespace MakeElectricalInvoice
                 data = Convert.FromBase64String(unlockData);
                 WriteInvData(this.taxCard, invKind, data, data.Length);
                 // A nonzero return code means the write failed. The card's error code becomes
-                // configSection, and the message looked up for that code becomes configKey.
+                // errorCode, and the message looked up for that code becomes errorMessage.
                 if (GetCardRetCode(this.taxCard) != 0)
                 {
-                    this.configSection = (string)GetErrCode(this.taxCard);
-                    this.configKey = (string)GetMessageInfo(this.configSection);
+                    this.errorCode = (string)GetErrCode(this.taxCard);
+                    this.errorMessage = (string)GetMessageInfo(this.errorCode);
                     this.logger.Error(string.Concat(new object[]
                     {
                         ResourceStrings.TextEntries.GetString(8926),
@@ -151,8 +151,8 @@ namespace MakeElectricalInvoice
             {
                 return;
             }
-            this.configSection = (string)GetErrCode(this.taxCard);
-            this.configKey = (string)GetMessageInfo(this.configSection);
+            this.errorCode = (string)GetErrCode(this.taxCard);
+            this.errorMessage = (string)GetMessageInfo(this.errorCode);
             // The log line includes the raw Base64 payload, so the rejected data can be seen.
             this.logger.Error(string.Concat(ResourceStrings.TextEntries.GetString(8968), GetErrCode(this.taxCard), readData));
             // Return code 9501 also sets hasTaxCardError, on top of whichever rule flag applies

@@ -4,7 +4,7 @@
  * reached lock. It then asks for volumes with SendVolumeQuery and, for each volume, reads the
  * card's unlock record for that invoice type and posts both to an HTTPS service. Each reply goes
  * to ParseInvoiceVolumesXml, and the loop reads the shared fields invVolumes, hasInvoiceVolumes,
- * hasTypeCode, hasTaxCardError, configSection and configKey afterwards. The collected invVolumes
+ * hasTypeCode, hasTaxCardError, errorCode and errorMessage afterwards. The collected invVolumes
  * become a Base64-encoded XML list.
  */
 using System;
@@ -24,7 +24,7 @@ namespace MakeElectricalInvoice
 		private void BuildInvoiceRequest(string requestData, out string returnCode, out string returnMessage, out string returnData)
 		{
 			// Default code, kept only if no later branch overwrites it, for example when the loop
-			// processes nothing and configSection is empty.
+			// processes nothing and errorCode is empty.
 			returnCode = ResourceStrings.TextEntries.Ushn1vyok(6932);
 			returnMessage = "";
 			returnData = "";
@@ -217,8 +217,8 @@ namespace MakeElectricalInvoice
 				// code and message.
 				if (hasInvoiceVolumes && hasTypeCode)
 				{
-					returnCode = configSection;
-					returnMessage = configKey;
+					returnCode = errorCode;
+					returnMessage = errorMessage;
 					returnData = (string)GetInnerXml(replyDoc);
 					break;
 				}
@@ -283,8 +283,8 @@ namespace MakeElectricalInvoice
 				ParseInvoiceVolumesXml(nextReplyDoc);
 				if (hasInvoiceVolumes && hasTypeCode)
 				{
-					returnCode = configSection;
-					returnMessage = configKey;
+					returnCode = errorCode;
+					returnMessage = errorMessage;
 					break;
 				}
 			}
@@ -339,15 +339,15 @@ namespace MakeElectricalInvoice
 				LogDebug(logger, ResourceStrings.TextEntries.Ushn1vyok(8114));
 				return;
 			}
-			// With no volumes, an empty configSection leaves whatever code and message were last
+			// With no volumes, an empty errorCode leaves whatever code and message were last
 			// set, either the default or the last recorded error.
-			LogDebug(logger, ConcatStrings(ResourceStrings.TextEntries.Ushn1vyok(8138), configKey));
-			if (IsNullOrEmptyString(configSection))
+			LogDebug(logger, ConcatStrings(ResourceStrings.TextEntries.Ushn1vyok(8138), errorMessage));
+			if (IsNullOrEmptyString(errorCode))
 			{
 				return;
 			}
-			returnCode = configSection;
-			returnMessage = configKey;
+			returnCode = errorCode;
+			returnMessage = errorMessage;
 		}
 	}
 }

@@ -94,9 +94,9 @@ namespace MakeElectricalInvoice
 
 		private bool hasTypeCode;
 
-		private string configSection;
+		private string errorCode;
 
-		private string configKey;
+		private string errorMessage;
 
 		private bool hasTaxCardError;
 

@@ -1,8 +1,8 @@
 /*
- * The library's access to invoice data. smethod_11 runs one query and gives its rows as a
+ * The library's access to invoice data. QueryDataTable runs one query and gives its rows as a
  * DataTable: SQL runs on the platform's database (Host.db); a service request (a <business id="..">
  * document) is sent to the tax bureau's server under its id, and the records of its answer (the
- * elements of its body that hold fields) become the rows, a column per field. smethod_13 opens the
+ * elements of its body that hold fields) become the rows, a column per field. OpenDatabase opens the
  * database, as TryInitialize does before a query. ServiceCode names the invoice kinds the services
  * are asked about, by card code.
  */
@@ -16,7 +16,7 @@ namespace MakeElectricalInvoice
 {
     internal static class ObjectHelper
     {
-        internal static object smethod_11(object query)
+        internal static object QueryDataTable(object query)
         {
             string text = (string)query;
             if (!text.StartsWith("<business"))
@@ -57,7 +57,7 @@ namespace MakeElectricalInvoice
             return table;
         }
 
-        internal static void smethod_13()
+        internal static void OpenDatabase()
         {
             BaseDAOFactory.GetBaseDAOSQLite().queryValueSQL<int>("SELECT 1", null);
         }

@@ -71,7 +71,7 @@ namespace MakeElectricalInvoice
         {
             decimal firstValue = ParseDecimal(first);
             decimal secondValue = ParseDecimal(second);
-            return RoundDecimal(DivideDecimals(firstValue, secondValue), digits, MidpointRounding.AwayFromZero).ToString(ResourceStrings.TextEntries.Ushn1vyok(70) + (object) digits);
+            return RoundDecimal(DivideDecimals(firstValue, secondValue), digits, MidpointRounding.AwayFromZero).ToString(ResourceStrings.TextEntries.Ushn1vyok(70) + digits);
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace MakeElectricalInvoice
         {
             decimal value = ParseDecimal(text);
             decimal rounded = RoundDecimal(value, digits, MidpointRounding.AwayFromZero);
-            return rounded.ToString(ResourceStrings.TextEntries.Ushn1vyok(70) + (object) digits);
+            return rounded.ToString(ResourceStrings.TextEntries.Ushn1vyok(70) + digits);
         }
 
         /// <summary>
