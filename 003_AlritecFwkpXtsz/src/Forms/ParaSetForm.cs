@@ -130,7 +130,7 @@ namespace Alritec.Fwkp.Xtsz.Forms
         /// <summary>
         /// 当前登录人姓名
         /// </summary>
-        private String txtName = "";
+        private String managerName = "";
         /// <summary>
         /// 业务访问层
         /// </summary>
@@ -595,18 +595,18 @@ namespace Alritec.Fwkp.Xtsz.Forms
             if (TXTyhzh.Text.ToString().Trim() != "")
             {
                 // 保存原管理员名称
-                String txtNameOld = txtName;
-                // txtName takes the new name before the rename is attempted, so from here on it
+                String oldManagerName = managerName;
+                // managerName takes the new name before the rename is attempted, so from here on it
                 // holds the typed name whether or not the rename succeeds.
-                txtName = TXTyhzh.Text.Trim().ToString();
-                if (txtName != "")
+                managerName = TXTyhzh.Text.Trim().ToString();
+                if (managerName != "")
                 {
-                    if (txtNameOld != txtName)
+                    if (oldManagerName != managerName)
                     {
                         // The rename passes old then new name. Only after it succeeds are the
                         // manager name stored, the remembered password for the old name updated
                         // and the properties saved.
-                        if (!updataLogingManager(txtNameOld, txtName))
+                        if (!UpdateManager(oldManagerName, managerName))
                         {
                             log.Error("修改用户信息失败");
                             MessageManager.ShowMsgBox("ZY_010001004");
@@ -614,17 +614,17 @@ namespace Alritec.Fwkp.Xtsz.Forms
                         }
                         else
                         {
-                            bllEntity.SetManagerName(txtName);
-                            UserLoginUtil.UpdateRemaindPasswrodByName(txtNameOld);
+                            bllEntity.SetManagerName(managerName);
+                            UserLoginUtil.UpdateRemaindPasswrodByName(oldManagerName);
                             PropertyUtil.Save();  //保存登录人信息
                         }
                     }
 
-                    // Password matching uses txtName, which at this point is the possibly renamed
+                    // Password matching uses managerName, which at this point is the possibly renamed
                     // administrator.
                     if (TXTKoufeiLoginPwd.Text.Trim() != "")
                     {
-                        if (!bllEntity.IsMatch(txtName, TXTKoufeiLoginPwd.Text.Trim()))
+                        if (!bllEntity.IsMatch(managerName, TXTKoufeiLoginPwd.Text.Trim()))
                         {
                             tabControl1.SelectedTab = tpgVerifyCodeSet;
                             TXTKoufeiLoginPwd.Focus();
@@ -931,13 +931,13 @@ namespace Alritec.Fwkp.Xtsz.Forms
         {
             // Reads a fresh record by sign code. It is empty when either the phone or the address
             // is null or empty. The lookup's own success result is not consulted.
-            SysTaxInfoModel model1 = new SysTaxInfoModel();
-            bll.GetCorporationInfoFromDB(info.m_strSignCode, ref model1);
-            if (string.IsNullOrEmpty(model1.DHHM))
+            SysTaxInfoModel storedModel = new SysTaxInfoModel();
+            bll.GetCorporationInfoFromDB(info.m_strSignCode, ref storedModel);
+            if (string.IsNullOrEmpty(storedModel.DHHM))
             {
                 return true;
             }
-            else if (string.IsNullOrEmpty(model1.YYDZ))
+            else if (string.IsNullOrEmpty(storedModel.YYDZ))
             {
                 return true;
             }
@@ -957,11 +957,11 @@ namespace Alritec.Fwkp.Xtsz.Forms
             try
             {
                 // When the current user is an administrator, every keystroke re-checks the typed
-                // password against txtName, so Save is only enabled while it matches. For
+                // password against managerName, so Save is only enabled while it matches. For
                 // non-administrators the button is left unchanged.
                 if (bllEntity.IsAdmin())
                 {
-                    if (bllEntity.IsMatch(txtName, TXTKoufeiLoginPwd.Text.Trim()))
+                    if (bllEntity.IsMatch(managerName, TXTKoufeiLoginPwd.Text.Trim()))
                     {
                         btnSave.Enabled = true;
                     }
@@ -992,7 +992,7 @@ namespace Alritec.Fwkp.Xtsz.Forms
                 {
                     if (bllEntity.IsAdmin())
                     {
-                        if (bllEntity.IsMatch(txtName, TXTKoufeiLoginPwd.Text.Trim()))
+                        if (bllEntity.IsMatch(managerName, TXTKoufeiLoginPwd.Text.Trim()))
                         {
                             btnSave.Enabled = true;
                         }
@@ -1017,16 +1017,16 @@ namespace Alritec.Fwkp.Xtsz.Forms
         /// <summary>
         /// 更新管理员
         /// </summary>
-        /// <param name="textBox1"></param>
-        /// <param name="textBox2"></param>
+        /// <param name="oldName"></param>
+        /// <param name="newName"></param>
         /// <returns></returns>
-        private bool updataLogingManager(String textBox1, String textBox2)
+        private bool UpdateManager(String oldName, String newName)
         {
             // Wraps the manager rename. An exception is logged and shown, and the method returns
             // false, so callers only see success or failure.
             try
             {
-                return bllEntity.UpdateManager(textBox1, textBox2);
+                return bllEntity.UpdateManager(oldName, newName);
             }
             catch (Exception ex)
             {
@@ -1142,10 +1142,10 @@ namespace Alritec.Fwkp.Xtsz.Forms
         {
             try
             {
-                // txtName is filled by ref with the current login name. It is the identity used by
+                // managerName is filled by ref with the current login name. It is the identity used by
                 // every later password match.
-                bllEntity.GetLoginName(ref txtName);/// 获取当前登录用户
-                TXTyhzh.Text = txtName; //初始化系统管理员名称
+                bllEntity.GetLoginName(ref managerName);/// 获取当前登录用户
+                TXTyhzh.Text = managerName; //初始化系统管理员名称
                 TXTKoufeiLoginPwd.Text = "";
                 //
                 String strMineInvoiceDate = getMineInvoiceDate();
