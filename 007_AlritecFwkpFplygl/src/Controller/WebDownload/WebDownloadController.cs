@@ -198,21 +198,21 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 		/// </summary>
 		private void ParseDownloadRsp(XmlDocument recvXmlDoc)
 		{
-			XmlNode xmlNode = recvXmlDoc.SelectSingleNode("downloadRspMsg/resultMsg/downloadResult");
-			XmlNode xmlNode2 = recvXmlDoc.SelectSingleNode("downloadRspMsg/resultMsg/errMsg");
+			XmlNode resultNode = recvXmlDoc.SelectSingleNode("downloadRspMsg/resultMsg/downloadResult");
+			XmlNode errMsgNode = recvXmlDoc.SelectSingleNode("downloadRspMsg/resultMsg/errMsg");
 			// Codes starting with 00, and the code 04, carry data to apply; any other code is a
 			// rejection that marks both families failed.
-			if (xmlNode.InnerText.StartsWith("00") || xmlNode.InnerText.Equals("04"))
+			if (resultNode.InnerText.StartsWith("00") || resultNode.InnerText.Equals("04"))
 			{
 				List<InvVolumeApp> list = new List<InvVolumeApp>();
-				XmlNode xmlNode3 = recvXmlDoc.SelectSingleNode("downloadRspMsg/data");
-				string text = string.Empty;
-				string text2 = string.Empty;
-				string text3 = string.Empty;
-				string text5 = string.Empty;
-				XmlNodeList childNodes = xmlNode3.ChildNodes;
-				bool flag2 = false;
-				bool flag3 = false;
+				XmlNode dataNode = recvXmlDoc.SelectSingleNode("downloadRspMsg/data");
+				string signData = string.Empty;
+				string volumeInvType = string.Empty;
+				string invInfoType = string.Empty;
+				string authorizeFile = string.Empty;
+				XmlNodeList childNodes = dataNode.ChildNodes;
+				bool hasVolumeReqInfo = false;
+				bool hasInvInfo = false;
 				// Only the InvType and payload of each section are read and other children are
 				// ignored; if a section appears twice, its last values win.
 				foreach (XmlNode item in childNodes)
@@ -220,35 +220,35 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 					XmlElement xmlElement = (XmlElement)item;
 					if (xmlElement.Name.Equals("volumeReqInfo"))
 					{
-						flag2 = true;
+						hasVolumeReqInfo = true;
 						XmlNodeList childNodes2 = xmlElement.ChildNodes;
 						foreach (XmlNode item2 in childNodes2)
 						{
 							XmlNode xmlNode4 = item2;
 							if (xmlNode4.Name.Equals("InvType"))
 							{
-								text2 = xmlNode4.InnerText;
+								volumeInvType = xmlNode4.InnerText;
 							}
 							else if (xmlNode4.Name.Equals("authorizeFile"))
 							{
-								text5 = xmlNode4.InnerText;
+								authorizeFile = xmlNode4.InnerText;
 							}
 						}
 					}
 					else if (xmlElement.Name.Equals("invInfo"))
 					{
-						flag3 = true;
+						hasInvInfo = true;
 						XmlNodeList childNodes3 = xmlElement.ChildNodes;
 						foreach (XmlNode item3 in childNodes3)
 						{
 							XmlNode xmlNode5 = item3;
 							if (xmlNode5.Name.Equals("InvType"))
 							{
-								text3 = xmlNode5.InnerText;
+								invInfoType = xmlNode5.InnerText;
 							}
 							else if (xmlNode5.Name.Equals("signData"))
 							{
-								text = xmlNode5.InnerText;
+								signData = xmlNode5.InnerText;
 							}
 						}
 					}
@@ -256,10 +256,10 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 				// volumeReqInfo confirms the volume the card currently holds: its details are read
 				// from the card before the confirmation is written, and the volume is recorded in
 				// invList only if the write succeeds.
-				if (flag2)
+				if (hasVolumeReqInfo)
 				{
 					InvVolumeApp invVolumeApp = new InvVolumeApp();
-					int num = Convert.ToInt32(text2);
+					int num = Convert.ToInt32(volumeInvType);
 					UnlockInvoice unlockInvoice = taxCard.NInvGetUnlockInvoice(num);
 					invVolumeApp.InvType = Convert.ToByte(unlockInvoice.Kind);
 					invVolumeApp.TypeCode = unlockInvoice.TypeCode;
@@ -267,7 +267,7 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 					invVolumeApp.Number = Convert.ToUInt16(unlockInvoice.Count);
 					invVolumeApp.BuyNumber = Convert.ToUInt16(unlockInvoice.Count);
 					invVolumeApp.BuyDate = taxCard.TaxClock;
-					byte[] byteMsg = Convert.FromBase64String(text5);
+					byte[] byteMsg = Convert.FromBase64String(authorizeFile);
 					taxCard.NInvWirteConfirmResult(num, byteMsg, byteMsg.Length);
 					if (0 != taxCard.RetCode)
 					{
@@ -295,11 +295,11 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 				}
 				// invInfo carries signed invoice data that InvRead writes to the card for the
 				// given type.
-				if (flag3)
+				if (hasInvInfo)
 				{
-					int num = Convert.ToInt32(text3);
-					byte[] byteMsg = Convert.FromBase64String(text);
-					taxCard.InvRead("FPXZ", byteMsg, byteMsg.Length, Convert.ToInt32(num));
+					int num = Convert.ToInt32(invInfoType);
+					byte[] byteMsg = Convert.FromBase64String(signData);
+					taxCard.InvRead("FPXZ", byteMsg, byteMsg.Length, num);
 					if (0 != taxCard.RetCode)
 					{
 						MessageManager.ShowMsgBox(taxCard.ErrCode);
@@ -322,12 +322,12 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 				// Even after successful writes, a 00-prefixed code sets errGet and so ends
 				// downloading after this reply, while 04 leaves the loops running. For 00000002
 				// the server's errMsg is shown as well.
-				if (xmlNode.InnerText.StartsWith("00"))
+				if (resultNode.InnerText.StartsWith("00"))
 				{
 					errGet = true;
-					if (xmlNode.InnerText.Equals("00000002"))
+					if (resultNode.InnerText.Equals("00000002"))
 					{
-						MessageManager.ShowMsgBox(xmlNode2.InnerText);
+						MessageManager.ShowMsgBox(errMsgNode.InnerText);
 					}
 				}
 			}
@@ -335,7 +335,7 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 			{
 				MessageManager.ShowMsgBox("开票机当前状态下，发行系统不支持该种发票的远程发行。", new string[1]
 				{
-					xmlNode2.InnerText
+					errMsgNode.InnerText
 				});
 				errZpKpj = true;
 				errPtKpj = true;
@@ -431,8 +431,8 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 				// Mind the argument order: the request becomes the invInfo section with the card's
 				// authorization, and the card's volume becomes volumeReqInfo with its unlock
 				// buffer in Base64 as randSeed.
-				int num2 = HttpsSender.SendMsg("downloadRequest", CreateXmlStr(tmpReq, invVolumeApp, Convert.ToBase64String(unlockInvoice.Buffer), false), ref recvXmlStr);
-				if (0 != num2)
+				int sendResult = HttpsSender.SendMsg("downloadRequest", CreateXmlStr(tmpReq, invVolumeApp, Convert.ToBase64String(unlockInvoice.Buffer), false), ref recvXmlStr);
+				if (0 != sendResult)
 				{
 					MessageManager.ShowMsgBox(recvXmlStr);
 					errOther = true;
@@ -470,8 +470,8 @@ namespace Alritec.Fwkp.Fplygl.Controller.WebDownload
 					invVolumeApp.TypeCode = unlockInvoice.TypeCode;
 					invVolumeApp.HeadCode = Convert.ToUInt32(unlockInvoice.Number);
 					invVolumeApp.Number = Convert.ToUInt16(unlockInvoice.Count);
-					num2 = HttpsSender.SendMsg("downloadRequest", CreateXmlStr(null, invVolumeApp, Convert.ToBase64String(unlockInvoice.Buffer), false), ref recvXmlStr);
-					if (0 != num2)
+					sendResult = HttpsSender.SendMsg("downloadRequest", CreateXmlStr(null, invVolumeApp, Convert.ToBase64String(unlockInvoice.Buffer), false), ref recvXmlStr);
+					if (0 != sendResult)
 					{
 						MessageManager.ShowMsgBox(recvXmlStr);
 						errOther = true;

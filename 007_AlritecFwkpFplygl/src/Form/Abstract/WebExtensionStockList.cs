@@ -110,26 +110,26 @@ namespace Alritec.Fwkp.Fplygl.Form.Abstract
                         ((DataTable)this.csdg_Stock.DataSource).Clear();
                     }
                     DataTable table = base.CreateTableHeader();
-                    // num always equals i once an iteration ends: skipped rows bump it before
+                    // volumeIndex always equals i once an iteration ends: skipped rows bump it before
                     // continue, and all other paths bump it at the bottom. The "id" column
                     // therefore holds the volume's index in _ListModel.
-                    int num = 0;
+                    int volumeIndex = 0;
                     for (int i = 0; i < this._ListModel.Count; i++)
                     {
-                        // Volumes with InvType 11 never get a row, but they still advance num.
+                        // Volumes with InvType 11 never get a row, but they still advance volumeIndex.
                         if (11 != this._ListModel[i].InvType)
                         {
                             DataRow row = table.NewRow();
-                            string str = InvoiceHelper.GetInvTypeName(this._ListModel[i].InvType);
+                            string typeName = InvoiceHelper.GetInvTypeName(this._ListModel[i].InvType);
                             // The type filter compares the display name from GetInvTypeName, not
                             // the numeric type.
-                            if (base.InvTypeMatched(str))
+                            if (base.InvTypeMatched(typeName))
                             {
-                                row["invType"] = str;
+                                row["invType"] = typeName;
                             }
                             else
                             {
-                                num = Convert.ToInt32(num + 1);
+                                volumeIndex = volumeIndex + 1;
                                 continue;
                             }
                             DateTime buyDate = this._ListModel[i].BuyDate;
@@ -142,11 +142,11 @@ namespace Alritec.Fwkp.Fplygl.Form.Abstract
                             }
                             else
                             {
-                                num = Convert.ToInt32(num + 1);
+                                volumeIndex = volumeIndex + 1;
                                 continue;
                             }
-                            row["limit"] = GetInvUpLimit(str);
-                            row["id"] = Convert.ToString(num);
+                            row["limit"] = GetInvUpLimit(typeName);
+                            row["id"] = Convert.ToString(volumeIndex);
                             row["Code"] = this._ListModel[i].TypeCode;
                             row["region"] = InvoiceHelper.GetRegionPrefix(this._ListModel[i], regionDict);
                             row["HeadCode"] = InvoiceHelper.FormatCodeNumber(this._ListModel[i].HeadCode);
@@ -157,7 +157,7 @@ namespace Alritec.Fwkp.Fplygl.Form.Abstract
                             row["BuyNumber"] = this._ListModel[i].BuyNumber.ToString();
                             table.Rows.Add(row);
                         }
-                        num = Convert.ToInt32(num + 1);
+                        volumeIndex = volumeIndex + 1;
                     }
                     this.csdg_Stock.DataSource = table;
                 }
@@ -206,7 +206,7 @@ namespace Alritec.Fwkp.Fplygl.Form.Abstract
                     return;
                 }
                 DataTable table = base.CreateTableHeader();
-                int num2 = 0;
+                int volumeIndex = 0;
                 for (int i = 0; i < ListModel.Count; i++)
                 {
                     if (11 != ListModel[i].InvType)
@@ -220,7 +220,7 @@ namespace Alritec.Fwkp.Fplygl.Form.Abstract
                             string typeName = InvoiceHelper.GetInvTypeName(ListModel[i].InvType);
                             row["invType"] = typeName;
                             row["limit"] = GetInvUpLimit(typeName);
-                            row["id"] = Convert.ToString(num2);
+                            row["id"] = Convert.ToString(volumeIndex);
                             row["Code"] = ListModel[i].TypeCode;
                             row["region"] = InvoiceHelper.GetRegionPrefix(ListModel[i], regionDict);
                             row["HeadCode"] = InvoiceHelper.FormatCodeNumber(ListModel[i].HeadCode);
@@ -235,9 +235,9 @@ namespace Alritec.Fwkp.Fplygl.Form.Abstract
                             table.Rows.Add(row);
                         }
                     }
-                    // num2 advances for every list entry, kept or not, so the "id" again matches
+                    // volumeIndex advances for every list entry, kept or not, so the "id" again matches
                     // the list index.
-                    num2 = Convert.ToInt32(num2 + 1);
+                    volumeIndex = volumeIndex + 1;
                 }
                 this.csdg_Stock.DataSource = table;
                 // The year filter is set up from the earliest purchase year among the rows shown.
