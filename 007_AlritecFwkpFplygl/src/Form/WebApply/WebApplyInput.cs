@@ -423,10 +423,10 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply {
         /// <summary>
         /// 比较税盘权限与查询结果，返回两者不一致的发票种类。
         /// </summary>
-        /// <param name="o">税盘有权限但查询结果中没有的发票种类</param>
-        /// <param name="z">查询结果中有但税盘没有权限的发票种类</param>
+        /// <param name="permittedNotReturned">税盘有权限但查询结果中没有的发票种类</param>
+        /// <param name="returnedNotPermitted">查询结果中有但税盘没有权限的发票种类</param>
         /// <returns></returns>
-        private bool MissingLogic(out List<string> o, out List<string> z) {
+        private bool MissingLogic(out List<string> permittedNotReturned, out List<string> returnedNotPermitted) {
             try {
                 // left collects kinds the card permits but the reply lacked; right collects kinds
                 // the reply listed without card permission.
@@ -447,8 +447,8 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply {
                     }
                 }
 
-                o = leftFPZL;
-                z = rightFPZL;
+                permittedNotReturned = leftFPZL;
+                returnedNotPermitted = rightFPZL;
 
                 if (leftFPZL.Count > 0 || rightFPZL.Count > 0) {
                     return true;
@@ -459,14 +459,14 @@ namespace Alritec.Fwkp.Fplygl.Form.WebApply {
                 Framework.Plugin.Core.ExceptionHandler.HandleError(ex);
                 // On failure both lists are null and the result is false, so callers show no
                 // message.
-                o = null;
-                z = null;
+                permittedNotReturned = null;
+                returnedNotPermitted = null;
                 return false;
             } catch (Exception ex) {
                 log.Error(ex.Message);
                 Framework.Plugin.Core.ExceptionHandler.HandleError(ex);
-                o = null;
-                z = null;
+                permittedNotReturned = null;
+                returnedNotPermitted = null;
                 return false;
             }
         }
