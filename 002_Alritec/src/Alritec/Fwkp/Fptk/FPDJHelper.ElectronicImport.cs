@@ -41,10 +41,10 @@ namespace Alritec.Fwkp.Fptk
             errorTip = "";
 
             List<DeclarationRecord> djfpList = new List<DeclarationRecord>();
-            InvoiceDataMapper iu = new InvoiceDataMapper();
+            InvoiceDataMapper invoiceService = new InvoiceDataMapper();
             // The authorised rates are parsed once from sqslv and act as the whitelist that each
             // goods line's rate must appear in, further down.
-            List<double> slvList = iu.GetTaxRates(sqslv, false, false);
+            List<double> slvList = invoiceService.GetTaxRates(sqslv, false, false);
 
             try
             {

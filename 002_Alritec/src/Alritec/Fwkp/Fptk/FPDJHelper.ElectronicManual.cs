@@ -38,10 +38,10 @@ namespace Alritec.Fwkp.Fptk
             List<DeclarationRecord> djfps = new List<DeclarationRecord>();
 
             // 获取综合税率
-            InvoiceDataMapper sqslv_c = new InvoiceDataMapper();
+            InvoiceDataMapper invoiceService = new InvoiceDataMapper();
             // Allowed tax rates derived from sqslv; every line rate checked further down must be
             // one of these values.
-            List<double> combinetax1_lv = sqslv_c.GetTaxRates(sqslv, false, false);
+            List<double> combinetax1_lv = invoiceService.GetTaxRates(sqslv, false, false);
 
             try
             {

@@ -40,10 +40,10 @@ namespace Alritec.Fwkp.Fptk
             // reset for each document.
             errorTip = "";
             List<DeclarationRecord> returnList = new List<DeclarationRecord>();
-            InvoiceDataMapper dataMapper = new InvoiceDataMapper();
+            InvoiceDataMapper invoiceService = new InvoiceDataMapper();
             // Allowed tax rates for this run, taken from GetTaxRates with sqslv; every document's
             // SLV is later checked against this list before it is accepted.
-            List<Double> se0 = dataMapper.GetTaxRates(sqslv, true, false);
+            List<Double> se0 = invoiceService.GetTaxRates(sqslv, true, false);
             try
             {
                 //导入Xml

@@ -70,11 +70,11 @@ namespace Alritec.Fwkp.Fptk
             errorTip = "";
             List<Alritec.Fwkp.Fptk.Form.DeclarationRecord> djlist = new List<Alritec.Fwkp.Fptk.Form.DeclarationRecord>();
 
-            InvoiceDataMapper code = new InvoiceDataMapper();
+            InvoiceDataMapper invoiceService = new InvoiceDataMapper();
             // The permitted rates for sqslv, computed once before the file is read; the header SL
             // value must match one of these exactly. This call sits outside the try, so its
             // exceptions reach the caller instead of landing in errorTip.
-            List<double> slv = code.GetTaxRates(sqslv, true, false);
+            List<double> slv = invoiceService.GetTaxRates(sqslv, true, false);
             try
             {
                 XmlDocument doc = new XmlDocument();

@@ -43,10 +43,10 @@ namespace Alritec.Fwkp.Fptk
             // a list and never null.
             List<Alritec.Fwkp.Fptk.Form.DeclarationRecord> djfps = new List<Alritec.Fwkp.Fptk.Form.DeclarationRecord>();
 
-            InvoiceDataMapper fplxBLL = new InvoiceDataMapper();
+            InvoiceDataMapper invoiceService = new InvoiceDataMapper();
             // Allowed rates for this run. Each line's jshj must appear here (see flag below), and
             // a bill whose ddztxm equals resource 3416 needs 1 or 0.015 in this list.
-            List<double> dzslList = fplxBLL.GetTaxRates(sqslv, false, false);
+            List<double> dzslList = invoiceService.GetTaxRates(sqslv, false, false);
 
             try
             {

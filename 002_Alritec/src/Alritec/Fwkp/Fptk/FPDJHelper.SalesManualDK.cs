@@ -28,10 +28,10 @@ namespace Alritec.Fwkp.Fptk
 		{
             errorTip = "";
 			List<DeclarationRecord> list = new List<DeclarationRecord>();
-			InvoiceDataMapper keys_ = new InvoiceDataMapper();
+			InvoiceDataMapper invoiceService = new InvoiceDataMapper();
 			// list2 is the set of rates allowed for sqslv. Every line's parsed rate must be in it,
 			// and the entry-level flag check uses it too.
-			List<double> list2 = keys_.GetTaxRates(sqslv, false, false);
+			List<double> list2 = invoiceService.GetTaxRates(sqslv, false, false);
 			string xml = djFileName;
 			try
 			{

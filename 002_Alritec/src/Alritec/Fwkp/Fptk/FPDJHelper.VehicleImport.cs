@@ -39,11 +39,11 @@ namespace Alritec.Fwkp.Fptk
 			// This list is created before the try, so the catch can still return the entries
 			// gathered before an exception.
 			List<DeclarationRecord> djfp = new List<DeclarationRecord>();
-			InvoiceDataMapper invoiceDataMapper = new InvoiceDataMapper();
+			InvoiceDataMapper invoiceService = new InvoiceDataMapper();
 			// The rate list is built once per file, not once per entry. The rate check near the
 			// end of the chain accepts an entry only if its parsed rate is an element of this
 			// list.
-			List<double> showsl = invoiceDataMapper.GetTaxRates(sqslv, false, true);
+			List<double> showsl = invoiceService.GetTaxRates(sqslv, false, true);
 			try
 			{
 				XmlDocument doc = new XmlDocument();

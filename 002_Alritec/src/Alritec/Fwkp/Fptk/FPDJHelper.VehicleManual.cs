@@ -27,10 +27,10 @@ namespace Alritec.Fwkp.Fptk
             // can treat any non-empty text as a failure.
             errorTip = "";
             List<DeclarationRecord> list = new List<DeclarationRecord>();
-            InvoiceDataMapper jdcdata = new InvoiceDataMapper();
+            InvoiceDataMapper invoiceService = new InvoiceDataMapper();
             // Gets the allowed rates once for the whole file from the sqslv setting; the per-item
             // rate check below tests membership in this list.
-            List<double> sCurr = jdcdata.GetTaxRates(sqslv, false, true);
+            List<double> sCurr = invoiceService.GetTaxRates(sqslv, false, true);
             try
             {
                 XmlDocument xmlDocument = new XmlDocument();

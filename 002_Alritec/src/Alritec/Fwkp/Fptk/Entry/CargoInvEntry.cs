@@ -51,11 +51,11 @@ namespace Alritec.Fwkp.Fptk.Entry
                     MessageManager.ShowMsgBox("FPMK-088");
                     return;
                 }
-                IInvoiceService userHelper = new InvoiceDataMapper();
-                if (userHelper.CanIssue(InvoiceType2.HYFP))
+                IInvoiceService invoiceService = new InvoiceDataMapper();
+                if (invoiceService.CanIssue(InvoiceType2.HYFP))
                 {
                     // Elements 0 and 1 of this array become the form's two codes.
-                    string[] kpyh = userHelper.GetInvoiceCodes(InvoiceType2.HYFP);
+                    string[] kpyh = invoiceService.GetInvoiceCodes(InvoiceType2.HYFP);
                     if (kpyh != null)
                     {
                         StartConfirmForm s = new StartConfirmForm(InvoiceType2.HYFP, kpyh);
@@ -73,12 +73,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(userHelper.GetErrorCode());
+                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(userHelper.GetErrorCode());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                 }
             }
             catch (Exception ex)
@@ -94,12 +94,12 @@ namespace Alritec.Fwkp.Fptk.Entry
         {
             TaxCard taxCardPlane = TaxCardFactory.CreateTaxCard();
             bool isyg = taxCardPlane.QYLX.ISHY;
-            InvoiceDataMapper userHelper = new InvoiceDataMapper();
+            InvoiceDataMapper invoiceService = new InvoiceDataMapper();
             string kjfs = PropertyUtil.GetValue("OpenTypeRealTime", "0");//获取开具方式 1 实时联网 0 离线
             // Enabled only for a card in TaxCardMode_Tax with QYLX.ISHY set, while offline, and
             // with OpenTypeRealTime at its default of 0.
             bool flag = taxCardPlane.TaxMode == CTaxCardMode.TaxCardMode_Tax && isyg &&
-                    !userHelper.IsOnline() && kjfs == "0";
+                    !invoiceService.IsOnline() && kjfs == "0";
 
             return flag;
         }

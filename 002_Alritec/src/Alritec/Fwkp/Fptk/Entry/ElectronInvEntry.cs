@@ -64,11 +64,11 @@ namespace Alritec.Fwkp.Fptk.Entry
                     return;
                 }
 
-                IInvoiceService oHelper = new InvoiceDataMapper();
+                IInvoiceService invoiceService = new InvoiceDataMapper();
 
-                if (oHelper.CanIssue(InvoiceType2.DZFP))
+                if (invoiceService.CanIssue(InvoiceType2.DZFP))
                 {
-                    string[] strFPHM = oHelper.GetInvoiceCodes(InvoiceType2.DZFP);
+                    string[] strFPHM = invoiceService.GetInvoiceCodes(InvoiceType2.DZFP);
                     if (strFPHM != null)
                     {
                         StartConfirmForm oForm = new StartConfirmForm(InvoiceType2.DZFP,strFPHM);
@@ -83,12 +83,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(oHelper.GetErrorCode());
+                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(oHelper.GetErrorCode());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                 }
             }
             catch (Exception ex)
@@ -100,7 +100,7 @@ namespace Alritec.Fwkp.Fptk.Entry
         protected override bool SetValid()
         {
             TaxCard oTaxCard = TaxCardFactory.CreateTaxCard();
-            InvoiceDataMapper oHelper = new InvoiceDataMapper();
+            InvoiceDataMapper invoiceService = new InvoiceDataMapper();
             String strValue = PropertyUtil.GetValue("ElectronInvVisble", "false");
             bool bVisible = (oTaxCard.TaxMode == CTaxCardMode.CTM_DZFP) && oTaxCard.QYLX.ISPTFPDZ && (strValue == "false");
             return bVisible;

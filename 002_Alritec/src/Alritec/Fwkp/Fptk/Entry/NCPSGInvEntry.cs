@@ -76,12 +76,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     MessageManager.ShowMsgBox("数据校验失败", new string[] { "请先关闭农产品发票", "" });
                     return;
                 }
-                IInvoiceService checkAndGetStartList = new InvoiceDataMapper();
+                IInvoiceService invoiceService = new InvoiceDataMapper();
                 var taxCard = TaxCardFactory.CreateTaxCard();
                 // If CanIssue returns false, or no codes come back, ErrorInfo explains why.
-                if (checkAndGetStartList.CanIssue(InvoiceType2.PTFP))
+                if (invoiceService.CanIssue(InvoiceType2.PTFP))
                 {
-                    string[] inputList = checkAndGetStartList.GetInvoiceCodes(InvoiceType2.PTFP);
+                    string[] inputList = invoiceService.GetInvoiceCodes(InvoiceType2.PTFP);
                     if (inputList != null)
                     {
                         DialogResult checkStart = DialogResult.OK;
@@ -94,7 +94,7 @@ namespace Alritec.Fwkp.Fptk.Entry
                         {
                             // Codes are read again after the selection dialog. The first two
                             // elements of this second array are passed to the form.
-                            string[] inputList1 = checkAndGetStartList.GetInvoiceCodes(InvoiceType2.PTFP);
+                            string[] inputList1 = invoiceService.GetInvoiceCodes(InvoiceType2.PTFP);
                             if (inputList1 != null)
                             {
                                 StartConfirmForm startConfirmForm = new StartConfirmForm(InvoiceType2.PTFP, inputList1);
@@ -112,18 +112,18 @@ namespace Alritec.Fwkp.Fptk.Entry
                             }
                             else
                             {
-                                MessageManager.ShowMsgBox(checkAndGetStartList.GetErrorCode());
+                                MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                             }
                         }
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(checkAndGetStartList.GetErrorCode());
+                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(checkAndGetStartList.GetErrorCode());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                 }
             }
             catch (Exception e)

@@ -64,12 +64,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     return;
                 }
 
-                IInvoiceService fpcxxfForm_Check = new InvoiceDataMapper();
+                IInvoiceService invoiceService = new InvoiceDataMapper();
                 // When CanIssue fails, the mapper's GetMsg() text is shown as the reason and
                 // nothing opens.
-                if (fpcxxfForm_Check.CanIssue(InvoiceType2.DZFP))
+                if (invoiceService.CanIssue(InvoiceType2.DZFP))
                 {
-                    string[] array = fpcxxfForm_Check.GetInvoiceCodes(InvoiceType2.DZFP);
+                    string[] array = invoiceService.GetInvoiceCodes(InvoiceType2.DZFP);
                     // A null array means no codes were returned, and GetMsg() is shown instead,
                     // the same as a CanIssue failure.
                     if (array != null)
@@ -90,12 +90,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(fpcxxfForm_Check.GetErrorCode());
+                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(fpcxxfForm_Check.GetErrorCode());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                 }
             }
             catch (Exception arg)
@@ -116,11 +116,11 @@ namespace Alritec.Fwkp.Fptk.Entry
             TaxCard taxCard = TaxCardFactory.CreateTaxCard();
             // The taxpayer type must carry both the ISPTFPDZ and ISNCPSG flags.
             bool flag = taxCard.QYLX.ISPTFPDZ && taxCard.QYLX.ISNCPSG;
-            InvoiceDataMapper fpcxxfForm_Check = new InvoiceDataMapper();
+            InvoiceDataMapper invoiceService = new InvoiceDataMapper();
             string value = PropertyUtil.GetValue("InvoiceFormDefaultMode", "INVOICEPERSON");
             // Enabled only in hard-disk mode, with both flags set, when the mapper reports not
             // online and the InvoiceFormDefaultMode property reads INVOICEPERSON.
-            bool result = taxCard.TaxMode == CTaxCardMode.TAX_CARD_MODE_HDISK && flag && !fpcxxfForm_Check.IsOnline() && value == "INVOICEPERSON";
+            bool result = taxCard.TaxMode == CTaxCardMode.TAX_CARD_MODE_HDISK && flag && !invoiceService.IsOnline() && value == "INVOICEPERSON";
             return result;
         }
     }

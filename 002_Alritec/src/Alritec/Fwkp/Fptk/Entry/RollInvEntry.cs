@@ -72,12 +72,12 @@ protected override void RunCommand()
                     MessageManager.ShowMsgBox("INP-250130");
                     return;
                 }
-                IInvoiceService checker = new InvoiceDataMapper();
-                // CanIssue false, a null code list or a null second lookup each show the checker's
+                IInvoiceService invoiceService = new InvoiceDataMapper();
+                // CanIssue false, a null code list or a null second lookup each show the service's
                 // error code.
-                if (checker.CanIssue(InvoiceType2.JSFP))
+                if (invoiceService.CanIssue(InvoiceType2.JSFP))
                 {
-                    string[] sInfo = checker.GetInvoiceCodes(InvoiceType2.JSFP);
+                    string[] sInfo = invoiceService.GetInvoiceCodes(InvoiceType2.JSFP);
                 
                     if (null != sInfo)
                     {
@@ -87,7 +87,7 @@ protected override void RunCommand()
                         {                            
                             // Codes are fetched again after the selection dialog, so the values
                             // used come from the state after selecting.
-                            String[] FPHMInfo = checker.GetInvoiceCodes(InvoiceType2.JSFP);
+                            String[] FPHMInfo = invoiceService.GetInvoiceCodes(InvoiceType2.JSFP);
                             if (null != FPHMInfo)
                             {
                                 StartConfirmForm startconfirm = new StartConfirmForm(InvoiceType2.JSFP, FPHMInfo);
@@ -106,20 +106,20 @@ protected override void RunCommand()
                             }
                             else
                             {
-                                MessageManager.ShowMsgBox(checker.GetErrorCode());
+                                MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                                 return;
                             }
                         }
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(checker.GetErrorCode());
+                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                         return;
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(checker.GetErrorCode());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     return;
                 }
                 
@@ -136,7 +136,7 @@ protected override void RunCommand()
 protected override bool SetValid()
         {
             TaxCard card = TaxCardFactory.CreateTaxCard();
-            InvoiceDataMapper mapper = new InvoiceDataMapper();
+            InvoiceDataMapper invoiceService = new InvoiceDataMapper();
             string version = PropertyUtil.GetValue("GROUP_QUANDIE_TEST", "0");
             // Enabled only in tax-card mode, with the company-type flag set, and with
             // GROUP_QUANDIE_TEST unset or "0".

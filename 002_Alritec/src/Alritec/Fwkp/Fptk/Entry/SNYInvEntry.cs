@@ -65,12 +65,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     MessageManager.ShowMsgBox("INP-331007");
                     return;
                 }
-                IInvoiceService bill = new InvoiceDataMapper();
+                IInvoiceService invoiceService = new InvoiceDataMapper();
                 // Issuance is checked under the common special-invoice type; the farm-produce
                 // variant differs only in the ZYFP_LX value given to the form.
-                if (bill.CanIssue(InvoiceType2.ZYFP))
+                if (invoiceService.CanIssue(InvoiceType2.ZYFP))
                 {
-                    string[] inputData = bill.GetInvoiceCodes(InvoiceType2.ZYFP);
+                    string[] inputData = invoiceService.GetInvoiceCodes(InvoiceType2.ZYFP);
                     if (inputData != null)
                     {
                         //流程中直接提供不需要提供开始号码和结束号码
@@ -91,12 +91,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(bill.GetErrorCode());
+                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(bill.GetErrorCode());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                 }
 
             }

@@ -66,12 +66,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     MessageManager.ShowMsgBox("农产品销售发票正在开具，请稍后进行其它发票的相关操作。");
                     return;
                 }
-                IInvoiceService bill = new InvoiceDataMapper();
+                IInvoiceService invoiceService = new InvoiceDataMapper();
                 // When issuing is not allowed or no codes are returned, the service's own prompt
                 // text is shown instead.
-                if (bill.CanIssue(InvoiceType2.ZYFP))
+                if (invoiceService.CanIssue(InvoiceType2.ZYFP))
                 {//一般专用发票
-                    string[] inputData = bill.GetInvoiceCodes(InvoiceType2.ZYFP);
+                    string[] inputData = invoiceService.GetInvoiceCodes(InvoiceType2.ZYFP);
                     if (inputData != null)
                     {
                         //流程中直接提供不需要提供开始号码和结束号码
@@ -96,12 +96,12 @@ namespace Alritec.Fwkp.Fptk.Entry
                     }
                     else
                     {
-                        MessageManager.ShowMsgBox(bill.GetErrorCode());
+                        MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     }
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(bill.GetErrorCode());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                 }
             }
             catch (Exception ex)

@@ -34,11 +34,11 @@ namespace Alritec.Fwkp.Fptk.Entry
                 {
                     return;
                 }
-                IInvoiceService service = new InvoiceDataMapper();
-                string[] codes = service.CanIssue(InvoiceType2.JDCFP) ? service.GetInvoiceCodes(InvoiceType2.JDCFP) : null;
+                IInvoiceService invoiceService = new InvoiceDataMapper();
+                string[] codes = invoiceService.CanIssue(InvoiceType2.JDCFP) ? invoiceService.GetInvoiceCodes(InvoiceType2.JDCFP) : null;
                 if (codes == null)
                 {
-                    MessageManager.ShowMsgBox(service.GetErrorCode());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode());
                     return;
                 }
                 if (new StartConfirmForm(InvoiceType2.JDCFP, codes).ShowDialog() != DialogResult.OK)
