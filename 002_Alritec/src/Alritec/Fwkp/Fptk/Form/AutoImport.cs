@@ -145,11 +145,11 @@ namespace Alritec.Fwkp.Fptk.Form
 			else
 			{
 				// The configured interval is in seconds, so a value of 30 gives a 30000 ms timer.
-				// service and emankp are created only on this path, so a run depends on both
+				// invoiceService and fpdjHelper are created only on this path, so a run depends on both
 				// checks above having passed.
 				tbControlRecord.Interval = this.interval * 1000;
-				service = new InvoiceDataMapper();
-				emankp = new FPDJHelper();
+				invoiceService = new InvoiceDataMapper();
+				fpdjHelper = new FPDJHelper();
 				hasConfigError = false;
 			}
 		}
@@ -283,7 +283,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 // Djh values already issued for this file name. A record whose Djh is in this list
                 // is reported as a repeat and not issued again. Issued records are added below, so
                 // a Djh that appears again later in the same file is also caught.
-                ykdj = emankp.QueryYkdj(filename);
+                ykdj = fpdjHelper.QueryYkdj(filename);
                 // DZZZS_ZYFP results go into one XML document per file, with an INVOICE_CANCEL
                 // root. xmlDocument and xmlRoot are static, so closeWriter and the completion
                 // handler can add to and save the same document.
@@ -542,12 +542,12 @@ namespace Alritec.Fwkp.Fptk.Form
             string curfphm = curFpxx.blueFphm;
             string retVal = "";
             int fphm = 0;
-            IInvoiceService query;
+            IInvoiceService mapper;
             blueFpxx = null;
             if (Int32.TryParse(curfphm, out fphm))
             {
-                query = new InvoiceDataMapper();
-                blueFpxx = query.QueryInvoice(fplx, curfpdm, fphm);
+                mapper = new InvoiceDataMapper();
+                blueFpxx = mapper.QueryInvoice(fplx, curfpdm, fphm);
             }
             else 
             {
@@ -591,22 +591,22 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 string res = "";
                 // The blue number is sent as its parsed integer value.
-                int len = int.Parse(blueFphm);
-                InvoiceDataMapper ti = new InvoiceDataMapper();
-                string ser = ti.GetTaxCode();
+                int blueNumber = int.Parse(blueFphm);
+                InvoiceDataMapper mapper = new InvoiceDataMapper();
+                string taxCode = mapper.GetTaxCode();
                 string req = new StringBuilder().Append("<REQUEST_COMMON_BLUE_NUM class=\"REQUEST_COMMON_BLUE_NUM\">")
                         .Append("<TAXATION class=\"TAXATION\">")
-                        .Append(ser)
+                        .Append(taxCode)
                         .Append("</TAXATION>")
                         .Append("<SKPH class=\"SKPH\">")
                         .Append(this.taxCard.Machine)
                         .Append("</SKPH>")
                         .Append("<FPDM class=\"FPDM\">")
-                        .Append(ti.GetMachineCode())
+                        .Append(mapper.GetMachineCode())
                         .Append("</FPDM>")
                         .Append("<FPZL class=\"FPZL\">").Append(blueFpdm).Append("</FPZL>")
                         .Append("<FPHM_CD class=\"FPHM_CD\">")
-                        .Append(string.Format("<FPHM class=\"FPHM\">{0}</FPHM>", len)).Append("</FPHM_CD>")
+                        .Append(string.Format("<FPHM class=\"FPHM\">{0}</FPHM>", blueNumber)).Append("</FPHM_CD>")
                         .Append("<PRINT_YMSM_FLAG class=\"PRINT_YMSM_FLAG\">")
                         .Append((fplx == InvoiceType2.CPZYFP ? "00" : "02"))
                         .Append("</PRINT_YMSM_FLAG>")
@@ -693,14 +693,14 @@ namespace Alritec.Fwkp.Fptk.Form
             decimal.TryParse(curje, out resCurJe);
             decimal realCurJe = Math.Abs(resCurJe);
             decimal blueJE, blue;
-            // The remaining amount is the blue je plus the value service.CalculateTax returns for
+            // The remaining amount is the blue je plus the value invoiceService.CalculateTax returns for
             // the same invoice. Example: je 1000.00 with CalculateTax returning -300.00 gives
             // 700.00, so red je -800.00 (800 > 700) is refused and -500.00 passes. A sum of 0 or
             // less refuses any amount.
             if (blueFpxx.je != "" && decimal.Parse(blueFpxx.je).CompareTo(decimal.Parse("0")) >= 0
                 && decimal.TryParse(blueFpxx.je, out blueJE))
             {
-                decimal la = service.CalculateTax(blueFpxx.fpdm, blueFpxx.fphm);
+                decimal la = invoiceService.CalculateTax(blueFpxx.fpdm, blueFpxx.fphm);
                 blue = decimal.Add(blueJE, la);
                 if (blue <= 0 || realCurJe.CompareTo(Math.Abs(blue)) > 0)
                 {
@@ -966,19 +966,19 @@ namespace Alritec.Fwkp.Fptk.Form
             List<DeclarationRecord> djfps;
             if (fplx == InvoiceType2.ZYFP || fplx == InvoiceType2.CPZYFP || fplx == InvoiceType2.PTFP)
             {
-                djfps = emankp.ParseDjFile(fplx, filename, out message, sqsl, PZFPC_LX);
+                djfps = fpdjHelper.ParseDjFile(fplx, filename, out message, sqsl, PZFPC_LX);
             }
             else if (fplx == InvoiceType2.DZZZS_ZYFP || fplx == InvoiceType2.DZFP)
             {
-                djfps = emankp.ParseDZDjFile(fplx, filename, out message, sqsl, PZFPC_LX);
+                djfps = fpdjHelper.ParseDZDjFile(fplx, filename, out message, sqsl, PZFPC_LX);
             }
             else if (fplx == InvoiceType2.JDCFP)
             {
-                djfps = emankp.ParseJDCDjFile(filename, out message, sqsl);
+                djfps = fpdjHelper.ParseJDCDjFile(filename, out message, sqsl);
             }
             else
             {
-                djfps = emankp.ParseHYDjFile(filename, out message, sqsl);
+                djfps = fpdjHelper.ParseHYDjFile(filename, out message, sqsl);
             }
             return djfps;
         }
@@ -1093,8 +1093,8 @@ namespace Alritec.Fwkp.Fptk.Form
         private Alritec.Fwkp.Fptk.Form.HYInvoiceForm InvoiceForm_HY;
         private Alritec.Fwkp.Fptk.Form.JDCInvoiceForm_new InvoiceForm_JDC;
 
-        private IInvoiceService service;
-        private FPDJHelper emankp;
+        private IInvoiceService invoiceService;
+        private FPDJHelper fpdjHelper;
         private InvoiceType2 fplx;
         private int interval;
         private string inputDir;
