@@ -579,7 +579,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// <summary>
         /// Queries remotely only for CPZYFP and DZZZS_ZYFP on a tax card whose QYLX.ISTDQY is
         /// false; every other case returns an empty string, which lets the red invoice proceed. The
-        /// request is a fixed XML message sent as fpcx. It carries the seller name, the card's
+        /// request is a fixed XML message sent as fpcx. It carries the seller's tax code, the card's
         /// Machine value, the machine code, the blue code and number, and a flag that depends on
         /// the type.
         /// </summary>

@@ -157,17 +157,17 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 return "该企业类型无法获取金税税号和金税名称！";
             }
-            IInvoiceService qyxx = new InvoiceDataMapper();
-            if (!qyxx.CanIssue(InvoiceType2.DZFP))
+            IInvoiceService mapper = new InvoiceDataMapper();
+            if (!mapper.CanIssue(InvoiceType2.DZFP))
             {
-                return qyxx.GetErrorCode();
+                return mapper.GetErrorCode();
             }
-            string[] taxCodes = qyxx.GetInvoiceCodes(InvoiceType2.DZFP);
-            if (taxCodes == null)
+            string[] invoiceCodes = mapper.GetInvoiceCodes(InvoiceType2.DZFP);
+            if (invoiceCodes == null)
             {
-                return qyxx.GetErrorCode();
+                return mapper.GetErrorCode();
             }
-            a = taxCodes;
+            a = invoiceCodes;
             return null;
         }
         /// <summary>
@@ -1063,8 +1063,8 @@ namespace Alritec.Fwkp.Fptk.Form
             int tmp = 0;
             if (int.TryParse(fphm,out tmp))
             {
-                IInvoiceService dao = new InvoiceDataMapper();
-                blueFpxx = dao.QueryInvoice(InvoiceType2.DZFP, fpdm, tmp);
+                IInvoiceService mapper = new InvoiceDataMapper();
+                blueFpxx = mapper.QueryInvoice(InvoiceType2.DZFP, fpdm, tmp);
             }
             else
             {

@@ -71,7 +71,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// element 1, parsed as int, with the number, and a match blocks submission. It stays null
         /// until the Load handler runs.
         /// </summary>
-        private string[] sPPhwidJmmc = null;
+        private string[] currentInvoiceCodes = null;
 
         //输入数据
         internal ZYFP_LX SpecialInvoiceType;
@@ -220,7 +220,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
         /// <summary>
         /// Puts the code and number the caller prefilled into both pairs of fields, then shows the
-        /// input step, which runs NumText_KeyUp while sPPhwidJmmc is still null; the null check
+        /// input step, which runs NumText_KeyUp while currentInvoiceCodes is still null; the null check
         /// there lets that call pass. The stored pair is fetched afterwards and is used by later
         /// key presses.
         /// </summary>
@@ -229,8 +229,8 @@ namespace Alritec.Fwkp.Fptk.Form
             this.txtPwKey.Text = this.txtPwKeyRepeat.Text = InvoiceCode;
             this.txtAdminPwKey.Text = this.txtAdminPwKeyRepeat.Text = InvoiceNumber;
             this.GoStep(0);
-            IInvoiceService service = new InvoiceDataMapper();
-            this.sPPhwidJmmc = service.GetInvoiceCodes(this.alritecFplx);
+            IInvoiceService invoiceService = new InvoiceDataMapper();
+            this.currentInvoiceCodes = invoiceService.GetInvoiceCodes(this.alritecFplx);
         }
 
 
@@ -331,8 +331,8 @@ namespace Alritec.Fwkp.Fptk.Form
             // looked up as 1234. If parsing fails, no query is made.
             if (int.TryParse(InvoiceNumber, out val2))
             {
-                IInvoiceService query = new InvoiceDataMapper();
-                this.InvoiceInfo = query.QueryInvoice(this.alritecFplx, this.InvoiceCode, val2);
+                IInvoiceService invoiceService = new InvoiceDataMapper();
+                this.InvoiceInfo = invoiceService.QueryInvoice(this.alritecFplx, this.InvoiceCode, val2);
             }
             // A null InvoiceInfo is treated as no matching invoice.
             if (this.InvoiceInfo != null)
@@ -382,27 +382,27 @@ namespace Alritec.Fwkp.Fptk.Form
                 string strReturn = "";
                 // Parses the number again as an int, so the value sent has its leading zeros
                 // dropped.
-                int monval = int.Parse(InvoiceNumber);
-                InvoiceDataMapper query2 = new InvoiceDataMapper();
-                string subKey = query2.GetTaxCode();
-                // The request carries the seller name, two machine values, the code, the number
+                int number = int.Parse(InvoiceNumber);
+                InvoiceDataMapper invoiceService = new InvoiceDataMapper();
+                string sellerTaxCode = invoiceService.GetTaxCode();
+                // The request carries the seller's tax code, two machine values, the code, the number
                 // and a marker that differs between PTFP and DZFP.
                 string sendData = "<REQUEST_COMMON_FP>"
                     + "<COMMON_FPKJ_XMLKV>"
                     + "<COMMON_FPKJ_KZL>"
-                    + subKey
+                    + sellerTaxCode
                     + "</COMMON_FPKJ_KZL>"
                     + "<COMMON_FPKJ_SLJH>"
                     + TaxCardInstance.Machine
                     + "</COMMON_FPKJ_SLJH>"
                     + "<COMMON_FPKJ_LKL>"
-                    + query2.GetMachineCode()
+                    + invoiceService.GetMachineCode()
                     + "</COMMON_FPKJ_LKL>"
                     + "<COMMON_FPKJ_KPY>"
                     + this.InvoiceCode
                     + "</COMMON_FPKJ_KPY>"
                     + "<COMMON_FPKJ_SQMW>"
-                    + string.Format("{0}", monval)
+                    + string.Format("{0}", number)
                     + "</COMMON_FPKJ_SQMW>"
                     + "<COMMON_FPKJ_ZDYHLX>"
                     + ((this.alritecFplx == InvoiceType2.PTFP) ? "2" : "51")
@@ -528,10 +528,10 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // The comparison is numeric, so an entered 00001234 matches a stored 1234 and
                 // blocks submission.
-                if (this.sPPhwidJmmc != null && this.sPPhwidJmmc.Length == 2)
+                if (this.currentInvoiceCodes != null && this.currentInvoiceCodes.Length == 2)
                 {
                     int val1 = 0;
-                    if (int.TryParse(sText, out val1) && this.sPPhwidJmmc[0] == sCode && int.Parse(this.sPPhwidJmmc[1]) == val1)
+                    if (int.TryParse(sText, out val1) && this.currentInvoiceCodes[0] == sCode && int.Parse(this.currentInvoiceCodes[1]) == val1)
                     {
                         this.btnSubmit.Enabled = false;
                         return;
@@ -662,10 +662,10 @@ namespace Alritec.Fwkp.Fptk.Form
 
                 // Same stored-pair comparison as in NumText_KeyUp, compared numerically on the
                 // number.
-                if (this.sPPhwidJmmc != null && this.sPPhwidJmmc.Length == 2)
+                if (this.currentInvoiceCodes != null && this.currentInvoiceCodes.Length == 2)
                 {
                     int val1 = 0;
-                    if (int.TryParse(sInvNum, out val1) && this.sPPhwidJmmc[0] == sCode && int.Parse(this.sPPhwidJmmc[1]) == val1)
+                    if (int.TryParse(sInvNum, out val1) && this.currentInvoiceCodes[0] == sCode && int.Parse(this.currentInvoiceCodes[1]) == val1)
                     {
                         MessageManager.ShowMsgBox("相应发票信息不正确,请重新输入!");
                         this.iStep = 0;
