@@ -25,8 +25,8 @@ namespace Invoice.Validation
             // tell null apart from a false result.
             if (Enum.TryParse<Alritec.Fwkp.BusinessObject.InvoiceType2>(obj[1].ToString(), out fplx))
             {
-                IInvoiceService service = new InvoiceDataMapper();
-                bool flag = service.IsInvoiceIssued(text, fplx);
+                IInvoiceService invoiceService = new InvoiceDataMapper();
+                bool flag = invoiceService.IsInvoiceIssued(text, fplx);
                 object[] array = new object[1];
                 array[0] = flag;
                 return array;

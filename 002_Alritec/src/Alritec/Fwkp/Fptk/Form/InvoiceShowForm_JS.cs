@@ -122,7 +122,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// Created in the constructor before the first InitialData call, which needs it for
         /// FormatNumber; paging queries through it as well.
         /// </summary>
-        private IInvoiceService invoiceManager;
+        private IInvoiceService invoiceService;
         /// <summary>
         /// Set by InitialData when position 5 of yysbz is "2"; GetSLV then offers only the single
         /// 免税 rate for PTFP invoices.
@@ -405,11 +405,11 @@ namespace Alritec.Fwkp.Fptk.Form
             this.InitialUIStata();
 
             // Must exist before InitialData, which formats the number through it.
-            this.invoiceManager = new InvoiceDataMapper();
+            this.invoiceService = new InvoiceDataMapper();
             // Record [0] is parsed into a type, [1] is passed through, [2] is parsed as int and
             // throws FormatException if it is not numeric, and [3] goes to InitialData as the
             // returned flag.
-            this.InputInvoice = this.invoiceManager.QueryInvoice(BusinessObject.Invoice.ParseFPLX(item[0]), item[1], int.Parse(item[2]));
+            this.InputInvoice = this.invoiceService.QueryInvoice(BusinessObject.Invoice.ParseFPLX(item[0]), item[1], int.Parse(item[2]));
             this.InitialData(this.InputInvoice, item[3]);
         }
 
@@ -501,7 +501,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 // leave its extra rows behind.
                 if (fPLX == InvoiceType2.ZYFP || fPLX == InvoiceType2.JSFP)
                 {
-                    this.InputInvoice = this.invoiceManager.QueryInvoice(fPLX, array[1], int.Parse(array[2]));
+                    this.InputInvoice = this.invoiceService.QueryInvoice(fPLX, array[1], int.Parse(array[2]));
                     this.sPGrid.Rows.Clear();
                     this.InitialData(this.InputInvoice, array[3]);
                     this._tooltip.Hide(this.fphmTitleTextBox);
@@ -522,7 +522,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private void SetFphmTitleText(string number, InvoiceType2 fplx, ZYFP_LX zyfpLx)
         {
-            string text = this.invoiceManager.FormatNumber(number);
+            string text = this.invoiceService.FormatNumber(number);
             if (fplx == InvoiceType2.ZYFP)
             {
                 if (this.isZzsqdfp)

@@ -148,7 +148,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
 		private log4net.ILog logger;
 
-		private IInvoiceService invoiceRules;
+		private IInvoiceService invoiceService;
 
 		private InvoiceInfo currentInvoice;
 

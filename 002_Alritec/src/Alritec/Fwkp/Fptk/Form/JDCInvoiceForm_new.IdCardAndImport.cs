@@ -397,8 +397,8 @@ namespace Alritec.Fwkp.Fptk.Form
                         }
                         if (auto.CurFpdm == "00000000" || auto.CurFphm == "00000000")//未自动添加空白票成功
                         {
-                            string rtnmessage = invoiceRules.GetErrorCode();
-                            MessageManager.ShowMsgBox(rtnmessage, invoiceRules.GetErrorParams());
+                            string rtnmessage = invoiceService.GetErrorCode();
+                            MessageManager.ShowMsgBox(rtnmessage, invoiceService.GetErrorParams());
                             if (rtnmessage != INVOICEEVENTID.INVOICE_S_30010)
                             {
                                 DetachAndClose();
@@ -457,7 +457,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
                         if (currentInvoice2.MakeCardInvoice(fpxx, false))
                         {
-                            if (invoiceRules.ValidateInvoice(fpxx))
+                            if (invoiceService.ValidateInvoice(fpxx))
                             {
                                 Thread.Sleep(100);
                                 if (importFilePath != "")
@@ -500,7 +500,7 @@ namespace Alritec.Fwkp.Fptk.Form
                 else//未初始化时无发票号码
                 {
                     AutoImport.success = false;
-                    errMsg = FPDJHelper.GetErrorMessage(invoiceRules.GetErrorCode(), currentInvoice2.Params);
+                    errMsg = FPDJHelper.GetErrorMessage(invoiceService.GetErrorCode(), currentInvoice2.Params);
 
                     AutoImport.resultMessage = string.Format("[{0}] 代机动车销售统一发票({1})({2}) 导入失败! ({3})",
                                                        TaxCardInstance.TaxClock.ToString("HH:mm:ss"),
@@ -514,10 +514,10 @@ namespace Alritec.Fwkp.Fptk.Form
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FillSellerInfo2()
         {
-            if (invoiceRules.CanIssue(currentInvoice2.Fplx))
+            if (invoiceService.CanIssue(currentInvoice2.Fplx))
             {
                 InvoiceType2 fplx = currentInvoice2.Fplx;
-                string[] codes = invoiceRules.GetInvoiceCodes(fplx);
+                string[] codes = invoiceService.GetInvoiceCodes(fplx);
                 if (codes != null && codes.Length == 2)
                 {
                     string kprq = currentInvoice2.Kprq;

@@ -257,9 +257,9 @@ namespace Alritec.Fwkp.Fptk.Form
             // print button was not armed.
             TaxCard taxCard = TaxCardFactory.CreateTaxCard();
             DateTime taxClock = taxCard.TaxClock;
-            if (!Can_print && invoiceRules.IsUploadDue(taxClock))
+            if (!Can_print && invoiceService.IsUploadDue(taxClock))
             {
-                invoiceRules.SetBillingDate(taxClock);
+                invoiceService.SetBillingDate(taxClock);
             }
             // In list mode the already selected currentInvoice is reprinted, and none of the
             // checks or submission below run.
@@ -270,10 +270,10 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             if (!currentInvoice2.IsRed)
             {
-                IInvoiceService invoiceService = new InvoiceDataMapper();
+                IInvoiceService mapper = new InvoiceDataMapper();
                 // For a blue invoice with a vehicle code, the user must answer Yes when that code
                 // is not registered, or issuing stops.
-                if (currentInvoice2.Clsbdh_cjhm.Length != 0 && !invoiceService.IsCodeRegistered(currentInvoice2.Clsbdh_cjhm))
+                if (currentInvoice2.Clsbdh_cjhm.Length != 0 && !mapper.IsCodeRegistered(currentInvoice2.Clsbdh_cjhm))
                 {
                     DialogResult dialogResult = MessageManager.ShowMsgBox(Resources.JDCInvoice_CJH_Prompt, new string[]
                     {
@@ -362,7 +362,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             // Printing, clearing the carried-over fields and the optional buyer save happen only
             // after a successful validation. The next-number prompt runs either way.
-            if (invoiceRules.ValidateInvoice(fpData))
+            if (invoiceService.ValidateInvoice(fpData))
             {
                 FPDJHelper fPDJHelper;
                 // An import file path records the bill number against that import.
@@ -394,10 +394,10 @@ namespace Alritec.Fwkp.Fptk.Form
         {
             // Whatever the outcome, the form then stops waiting to start.
             isAwaitingStart = false;
-            if (invoiceRules.CanIssue(currentInvoice2.Fplx))
+            if (invoiceService.CanIssue(currentInvoice2.Fplx))
             {
                 InvoiceType2 fplx = currentInvoice2.Fplx;
-                string[] array = invoiceRules.GetInvoiceCodes(fplx);
+                string[] array = invoiceService.GetInvoiceCodes(fplx);
                 // A usable result holds exactly two entries, the invoice code and then the number.
                 // They become the next invoice once the user confirms.
                 if (array != null && array.Length == 2)
@@ -420,10 +420,10 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 else
                 {
-                    MessageManager.ShowMsgBox(invoiceRules.GetErrorCode(), invoiceRules.GetErrorParams());
+                    MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                     // For that one error code the form stays open after the message; every other
                     // error closes it.
-                    if (invoiceRules.GetErrorCode() != "NEW_READ_EXCEPTION_91500004")
+                    if (invoiceService.GetErrorCode() != "NEW_READ_EXCEPTION_91500004")
                     {
                         DetachAndClose();
                         return;
@@ -432,7 +432,7 @@ namespace Alritec.Fwkp.Fptk.Form
             }
             else
             {
-                MessageManager.ShowMsgBox(invoiceRules.GetErrorCode(), invoiceRules.GetErrorParams());
+                MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), invoiceService.GetErrorParams());
                 DetachAndClose();
             }
         }

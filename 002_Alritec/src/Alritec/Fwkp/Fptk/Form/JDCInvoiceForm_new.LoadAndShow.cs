@@ -37,13 +37,13 @@ namespace Alritec.Fwkp.Fptk.Form
         private static readonly byte[] PrintTokenIv = new byte[16];
 
         /// <summary>
-        /// Sets up controls, tooltips and event handlers for the form. invoiceRules and
+        /// Sets up controls, tooltips and event handlers for the form. invoiceService and
         /// invoiceHelper are created first because ShowInvoiceTypeTitle and LoadTaxRateList call
         /// them.
         /// </summary>
         private void InitializeFormState()
         {
-            invoiceRules = new App.Invoicing.InvoiceDataMapper();
+            invoiceService = new App.Invoicing.InvoiceDataMapper();
             invoiceHelper = new InvoiceHelper();
             InitializeControls();
             ApplyAvailableFont();
@@ -405,7 +405,7 @@ namespace Alritec.Fwkp.Fptk.Form
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ShowInvoiceTypeTitle(InvoiceType2 a, string b)
         {
-            string text = this.invoiceRules.FormatNumber(b);
+            string text = this.invoiceService.FormatNumber(b);
             if (a == InvoiceType2.JDCFP)
             {
                 this.Text = "机动车销售统一发票电子发票";

@@ -88,7 +88,7 @@ namespace Alritec.Fwkp.Fptk.Form
                     // caller to act on.
                     if ((fplx == InvoiceType2.JDCFP) && (s.Substring(4, 1) == "2"))
                     {
-                        this.currentInvoice = this.invoiceRules.QueryInvoice(fplx, strArray[1], int.Parse(strArray[2]));
+                        this.currentInvoice = this.invoiceService.QueryInvoice(fplx, strArray[1], int.Parse(strArray[2]));
                         this.LoadInvoice(this.currentInvoice, strArray[3]);
                         this.hintToolTip.Hide(this.FocusLabel);
                     }

@@ -1,7 +1,7 @@
 /*
  * Drives a Windows Forms screen for motor-vehicle sales invoices in two modes. The first
  * constructor builds a fresh Invoice through CreateInvoice and fills in seller, tax-office and
- * issue details from invoiceRules and the logged-in user, then loads the rate list. The second
+ * issue details from invoiceService and the logged-in user, then loads the rate list. The second
  * fetches a saved invoice from a list row and shows it with input disabled. Per-field TextChanged
  * handlers, attached by BindTextChanged, copy each control's text into currentInvoice2 as it
  * changes and echo back whatever the property setter keeps. ReadFormIntoInvoice copies all fields
@@ -72,18 +72,18 @@ namespace Alritec.Fwkp.Fptk.Form
 
             currentInvoice2.Jdc_ver_new = true;
 
-            // Machine number, address, phone and account details come from invoiceRules, so a new
+            // Machine number, address, phone and account details come from invoiceService, so a new
             // invoice starts with the seller's own data in place.
-            currentInvoice2.Jqbh = invoiceRules.GetMachineCode();
-            currentInvoice2.Dz = invoiceRules.GetAddress();
-            currentInvoice2.Dh = invoiceRules.GetTelephone();
-            currentInvoice2.Zh = invoiceRules.GetBankAccount();
-            currentInvoice2.Khyh = invoiceRules.GetBankAccount();
+            currentInvoice2.Jqbh = invoiceService.GetMachineCode();
+            currentInvoice2.Dz = invoiceService.GetAddress();
+            currentInvoice2.Dh = invoiceService.GetTelephone();
+            currentInvoice2.Zh = invoiceService.GetBankAccount();
+            currentInvoice2.Khyh = invoiceService.GetBankAccount();
 
             // CurStaxorgCode may return null, and then the tax-office code and name stay as the
             // new Invoice left them. A non-null array must hold at least two entries or the
             // indexing below throws.
-            string[] taxRegCodeArray = invoiceRules.GetAllInvoiceTypes();
+            string[] taxRegCodeArray = invoiceService.GetAllInvoiceTypes();
             if (taxRegCodeArray != null)
             {
                 //监控所机构代码
@@ -94,9 +94,9 @@ namespace Alritec.Fwkp.Fptk.Form
 
             currentInvoice2.Fpdm = fpdm;
             currentInvoice2.Fphm = fphm;
-            // The issue date comes from invoiceRules.GetSystemTime rather than DateTime.Now. The
+            // The issue date comes from invoiceService.GetCardDate (the card's date) rather than DateTime.Now. The
             // issuer is the logged-in user's name from UserInfo.
-            currentInvoice2.Kprq = invoiceRules.GetCardDate();
+            currentInvoice2.Kprq = invoiceService.GetCardDate();
             currentInvoice2.Kpr = UserInfo.Yhmc;
             // An empty RateCombo after loading counts as having no usable device. In that case
             // initialized is cleared, an error is shown and Tax_device_on_Check_Changed is
@@ -160,7 +160,7 @@ namespace Alritec.Fwkp.Fptk.Form
             // temp[2] goes through int.Parse, which throws FormatException on non-numeric text.
             // The invoice is loaded into currentInvoice, not into the currentInvoice2 that the
             // field handlers write to.
-            currentInvoice = invoiceRules.QueryInvoice(BusinessObject.Invoice.ParseFPLX(temp[0]), temp[1], int.Parse(temp[2]));
+            currentInvoice = invoiceService.QueryInvoice(BusinessObject.Invoice.ParseFPLX(temp[0]), temp[1], int.Parse(temp[2]));
             LoadInvoice(currentInvoice, temp[3]);
         }
 
@@ -197,10 +197,10 @@ namespace Alritec.Fwkp.Fptk.Form
             currentInvoice2 = new BusinessObject.Invoice(flag, false, false, fplx, deviceicNo, null);
 
             // The code version comes from GetMaxCodeVersion, and the seller tax code and name come
-            // from invoiceRules.
+            // from invoiceService.
             currentInvoice2.Bmbbbh = GetMaxCodeVersion();
-            currentInvoice2.Xfsh = invoiceRules.GetTaxCode();
-            currentInvoice2.Xfmc = invoiceRules.GetCorporation();
+            currentInvoice2.Xfsh = invoiceService.GetTaxCode();
+            currentInvoice2.Xfmc = invoiceService.GetCorporation();
         }
 
         /// <summary>
@@ -469,7 +469,7 @@ namespace Alritec.Fwkp.Fptk.Form
 
         /// <summary>
         /// The seller handlers write straight into Dh, Dz, Zh and Khyh, replacing the values
-        /// InitializeJdcInvoice took from invoiceRules as soon as the user edits them.
+        /// InitializeJdcInvoice took from invoiceService as soon as the user edits them.
         /// </summary>
         private void OnTelephoneChanged(object sender, EventArgs e)
         {
@@ -568,7 +568,7 @@ namespace Alritec.Fwkp.Fptk.Form
             currentInvoice2.Sccjmc = this.AmountBox.Text;
 
             // The seller contact and bank fields are read back too, so edits made after
-            // InitializeJdcInvoice replace the values taken from invoiceRules.
+            // InitializeJdcInvoice replace the values taken from invoiceService.
             currentInvoice2.Dh = this.sellerPhoneText.Text.Trim();
             currentInvoice2.Dz = this.sellerAddressText.Text.Trim();
             currentInvoice2.Zh = this.sellerAccountText.Text.Trim();

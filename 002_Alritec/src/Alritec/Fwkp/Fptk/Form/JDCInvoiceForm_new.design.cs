@@ -1,6 +1,6 @@
 /*
  * Moves invoice data between Invoice objects, public services, the local store and the form's
- * controls. Loading fetches an invoice reference through a public service and invoiceRules, copies
+ * controls. Loading fetches an invoice reference through a public service and invoiceService, copies
  * it into currentInvoice2, then runs FillBuyerFields, FillSellerInfo and RefreshInvoiceView in
  * that order, so the controls show the filled object. The red-invoice handler builds a reversal
  * Invoice from the verify dialog's selection and replaces currentInvoice2 with it. ResetFormState
@@ -51,7 +51,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					// is loaded and the form is left as it was.
 					if (array3[0] != null && array3[0].ToString() != "" && array3[2] != null && int.TryParse(array3[2].ToString(), out num))
 					{
-						InvoiceInfo fpxx = this.invoiceRules.QueryInvoice(this.currentInvoice2.Fplx, array3[1].ToString(), num);
+						InvoiceInfo fpxx = this.invoiceService.QueryInvoice(this.currentInvoice2.Fplx, array3[1].ToString(), num);
 						if (fpxx != null)
 						{
 							// An empty or null bmbbbh takes this path, which fills the parties
@@ -237,13 +237,13 @@ namespace Alritec.Fwkp.Fptk.Form
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void FillSellerInfo()
 		{
-			// Seller name, tax code, tax authority and machine number all come from invoiceRules.
+			// Seller name, tax code, tax authority and machine number all come from invoiceService.
 			// With a null currentInvoice2 nothing is written.
 			if (this.currentInvoice2 != null)
 			{
-				this.currentInvoice2.Xfmc = this.invoiceRules.GetCorporation();
-				this.currentInvoice2.Xfsh = this.invoiceRules.GetTaxCode();
-				string[] array = this.invoiceRules.GetAllInvoiceTypes();
+				this.currentInvoice2.Xfmc = this.invoiceService.GetCorporation();
+				this.currentInvoice2.Xfsh = this.invoiceService.GetTaxCode();
+				string[] array = this.invoiceService.GetAllInvoiceTypes();
 				// A null tax-authority array leaves the existing code and name; a non-null one
 				// must hold at least two items.
 				if (array != null)
@@ -251,7 +251,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					this.currentInvoice2.Zgswjg_dm = array[0];
 					this.currentInvoice2.Zgswjg_mc = array[1];
 				}
-				this.currentInvoice2.Jqbh = this.invoiceRules.GetMachineCode();
+				this.currentInvoice2.Jqbh = this.invoiceService.GetMachineCode();
 			}
 		}
 
@@ -375,7 +375,7 @@ namespace Alritec.Fwkp.Fptk.Form
 							}
 							this.currentInvoice2 = redInvoice;
 							// The red invoice takes code, number and date from the form labels,
-							// the buyer name from the original, and seller data from invoiceRules;
+							// the buyer name from the original, and seller data from invoiceService;
 							// the original's rate is set again.
 							this.currentInvoice2.Fpdm = this.label6.Text;
 							this.currentInvoice2.Fphm = this.label5.Text;
@@ -446,15 +446,15 @@ namespace Alritec.Fwkp.Fptk.Form
 			this.currentInvoice2.Kpr = UserInfo.Yhmc;
 			this.currentInvoice2.Jdc_ver_new = jdc_ver_new;
 			// Outside red mode, bank and account come from the seller text boxes, while address
-			// and phone end up taken from invoiceRules.
+			// and phone end up taken from invoiceService.
 			if (!this.toolButton5.Checked)
 			{
 				this.currentInvoice2.Dz = this.sellerAddressText.Text;
 				this.currentInvoice2.Dh = this.sellerPhoneText.Text;
 				this.currentInvoice2.Khyh = this.sellerBankText.Text;
 				this.currentInvoice2.Zh = this.sellerAccountText.Text;
-				this.currentInvoice2.Dz = this.invoiceRules.GetAddress();
-				this.currentInvoice2.Dh = this.invoiceRules.GetTelephone();
+				this.currentInvoice2.Dz = this.invoiceService.GetAddress();
+				this.currentInvoice2.Dh = this.invoiceService.GetTelephone();
 			}
 			// The rate is read from RateCombo's current text before the combo becomes a drop-down
 			// list and the inputs are cleared.

@@ -64,8 +64,8 @@ namespace Alritec.Fwkp.Fptk.Form
             int number;
             if (record.Fpxx != null && record.Fpxx.isRed && int.TryParse(record.Fpxx.blueFphm, out number))
             {
-                IInvoiceService service = new InvoiceDataMapper();
-                blueFpxx = service.QueryInvoice(fplx, record.Fpxx.blueFpdm, number);
+                IInvoiceService invoiceService = new InvoiceDataMapper();
+                blueFpxx = invoiceService.QueryInvoice(fplx, record.Fpxx.blueFpdm, number);
             }
             DialogResult = DialogResult.OK;
         }
