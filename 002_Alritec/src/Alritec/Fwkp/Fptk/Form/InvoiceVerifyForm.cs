@@ -2,10 +2,10 @@
  * Runs a two-step Windows Forms wizard that takes an invoice code and number, each typed twice
  * into masked digit-only boxes, and decides whether that invoice may be used. Every key release in
  * the four boxes re-runs txt_fphm_KeyUp. That handler enables Next only when both entries are
- * well-formed, match their confirmation copies and differ from the pair loaded into fhlx at load
+ * well-formed, match their confirmation copies and differ from the pair loaded into currentInvoiceCodes at load
  * time. Next goes through showform: step 1 copies the entries into invoiceCode and invoiceNumber,
  * looks the invoice up locally and judges it with FpshWrong, or falls back to the online check in
- * zaixianshenfen when it is not found. Next from step 1 closes the dialog with OK.
+ * CheckInvoiceOnline when it is not found. Next from step 1 closes the dialog with OK.
  */
 using Alritec.Framework.Plugin.Core.Controls;
 using Alritec.Framework.Plugin.Core.Https;
@@ -41,7 +41,7 @@ namespace Alritec.Fwkp.Fptk.Form
             this.currentStep = 0;
             this.normalColor = Color.FromArgb(165, 180, 191);
             this.highlightColor = Color.FromArgb(255, 150, 50);
-            this.fhlx = null;
+            this.currentInvoiceCodes = null;
             this.lastInput = string.Empty;
             this.invoiceCode = string.Empty;
             this.invoiceNumber = string.Empty;
@@ -61,15 +61,15 @@ namespace Alritec.Fwkp.Fptk.Form
         }
 
         /// <summary>
-        /// Shows the input step before fhlx is loaded, so the first button evaluation done by
-        /// showform(0) runs without the fhlx comparison; later key releases see it.
+        /// Shows the input step before currentInvoiceCodes is loaded, so the first button evaluation done by
+        /// showform(0) runs without the currentInvoiceCodes comparison; later key releases see it.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InvoiceVerifyForm_Load(object sender, EventArgs e)
         {
             this.showform(0);
             IInvoiceService invoiceService = new InvoiceDataMapper();
-            this.fhlx = invoiceService.GetInvoiceCodes(this.invoiceType);
+            this.currentInvoiceCodes = invoiceService.GetInvoiceCodes(this.invoiceType);
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace Alritec.Fwkp.Fptk.Form
             {
                 // With no local record only the online check can block, and it returns an empty
                 // string for the types it does not cover.
-                text = this.zaixianshenfen();
+                text = this.CheckInvoiceOnline();
                 flag2 = (text != "");
                 if (flag2)
                 {
@@ -224,7 +224,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// request.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private string zaixianshenfen()
+        private string CheckInvoiceOnline()
         {
             string empty = string.Empty;
             bool flag = (this.invoiceType == InvoiceType2.ZYFP || this.invoiceType == InvoiceType2.DZFP) && !TaxCardInstance.QYLX.ISTDQY;
@@ -234,25 +234,25 @@ namespace Alritec.Fwkp.Fptk.Form
                 // int.Parse throws if invoiceNumber is not an integer; formatting num back drops
                 // leading zeros, so a typed 00012345 is sent as 12345.
                 int num = int.Parse(this.invoiceNumber);
-                InvoiceDataMapper invoiceDataMapper = new InvoiceDataMapper();
-                string text2 = invoiceDataMapper.GetTaxCode();
-                // The request is built as one XML string: a head with the seller name, machine
+                InvoiceDataMapper invoiceService = new InvoiceDataMapper();
+                string taxCode = invoiceService.GetTaxCode();
+                // The request is built as one XML string: a head with the seller's tax code, machine
                 // number and machine code, then the code and number under invoiceCheck, then the
                 // type code chosen just below.
-                string text3 = "<Package><Version>1.0.0</Version>" + "<Head><Method>SendInvoiceCheck</Method>" + "<TerminalMachine>" + text2 + "</TerminalMachine>" + "<MachineNumber>" + TaxCardInstance.Machine + "</MachineNumber>" + "<UUID>" + invoiceDataMapper.GetMachineCode() + "</UUID></Head>" + "<Request><invoiceCheck><fpdm>" + this.invoiceCode + "</fpdm>" + "<fphm>" + string.Format("{0}", num) + "</fphm></invoiceCheck>" + "<fplxdm>";
-                string text4;
+                string request = "<Package><Version>1.0.0</Version>" + "<Head><Method>SendInvoiceCheck</Method>" + "<TerminalMachine>" + taxCode + "</TerminalMachine>" + "<MachineNumber>" + TaxCardInstance.Machine + "</MachineNumber>" + "<UUID>" + invoiceService.GetMachineCode() + "</UUID></Head>" + "<Request><invoiceCheck><fpdm>" + this.invoiceCode + "</fpdm>" + "<fphm>" + string.Format("{0}", num) + "</fphm></invoiceCheck>" + "<fplxdm>";
+                string typeCode;
                 if (this.invoiceType != InvoiceType2.ZYFP)
                 {
-                    text4 = "02";
+                    typeCode = "02";
                 }
                 else
                 {
-                    text4 = "51";
+                    typeCode = "51";
                 }
-                text3 = text3 + text4 + "</fplxdm>" + "<machineIdentity></machineIdentity></Request></Package>";
+                request = request + typeCode + "</fplxdm>" + "<machineIdentity></machineIdentity></Request></Package>";
                 // SendMsg fills text with the response through the ref argument; a return of 0 is
                 // treated as success, and any other value is reported as 核验失败.
-                int num2 = HttpsSender.SendMsg("INVOICE_CHECK_SERVER", text3, ref text);
+                int num2 = HttpsSender.SendMsg("INVOICE_CHECK_SERVER", request, ref text);
                 bool flag2 = num2 == 0;
                 if (flag2)
                 {
@@ -482,14 +482,14 @@ namespace Alritec.Fwkp.Fptk.Form
             bool flag7 = this.invoiceType == InvoiceType2.ZYFP || this.invoiceType == InvoiceType2.JDCFP || this.invoiceType == InvoiceType2.DZFP || this.invoiceType == InvoiceType2.JSFP;
             if (flag7)
             {
-                // fhlx is used only when it holds exactly two entries, a code and a number, and
+                // currentInvoiceCodes is used only when it holds exactly two entries, a code and a number, and
                 // matching both disables Next. The number is compared as an integer, so 00012345
-                // matches a stored 12345; fhlx[1] must itself parse or int.Parse throws.
-                bool flag8 = this.fhlx != null && this.fhlx.Length == 2;
+                // matches a stored 12345; currentInvoiceCodes[1] must itself parse or int.Parse throws.
+                bool flag8 = this.currentInvoiceCodes != null && this.currentInvoiceCodes.Length == 2;
                 if (flag8)
                 {
                     int num3;
-                    bool flag9 = int.TryParse(text, out num3) && this.fhlx[0] == text2 && int.Parse(this.fhlx[1]) == num3;
+                    bool flag9 = int.TryParse(text, out num3) && this.currentInvoiceCodes[0] == text2 && int.Parse(this.currentInvoiceCodes[1]) == num3;
                     if (flag9)
                     {
                         this.btn_next.Enabled = false;
@@ -795,7 +795,7 @@ namespace Alritec.Fwkp.Fptk.Form
         /// Code and number pair loaded at form load; when it has exactly two entries, that same
         /// pair cannot be entered.
         /// </summary>
-        private string[] fhlx = null;
+        private string[] currentInvoiceCodes = null;
 
         internal string lastInput;
 
