@@ -364,7 +364,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					return;
 				}
 			}
-			InvoiceDataMapper invoiceDataMapper = new InvoiceDataMapper();
+			InvoiceDataMapper invoiceService = new InvoiceDataMapper();
 			if (currentStep == 2 || ValidateAccessCode(text))
 			{
 				currentStep = 1;
@@ -383,19 +383,19 @@ namespace Alritec.Fwkp.Fptk.Form
 			}
 		}
 
-		private bool ValidateAccessCode(string a)
+		private bool ValidateAccessCode(string code)
 		{
             IInvoiceService invoiceService = new InvoiceDataMapper();
 			// IsInvoiceIssued returning false shows a message taken from the service together with
 			// the code. If it returns true, a code whose first six characters are "376001" is
 			// still refused for this purpose.
-			if (invoiceService.IsInvoiceIssued(a, invoiceType))
+			if (invoiceService.IsInvoiceIssued(code, invoiceType))
 			{
-				if (a.Substring(0, 6) == "376001")
+				if (code.Substring(0, 6) == "376001")
 				{
 					MessageManager.ShowMsgBox("只对普通发票授权专用发票的授权码不能用于机动车授权", new string[1]
 					{
-						a
+						code
 					});
 					return false;
 				}
@@ -404,7 +404,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			{
 				MessageManager.ShowMsgBox(invoiceService.GetErrorCode(), "授权码：{0}", new string[1]
 				{
-					a
+					code
 				});
 				return false;
 			}
