@@ -39,14 +39,14 @@ namespace Alritec.Fwkp.Fptk.Form
                 // index 1. A null array or any other length gets fixed placeholder values instead.
                 if ((strArray != null) && (strArray.Length == 2))
                 {
-                    string str = this.invoiceService.GetTaxCode();
-                    string str2 = this.invoiceService.GetCorporation();
+                    string taxCode = this.invoiceService.GetTaxCode();
+                    string corporation = this.invoiceService.GetCorporation();
                     // These fields are read before CreateInvoice and written back onto
                     // this.invoice after it, so the invoice ends up with the values it had before
                     // the call.
                     string kprq = this.invoice.Kprq;
-                    string str4 = this.invoiceService.GetAddressAndPhone();
-                    string str5 = this.invoiceService.GetBankAccount();
+                    string addressAndPhone = this.invoiceService.GetAddressAndPhone();
+                    string bankAccount = this.invoiceService.GetBankAccount();
                     string zgswjg_dm = this.invoice.Zgswjg_dm;
                     string zgswjg_mc = this.invoice.Zgswjg_mc;
                     string jqbh = this.invoice.Jqbh;

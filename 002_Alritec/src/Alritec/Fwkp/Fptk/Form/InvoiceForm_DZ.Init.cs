@@ -372,29 +372,29 @@ namespace Alritec.Fwkp.Fptk.Form
 			LoadPayeeAndReviewers();
 			BindChangeHandlers();
 			// The company identity goes to the buyer fields when checkBuyerTaxId is set and to the
-			// seller fields otherwise. The bank-account value is used only for the seller bank
+			// seller fields otherwise. The telephone value is what fills the seller bank
 			// options further down.
-			string id = invoiceService.GetTaxCode();
+			string taxCode = invoiceService.GetTaxCode();
 			string companyName = invoiceService.GetCorporation();
 			string telephone = invoiceService.GetTelephone();
 			string addressPhone = invoiceService.GetAddressAndPhone();
-			string str = invoiceService.GetCardDate();
+			string cardDate = invoiceService.GetCardDate();
 			_fpxx.Fpdm = fpdm;
 			_fpxx.Fphm = fphm;
-			_fpxx.Kprq = str;
+			_fpxx.Kprq = cardDate;
 			_fpxx.Kpr = UserInfo.Yhmc;
 			_fpxx.Skr = payeeCombo.Text;
 			_fpxx.Fhr = reviewerCombo.Text;
 			_fpxx.Jqbh = invoiceService.GetMachineCode();
 			if (checkBuyerTaxId)
 			{
-				_fpxx.Gfsh = id;
+				_fpxx.Gfsh = taxCode;
 				_fpxx.Gfmc = companyName;
 				_fpxx.Gfdzdh = addressPhone;
 			}
 			else
 			{
-				_fpxx.Xfsh = id;
+				_fpxx.Xfsh = taxCode;
 				_fpxx.Xfmc = companyName;
 				_fpxx.Xfdzdh = addressPhone;
 			}

@@ -195,22 +195,22 @@ namespace Alritec.Fwkp.Fptk.Form
         /// </summary>
         private void FillPartyInfo2()
         {
-            string gfsh = invoiceService.GetTaxCode();
-            string gfmc = invoiceService.GetCorporation();
-            string gfdz = invoiceService.GetAddressAndPhone();
+            string taxCode = invoiceService.GetTaxCode();
+            string corporation = invoiceService.GetCorporation();
+            string addressAndPhone = invoiceService.GetAddressAndPhone();
             if (this.checkBuyerTaxId)
             {
-                _fpxx.Gfsh = gfsh;
-                _fpxx.Gfmc = gfmc;
-                _fpxx.Gfdzdh = gfdz;
+                _fpxx.Gfsh = taxCode;
+                _fpxx.Gfmc = corporation;
+                _fpxx.Gfdzdh = addressAndPhone;
             }
             else
             {
-                _fpxx.Xfsh = gfsh;
-                _fpxx.Xfmc = gfmc;
+                _fpxx.Xfsh = taxCode;
+                _fpxx.Xfmc = corporation;
                 if (!invoiceService.IsOnline())
                 {
-                    _fpxx.Xfdzdh = gfdz;
+                    _fpxx.Xfdzdh = addressAndPhone;
                 }
             }
         }

@@ -109,9 +109,9 @@ namespace Alritec.Fwkp.Fptk.Form
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private void InitializeInvoice(Alritec.Fwkp.BusinessObject.InvoiceType2 a, string b, string e)
+		private void InitializeInvoice(Alritec.Fwkp.BusinessObject.InvoiceType2 fplx, string fpdm, string fphm)
 		{
-			invoiceType = a;
+			invoiceType = fplx;
 			// The key and IV are sliced from Invoice.TypeByte the same way as in the token check:
 			// 32 key bytes, then 16 IV bytes.
 			byte[] typeByte = Alritec.Fwkp.BusinessObject.Invoice.TypeByte;
@@ -123,7 +123,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			// time at second precision.
 			byte[] value = Alritec.Framework.Plugin.Core.Crypto.AES_Crypt.Encrypt(System.Text.Encoding.Unicode.GetBytes(string.Concat("TOKEN_PREFIX_PLACEHOLDER,", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"))), array, array2);
 			Alritec.Fwkp.BusinessObject.Invoice.IsGfSqdFp_Static = false;
-			_fpxx = new Alritec.Fwkp.BusinessObject.Invoice(false, false, true, a, value, PrintTemplate);
+			_fpxx = new Alritec.Fwkp.BusinessObject.Invoice(false, false, true, fplx, value, PrintTemplate);
 			_fpxx.Bmbbbh = base.getbmbbbh();
 			// An empty authorized-rate string stops initialization. initSuccess becomes false and
 			// no controls are set up.
@@ -164,7 +164,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				}
 				else
 				{
-					ShowInvoiceCode(b, a);
+					ShowInvoiceCode(fpdm, fplx);
 					base.Name = base.Text;
 					toolButton5.Visible = false;
 					hiddenToolItem.Visible = false;
@@ -176,7 +176,7 @@ namespace Alritec.Fwkp.Fptk.Form
 					}
 					visibleToolItem.Visible = true;
 					bool flag = TaxCardInstance.StateInfo.CompanyType != 0;
-					if (a == Alritec.Fwkp.BusinessObject.InvoiceType2.PTFP && flag)
+					if (fplx == Alritec.Fwkp.BusinessObject.InvoiceType2.PTFP && flag)
 					{
 						base._QingdanButton.Visible = false;
 					}
@@ -201,23 +201,23 @@ namespace Alritec.Fwkp.Fptk.Form
 					// their combos below.
 					LoadPayeeAndReviewerLists();
 					BindTextChangedHandlers();
-					string text2 = invoiceService.GetTaxCode();
-					string text3 = invoiceService.GetCorporation();
-					string text4 = invoiceService.GetBankAccount();
-					string text5 = invoiceService.GetAddressAndPhone();
-					string text6 = invoiceService.GetCardDate();
+					string taxCode = invoiceService.GetTaxCode();
+					string corporation = invoiceService.GetCorporation();
+					string bankAccount = invoiceService.GetBankAccount();
+					string addressAndPhone = invoiceService.GetAddressAndPhone();
+					string cardDate = invoiceService.GetCardDate();
 					// Copies the invoice number, issue date, user and seller details into _fpxx
 					// before LoadAllFields, which comes after these assignments.
-					_fpxx.Fpdm = b;
-					_fpxx.Fphm = e;
-					_fpxx.Kprq = text6;
+					_fpxx.Fpdm = fpdm;
+					_fpxx.Fphm = fphm;
+					_fpxx.Kprq = cardDate;
 					_fpxx.Kpr = Alritec.Framework.Startup.Login.UserInfo.Yhmc;
 					_fpxx.Skr = PayeeCombo.Text;
 					_fpxx.Fhr = ReviewerCombo.Text;
 					_fpxx.Jqbh = invoiceService.GetMachineCode();
-					_fpxx.Xfsh = text2;
-					_fpxx.Xfmc = text3;
-					_fpxx.Xfdzdh = text5;
+					_fpxx.Xfsh = taxCode;
+					_fpxx.Xfmc = corporation;
+					_fpxx.Xfdzdh = addressAndPhone;
 					LoadAllFields();
 					// For agent issue the seller address and bank account are left blank, to be
 					// filled by the seller lookup. Otherwise the lists are prefilled with the
@@ -229,8 +229,8 @@ namespace Alritec.Fwkp.Fptk.Form
 					}
 					else
 					{
-						FillBankAccountList(text4);
-						FillSellerAddresses(text5);
+						FillBankAccountList(bankAccount);
+						FillSellerAddresses(addressAndPhone);
 					}
 					_SetHsjxx(base._DataGridView, hsjbz: true);
 					if (base._DataGridView.Rows.Count > 0)
@@ -244,7 +244,7 @@ namespace Alritec.Fwkp.Fptk.Form
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private string GetInvoiceTypeName(Alritec.Fwkp.BusinessObject.InvoiceType2 a)
+		private string GetInvoiceTypeName(Alritec.Fwkp.BusinessObject.InvoiceType2 fplx)
 		{
 			// Returns the same name for every invoice type, so the title below never varies with
 			// the type.
@@ -252,10 +252,10 @@ namespace Alritec.Fwkp.Fptk.Form
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private void ShowInvoiceCode(string a, Alritec.Fwkp.BusinessObject.InvoiceType2 b)
+		private void ShowInvoiceCode(string fpdm, Alritec.Fwkp.BusinessObject.InvoiceType2 fplx)
 		{
-			string text = invoiceService.FormatNumber(a);
-			string text2 = GetInvoiceTypeName(b);
+			string text = invoiceService.FormatNumber(fpdm);
+			string text2 = GetInvoiceTypeName(fplx);
 			Text = string.Format("{0}开票机", text2);
 			fieldLabel1.Text = text;
 			// Shifts the code label left of fieldLabel17: by 144 pixels for a 3-character code,

@@ -81,7 +81,7 @@ namespace Alritec.Fwkp.Fptk.Form
 			IsHeaderChanged = false;
 			LoadAllFields();
 			// When invoiceService reports offline, the bank account and seller address lists are
-			// refilled from its server address and phone.
+			// refilled from its bank account and its address and phone.
 			if (!invoiceService.IsOnline())
 			{
 				FillBankAccountList(invoiceService.GetBankAccount());
@@ -127,22 +127,22 @@ namespace Alritec.Fwkp.Fptk.Form
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void FillPartyInfo()
 		{
-			string xfsh = invoiceService.GetTaxCode();
-			string fhmc = invoiceService.GetCorporation();
-			string xfdzdh = invoiceService.GetAddressAndPhone();
+			string taxCode = invoiceService.GetTaxCode();
+			string corporation = invoiceService.GetCorporation();
+			string addressAndPhone = invoiceService.GetAddressAndPhone();
 			if (IsBuyerMode)
 			{
-				_fpxx.Gfsh = xfsh;
-				_fpxx.Gfmc = fhmc;
-				_fpxx.Gfdzdh = xfdzdh;
+				_fpxx.Gfsh = taxCode;
+				_fpxx.Gfmc = corporation;
+				_fpxx.Gfdzdh = addressAndPhone;
 			}
 			else
 			{
-				_fpxx.Xfsh = xfsh;
-				_fpxx.Xfmc = fhmc;
+				_fpxx.Xfsh = taxCode;
+				_fpxx.Xfmc = corporation;
 				if (!invoiceService.IsOnline())
 				{
-					_fpxx.Xfdzdh = xfdzdh;
+					_fpxx.Xfdzdh = addressAndPhone;
 				}
 			}
 		}

@@ -401,10 +401,10 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 
 					this.LoadPayeeAndReviewerOptions();
 					this.SubscribeTextChanged();
-					string gfnsrsbh = invoiceService.GetTaxCode();
-					string gfmc = invoiceService.GetCorporation();
-					string gfyhzh = invoiceService.GetBankAccount();
-					string gfdzdh = invoiceService.GetAddressAndPhone();
+					string taxCode = invoiceService.GetTaxCode();
+					string corporation = invoiceService.GetCorporation();
+					string bankAccount = invoiceService.GetBankAccount();
+					string addressAndPhone = invoiceService.GetAddressAndPhone();
 					string kprq = invoiceService.GetCardDate();
 					this._fpxx.Fpdm = fpdm;
 					this._fpxx.Fphm = fphm;
@@ -413,15 +413,15 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 					this._fpxx.Skr = this.payeeCombo.Text;
 					this._fpxx.Fhr = this.reviewerCombo.Text;
 					if (this.isAllZeroRate) {
-						this._fpxx.Gfsh = gfnsrsbh;
-						this._fpxx.Gfmc = gfmc;
-						this._fpxx.Gfdzdh = gfdzdh;
+						this._fpxx.Gfsh = taxCode;
+						this._fpxx.Gfmc = corporation;
+						this._fpxx.Gfdzdh = addressAndPhone;
 					}
 
 					else {
-						this._fpxx.Xfsh = gfnsrsbh;
-						this._fpxx.Xfmc = gfmc;
-						this._fpxx.Xfdzdh = gfdzdh;
+						this._fpxx.Xfsh = taxCode;
+						this._fpxx.Xfmc = corporation;
+						this._fpxx.Xfdzdh = addressAndPhone;
 					}
 
 					this.logger.Info(ResourceStrings.StringTable.GetString(0xE58));
@@ -433,8 +433,8 @@ public partial class InvoiceForm_ZZS : InvoiceForm
 					}
 
 					else {
-						this.LoadBankAccountOptions(gfyhzh);
-						this.LoadAddressOptions(gfdzdh);
+						this.LoadBankAccountOptions(bankAccount);
+						this.LoadAddressOptions(addressAndPhone);
 					}
 
 					this._SetHsjxx(base._DataGridView, this._fpxx.Hsjbz);

@@ -372,12 +372,12 @@ namespace Alritec.Fwkp.Fptk.Form
 		{
 			string taxCode = invoiceService.GetTaxCode();
 			string corporation = invoiceService.GetCorporation();
-			string phone = invoiceService.GetAddressAndPhone();
+			string addressAndPhone = invoiceService.GetAddressAndPhone();
 			if (isAllZeroRate)
 			{
 				_fpxx.Gfsh = taxCode;
 				_fpxx.Gfmc = corporation;
-				_fpxx.Gfdzdh = phone;
+				_fpxx.Gfdzdh = addressAndPhone;
 			}
 			else
 			{
@@ -385,7 +385,7 @@ namespace Alritec.Fwkp.Fptk.Form
 				_fpxx.Xfmc = corporation;
 				if (!invoiceService.IsOnline())
 				{
-					_fpxx.Xfdzdh = phone;
+					_fpxx.Xfdzdh = addressAndPhone;
 				}
 			}
 		}

@@ -290,10 +290,10 @@ namespace Alritec.Fwkp.Fptk.Form
                 if (getFpInfo != null)
                 {
                     string kprq = _fpxx.Kprq;
-                    string xfsh = invoiceService.GetTaxCode();
-                    string xfmc = invoiceService.GetCorporation();
-                    string xfdzdh = invoiceService.GetAddressAndPhone();
-                    string xfyhzh = invoiceService.GetBankAccount();
+                    string taxCode = invoiceService.GetTaxCode();
+                    string corporation = invoiceService.GetCorporation();
+                    string addressAndPhone = invoiceService.GetAddressAndPhone();
+                    string bankAccount = invoiceService.GetBankAccount();
                     string txlj = PropertyUtil.GetValue("FPXMXX", "DaemonPath");
                     byte[] TypeByte = BusinessObject.Invoice.TypeByte;
                     byte[] Key = new byte[32];
@@ -309,17 +309,17 @@ namespace Alritec.Fwkp.Fptk.Form
 
                     if (isAllZeroRate)
                     {
-                        invoice.Gfsh = xfsh;
-                        invoice.Gfmc = xfmc;
-                        invoice.Gfdzdh = xfdzdh;
-                        invoice.Gfyhzh = xfyhzh;
+                        invoice.Gfsh = taxCode;
+                        invoice.Gfmc = corporation;
+                        invoice.Gfdzdh = addressAndPhone;
+                        invoice.Gfyhzh = bankAccount;
                     }
                     else
                     {
-                        invoice.Xfsh = xfsh;
-                        invoice.Xfmc = xfmc;
-                        invoice.Xfdzdh = xfdzdh;
-                        invoice.Xfyhzh = xfyhzh;
+                        invoice.Xfsh = taxCode;
+                        invoice.Xfmc = corporation;
+                        invoice.Xfdzdh = addressAndPhone;
+                        invoice.Xfyhzh = bankAccount;
                     }
                     invoice.Kprq = kprq;
                     invoice.Kpr = UserInfo.Yhmc;
