@@ -113,7 +113,7 @@ namespace App.Invoicing
             parameters.Add(ResourceStrings.StringTable.GetString(31104), invoice.bszt);
             // A null sign is stored as an empty string; the cast to object makes the comparison a
             // plain reference check.
-            parameters.Add(ResourceStrings.StringTable.GetString(31116), (object)invoice.sign == null ? "" : invoice.sign);
+            parameters.Add(ResourceStrings.StringTable.GetString(31116), invoice.sign == null ? "" : invoice.sign);
             parameters.Add(ResourceStrings.StringTable.GetString(31128), ToolUtil.FormatDateTimeEx(invoice.zfsj));
             parameters.Add(ResourceStrings.StringTable.GetString(23452), "");
             // The reference stays empty unless isRed is set and both blueFpdm and blueFphm are
@@ -129,9 +129,9 @@ namespace App.Invoicing
             parameters.Add(ResourceStrings.StringTable.GetString(32888), text);
             // Null dzsyh, kpsxh and bmbbbh are each turned into an empty string, so these three
             // slots never carry null.
-            parameters.Add(ResourceStrings.StringTable.GetString(32904), (object)invoice.dzsyh == null ? "" : invoice.dzsyh);
-            parameters.Add(ResourceStrings.StringTable.GetString(32918), (object)invoice.kpsxh == null ? "" : invoice.kpsxh);
-            parameters.Add(ResourceStrings.StringTable.GetString(31140), (object)invoice.bmbbbh == null ? "" : invoice.bmbbbh);
+            parameters.Add(ResourceStrings.StringTable.GetString(32904), invoice.dzsyh == null ? "" : invoice.dzsyh);
+            parameters.Add(ResourceStrings.StringTable.GetString(32918), invoice.kpsxh == null ? "" : invoice.kpsxh);
+            parameters.Add(ResourceStrings.StringTable.GetString(31140), invoice.bmbbbh == null ? "" : invoice.bmbbbh);
             return parameters;
         }
 
@@ -151,7 +151,7 @@ namespace App.Invoicing
             parameters.Add(ResourceStrings.StringTable.GetString(30946), invoice.jmbbh);
             // Unlike BuildInvoiceParams, which passes jqbh through unchanged, a null or empty jqbh
             // is stored here as a database null.
-            if ((object)invoice.jqbh == null || invoice.jqbh == "") {
+            if (invoice.jqbh == null || invoice.jqbh == "") {
                 parameters.Add(ResourceStrings.StringTable.GetString(27910), null);
             } else {
                 parameters.Add(ResourceStrings.StringTable.GetString(27910), invoice.jqbh);
@@ -183,7 +183,7 @@ namespace App.Invoicing
             parameters.Add(ResourceStrings.StringTable.GetString(23532), invoice.je);
             // Same rule as in BuildInvoiceParams: empty, equal to the placeholder from string
             // 32324, or null all become a database null.
-            if (invoice.sLv == "" || invoice.sLv == ResourceStrings.StringTable.GetString(32324) || (object)invoice.sLv == null) {
+            if (invoice.sLv == "" || invoice.sLv == ResourceStrings.StringTable.GetString(32324) || invoice.sLv == null) {
                 parameters.Add(ResourceStrings.StringTable.GetString(3860), null);
             } else {
                 parameters.Add(ResourceStrings.StringTable.GetString(3860), invoice.sLv);
@@ -219,7 +219,7 @@ namespace App.Invoicing
             }
 
             parameters.Add(ResourceStrings.StringTable.GetString(31104), invoice.bszt);
-            parameters.Add(ResourceStrings.StringTable.GetString(31116), (object)invoice.sign == null ? "" : invoice.sign);
+            parameters.Add(ResourceStrings.StringTable.GetString(31116), invoice.sign == null ? "" : invoice.sign);
             parameters.Add(ResourceStrings.StringTable.GetString(31128), ToolUtil.FormatDateTimeEx(invoice.zfsj));
             // The blue-invoice reference below is built exactly as in BuildInvoiceParams, so a
             // change to its format must be made in both places.
@@ -230,9 +230,9 @@ namespace App.Invoicing
             }
 
             parameters.Add(ResourceStrings.StringTable.GetString(32888), text);
-            parameters.Add(ResourceStrings.StringTable.GetString(32904), (object)invoice.dzsyh == null ? "" : invoice.dzsyh);
-            parameters.Add(ResourceStrings.StringTable.GetString(32918), (object)invoice.kpsxh == null ? "" : invoice.kpsxh);
-            parameters.Add(ResourceStrings.StringTable.GetString(31140), (object)invoice.bmbbbh == null ? "" : invoice.bmbbbh);
+            parameters.Add(ResourceStrings.StringTable.GetString(32904), invoice.dzsyh == null ? "" : invoice.dzsyh);
+            parameters.Add(ResourceStrings.StringTable.GetString(32918), invoice.kpsxh == null ? "" : invoice.kpsxh);
+            parameters.Add(ResourceStrings.StringTable.GetString(31140), invoice.bmbbbh == null ? "" : invoice.bmbbbh);
             return parameters;
         }
 
@@ -263,7 +263,7 @@ namespace App.Invoicing
                 // XSYH goes under the same name that holds sLv at invoice level. An empty value,
                 // or one equal to the string-table value 32324, becomes null; the null test runs
                 // last, after both string comparisons.
-                if (sp[InvoiceItemField.XSYH] == "" || sp[InvoiceItemField.XSYH] == ResourceStrings.StringTable.GetString(32324) ||  (object)sp[InvoiceItemField.XSYH] == null) {
+                if (sp[InvoiceItemField.XSYH] == "" || sp[InvoiceItemField.XSYH] == ResourceStrings.StringTable.GetString(32324) ||  sp[InvoiceItemField.XSYH] == null) {
                     dictionary.Add(ResourceStrings.StringTable.GetString(3860), null);
                 } else {
                     dictionary.Add(ResourceStrings.StringTable.GetString(3860), sp[InvoiceItemField.XSYH]);

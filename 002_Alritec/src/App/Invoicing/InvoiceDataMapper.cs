@@ -83,7 +83,7 @@ namespace App.Invoicing
                 if (Alritec.Fwkp.CommonLibrary.NotesUtil.CheckTzdh(strtzdh, str))
                 {
                     Dictionary<string, object> dictionary = new Dictionary<string, object>();
-                    dictionary.Add(ResourceStrings.StringTable.GetString(29226), (object)strtzdh);
+                    dictionary.Add(ResourceStrings.StringTable.GetString(29226), strtzdh);
                     IBaseDAO baseDAO = BaseDAOFactory.GetBaseDAOSQLite();
                     // A null scalar result means no stored row has this notice number, so it is
                     // still free to use.
@@ -122,7 +122,7 @@ namespace App.Invoicing
             try
             {
                 Dictionary<string, object> dictionary = new Dictionary<string, object>();
-                dictionary.Add(ResourceStrings.StringTable.GetString(29320), (object)strTzdh);
+                dictionary.Add(ResourceStrings.StringTable.GetString(29320), strTzdh);
                 IBaseDAO baseDAO = BaseDAOFactory.GetBaseDAOSQLite();
                 if (baseDAO.queryValueSQL<string>(ResourceStrings.StringTable.GetString(29330), dictionary) == null)
                     return true;
@@ -148,7 +148,7 @@ namespace App.Invoicing
                 if (Alritec.Fwkp.CommonLibrary.NotesUtil.CheckTzdh(strTzdh))
                 {
                     Dictionary<string, object> dictionary = new Dictionary<string, object>();
-                    dictionary.Add(ResourceStrings.StringTable.GetString(29226), (object)strTzdh);
+                    dictionary.Add(ResourceStrings.StringTable.GetString(29226), strTzdh);
                     IBaseDAO baseDAO = BaseDAOFactory.GetBaseDAOSQLite();
                     ArrayList arrayList = baseDAO.querySQL(ResourceStrings.StringTable.GetString(29406), dictionary);
                     if (arrayList == null || arrayList.Count == 0)
@@ -391,7 +391,7 @@ namespace App.Invoicing
         {
             vehiFphm = JSFPJSelect.endnum.ToString();
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            dictionary.Add(ResourceStrings.StringTable.GetString(25274), (object)vehiFpdm);
+            dictionary.Add(ResourceStrings.StringTable.GetString(25274), vehiFpdm);
             IBaseDAO baseDAO = BaseDAOFactory.GetBaseDAOSQLite();
             ArrayList arrayList = baseDAO.querySQL(ResourceStrings.StringTable.GetString(29874), dictionary);
             if (arrayList.Count > 0)
@@ -409,7 +409,7 @@ namespace App.Invoicing
                         }
                         else
                         {
-                            logger.Error((object)ResourceStrings.StringTable.GetString(29956));
+                            logger.Error(ResourceStrings.StringTable.GetString(29956));
                         }
                         break;
                     }
@@ -417,7 +417,7 @@ namespace App.Invoicing
             }
             else
             {
-                logger.Error((object)ResourceStrings.StringTable.GetString(29998));
+                logger.Error(ResourceStrings.StringTable.GetString(29998));
             }
         }
 
@@ -646,7 +646,7 @@ namespace App.Invoicing
             {
                 List<string> list = new List<string>();
                 List<Dictionary<string, object>> list2 = new List<Dictionary<string, object>>();
-                logger.Info((object)ResourceStrings.StringTable.GetString(30310));
+                logger.Info(ResourceStrings.StringTable.GetString(30310));
                 switch (fpxx.fplx)
                 {
                     case InvoiceType2.ZYFP:
@@ -667,7 +667,7 @@ namespace App.Invoicing
                         list2.Add(this.BuildInvoiceParams(fpxx));
                         break;
                     default:
-                        logger.Info((object)ResourceStrings.StringTable.GetString(30464));
+                        logger.Info(ResourceStrings.StringTable.GetString(30464));
                         return false;
                 }
                 string param = ResourceStrings.StringTable.GetString(30476);
@@ -693,10 +693,10 @@ namespace App.Invoicing
                 int num = this.dao.updateSQLTransaction(list.ToArray(), list2);
                 if (num > 0)
                 {
-                    logger.Info((object)ResourceStrings.StringTable.GetString(30568));
+                    logger.Info(ResourceStrings.StringTable.GetString(30568));
                     return true;
                 }
-                logger.Info((object)ResourceStrings.StringTable.GetString(30588));
+                logger.Info(ResourceStrings.StringTable.GetString(30588));
                 return false;
             }
             catch (Exception ex)

@@ -47,7 +47,7 @@ namespace Alritec.Fwkp.Fptk.Form
             invoiceHelper = new InvoiceHelper();
             InitializeControls();
             ApplyAvailableFont();
-            ((System.Windows.Forms.ComboBox)comboBox1).Items.Add((object)"/");
+            ((System.Windows.Forms.ComboBox)comboBox1).Items.Add("/");
             ((System.Windows.Forms.ComboBox)RateCombo).DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             // The tooltip describes the mode the PrintButton click switches to, so it depends on
             // isListActive.
