@@ -113,7 +113,7 @@ namespace misalia
                     return result;
                 }
 
-                if (!ClsPublic.CheckBuyerName(invoice.Gmf_mc))
+                if (!ClsPublic.CheckInfoItem(invoice.Gmf_yhzh))
                 {
                     result.ReturnMsg = ClsConst.TaxConstants.ERR_LONG_INFOITEM1;
                     return result;

@@ -131,6 +131,7 @@ namespace Tests.misalia
             Assert.Contains("开票请求报文格式错误", Main.MakeBlueInv(Invoice("LSH0001").Replace("<payeelength></payeelength>", "")));
             Assert.Contains("开票请求报文解析失败", Main.MakeBlueInv(Invoice("LSH0001").Replace("<kpr>张三</kpr>", "")));
             Assert.Contains("税控设备密码有误", Main.MakeBlueInv(Invoice("LSH0001").Replace("<sksbmm>" + Pw, "<sksbmm>00000000")));
+            Assert.Contains("购方信息超长", Main.MakeBlueInv(Invoice("LSH0001").Replace("<gmf_yhzh></gmf_yhzh>", "<gmf_yhzh>" + new string('6', 101) + "</gmf_yhzh>")));
             Assert.Contains("请求报文有误!", Main.MakeRedInv("<business/>"));
             Assert.Contains("发票代码为空", Main.QueryInvDetail("", "00000001"));
             Assert.Contains("发票网盘的请求报文中有误", Main.BuyInvoice(Buy("00000111")));
