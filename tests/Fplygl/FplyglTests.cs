@@ -190,6 +190,8 @@ namespace Tests.Fplygl
             Card("<Machine No=\"1\" />", "Machine=\"1\"");
             Assert.Equal(subMachine.Concat(new[] { "AccessToTest", "Medium_MenuEntry", "MediumReadEntry", "MediumReturnEntry", "WebExtensionStatusQueryEntry" }).Concat(free).OrderBy(t => t),
                 Items().Where(i => i.Enabled).Select(i => i.Text).OrderBy(t => t));
+            Card("", dhybz: "002");
+            Assert.Equal(new[] { "MediumReclaimEntry", "MediumRevokeEntry" }, Items().Where(i => i.Enabled && medium.Contains(i.Text)).Select(i => i.Text).OrderBy(t => t));
             Card("<Machine No=\"1\" />", mode: "tacmNone");
             Assert.Equal(free, Items().Where(i => i.Enabled).Select(i => i.Text).OrderBy(t => t));
         }

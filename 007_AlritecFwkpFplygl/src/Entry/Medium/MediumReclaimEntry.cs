@@ -59,12 +59,12 @@ namespace Alritec.Fwkp.Fplygl.Entry.Medium
                 }
                 else if (!PopUpBox.NoHaveFen_KaiPiaoJi(TaxCardProvider.GetTaxCard(), TaxCardProvider.GetTaxStateInfo()))
                 {
-                    // Only "0" and "2" give true; for example, "1" or an empty string gives false.
-                    // A null DHYBZ makes Equals throw, which is caught below and then ends in
-                    // false.
+                    // Only the mixed-control and non-tax codes "002" and "008" give true; for
+                    // example, "1" or an empty string gives false. A null DHYBZ makes Equals
+                    // throw, which is caught below and then ends in false.
                     string dhybz = TaxCardProvider.GetTaxCard().SQInfo.DHYBZ;
-                    if (dhybz.Equals("0")
-                        || dhybz.Equals("2"))
+                    if (dhybz.Equals("002")
+                        || dhybz.Equals("008"))
                     {
                         return true;
                     }
