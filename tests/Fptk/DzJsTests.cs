@@ -428,6 +428,14 @@ namespace Tests.Fptk
                 + bill.Replace("DZD001", "DZD003").Replace("<Sl>0.13</Sl>", "<Sl>0.09</Sl>") + "</body></business>";
             records = (List<DeclarationRecord>)statements.GetType().GetMethod("ParseDZDjFile").Invoke(statements, parse);
             Assert.Equal("DZD002 0.13 DZD003 0.09", string.Join(" ", records.Select(r => r.Djh + " " + r.Fpxx.sLv)));
+
+            // with codes off, a discount line already labelled with its count, as the import names it, marks the line above
+            InvoiceInfo listed = new InvoiceInfo(InvoiceType2.DZFP, "DZD004", "");
+            listed.Mxxx.Add(FileLine("办公用品", "100.00"));
+            listed.Mxxx.Add(FileLine("折扣行1(10%)", "-10.00"));
+            listed.Mxxx[1][InvoiceItemField.FPHXZ] = "1";
+            Assert.True(new App.Invoicing.InvoiceDataMapper().ProcessInvoice(listed, true, true, false));
+            Assert.Equal("1", listed.Mxxx[0][InvoiceItemField.FPHXZ]);
         }
 
         [Fact]

@@ -188,17 +188,16 @@ namespace App.Invoicing
                         else
                         {
                             // Here the name must already be in labelled form. The first accepted
-                            // form reads a positive single digit at index 4 as the count; the
-                            // second form uses a count of 1.
+                            // form, as in the import's check, reads a positive single digit after
+                            // "折扣行" as the count; the second form uses a count of 1.
                             string b = Mxxx[i][SPXX.SPMC];
-                            // Substring(4, 1) below needs at least five characters, so shorter
-                            // names are rejected first.
+                            // Names shorter than five characters are rejected first.
                             if (b.Length < 5)
                             {
                                 errorMessage = "校验失败:" + Invoice.xsdjbh + "：折扣";
                                 return false;
                             }
-                            else if (b.Substring(0, 4) == "折扣" && Int32.TryParse(b.Substring(4, 1), out zkh) && zkh > 0)
+                            else if (b.Substring(0, 3) == "折扣行" && Int32.TryParse(b.Substring(3, 1), out zkh) && zkh > 0)
                             {
                             }
                             else if (b.Substring(0, 2) == "折%" && (b.Substring(2, 1) == "扣" || b.Substring(2, 1) == "折"))
