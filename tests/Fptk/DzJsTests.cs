@@ -436,6 +436,9 @@ namespace Tests.Fptk
             listed.Mxxx[1][InvoiceItemField.FPHXZ] = "1";
             Assert.True(new App.Invoicing.InvoiceDataMapper().ProcessInvoice(listed, true, true, false));
             Assert.Equal("1", listed.Mxxx[0][InvoiceItemField.FPHXZ]);
+            listed.Mxxx[0][InvoiceItemField.FPHXZ] = "";
+            listed.Mxxx[1][InvoiceItemField.SPMC] = "折让：10.00";
+            Assert.True(new App.Invoicing.InvoiceDataMapper().ProcessInvoice(listed, true, true, false));
         }
 
         [Fact]

@@ -200,7 +200,7 @@ namespace App.Invoicing
                             else if (b.Substring(0, 3) == "折扣行" && Int32.TryParse(b.Substring(3, 1), out zkh) && zkh > 0)
                             {
                             }
-                            else if (b.Substring(0, 2) == "折%" && (b.Substring(2, 1) == "扣" || b.Substring(2, 1) == "折"))
+                            else if (b.Substring(0, 2) == "折让" && (b.Substring(2, 1) == ":" || b.Substring(2, 1) == "："))
                             {
                                 zkh = 1;
                             }
