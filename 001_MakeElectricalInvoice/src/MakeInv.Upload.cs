@@ -81,9 +81,9 @@ namespace MakeElectricalInvoice
                         string innerText = xmlNode2.InnerText.Trim();
                         num2 = Convert.ToInt32(innerText);
                     }
-                    // This path is relative to the document node, so it matches only a root
-                    // element named SFYNJB; its text then replaces capin1 in authCode.
-                    XmlNode j = xmlDocument.SelectSingleNode("SFYNJB");
+                    // When an SFYNJB element exists anywhere in the request, its trimmed text
+                    // replaces capin1 in authCode.
+                    XmlNode j = xmlDocument.SelectSingleNode("//SFYNJB");
                     if (j != null)
                     {
                         this.authCode = j.InnerText.Trim();

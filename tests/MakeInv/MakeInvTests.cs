@@ -52,12 +52,14 @@ namespace Tests.MakeInv
             Action run = call == "GetElectronicInvoiceInfo" ? () => inv.GetElectronicInvoiceInfo(TaxCode, "", "", "12345678", "011002500111", "00012001")
                 : call == "QueryInvoiceByNumber" ? () => inv.QueryInvoiceByNumber("011002500111", "00012001", "51", TaxCode, "12345678")
                 : call == "getCardStatus" ? () => inv.getCardStatus(TaxCode, "", "", "12345678")
-                : call == "UploadElectronicInvoice" ? () => inv.UploadElectronicInvoice(TaxCode, "", "", "12345678", "", "", "<FPSC><SPECIAL_CKBS>2</SPECIAL_CKBS></FPSC>")
+                : call == "UploadElectronicInvoice" ? () => inv.UploadElectronicInvoice(TaxCode, "", "", "12345678", "", "", "<FPSC><SPECIAL_CKBS>2</SPECIAL_CKBS><SFYNJB>87654321</SFYNJB></FPSC>")
                 : call == "UploadInvoiceResult" ? () => inv.UploadInvoiceResult(TaxCode, "", "", "12345678", "", "", "<FPXT><SCETCKPXX><SKPBH>661234567890</SKPBH></SCETCKPXX></FPXT>")
                 : call == "ReportInvoiceData" ? () => inv.ReportInvoiceData(TaxCode, "", "", "12345678", "", "", "<SJBS />")
                 : (Action)(() => inv.ReportInvoiceMonitoring(TaxCode, "", "", "12345678", "", "", "<JKHC />"));
             Assert.Contains("XML version", Assert.Throws<ArgumentException>(run).Message);
             Assert.Equal(card, File.ReadAllText(CardFile));
+            if (call == "UploadElectronicInvoice")
+                Assert.Equal("87654321", ((MakeElectricalInvoice.MakeInv)inv).CertPassword);
         }
 
         [Fact]
