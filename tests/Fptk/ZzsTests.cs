@@ -159,6 +159,14 @@ namespace Tests.Fptk
             Assert.Equal("00012002", Number(InvoiceType2.ZYFP));
             Assert.True(boxes.IndexOf(SaveFailed) < boxes.IndexOf(CodesFailed), boxes);
             Assert.True(form.IsDisposed);
+
+            // a card authorising 5% with its marker (hidden, S2726) among the current rates offers that rate on the special invoice
+            string card = Path.Combine(Dir, "TaxCard.xml");
+            File.WriteAllText(card, File.ReadAllText(card).Replace("SQSL=\"0.13,0.09,0.06\"", "SQSL=\"0.13,0.05,S2726\""));
+            form = Open(InvoiceType2.ZYFP, ZYFP_LX.ZYFP);
+            Grid(form).CurrentCell = Grid(form)[6, 0];
+            Assert.Equal(new[] { "13S5002", "S4994" }, Get<ComboBox>(form, "comboBox_SLV").Items.Cast<object>().Select(r => r.ToString()));
+            Answering(form.Close);
         }
 
         [Fact]

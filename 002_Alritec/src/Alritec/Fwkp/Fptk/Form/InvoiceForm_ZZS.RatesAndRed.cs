@@ -158,12 +158,12 @@ namespace Alritec.Fwkp.Fptk.Form
                             foreach (double d_slv in doubleSlvs)
                             {
                                 double slvCha = (double)d_slv;
-                                // Unlike the common branch, this entry is added to dy, the COMMON
-                                // list. A 0.05 rate without bHas0 falls through to the else and
-                                // gets an ordinary percentage entry in zy.
+                                // As in the common branch, a 0.05 rate with bHas0 gets the
+                                // marked entry, here in zy. A 0.05 rate without bHas0 falls
+                                // through to the else and gets an ordinary percentage entry in zy.
                                 if (slvCha == 0.05 && bHas0)
                                 {
-                                    dy.Add(new SLV(InvoiceType2.PTFP, ZYFP_LX.ZYFP, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4994), ResourceStrings.StringTable.KKhhxK0eFw(4994)));
+                                    zy.Add(new SLV(InvoiceType2.ZYFP, ZYFP_LX.ZYFP, ResourceStrings.StringTable.KKhhxK0eFw(2726), ResourceStrings.StringTable.KKhhxK0eFw(4994), ResourceStrings.StringTable.KKhhxK0eFw(4994)));
                                 }
                                 else if (slvCha == 0.00)
                                 {
