@@ -428,6 +428,13 @@ namespace Tests.Fptk
                 + bill.Replace("DZD001", "DZD003").Replace("<Sl>0.13</Sl>", "<Sl>0.09</Sl>") + "</body></business>";
             records = (List<DeclarationRecord>)statements.GetType().GetMethod("ParseDZDjFile").Invoke(statements, parse);
             Assert.Equal("DZD002 0.13 DZD003 0.09", string.Join(" ", records.Select(r => r.Djh + " " + r.Fpxx.sLv)));
+            // each of them is issued and answered: the first on the card, the next from the card's current code and number, read where the hidden format stops it (S5870)
+            current = Current(InvoiceType2.DZFP);
+            Assert.Null(Call(statements, "FwxxCheck", InvoiceType2.DZFP, current.InvTypeCode, current.InvNum));
+            Assert.False((bool)Call(statements, "ImportDZInvoice", records));
+            Assert.Equal("00012003", CurNum(51));
+            string[] answers = Get<XmlDocument>(statements, "xmldoc").SelectNodes("/business/itemData/Cljg").Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+            Assert.Equal(new[] { "开具PDF稅票文件失败！", "S5870" }, answers.Skip(answers.Length - 2));
 
             // with codes off, a discount line already labelled with its count, as the import names it, marks the line above
             InvoiceInfo listed = new InvoiceInfo(InvoiceType2.DZFP, "DZD004", "");

@@ -740,38 +740,59 @@ namespace Alritec.Fwkp.Fptk.Form
         /// <param name="dfList"></param>
         private bool ImportDZInvoice(List<DeclarationRecord> dfList)
         {
-            hx_jqbh = "";
-            hx_fpdm = "";
-            hx_fphm = "";
-            hx_kprq = "";
-            hx_mw = "";
-            hx_jym = "";
-            hx_pdfdowloadurl = "";
-            hx_bz = "";
-            hx_pdfurlcheckcode = "0000";
-            hx_uredfpdm = "";
-            DeclarationRecord dj = dfList[0];
-            hxdjh = dj.Djh;
-            string ret = string.Empty;
-            //判断是否为红票
-            if (dj.Fpxx.isRed)
+            bool success = true;
+            foreach (DeclarationRecord dj in dfList)
             {
-                ret = CheckDZRed(dj);
+                hx_jqbh = "";
+                hx_fpdm = "";
+                hx_fphm = "";
+                hx_kprq = "";
+                hx_mw = "";
+                hx_jym = "";
+                hx_pdfdowloadurl = "";
+                hx_bz = "";
+                hx_pdfurlcheckcode = "0000";
+                hx_uredfpdm = "";
+                hxdjh = dj.Djh;
+                string ret = string.Empty;
+                //其后的对账单以卡上当前的发票代码号码重新初始化开票信息
+                if (dj != dfList[0])
+                {
+                    String[] taxCodes = null;
+                    ret = QyxxCheck(out taxCodes);
+                    if (ret == null || ret == "")
+                    {
+                        ret = FwxxCheck(InvoiceType2.DZFP, taxCodes[0], taxCodes[1]);
+                    }
+                    if (ret != "" && ret != null)
+                    {
+                        hx_Insert("", ret);
+                        success = false;
+                        continue;
+                    }
+                }
+                //判断是否为红票
+                if (dj.Fpxx.isRed)
+                {
+                    ret = CheckDZRed(dj);
+                    if (ret != "" && ret != null)
+                    {
+                        hx_Insert("", ret);
+                        success = false;
+                        continue;
+                    }
+                }
+
+                ret = AutoImportDZDJ(dj);
                 if (ret != "" && ret != null)
                 {
                     hx_Insert("", ret);
-                    return false;
+                    success = false;
+                    continue;
                 }
+                hxcg_Insert();
             }
-
-            ret = AutoImportDZDJ(dj);
-            if (ret != "" && ret != null)
-            {
-                hx_Insert("", ret);
-                return false;
-            }
-            hxcg_Insert();
-            return true;
+            return success;
         }
         /// <summary>
         /// 交互CreateAttriblue
