@@ -122,6 +122,8 @@ namespace Tests.Fplygl
             {
                 Named<CheckBox>(form, "checkBoxStartTimeInvoiceStatusQuery").Checked = true;
                 Named<DateTimePicker>(form, "dateTimePickerStartInvoiceStatusQuery").Value = new DateTime(2025, 5, 1);
+                Named<CheckBox>(form, "checkBoxEndTimeInvoiceStatusQuery").Checked = true;
+                Named<DateTimePicker>(form, "dateTimePickerEndInvoiceStatusQuery").Value = new DateTime(2025, 5, 31);
                 Named<Button>(form, "buttonQueryStatusQuery").PerformClick();
                 DataGridView grid = Named<DataGridView>(form, "dataGridViewInvoiceStatusQuery");
                 listed = Describe(grid);
@@ -154,6 +156,10 @@ namespace Tests.Fplygl
             string listed = "";
             string shown = Drive(() => new WebDownloadController().Execute(), list =>
             {
+                Named<CheckBox>(list, "Cbtn_starttime").Checked = true;
+                Named<CheckBox>(list, "Cbtn_endtime").Checked = true;
+                Named<DateTimePicker>(list, "Dtp_start").Value = new DateTime(2025, 5, 5);
+                Named<DateTimePicker>(list, "Dtp_end").Value = new DateTime(2025, 5, 6);
                 Named<Button>(list, "Btn_continue").PerformClick();
                 listed = Describe(Named<DataGridView>(list, "gkbzDataGridView"));
                 Assert.Throws<FormatException>(() => Named<Button>(list, "Btn_OK").PerformClick());
@@ -277,6 +283,10 @@ namespace Tests.Fplygl
             string listed = "";
             string shown = Drive(() => new Alritec.Fwkp.Fplygl.Controller.WebExtension.WebExtensionDownloadController().Execute(), Click("是"), Click("确定"), form =>
             {
+                Named<CheckBox>(form, "XFKTimeChk").Checked = true;
+                Named<CheckBox>(form, "KPRQChk").Checked = true;
+                Named<DateTimePicker>(form, "XFKStartTimePicker").Value = new DateTime(2025, 5, 5);
+                Named<DateTimePicker>(form, "XFKEndTimePicker").Value = new DateTime(2025, 5, 6);
                 Named<Button>(form, "ExtensionDownLoadBtn").PerformClick();
                 DataGridView grid = Named<DataGridView>(form, "DataGridFPGL");
                 listed = Describe(grid);
