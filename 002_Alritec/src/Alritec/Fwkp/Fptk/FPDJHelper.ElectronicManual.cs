@@ -281,7 +281,7 @@ namespace Alritec.Fwkp.Fptk
                     // untrimmed InnerXml.
                     if (ToolUtil.GetByteCount(fpt.SelectSingleNode(@"Bz").InnerText.Trim()) > 130)
                     {
-                        errorTip = String.Format("编号{0}的订单信息中，备注长度大于230个字节！", djlsh);
+                        errorTip = String.Format("编号{0}的订单信息中，备注长度大于130个字节！", djlsh);
                         break;
                     }
                    
