@@ -581,14 +581,15 @@ namespace Alritec.Fwkp.Fptk
                             }
                             // Codes starting with entry 4960 must have zero in the value read as
                             // spsl. A non-zero value is rejected, and a zero forces the unit to
-                            // entry 6214 before ResolveTaxCodes runs.
-                            if (spdm.StartsWith(StringTable.GetString(4960)) && Convert.ToDouble(spsl) != 0)
+                            // entry 6214 before ResolveTaxCodes runs. A blank value is left to the
+                            // rate check further down.
+                            if (spdm.StartsWith(StringTable.GetString(4960)) && double.TryParse(spsl, out double spslRate) && spslRate != 0)
                             {
                                 errorTip = string.Format(StringTable.GetString(38970), djh);
                                 hx_Insert(djh, errorTip);
                                 break;
                             }
-                            if (spdm.StartsWith(StringTable.GetString(4960)) && Convert.ToDouble(spsl) == 0)
+                            if (spdm.StartsWith(StringTable.GetString(4960)) && double.TryParse(spsl, out spslRate) && spslRate == 0)
                             {
                                 spdw = StringTable.GetString(6214);
                             }

@@ -478,14 +478,14 @@ namespace Alritec.Fwkp.Fptk
                             }
                             // A code starting with "3040" must carry a jshj of exactly zero. When
                             // it does, zxbm is then overwritten with resource 6214, whatever the
-                            // file said.
-                            if (flbm.StartsWith("3040") && System.Convert.ToDouble(jshjValue) != 0)
+                            // file said. A blank jshj is left to the rate check further down.
+                            if (flbm.StartsWith("3040") && double.TryParse(jshjValue, out double jshjRate) && jshjRate != 0)
                             {
                                 errorTip = string.Format("{0}文件<line>谊素中<jshj>元素的值不正确", djh);
                                 Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString("yyyy-MM-dd HH:mm:ss"), DjhHex, errorTip));
                                 break;
                             }
-                            if (flbm.StartsWith("3040") && System.Convert.ToDouble(jshjValue) == 0)
+                            if (flbm.StartsWith("3040") && double.TryParse(jshjValue, out jshjRate) && jshjRate == 0)
                             {
                                 zxbm = StringTable.GetString(6214);
                             }

@@ -258,14 +258,15 @@ namespace Alritec.Fwkp.Fptk
 										// When fw_str starts with string 4960, the rate in hj must
 										// be numerically zero. For example, "0.00" passes, "0.13"
 										// is rejected. If the rate is zero, the next check forces
-										// zsbm to value 6214, whatever the file said.
-										if (fw_str.StartsWith(StringTable.GetString(4960)) && Convert.ToDouble(hj) != 0)
+										// zsbm to value 6214, whatever the file said. A blank or
+										// non-numeric rate is left to the rate checks further down.
+										if (fw_str.StartsWith(StringTable.GetString(4960)) && double.TryParse(hj, out double hjRate) && hjRate != 0)
 										{
 											errorTip = string.Format(StringTable.GetString(38970), hex_djh_hx);
 											Alritec.Fwkp.Fptk.Form.AutoImport.writer.WriteLine(string.Format(StringTable.GetString(38046), taxCard.TaxClock.ToString(StringTable.GetString(6728)), DjhHex, errorTip));
 											continue;
 										}
-										if (fw_str.StartsWith(StringTable.GetString(4960)) && Convert.ToDouble(hj) == 0)
+										if (fw_str.StartsWith(StringTable.GetString(4960)) && double.TryParse(hj, out hjRate) && hjRate == 0)
 										{
 											zsbm = StringTable.GetString(6214);
 										}
