@@ -453,6 +453,13 @@ namespace Tests.Fptk
             string written = System.Text.Encoding.UTF8.GetString(log.ToArray());
             Assert.Contains("[D1]找不到[BMBBH]节点对应的值", written);
             Assert.Contains("[D2]中[FPHXZ]节点的值无效", written);
+
+            // a line's tax-included amount is its amount plus its tax
+            PropertyUtil.SetValue("FLBM", "0");
+            File.WriteAllText(file, "<Root>" + Freight("D3", "100.00") + "</Root>");
+            DeclarationRecord read = new Alritec.Fwkp.Fptk.FPDJHelper().ParseHYDjFile(file, out error, "0.13,0.09,0.06").Single();
+            PropertyUtil.SetValue("FLBM", "1");
+            Assert.Equal("109.00", read.Fpxx.Mxxx[0][InvoiceItemField.HSJG]);
         }
 
         [Fact]

@@ -466,7 +466,7 @@ namespace Alritec.Fwkp.Fptk
                         //【JE】
                         xn1 = xnspmx.SelectSingleNode("JE");
                         // The line amount only has to be non-blank here; unlike the header JE it
-                        // is not parsed in this method.
+                        // is not checked as a number, though HSJG below parses it.
                         if (xn1 == null)
                         {
                             errorTip = string.Format("[{0}]中找不到[JE]节点对应的值", djh);
@@ -505,7 +505,7 @@ namespace Alritec.Fwkp.Fptk
                         // whether or not it already exists.
                         spmx[InvoiceItemField.SLV] = fpxx.sLv;
                         //2091594 【批量导入】金额合计与含税金额合计不符问题修复 2016年01月06日
-                        spmx[InvoiceItemField.HSJG] = (decimal.Multiply(decimal.Parse(xnspmx.SelectSingleNode("SE").InnerXml), decimal.Parse(fpxx.sLv))).ToString();
+                        spmx[InvoiceItemField.HSJG] = (decimal.Add(decimal.Parse(xnspmx.SelectSingleNode("JE").InnerXml), decimal.Parse(xnspmx.SelectSingleNode("SE").InnerXml))).ToString();
                         // This format carries no discount, goods code, spec or unit, so those
                         // fields are set to empty strings, the line kind to FPHXZ.SPXX, and KCE to
                         // "0".
