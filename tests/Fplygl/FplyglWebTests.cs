@@ -304,7 +304,8 @@ namespace Tests.Fplygl
         [Fact]
         public void ExtensionMachineReturnsAVolumeToItsMainMachine()
         {
-            Card("<Stock><Volume InvType=\"0\" TypeCode=\"1100251130\" HeadCode=\"1021\" Number=\"10\" BuyNumber=\"10\" BuyDate=\"2025-05-05\" Status=\"1\" /></Stock>"
+            Card("<Stock><Volume InvType=\"0\" TypeCode=\"1100251130\" HeadCode=\"1021\" Number=\"10\" BuyNumber=\"10\" BuyDate=\"2025-05-05\" Status=\"1\" />"
+                + "<Volume InvType=\"0\" TypeCode=\"1100251130\" HeadCode=\"1041\" Number=\"5\" BuyNumber=\"5\" BuyDate=\"2025-05-05\" Status=\"0\" /></Stock>"
                 + "<Unlock Area=\"SubReturn\" Kind=\"0\" TypeCode=\"1100251130\" HeadCode=\"1001\" Count=\"20\" Machine=\"1\" />", "Machine=\"1\"");
             Taxpayer(Allotment(1, 0, "1100251130", 1001, 20, "Downloaded") + Allotment(1, 0, "1100251130", 1021, 10, "Downloaded"));
             Assert.Contains("INP-243515", Run("WebExtensionReturnEntry", Click("确定")));
@@ -316,9 +317,12 @@ namespace Tests.Fplygl
             new Alritec.Fwkp.Fplygl.Controller.WebExtension.WebExtensionReturnController().Execute(window);
             DataGridView grid = Named<DataGridView>(window, "csdg_Stock");
             Assert.Contains("H3046 0.00 1100251130  H7016 10 00001030", Describe(grid));
+            WinForms.Get<ToolStripComboBox>(window, "tool_cmb_Month").SelectedIndex = 5;
+            Assert.Contains("00001030", Describe(grid));
+            Assert.DoesNotContain("00001045", Describe(grid));
             grid.CurrentCell = grid.Rows[0].Cells[0];
             Drive(() => Press(window, "tool_Return"));
-            Assert.Equal(new[] { "0 1100251130 1021 10" }, Held("Stock/Volume"));
+            Assert.Equal(new[] { "0 1100251130 1021 10", "0 1100251130 1041 5" }, Held("Stock/Volume"));
             window.Close();
         }
 

@@ -548,12 +548,14 @@ namespace Alritec.Fwkp.Fplygl.Form.WebExtension
                 System.Data.DataTable table = this.CreateTableHeader();
 
                 int j = 0;
-                // The same type codes are skipped as in InsertData, but Status and Number are not
-                // checked here. j again equals i, so strInvRow stays the ListModel index.
+                // The same type codes, statuses and empty volumes are skipped as in InsertData.
+                // j again equals i, so strInvRow stays the ListModel index.
                 for (int i = 0; i < _ListModel.Count; i++, j++)
                 {
                     if (11 == _ListModel[i].InvType
                         || 51 == _ListModel[i].InvType)
+                        continue;
+                    if ('0' == _ListModel[i].Status || _ListModel[i].Number <= 0)
                         continue;
 
                     System.Data.DataRow row = table.NewRow();
