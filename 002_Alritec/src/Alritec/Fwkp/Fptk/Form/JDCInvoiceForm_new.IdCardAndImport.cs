@@ -290,9 +290,11 @@ namespace Alritec.Fwkp.Fptk.Form
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                logger.Error(ex.Message, ex);
+                MessageManager.ShowMsgBox(ex.Message);
+                ResetFormState(false);
             }
             finally
             {
