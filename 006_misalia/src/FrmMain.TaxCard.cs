@@ -43,21 +43,21 @@ namespace misalia
                 signSource.Append(fpxx);
                 string sign = SignUtil.Sign("SIGN_KEY_PLACEHOLDER", "SIGN_SECRET_PLACEHOLDER", signSource.ToString(), "SIGN_SALT_PLACEHOLDER");
                 StringBuilder urlStr = new StringBuilder();
-                // Values are appended as they are, so the query carries the same fields that were
-                // signed, plus fpzsbh and the sign itself.
+                // Values are escaped for the query, so the server reads back the same fields that
+                // were signed, plus fpzsbh and the sign itself.
                 urlStr.Append(strMainUrl);
                 urlStr.Append("&orgCode=");
-                urlStr.Append(ClsPublic.Global_Tax_Card.Nsrsbh);
+                urlStr.Append(Uri.EscapeDataString(ClsPublic.Global_Tax_Card.Nsrsbh));
                 urlStr.Append("&payCode=");
-                urlStr.Append(ClsPublic.Global_Tax_Card.Sbbh);
+                urlStr.Append(Uri.EscapeDataString(ClsPublic.Global_Tax_Card.Sbbh));
                 urlStr.Append("&bankCode=");
-                urlStr.Append(ClsPublic.Global_Tax_Card.Sblx);
+                urlStr.Append(Uri.EscapeDataString(ClsPublic.Global_Tax_Card.Sblx));
                 urlStr.Append("&slxlh=");
-                urlStr.Append(slxlh);
+                urlStr.Append(Uri.EscapeDataString(slxlh));
                 urlStr.Append("&data=");
-                urlStr.Append(fpxx);
+                urlStr.Append(Uri.EscapeDataString(fpxx));
                 urlStr.Append("&fpzsbh=");
-                urlStr.Append(fpzs);
+                urlStr.Append(Uri.EscapeDataString(fpzs));
                 urlStr.Append("&sign=");
                 urlStr.Append(sign);
 

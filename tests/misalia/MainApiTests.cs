@@ -199,6 +199,7 @@ namespace Tests.misalia
                 ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Root.RemoveAppender(log);
                 Assert.Equal("2", Text(Main.QueryInvDetail(Dm, "00000001"), "//fpxx/sczt"));
                 Assert.Contains("上报状态：0000", log.GetEvents().Select(e => e.RenderedMessage));
+                Assert.Equal(0, Call(Main, "SubmitData", "1100251130&00000001", "含 + 号", ""));
             }
         }
     }
