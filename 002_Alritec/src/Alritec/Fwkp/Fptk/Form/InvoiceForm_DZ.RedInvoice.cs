@@ -612,8 +612,13 @@ namespace Alritec.Fwkp.Fptk.Form
                 }
                 if (this._DataGridView.RowCount > 0) this._DataGridView.CurrentCell = this._DataGridView[this._DataGridView.ColumnCount - 1, 0];
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                logger.Error(ex.Message, ex);
+                Alritec.Framework.Plugin.Core.Util.MessageManager.ShowMsgBox(ex.Message);
+                this.clearedBmbbbh = false;
+                this.RefreshData(false);
+                this._DataGridView.Columns["je"].Tag = null;
             }
             finally
             {
