@@ -457,7 +457,7 @@ namespace Alritec.Fwkp.Fptk
                             }
 
                             cNode = spNode.SelectSingleNode("jshj");
-                            string jshjValue = spNode.SelectSingleNode("jshj").InnerXml;
+                            string jshjValue = cNode?.InnerXml;
                             // CheckElement returns "" when jshj is acceptable and a message
                             // otherwise; that message becomes the bill's errorTip.
                             errorTip = CheckNodeNoDot(djh, cNode, "jshj");
