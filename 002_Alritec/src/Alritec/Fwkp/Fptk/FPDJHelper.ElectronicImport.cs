@@ -783,9 +783,9 @@ namespace Alritec.Fwkp.Fptk
                         hx_Insert(djh, StringTable.GetString(49014));
                         continue;
                     }
-                    // CheckErr is given the header amount, the summed line tax, 2 and entry 49062.
+                    // CheckErr is given the header tax, the summed line tax, 2 and entry 49062.
                     // A false result logs entry 49074 and skips the document.
-                    if (!CheckErr(fpxx.je, seHeji.ToString(), 2, StringTable.GetString(49062)))
+                    if (!CheckErr(fpxx.se, seHeji.ToString(), 2, StringTable.GetString(49062)))
                     {
                         hx_Insert(djh, string.Format(StringTable.GetString(49074), djh));//明细中税额的和与票税额的和不相等,请检查或咨询税控服务商。
                         continue;
