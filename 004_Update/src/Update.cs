@@ -154,6 +154,10 @@ namespace Update
             catch (Exception ex)
             {
                 Log.writeLog(ex);
+                msgList.Add("更新失败！\r\n");
+                Interaction.MsgBox("更新失败，即将启动主程序。", MsgBoxStyle.OkOnly, "提示");
+                Process.Start(Path.Combine(System.Windows.Forms.Application.StartupPath, "misalia.exe"));
+                System.Windows.Forms.Application.Exit();
             }
         }
 
