@@ -21,6 +21,13 @@ namespace Tests
             return target.GetType().GetMethod(name, All).Invoke(target, args);
         }
 
+        /// <summary>The step that picks the file in the file dialog: its name typed in, then Open.</summary>
+        public static void Choose(Form files, string path)
+        {
+            files.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+            files.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+        }
+
         public static T Get<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, All).GetValue(target);

@@ -154,13 +154,6 @@ namespace Tests.Fptk
             box.Controls.OfType<Button>().Single(b => b.Text == "是").PerformClick();
         }
 
-        /// <summary>The step that picks the file in the file dialog: its name typed in, then Open.</summary>
-        static void Choose(Form files, string path)
-        {
-            files.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-            files.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
-        }
-
         /// <summary>Types the text into the box and lets the dialog's key handler see it.</summary>
         static void Type(Form dialog, string box, string text, string keyUp = null)
         {

@@ -393,11 +393,7 @@ namespace Tests.Fptk
             db.updateSQL("DELETE FROM fplxyhsl", null);
             // A vehicle file's import reads the allowed rates by a hidden statement (S17214) and says that it failed.
             File.WriteAllText(Path.Combine(Dir, "机动车.xml"), "<root />");
-            Assert.Contains("SQL logic error", Answer(() => Click(form, "toolMenuItem7"), (Action<Form>)(files =>
-            {
-                files.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path.Combine(Dir, "机动车.xml");
-                files.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
-            }), "确定"));
+            Assert.Contains("SQL logic error", Answer(() => Click(form, "toolMenuItem7"), (Action<Form>)(files => Choose(files, Path.Combine(Dir, "机动车.xml"))), "确定"));
             Close(form);
         }
 
